@@ -1,0 +1,13 @@
+namespace AngelXNA.Infrastructure
+{
+	/// <summary>
+	/// Disabled is zero; from High to Low, each lower resolution has a higher number.
+	/// </summary>
+	public enum TextureResolution
+	{
+		Disabled = 0,
+		High,
+		Medium,
+		Low
+	}
+}

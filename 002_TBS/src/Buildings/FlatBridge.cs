@@ -1,0 +1,39 @@
+using AngelXNA;
+using AngelXNA.Actors;
+using AngelXNA.Infrastructure;
+using AngelXNA.Level;
+using AngelXNA.PlacementTool;
+using AngelXNA.Util;
+using FarseerPhysics.Dynamics;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace TBS.Buildings
+{
+    [APTSizeConstrainProportionAttribute(false)]
+    [APTExportAttribute]
+    [APTCategoryAttribute("Terrain")]
+    public class FlatBridge : BuildingDecorative
+    {
+        public FlatBridge()
+        {
+            // Set again after the base constructor; both use the level content slot.
+            ContentSlot = TBSGameManager.LevelContentSlot;
+            Sprite = "Props\\flat_bridge";
+            // Same default size as the red bridge.
+            Size = new Vector2(22, 15);
+        }
+
+        public override SpriteActor.BatchType GetBatchType()
+        {
+            return SpriteActor.BatchType.WORLD_NORMALIZED;
+        }
+
+        public override bool StartBatchRender(Camera aCamera)
+        {
+            // Its own batch opens world-space render state before drawing.
+            World.Instance.RenderStateManager.Begin(ObjectSpace.WORLD_SPACE);
+            return true;
+        }
+    }
+}

@@ -1,0 +1,39 @@
+#region Using
+using System;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using AngelXNA;
+using AngelXNA.Actors;
+using AngelXNA.Infrastructure;
+using AngelXNA.UI;
+using AngelXNA.Util;
+using Color = Microsoft.Xna.Framework.Color;
+using PointLocal = System.Drawing.Point;
+using RectangleLocal = System.Drawing.Rectangle;
+using BoxLocal = AngelXNA.Infrastructure.BoundingBox2D;
+#endregion
+
+
+namespace TBS
+{
+    /// <summary>
+    /// Orange lantern with no placement category, blending turned on and a random variant.
+    /// </summary>
+    [global::AngelXNA.PlacementTool.APTExport,
+        global::AngelXNA.PlacementTool.APTSizeConstrainProportion(false)]
+    public class LanternOrange : BuildingDecorative
+    {
+        #region Actor Functions
+
+        public LanternOrange()
+        {
+            // Blending is turned on before the sprite loads.
+            BlendEnable = true;
+            LoadASEFile("Anims\\Buildings\\Lantern_Orange.ase", true);
+            if (SpriteObject != null)
+                AnimIndex = MathUtil.RandomInt(0, SpriteObject.Anims.Count);
+        }
+        #endregion
+    }
+}

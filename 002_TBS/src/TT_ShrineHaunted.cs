@@ -1,0 +1,19 @@
+using AngelXNA;
+using AngelXNA.Controllers.Input;
+using TBS.Properties;
+
+
+namespace TBS
+{
+    /// <summary>
+    /// Only valid once the player owns a shrine, through the inherited check.
+    /// </summary>
+    public class TT_ShrineHaunted : TBSSummonShrineTutorialTip
+    {
+        public TT_ShrineHaunted() :
+            base()
+        {
+            AddText(AllResources.TT_SHRINEHAUNTED);
+        }
+    }
+}
