@@ -6,7 +6,6 @@ using AngelXNA;
 using AngelXNA.Infrastructure;
 using AngelXNA.Level;
 using AngelXNA.PlacementTool;
-using AngelXNAFileData;
 using AngelXNA.Actors;
 
 namespace TBS

@@ -1,5 +1,3 @@
-using AngelXNA.Map;
-using TBS.Map;
 using AngelXNA.Actors;
 using Microsoft.Xna.Framework;
 using System.Collections.ObjectModel;

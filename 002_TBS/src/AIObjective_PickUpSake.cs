@@ -1,6 +1,4 @@
 using System;
-using AngelXNA.Map;
-using TBS.Map;
 using AngelXNA.Actors;
 using Microsoft.Xna.Framework;
 

@@ -10,14 +10,10 @@ using Microsoft.Xna.Framework.Input;
 
 
 using AngelXNA;
-using AngelXNA.SceneGraph;
-using AngelXNA.Data;
 using AngelXNA.Actors;
-using AngelXNA.Particles;
 using AngelXNA.Infrastructure;
 using AngelXNA.Util;
 using AngelXNA.Input;
-using AngelXNA.Sound;
 using AngelXNA.UI;
 
 namespace TBS

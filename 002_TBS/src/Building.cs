@@ -24,11 +24,9 @@ using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Infrastructure.Logging;
 using AngelXNA.Level;
-using AngelXNA.States;
 using AngelXNA.Util;
 using AngelXNA.Net;
 using TBS.Properties;
-using TBS.Missions;
 using Polenter.Serialization;
 using World = AngelXNA.Infrastructure.World;
 

@@ -6,7 +6,6 @@ using AngelXNA.Util;
 using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using AngelXNA.Sound;
 using AngelXNA.Level;
 
 namespace TBS

@@ -7,7 +7,6 @@ using AngelXNA.Infrastructure;
 using FarseerPhysics.Common;
 using FarseerPhysics.Collision.Shapes;
 using AngelXNA.Util;
-using AngelXNA.Gamerfied.Achievement;
 using AngelXNA.Actors;
 using AngelXNA.PlacementTool;
 using Microsoft.Xna.Framework.Input.Touch;

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input.Touch;
 using AngelXNA.Infrastructure;
 using AngelXNA;
-using eBdImage;
 using System.Reflection;
 using System.Resources;
 using System.Globalization;

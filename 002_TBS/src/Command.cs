@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using AngelXNA.Infrastructure;
 using AngelXNA.UI;
-using AngelXNA.Audio;
 
 namespace TBS
 {

@@ -5,11 +5,8 @@ using System.Collections;
 
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Collision;
 using AngelXNA.Infrastructure;
-using AngelXNA.Infrastructure.Graphics;
 using AngelXNA.Infrastructure.Intervals;
-using AngelXNA.Infrastructure.Specialized;
 using AngelXNA.Messaging;
 
 using Microsoft.Xna.Framework;

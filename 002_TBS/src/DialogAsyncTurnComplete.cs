@@ -4,7 +4,6 @@ using AngelXNA.Infrastructure;
 using AngelXNA.Actors;
 using AngelXNA.UI;
 using AngelXNA.Input;
-using AngelXNA.Scenes;
 using AngelXNA.Messaging;
 
 namespace TBS

@@ -8,8 +8,6 @@ using AngelXNA.UI;
 using AngelXNA.Input;
 using AngelXNA.Actors;
 using AngelXNA.Level;
-using AngelXNA.Scenes;
-using AngelXNA.Util.Globalization;
 
 namespace TBS
 {

@@ -8,7 +8,6 @@ using AngelXNA.UI;
 using AngelXNA.Input;
 using AngelXNA.Actors;
 using AngelXNA.Util;
-using AngelXNA.Util.Globalization;
 
 namespace TBS
 {

@@ -4,7 +4,6 @@ using AngelXNA.Infrastructure;
 using AngelXNA.UI;
 using AngelXNA.Input;
 using AngelXNA.Actors;
-using AngelXNA.Audio;
 
 namespace TBS
 {

@@ -3,7 +3,6 @@ using AngelXNA.Infrastructure;
 using AngelXNA.UI;
 using AngelXNA.Actors;
 using Microsoft.Xna.Framework;
-using AngelXNA.Services;
 using TBS.Properties;
 
 

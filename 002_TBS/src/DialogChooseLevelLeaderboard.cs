@@ -8,18 +8,10 @@ using AngelXNA.Input;
 using Microsoft.Xna.Framework;
 using AngelXNA.Actors;
 using AngelXNA.Util;
-using SharpSerializer;
 using System.IO.IsolatedStorage;
 using System.IO;
-using AngelXNA.AngelXNAFileDataTypes;
 using System.Xml.Serialization;
-using AngelXNA.EventScript;
-using AngelXNA.Sound;
-using AngelXNA.Particles;
-using TBSDataTypes;
-using TBS.AI;
 using TBS.Properties;
-using SPViewer;
 using Microsoft.Xna.Framework.Input;
 
 namespace TBS

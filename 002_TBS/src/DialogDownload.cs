@@ -7,13 +7,7 @@ using Microsoft.Xna.Framework.Graphics;  //standard namespace for XNA graphics
 using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
-using AngelXNA.Managers;
 using AngelXNA.Messaging;
-using AngelXNA.NodeControl;
-using AngelXNA.NodeControl.Actions;
-using AngelXNA.NodeControl.Controllers;
-using AngelXNA.Particles;
-using AngelXNA.Physics;
 using AngelXNA.UI;
 using Android.Net;
 using Android.OS;

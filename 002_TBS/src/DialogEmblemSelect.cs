@@ -9,11 +9,8 @@ using Microsoft.Xna.Framework;
 
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Animation;
-using AngelXNA.Sound;
 using AngelXNA.Input;
 using AngelXNA.Infrastructure;
-using AngelXNA.PropertySuite;
 using AngelXNA.UI;
 using AngelXNA.Util;
 

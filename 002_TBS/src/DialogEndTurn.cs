@@ -6,11 +6,9 @@ using AngelXNA.Infrastructure;
 using AngelXNA.Messaging;
 using AngelXNA.Actors;
 using AngelXNA.UI;
-using AngelXNA.Interfaces;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using AngelXNA.Physics;
 using AngelXNA.Input;
 
 

@@ -5,7 +5,6 @@ using AngelXNA.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using AngelXNA.Physics;
 
 using Microsoft.Xna.Framework.Media;
 using skullsoftheshogun;

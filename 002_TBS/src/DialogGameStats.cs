@@ -8,7 +8,6 @@ using AngelXNA.Infrastructure;
 using AngelXNA.Infrastructure.Console;
 using AngelXNA.UI;
 using AngelXNA.Util;
-using CloudService;
 using Microsoft.Xna.Framework;
 using TBS.Properties;
 using TBS.ScriptCommands;

@@ -8,8 +8,6 @@ using AngelXNA.Input;
 using Microsoft.Xna.Framework.Input;
 using AngelXNA.Actors;
 using AngelXNA;
-using SkullsOfTheShogun;
-using TBS.Actors;
 
 namespace TBS
 {

@@ -4,7 +4,6 @@ using AngelXNA.Actors;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using AngelXNA.Input;
-using TBS.Actors;
 
 namespace TBS
 {

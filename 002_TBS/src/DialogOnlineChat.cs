@@ -4,10 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using AngelXNA.Input;
 using AngelXNA.Infrastructure;
 using AngelXNA.Actors;
-using AngelXNA.Audio;
-using AngelXNA.Effects.ParticleEffects;
-using AngelXNA.Spatial.Graphs;
-using AngelXNA.Spatial.Paths;
 using TBS.Properties;
 
 namespace TBS

@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using AngelXNA.Infrastructure;
-using AngelXNA.Loaders;
-using AngelXNA.DrawObjects;
 using AngelXNA.Actors;
 using AngelXNA.UI;
 using AngelXNA.Input;
-using AngelXNA.Audio;
-using AngelXNA.Saving;
 using AngelXNA.AI;
 using AngelXNA.Infrastructure.Storage;
 #if WINDOWS_PHONE
@@ -21,7 +17,6 @@ using System.IO.IsolatedStorage;
 #endif
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using TBS.Maps;
 using AngelXNA.Net;
 
 namespace TBS

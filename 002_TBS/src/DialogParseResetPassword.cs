@@ -6,7 +6,6 @@ namespace TBS
     using AngelXNA.Input;
     using AngelXNA.Net;
     using AngelXNA.UI;
-    using AngelXNA.Utility;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;

@@ -1,11 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using AngelXNA.Infrastructure.Input;
-using AngelXNA.Infrastructure.Content;
-using AngelXNA.Infrastructure.Rendering;
-using AngelXNA.Infrastructure.Screens;
-using AngelXNA.Infrastructure.Effects;
-using AngelXNA.Infrastructure.Physics;
 using AngelXNA.Infrastructure;
 using AngelXNA.UI;
 using TBS.Properties;

@@ -7,7 +7,6 @@ using AngelXNA.Infrastructure;
 using AngelXNA.Actors;
 using AngelXNA.UI;
 using AngelXNA.Input;
-using AngelXNA.Sound;
 
 namespace TBS
 {

@@ -4,10 +4,8 @@ using Microsoft.Xna.Framework.Input;
 using AngelXNA;
 using AngelXNA.UI;
 using AngelXNA.Input;
-using AngelXNA.Sound;
 using AngelXNA.Infrastructure;
 using TBS.Properties;
-using AngelXNA.Save;
 using AngelXNA.Util;
 
 namespace TBS

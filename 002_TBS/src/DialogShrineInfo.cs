@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using AngelXNA.Infrastructure;
 using Microsoft.Xna.Framework;
-using AngelXNA.AngelSystems;
 using AngelXNA.Input;
 using AngelXNA.Actors;
 using AngelXNA.UI;

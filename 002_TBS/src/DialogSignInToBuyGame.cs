@@ -2,7 +2,6 @@ using AngelXNA.Infrastructure;
 using AngelXNA.UI;
 using AngelXNA.Actors;
 using Microsoft.Xna.Framework;
-using AngelXNA.Services;
 using TBS.Properties;
 using Microsoft.Xna.Framework.Input;
 using AngelXNA.Util;

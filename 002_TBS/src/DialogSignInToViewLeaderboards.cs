@@ -5,17 +5,9 @@ using AngelXNA.Input;
 using Microsoft.Xna.Framework;
 using AngelXNA.Actors;
 using AngelXNA.Util;
-using SharpSerializer;
 using System.IO.IsolatedStorage;
-using AngelXNA.AngelXNAFileDataTypes;
 using System.Xml.Serialization;
-using AngelXNA.EventScript;
-using AngelXNA.Sound;
-using AngelXNA.Particles;
-using TBSDataTypes;
-using TBS.AI;
 using TBS.Properties;
-using SPViewer;
 
 namespace TBS
 {

@@ -4,13 +4,11 @@ using System.Linq;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
-using AngelXNA.Math;
 using AngelXNA.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using AngelXNA;
-using AngelXNA.Rendering;
 
 namespace TBS
 {

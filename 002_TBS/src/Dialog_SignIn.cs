@@ -4,9 +4,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 
 using AngelXNA;
-using AngelXNA.Controls;
 using AngelXNA.UI;
-using AngelXNA.UI.Animation;
 using AngelXNA.Infrastructure;
 
 namespace TBS

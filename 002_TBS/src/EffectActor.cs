@@ -13,9 +13,6 @@ namespace TBS
     using AngelXNA.Infrastructure;
     using AngelXNA.Infrastructure.Console;
     using AngelXNA.PlacementTool;
-    using AngelXNA.Xml;
-    using AngelXNA.Xml.Infrastructure;
-    using AngelXNA.Script;
     using AngelXNA.Util;
 
     using Microsoft.Xna.Framework;

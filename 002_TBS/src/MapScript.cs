@@ -4,7 +4,6 @@ using System.Linq;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Level;
-using AngelXNA.Media;
 using AngelXNA.UI;
 using AngelXNA.Util;
 using Microsoft.Xna.Framework;

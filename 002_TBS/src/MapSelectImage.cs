@@ -5,7 +5,6 @@ using AngelXNA.Infrastructure;
 using AngelXNA.Infrastructure.Storage;
 using AngelXNA.UI;
 using AngelXNA.Util;
-using EANative;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

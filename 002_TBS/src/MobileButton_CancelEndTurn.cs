@@ -4,7 +4,6 @@ using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
-using AngelXNA.Physics;
 using AngelXNA.UI;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;

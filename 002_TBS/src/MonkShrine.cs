@@ -5,7 +5,6 @@ using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Level;
 using AngelXNA.PlacementTool;
-using AngelXNA.Sound;
 using AngelXNA.Util;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

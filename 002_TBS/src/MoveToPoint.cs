@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Input;
 
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Collision;
 using AngelXNA.Infrastructure;
 using AngelXNA.PlacementTool;
 

@@ -1,6 +1,5 @@
 using System.IO;
 using AngelXNA.Util;
-using AngelXNA.XML;
 
 namespace TBS
 {

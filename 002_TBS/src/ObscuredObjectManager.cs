@@ -5,7 +5,6 @@ using System.Linq;
 using AngelXNA;
 using AngelXNA.Infrastructure;
 using AngelXNA.Level;
-using AngelXNAFileData;
 using Microsoft.Xna.Framework;
 
 namespace TBS

@@ -9,9 +9,6 @@ namespace TBS
     using AngelXNA.Util;
     using AngelXNA.Input;
     using AngelXNA.Level;
-    using AngelXNA.Xml;
-    using AngelXNA.Xml.Infrastructure;
-    using AngelXNA.Script;
     using AngelXNA.Infrastructure;
     using AngelXNA.PlacementTool;
 

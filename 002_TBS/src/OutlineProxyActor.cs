@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using AngelXNA.Actors;
-using AngelXNA.Animations;
 using AngelXNA.Infrastructure;
 using AngelXNA.Util;
 using AngelXNA.PlacementTool;
-using AngelXNA.Graphics;
 using Polenter.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Util;
-using AngelXNA.Rendering.Stages;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

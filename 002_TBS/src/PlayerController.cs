@@ -12,7 +12,6 @@ using AngelXNA.Messaging;
 using TBS;
 using TBS.UI;
 using TBS.UI.InGameDialogs;
-using TBS.AI;
 
 namespace TBS
 {

@@ -7,7 +7,6 @@ using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Level;
-using AngelXNA.Sound;
 using AngelXNA.Util;
 using AngelXNA.UI;
 

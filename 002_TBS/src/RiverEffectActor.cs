@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using AngelXNA;
-using AngelXNA.GenericCollections;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.PlacementTool;

@@ -1,6 +1,5 @@
 using AngelXNA;
 using Microsoft.Xna.Framework;
-using AngelXNA.Scripting;
 using AngelXNA.Util;
 using AngelXNA.Actors;
 

@@ -3,7 +3,6 @@ using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Level;
 using AngelXNA.PlacementTool;
-using AngelXNA.Sound;
 using AngelXNA.Util;
 using Microsoft.Xna.Framework;
 using Polenter.Serialization;

@@ -7,8 +7,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Cameras;
-using AngelXNA.Data;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
 using AngelXNA.Util;

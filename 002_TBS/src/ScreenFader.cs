@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using AngelXNA;
 using AngelXNA.Infrastructure;
 using AngelXNA.Infrastructure.Console;
-using AngelXNA.Infrastructure.Particles;
 using AngelXNA.UI;
 using AngelXNA.Actors;
 using AngelXNA.Util;

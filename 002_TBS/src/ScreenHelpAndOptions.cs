@@ -5,8 +5,6 @@ using Microsoft.Xna.Framework.Input;
 
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
-using TBS.Actors;
-using TBS.Actors.Units;
 using TBS.Properties;
 using AngelXNA.UI;
 using Microsoft.Xna.Framework.Graphics;

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using AngelXNA;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
-using AngelXNA.Network;
 using AngelXNA.UI;
 using AngelXNA.Util;
 

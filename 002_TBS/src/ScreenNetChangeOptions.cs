@@ -7,17 +7,11 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using AngelXNA;
-using AngelXNA.Archive;
 using AngelXNA.Util;
 using AngelXNA.Input;
-using AngelXNA.Sprites;
-using AngelXNA.Geometry;
-using AngelXNA.XML;
 using AngelXNA.Actors;
-using AngelXNA.ContentManager;
 using AngelXNA.Infrastructure;
 using AngelXNA.UI;
-using AngelXNA.Gamer;
 
 namespace TBS
 {

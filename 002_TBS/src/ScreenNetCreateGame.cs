@@ -11,17 +11,12 @@ using StorageSystem = System;
 using FarseerPhysics.Dynamics;
 using AngelXNA.Actors;
 using AngelXNA.Input;
-using AngelXNA.Cameras;
-using AngelXNA.Game;
 using AngelXNA.Infrastructure;
 using AngelXNA.Net;
-using AngelXNA.Particles;
 using AngelXNA.Util;
 using AngelXNA.UI;
 using ManagedSteam;
 using TBS.Properties;
-using TBS.Play;
-using TBS.NetGame;
 
 namespace TBS
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AngelXNA.Infrastructure;
-using AngelXNA.Rendering;
 using AngelXNA.Actors;
 using AngelXNA.UI;
 using AngelXNA.Util;

@@ -10,10 +10,7 @@ using AngelXNA.Net;
 using AngelXNA.Actors;
 using Microsoft.Xna.Framework.Input;
 
-using AngelXNA.Materials.Lighting;
-using AngelXNA.Materials;
 using AngelXNA;
-using AngelXNA.Camera;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.GamerServices;
 

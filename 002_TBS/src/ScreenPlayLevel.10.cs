@@ -4,18 +4,10 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Code;
-using AngelXNA.FX;
-using AngelXNA.Infrastructure.Daemons;
-using AngelXNA.Math;
-using AngelXNA.Events;
 using AngelXNA.Infrastructure;
 using AngelXNA.Infrastructure.Console;
 using AngelXNA.Input;
 using AngelXNA.Messaging;
-using AngelXNA.Network;
-using AngelXNA.Physics;
-using AngelXNA.Process;
 using AngelXNA.UI;
 
 using Microsoft.Xna.Framework;
@@ -24,9 +16,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
-using TBS.FX;
 using TBS.ScriptCommands;
-using TBS.AI;
 
 namespace TBS
 {

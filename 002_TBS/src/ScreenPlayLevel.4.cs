@@ -10,16 +10,12 @@ using Microsoft.Xna.Framework.Input;
 using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.AI;
-using AngelXNA.Audio;
-using AngelXNA.Debugger;
-using AngelXNA.File;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
 using AngelXNA.Level;
 using AngelXNA.Messaging;
 using AngelXNA.Net;
 using AngelXNA.PlacementTool;
-using AngelXNA.Rendering;
 using AngelXNA.UI;
 
 namespace TBS

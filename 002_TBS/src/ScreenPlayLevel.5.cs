@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using AngelXNA;
-using AngelXNA.Infrastructure.Particles;
-using AngelXNA.Util.Debug;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Colors = AngelXNA.Util.Colors;

@@ -13,7 +13,6 @@ using AngelXNA.Input;
 using AngelXNA.UI;
 using AngelXNA.Infrastructure;
 using AngelXNA.Messaging;
-using AngelXNAFileData.Data;
 
 using AngelXNA.Infrastructure.Console;
 

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.AI;
-using AngelXNA.Game;
-using AngelXNA.Graphics;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
 using AngelXNA.Level;

@@ -18,8 +18,6 @@ using Microsoft.Xna.Framework.Graphics;
 using AngelXNA;
 using AngelXNA.Infrastructure.Storage;
 using System.IO;
-using AngelXNA.Net.Messages;
-using AngelXNA.Input.GestureManager;
 #if DROID
 using TBS.Droid;
 #endif

@@ -9,17 +9,11 @@ using Microsoft.Xna.Framework.Media;
 
 using AngelXNA.PlacementTool;
 using AngelXNA.UI;
-using AngelXNA.Network;
 using AngelXNA.Infrastructure;
-using AngelXNA.Graphics;
-using AngelXNA.Graphics.Cameras;
-using AngelXNA.Geometry;
 using AngelXNA.Input;
 using AngelXNA.AI;
-using AngelXNA.Scripting;
 using AngelXNA.Messaging;
 using AngelXNA.Actors;
-using AngelXNA.Cloud;
 
 namespace TBS
 {

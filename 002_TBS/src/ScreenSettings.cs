@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Data;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
 using AngelXNA.UI;

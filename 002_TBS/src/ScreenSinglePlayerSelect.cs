@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.Util;
-using AngelXNA.Data;
 using AngelXNA.Infrastructure;
 using AngelXNA.Infrastructure.Storage;
 using AngelXNA.Input;

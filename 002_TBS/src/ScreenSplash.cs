@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using AngelXNA.UI;
 using Microsoft.Xna.Framework.Input.Touch;
-using AngelXNA.Sounds;
 using Microsoft.Xna.Framework.Input;
 using AngelXNA.Input;
 using AngelXNA.Infrastructure;

@@ -4,15 +4,12 @@ using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.UI;
 using AngelXNA.Input;
-using AngelXNA.Data;
 using Microsoft.Xna.Framework;
 using AngelXNA.Util;
-using AngelXNA.Effects;
 using AngelXNA.Messaging;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
-using AngelXNA.Sounds;
 using Microsoft.Xna.Framework.Input;
 using TBS.Properties;
 

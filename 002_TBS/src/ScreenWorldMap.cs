@@ -12,7 +12,6 @@ using AngelXNA.UI;
 using AngelXNA.Util;
 using AngelXNA.Input;
 using AngelXNA.Net;
-using Achievements;
 using skullsoftheshogun.droid;
 using AngelXNA.PlacementTool;
 using AngelXNA.Level;

@@ -1,6 +1,5 @@
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Collisions;
 using AngelXNA.Infrastructure;
 using AngelXNA.Level;
 using Microsoft.Xna.Framework;

@@ -10,7 +10,6 @@ using AngelXNA.Level;
 using AngelXNA.Input;
 using AngelXNA.UI;
 
-using FlatRedBall.Glue.StateInterpolation;
 
 
 namespace TBS

@@ -1,6 +1,5 @@
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Graphics;
 using AngelXNA.Input;
 using AngelXNA.Level;
 using Microsoft.Xna.Framework;
@@ -13,7 +12,6 @@ using AngelXNA.UI;
 using AngelXNA.Infrastructure;
  
  
-using AngelXNA.Resource.Serialization;
 
 namespace TBS
 {

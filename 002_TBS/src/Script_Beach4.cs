@@ -3,7 +3,6 @@ using System.Linq;
 using AngelXNA;
 using AngelXNA.Actors;
 using TBS.Properties;
-using AngelXNA.Controllers.Input;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
 using AngelXNA.UI;

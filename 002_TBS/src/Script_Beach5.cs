@@ -8,7 +8,6 @@ using AngelXNA.Infrastructure.Intervals;
 using AngelXNA.Input;
 using AngelXNA.Level;
 using AngelXNA.UI;
-using AngelXNA.Utility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

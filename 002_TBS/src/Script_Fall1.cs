@@ -7,7 +7,6 @@ using AngelXNA.Infrastructure;
 using AngelXNA.Actors;
 using AngelXNA.UI;
 using TBS.ScriptCommands;
-using TBSScriptCommands;
 using FindActor = TBS.ScriptCommands.Util.FindActor;
 
 namespace TBS

@@ -1,6 +1,5 @@
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
-using AngelXNA.Infrastructure.Data;
 using AngelXNA.UI;
 using Microsoft.Xna.Framework;
 using TBS.Properties;

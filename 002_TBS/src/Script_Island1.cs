@@ -8,7 +8,6 @@ using TBS.ScriptCommands;
 using AngelXNA.Actors;
 using System.Diagnostics;
 using AngelXNA.UI;
-using TBS.ActorComponents;
 using TBS.Properties;
 
 namespace TBS

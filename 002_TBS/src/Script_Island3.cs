@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using AngelXNA.Actors;
-using AngelXNA.Scripts;
 using AngelXNA;
-using AngelXNA.SpriteNS;
 
 using TBS.ScriptCommands;
 using TBS.Properties;

@@ -1,15 +1,10 @@
 using AngelXNA.Infrastructure;
-using AngelXNA.Graphics;
 using TBS.Properties;
 using Microsoft.Xna.Framework;
-using AngelXNA.Infrastructure.Serialization;
 using AngelXNA.Actors;
 using TBS.ScriptCommands;
 using TBS.ScriptCommands.Util;
-using AngelXNA.Actors.Layout;
-using AngelXNA.Physics;
 using AngelXNA.UI;
-using AngelXNA.Infrastructure.Particles;
 
 namespace TBS
 {

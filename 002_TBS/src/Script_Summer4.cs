@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using AngelXNA;
-using AngelXNA.Constants;
 using AngelXNA.Actors;
 using AngelXNA.Messaging;
 using AngelXNA.Util;
@@ -9,7 +8,6 @@ using AngelXNA.Infrastructure;
 using AngelXNA.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using unit_message;
 using TBS.Properties;
 using TBS.ScriptCommands;
 

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using AngelXNA;
 using AngelXNA.Util;
-using AngelXNA.Audio;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.UI;

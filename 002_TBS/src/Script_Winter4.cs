@@ -5,10 +5,8 @@ using Microsoft.Xna.Framework.Graphics;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Messaging;
-using AngelXNA.ParticleEffects;
 using AngelXNA.UI;
 using AngelXNA.Util;
-using AngelXNA.Scripting;
 using TBS.ScriptCommands;
 
 namespace TBS

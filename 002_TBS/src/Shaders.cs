@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using AngelXNA.Infrastructure;
 using AngelXNA.Actors;
 using Microsoft.Xna.Framework;
-using AngelXNA.Mathematics;
 
 
 namespace TBS

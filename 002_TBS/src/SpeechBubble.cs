@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Display;
 using AngelXNA.Input;
 using AngelXNA.Infrastructure;
 using Microsoft.Xna.Framework;

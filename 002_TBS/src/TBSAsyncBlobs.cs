@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using AngelXNA.Net;
-using AngelXNA.Util.WebUtil;
 using AngelXNA.Util;
 
 namespace TBS

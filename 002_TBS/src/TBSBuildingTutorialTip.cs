@@ -3,8 +3,6 @@ using TBS.Properties;
 
 using Microsoft.Xna.Framework;
 
-using AngelXNATest;
-using AngelXNA.Data;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
 using AngelXNA.UI;

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using AngelXNA;
 using AngelXNA.AI;
 using AngelXNA.Actors;
-using AngelXNA.Managers;
 using AngelXNA.Infrastructure;
 
 namespace TBS

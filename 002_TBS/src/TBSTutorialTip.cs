@@ -11,7 +11,6 @@ using AngelXNA.Messaging;
 using AngelXNA.UI;
 using AngelXNA.Util;
 using TBS.ScriptCommands;
-using AngelXNA.Effects;
 using AngelXNA.Input;
 using TBS.Properties;
 using Curve = AngelXNA.Anim.Curve;

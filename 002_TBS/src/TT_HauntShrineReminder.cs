@@ -1,5 +1,4 @@
 using AngelXNA;
-using AngelXNA.Controllers.Input;
 using TBS.Properties;
 
 

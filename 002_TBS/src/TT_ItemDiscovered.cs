@@ -1,6 +1,5 @@
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Controllers.Input;
 using AngelXNA.Infrastructure;
 using AngelXNA.Level;
 using AngelXNA.UI;

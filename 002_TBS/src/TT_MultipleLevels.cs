@@ -4,7 +4,6 @@ using AngelXNA.UI;
 using AngelXNA.Actors;
 using AngelXNA.Input;
 using AngelXNA.Infrastructure;
-using AngelXNA.Resource.Serialization;
 using TBS.ScriptCommands;
 using TBS.Properties;
 

@@ -1,6 +1,5 @@
 using AngelXNA;
 using AngelXNA.Infrastructure;
-using AngelXNA.Infrastructure.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using TBS.ScriptCommands;

@@ -1,14 +1,7 @@
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Animation;
-using AngelXNA.Collisions;
-using AngelXNA.Graphics;
 using AngelXNA.Infrastructure;
-using AngelXNA.InputManager;
-using AngelXNA.Physics;
-using AngelXNA.Properties;
 using AngelXNA.UI;
-using AngelXNAFileData;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;

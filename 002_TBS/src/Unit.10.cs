@@ -11,7 +11,6 @@ using AngelXNA.Util;
 using AngelXNA.AI;
 using AngelXNA.Messaging;
 using AngelXNA.Infrastructure;
-using AngelXNA.VFX;
 using AngelXNA.Net;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;

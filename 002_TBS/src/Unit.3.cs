@@ -7,18 +7,14 @@ using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.AI;
-using AngelXNA.Animation;
-using AngelXNA.Support;
 using AngelXNA.Level;
 using AngelXNA.PlacementTool;
 using AngelXNA.Net;
 using AngelXNA.Messaging;
-using AngelXNA.Particles;
 
 using AngelXNA.Util;
 
 using TBS.GameState;
-using TBS.Calculations;
 
 
 namespace TBS

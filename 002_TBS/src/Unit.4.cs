@@ -19,13 +19,10 @@ using Microsoft.Xna.Framework.Input;
 using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
-using AngelXNA.Infrastructure.Serialization;
 using AngelXNA.Level;
 using AngelXNA.Messaging;
 using AngelXNA.Net;
 using AngelXNA.PlacementTool;
-using AngelXNA.Physics;
-using AngelXNA.Sound;
 
 using TBS.Properties;
 

@@ -5,7 +5,6 @@ using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Level;
-using AngelXNA.Audio;
 using AngelXNA.Net;
 using AngelXNA.Util;
 using Microsoft.Xna.Framework.Content;

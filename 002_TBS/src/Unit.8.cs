@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System.Xml.Serialization;
 
-using SharpSerializer;
 
 using AngelXNA;
 using AngelXNA.Infrastructure;
@@ -15,19 +14,13 @@ using AngelXNA.Input;
 using AngelXNA.Actors;
 using AngelXNA.Messaging;
 using AngelXNA.UI;
-using AngelXNA.Menus;
 
 using AngelXNA.Util;
 
 using AngelXNA.Net;
 using AngelXNA.PlacementTool;
-using AngelXNA.Translation;
-using AngelXNA.Menus.NetMenu;
 
-using TBS.Sound;
-using TBS.Arguments;
 using TBS.Properties;
-using TBS.Music;
 
 namespace TBS
 {

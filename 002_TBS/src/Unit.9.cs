@@ -8,21 +8,16 @@ using Microsoft.Xna.Framework.Input;
 using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
-using AngelXNA.Interface;
 using AngelXNA.Level;
 using AngelXNA.Messaging;
 using AngelXNA.Net;
-using AngelXNA.Physics;
 using AngelXNA.PlacementTool;
 using AngelXNA.UI;
 using AngelXNA.Util;
-using TBS.Tutorial;
-using AngelXNA.Content;
 
 using FarseerPhysics;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Joints;
-using AngelXNA.Asynchronous;
 
 using World = AngelXNA.Infrastructure.World;
 using PhysicsWorld = AngelXNA.Physics.World;

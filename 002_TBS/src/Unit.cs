@@ -9,7 +9,6 @@ using AngelXNA.Input;
 using AngelXNA.Messaging;
 using AngelXNA.Net;
 using AngelXNA.PlacementTool;
-using AngelXNA.Threading;
 
 using FarseerPhysics;
 using FarseerPhysics.Collision;

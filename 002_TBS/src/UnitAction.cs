@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Audio;
 using AngelXNA.Infrastructure;
 using AngelXNA.Level;
 using AngelXNA.Net;

@@ -1,8 +1,6 @@
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Messaging;
-using AngelXNA.ScriptCommands;
-using AngelXNA.ScriptingActions;
 using System.Collections.Generic;
 using TBS.Properties;
 

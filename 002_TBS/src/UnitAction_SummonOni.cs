@@ -2,8 +2,6 @@ using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Messaging;
-using AngelXNA.ScriptCommands;
-using AngelXNA.ScriptingActions;
 using AngelXNA.Util;
 using Color = Microsoft.Xna.Framework.Color;
 using System;

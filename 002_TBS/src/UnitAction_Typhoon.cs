@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.Level;
-using AngelXNA.ScriptCommands;
 using AngelXNA.Infrastructure;
 using AngelXNA.Util;
 using AngelXNA.Messaging;

@@ -1,14 +1,9 @@
 using System;
 using Microsoft.Xna.Framework;
 using AngelXNA.Actors;
-using AngelXNA.Actors.Forces;
-using AngelXNA.Controllers;
-using AngelXNA.Physics;
 using AngelXNA.Infrastructure;
-using AngelXNA.Infrastructure.Collections;
 using Microsoft.Xna.Framework.Input.Touch;
 using AngelXNA.PlacementTool;
-using AngelXNA.Emitters;
 using TBS.Properties;
 
 namespace TBS

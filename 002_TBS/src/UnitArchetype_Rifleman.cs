@@ -1,7 +1,6 @@
 using System;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
-using AngelXNA.Sound;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using AngelXNA.Util;

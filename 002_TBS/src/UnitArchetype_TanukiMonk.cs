@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
-using AngelXNA.Sound;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using AngelXNA.Util;

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework.Graphics;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
-using AngelXNA.Managers;
 using AngelXNA.UI;
 using AngelXNA.Util;
 

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Xml.Serialization;
 using AngelXNA.Actors;
-using AngelXNA.Collisions;
 using AngelXNA.Infrastructure;
 using AngelXNA.PlacementTool;
 using AngelXNA.UI;
@@ -10,7 +9,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Polenter.Serialization;
 using Microsoft.Xna.Framework.GamerServices;
-using AngelXNA.Highscore;
 
 namespace TBS
 {

@@ -4,7 +4,6 @@ using AngelXNA;
 using AngelXNA.Infrastructure;
 using AngelXNA.Actors;
 using AngelXNA.PlacementTool;
-using AngelXNAFileData;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;

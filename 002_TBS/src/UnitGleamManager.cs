@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using AngelXNA.Infrastructure;
 using AngelXNA.Actors;
-using AngelXNA.Mathematics;
 using AngelXNA.Util;
 
 namespace TBS

@@ -14,14 +14,9 @@ using System.ComponentModel;
 using AngelXNA.Net;
 using AngelXNA.Infrastructure;
 using AngelXNA.Level;
-using AngelXNA.Toolbox;
-using AngelXNA.Dialog;
 using AngelXNA.UI;
-using AngelXNA.InAppPurchase;
-using AngelXNA.SaveData;
 using System.Xml.Serialization;
 using AngelXNA.Util;
-using Common;
 using TBS.Properties;
 
 namespace TBS

@@ -11,15 +11,11 @@ namespace TBS {
 	
 	using AngelXNA;
 	using AngelXNA.Actors;
-	using AngelXNA.Animation;
-	using AngelXNA.Audio;
 	using AngelXNA.Infrastructure;
 	using AngelXNA.Input;
 	using AngelXNA.Level;
 	using AngelXNA.Messaging;
 	using AngelXNA.Net;
-	using AngelXNA.Sprites;
-	using AngelXNA.Tilesets;
 	using AngelXNA.UI;
 	using TBS;
 	using TBS.Properties;

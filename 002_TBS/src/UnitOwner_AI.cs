@@ -1,7 +1,6 @@
 namespace TBS
 {
     using AngelXNA.Level;
-    using AngelXNA.Weapon;
     using AngelXNA.Infrastructure;
     using AngelXNA;
     using AngelXNA.Actors;

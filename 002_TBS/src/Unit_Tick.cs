@@ -11,18 +11,12 @@ using Microsoft.Xna.Framework.Graphics;
 using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.AI;
-using AngelXNA.Animation;
-using AngelXNA.Graphics;
 using AngelXNA.Infrastructure;
 using AngelXNA.Level;
 using AngelXNA.Messaging;
 using AngelXNA.Net;
 using AngelXNA.PlacementTool;
-using AngelXNA.Serialization;
-using SharpSerializer;
-using TBS.Animation;
 using Message = AngelXNA.Messaging.Message;
-using AngelXNA.TBS.Animation;
 
 namespace TBS
 {

@@ -1,4 +1,3 @@
-using AngelXNA.Scripting;
 using AngelXNA;
 using AngelXNA.Infrastructure;
 using AngelXNA.Actors;

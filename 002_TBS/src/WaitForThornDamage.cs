@@ -2,7 +2,6 @@ using AngelXNA.Actors;
 using AngelXNA.Messaging;
 using TBS.ScriptCommands;
 using TBS.Messages;
-using AngelXNA.Audio;
 using AngelXNA.Util;
 
 namespace TBS

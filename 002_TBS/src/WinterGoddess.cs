@@ -3,7 +3,6 @@ using AngelXNA;
 using AngelXNA.Infrastructure;
 using AngelXNA.Actors;
 using AngelXNA.PlacementTool;
-using AngelXNAFileData;
 using AngelXNA.Level;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;

@@ -1,5 +1,4 @@
 using AngelXNA.Actors;
-using AngelXNA.Infrastructure.Graphics;
 using AngelXNA.Infrastructure;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -1,9 +1,5 @@
 using Microsoft.Xna.Framework;
 using AngelXNA.Infrastructure;
-using AngelXNA.Diagnostic;
-using AngelXNA.Resources;
-using AngelXNA.Screens;
-using SharpSerializer;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace AngelXNA.Actors

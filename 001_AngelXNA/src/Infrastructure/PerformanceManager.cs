@@ -1,5 +1,4 @@
 using AngelXNA.Actors;
-using AngelXNA.Infrastructure.Rendering;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace AngelXNA.Infrastructure {

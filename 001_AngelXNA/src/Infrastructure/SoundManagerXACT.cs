@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 
-using AngelXNA.Graphics;
 using AngelXNA.Infrastructure.Logging;
 using AngelXNA.UI;
 using AngelXNA.Util;

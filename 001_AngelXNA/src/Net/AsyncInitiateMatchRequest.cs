@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 
 using AngelXNA.Util;
-using AngelXNA.Util.WebUtil;
 
 namespace AngelXNA.Net
 {

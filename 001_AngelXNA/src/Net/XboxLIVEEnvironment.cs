@@ -1,4 +1,3 @@
-using AngelXNA.Util.WebUtil;
 using System;
 using System.Collections.Generic;
 using System.IO;

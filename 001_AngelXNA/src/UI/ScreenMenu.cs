@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using AngelXNA.Utils;
 using AngelXNA.Actors;
 using AngelXNA.Input;
 using AngelXNA.Infrastructure;

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Input;
 
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Actors.UI;
 using AngelXNA.Input;
 using AngelXNA.Infrastructure;
 #endregion

@@ -4,12 +4,8 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Controller;
-using AngelXNA.Gameplay;
-using AngelXNA.SceneGraph;
 using AngelXNA.Infrastructure;
 using AngelXNA.Util;
-using AngelXNA.Triggers;
 
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Media;
 using AngelXNA;
 using AngelXNA.Infrastructure;
 using AngelXNA.Actors;
-using AngelXNA.Components;
 using AngelXNA.Util;
 
 

@@ -4,16 +4,12 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using AngelXNA;
 using AngelXNA.Actors;
-using AngelXNA.Gameplay;
 using AngelXNA.Infrastructure;
-using AngelXNA.Sequencing;
-using AngelXNA.Triggers;
 using AngelXNA.UI;
 using AngelXNA.Util;
 
 using ELMEVEX;
 using ELMEVEX.ScriptCommands;
-using ELMEVEX.Properties;
 
 
 namespace ELMEVEX

@@ -1,5 +1,4 @@
 using AngelXNA.Actors;
-using AngelXNA.Graphics;
 using AngelXNA.Infrastructure;
 using AngelXNA.PlacementTool;
 using AngelXNA.Util;

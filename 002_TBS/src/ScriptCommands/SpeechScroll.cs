@@ -9,7 +9,6 @@ using AngelXNA.Infrastructure;
 using AngelXNA.Input;
 using AngelXNA.UI;
 using AngelXNA.Util;
-using TBSUtil;
 
 namespace TBS.ScriptCommands
 {

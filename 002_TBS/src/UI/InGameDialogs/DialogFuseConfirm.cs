@@ -1,14 +1,10 @@
 using AngelXNA;
 using AngelXNA.Infrastructure;
 using AngelXNA.UI;
-using AngelXNA.SpriteAnimations;
-using AngelXNA.Utilities;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using TBS;
-using TBS.Tiles;
-using TBS.Generics;
 
 
 namespace TBS.UI.InGameDialogs

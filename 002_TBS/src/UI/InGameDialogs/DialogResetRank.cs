@@ -7,7 +7,6 @@ using AngelXNA.Infrastructure;
 using AngelXNA.Input;
 using AngelXNA.UI;
 using AngelXNA.Actors;
-using AngelXNA.ScriptCommands;
 using AngelXNA.Messaging;
 
 using TBS.ScriptCommands;

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using AngelXNA;
 using AngelXNA.Infrastructure;
-using AngelXNA.Infrastructure.Input;
 using AngelXNA.UI;
 
 #endregion
