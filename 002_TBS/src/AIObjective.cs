@@ -557,7 +557,7 @@ namespace TBS
 			{
 				return;
 			}
-			UnitAction act = u.GetAction(UnitAction.Types.SET_UP);
+			UnitAction act = u.GetAction(UnitAction.Types.ORDER_ISSUE);
 			if(act == null)
 			{
 				return;
@@ -580,7 +580,7 @@ namespace TBS
 			{
 				return;
 			}
-			UnitAction act = u.GetAction(UnitAction.Types.ORDER_STOP);
+			UnitAction act = u.GetAction(UnitAction.Types.ORDER_DEACTIVATE);
 			if(act == null)
 			{
 				return;

@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework.Audio;
 using FarseerPhysics.Factories;
 using AngelXNA.Level;
 using AngelXNA.PlacementTool;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {

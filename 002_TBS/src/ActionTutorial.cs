@@ -1121,7 +1121,7 @@ namespace TBS
                 screenLevel.GetCurrentPlayer() == player &&
                 screenLevel.GetMode() == ScreenPlayLevel.Mode.ROUND_PLAY)
             {
-                if (player.GetSelectedUnit() == null || player.GetSelectedUnit().GetMode() == Unit.Modes.IDLE)
+                if (player.GetSelectedUnit() == null || player.GetSelectedUnit().GetMode() == Unit.Modes.MOVING)
                     m_bDone = true;
             }
         }
@@ -1152,7 +1152,7 @@ namespace TBS
                 screenLevel.GetCurrentPlayer() == player &&
                 screenLevel.GetMode() == ScreenPlayLevel.Mode.ROUND_PLAY)
             {
-                if (player.GetSelectedUnit() == null || player.GetSelectedUnit().GetMode() == Unit.Modes.IDLE)
+                if (player.GetSelectedUnit() == null || player.GetSelectedUnit().GetMode() == Unit.Modes.MOVING)
                     return true;
             }
             return false;

@@ -727,7 +727,7 @@ namespace TBS
 
             // Complete only when the general is in its death animation and that animation has
             // stopped.
-            if (!player.General.AnimSM.IsGeneralDeathAnim() || player.General.SpriteObject.IsPlaying)
+            if (!((UnitAnimSM)player.General.AnimSM).IsGeneralDeathAnim() || player.General.SpriteObject.IsPlaying)
             {
                 return false;
             }

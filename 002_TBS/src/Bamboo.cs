@@ -8,8 +8,8 @@ using AngelXNA.Infrastructure;
 using AngelXNA.Util;
 using AngelXNA.Level;
 using AngelXNA.Anim;
-using Curve = AngelXNA.Anim.Curve;
-using CurveKey = AngelXNA.Anim.CurveKey;
+using Curve = Microsoft.Xna.Framework.Curve;
+using CurveKey = Microsoft.Xna.Framework.CurveKey;
 
 namespace TBS
 {
@@ -49,7 +49,7 @@ namespace TBS
 
                 // On this render tier chosen tracks are removed per animation; the edit changes
                 // the shared data for every user.
-                if (PerformanceManager.Instance.Requires(RenderReqs.HITecExclusive))
+                if (PerformanceManager.Instance.Requires(RenderReqs.MIN_BAMBOO))
                 {
                     Sprite si = s_animCache.GetInstance(0);
                     if (si != null)
@@ -122,7 +122,7 @@ namespace TBS
             {
                 // Alpha dips to 0.4 at t=2 and returns to the max by t=4, then holds until 8,
                 // repeating every 8 seconds.
-                float maxAlpha = PerformanceManager.Instance.Requires(RenderReqs.HITecExclusive) ? 0.8f : 0.7f;
+                float maxAlpha = PerformanceManager.Instance.Requires(RenderReqs.MIN_BAMBOO) ? 0.8f : 0.7f;
                 s_translucencyCurve = new Curve();
                 s_translucencyCurve.Keys.Add(new CurveKey(0, maxAlpha));
                 s_translucencyCurve.Keys.Add(new CurveKey(2, 0.4f));

@@ -9,7 +9,6 @@ using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Common;
 using FarseerPhysics.Common.ConvexHull;
 using FarseerPhysics.Common.Decomposition;
-using FarseerPhysics.Controllers;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Dynamics.Joints;
@@ -397,7 +396,7 @@ namespace TBS
             if (m_occupier.GetOwner() != null)
             {
                 if (m_occupier.GetOwner().StatManager != null)
-                    m_occupier.GetOwner().StatManager.Add(UnitAction.Types.DROPSKULL);
+                    m_occupier.GetOwner().StatManager.Add(UnitAction.Types.HAUNT);
 
                 m_occupier.GetOwner().AddBuilding(this);
             }

@@ -7,6 +7,7 @@ using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using AngelXNA.Level;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {

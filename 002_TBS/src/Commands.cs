@@ -1071,7 +1071,7 @@ namespace TBS
 
                 // Also completes when there is no enemy at position 1, no general, or no death
                 // animation playing, so it never blocks in those cases.
-                return enemy == null || enemy.General == null || enemy.General.AnimSM.IsGeneralDeathAnim() == false || enemy.General.IsAtEndOfAnim() == true;
+                return enemy == null || enemy.General == null || ((UnitAnimSM)enemy.General.AnimSM).IsGeneralDeathAnim() == false || enemy.General.IsAtEndOfAnim() == true;
             }
         }
 

@@ -4,8 +4,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using Colors = Microsoft.Xna.Framework.Color;
-using Curve = AngelXNA.Anim.Curve;
-using CurveKey = AngelXNA.Anim.CurveKey;
+using Curve = Microsoft.Xna.Framework.Curve;
+using CurveKey = Microsoft.Xna.Framework.CurveKey;
 
 using AngelXNA.Actors;
 using AngelXNA.Anim;
@@ -715,7 +715,7 @@ namespace TBS
 
         public override void Render(Camera aCamera, GraphicsDevice aDevice)
         {
-            World.Instance.RenderStateManager.Begin(ObjectSpace.World);
+            World.Instance.RenderStateManager.Begin(ObjectSpace.WORLD_SPACE);
 
             // When zoom is disabled, the text uses the min-zoom scale. The scale blends linearly
             // between 1.35 and 2.25 as ZoomLevel goes from 0 to 1, so at 0.5 it is 1.8.

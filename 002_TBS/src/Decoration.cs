@@ -96,7 +96,7 @@ namespace TBS
 
                     string animPath = value;
                     if (World.Instance.IsEditor)
-                        if (!World.Instance.EditorPreLoadContent(this, value, EditorContentType.ANIM, out animPath))
+                        if (!World.Instance.EditorPreLoadContent(this, value, EditorContentType.ASEFile, out animPath))
                             return;
 
                     // A name without an extension defaults to ".ase".

@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using AngelXNA.Infrastructure;
 using AngelXNA.UI;
 using AngelXNA.Input;
+using AngelXNA.Actors;
 
 namespace TBS
 {
@@ -115,17 +116,17 @@ namespace TBS
         private DialogAchievements()
         {
             m_bkgd = new UIWidget();
-            m_bkgd.ClientDock = UIWidget.ClientDockType.Center;
+            m_bkgd.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_bkgd.ClientPosition = new Vector2(-540, -310);
             m_bkgd.ScreenSize = new Vector2(1080, 620);
             // The background scales with screen height while the icons, selector and preview scale
             // with width; changing either setting shifts the icons relative to the panel.
-            m_bkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Height;
+            m_bkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             m_bkgd.SetSprite("UI/gameover_menu");
             
             m_selector = new UIWidget();
             m_selector.SetSprite("UI\\DA_select");
-            m_selector.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Width;
+            m_selector.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
             m_selector.ScreenSize = new Vector2(ICON_SIZE + 10, ICON_SIZE + 10);
 
             m_backLabel = new TBSFEMenuButton(InputManager.GamePadButton.Back);
@@ -137,7 +138,7 @@ namespace TBS
             m_backLabel.ClientPosition = new Vector2(0, -160);
 
             m_selectedCheevo = new UIWidget();
-            m_selectedCheevo.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Width;
+            m_selectedCheevo.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
             m_selectedCheevo.ScreenPosition = new Vector2(ICON_MIN_X, 215-80);
             m_selectedCheevo.ScreenSize = new Vector2(120, 120);
 
@@ -163,7 +164,7 @@ namespace TBS
 					cheevoBkgd.SetSprite("UI\\Achievements\\Achievement" + (i + 1));
 				}
 
-                cheevoBkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Width;
+                cheevoBkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
                 // Example: i = 20 gives column 6, row 2, position (190 + 840, 265 + 152) = (1030,
                 // 417).
                 cheevoBkgd.ScreenPosition = new Vector2(ICON_MIN_X + ICON_WIDTH * (i % 7), ICON_MIN_Y + ICON_HEIGHT * (i / 7));

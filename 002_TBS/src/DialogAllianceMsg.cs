@@ -67,10 +67,10 @@ namespace TBS
 			m_label.HorizontalAlignment = TextActor.Alignment.Center;
 			m_label.FontName = "AllianceMessage";
 			m_label.HorizontalAlignment = TextActor.Alignment.Center;
-			m_label.VerticalAlignment = UILabel.VerticalAlignmentType.Middle;	//make vertically centered
-			m_label.ClientDock = UILabel.ClientDockType.Centre_FullClientScaled;
+			m_label.VerticalAlignment = UILabel.VerticalAlignmentType.Center;	//make vertically centered
+			m_label.ClientDock = UILabel.ClientDockType.MiddleCenter;
 			if (TBSGameManager.AllowRoundTitlePlayerFontScaling())
-				m_label.BaseResolutionAdjustSize = UILabel.BaseResolutionAdjust._1920x1080;
+				m_label.BaseResolutionAdjustSize = UILabel.BaseResolutionAdjust.ByXY;
 			m_label.LineSpacing = -65;
 		}
 

@@ -59,13 +59,13 @@ namespace TBS
 
             m_demandRice = new UIOptionSelectorBox();
             m_demandRice.FontName = "ShowcardGothicTitle";
-            m_demandRice.ClientDock = UIWidget.ClientDockType.Right;
+            m_demandRice.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_demandRice.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
             m_demandRice.Text = AllResources.DLG_ALLIANCE_OFFER_DEMANDRICE;
 
             m_offerRice = new UIOptionSelectorBox();
             m_offerRice.FontName = "ShowcardGothicTitle";
-            m_offerRice.ClientDock = UIWidget.ClientDockType.Right;
+            m_offerRice.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_offerRice.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
             m_offerRice.Text = AllResources.DLG_ALLIANCE_OFFER_OFFERRICE;
         }

@@ -68,7 +68,7 @@ namespace TBS
             // Drag distance builds up across frames; each time it passes twice the drag length,
             // the selection steps one item and the count restarts. With a drag length of 10, a
             // 45-pixel pull steps twice and leaves 5 counted.
-            if (touches[0].type == GestureManager.Touch.Type.DRAG)
+            if (touches[0].type == GestureManager.Touch.Type.Drag)
             {
                 m_dragDelta += (touches[0].curPos.Y - touches[0].lastPos.Y);
                 // Dragging up moves to the previous item and dragging down moves to the next.
@@ -89,7 +89,7 @@ namespace TBS
                     }
                 }
             }
-            else if(touches[0].type == GestureManager.Touch.Type.DRAG_END)
+            else if(touches[0].type == GestureManager.Touch.Type.DragDone)
             {
                 // The count resets when the drag ends, so a short leftover does not carry into the
                 // next drag.
@@ -207,27 +207,27 @@ namespace TBS
             m_friends.DropShadow_Selected = TBSGameManager.DlgDrpShdw_Highlight;
             m_friends.DropShadow_Unselected = TBSGameManager.DlgDrpShdw_Normal;
             m_friends.FontName = "ShowcardGothicUIBigger";
-            m_friends.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_friends.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_friends.ScrollBarEnabled = true;
 
             m_none = new UILabel();
-            m_none.HorizontalAlignment = TextActor.Alignment.CENTER;
-            m_none.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_none.HorizontalAlignment = TextActor.Alignment.Center;
+            m_none.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_none.ClientPosition = new Vector2(0, 0);
             m_none.Color = TBSGameManager.DlgText_Normal;
             m_none.FontName = "ShowcardGothicUIMed";
 
             m_title = new UILabel();
-            m_title.HorizontalAlignment = TextActor.Alignment.CENTER;
-            m_title.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_title.HorizontalAlignment = TextActor.Alignment.Center;
+            m_title.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_title.Color = TBSGameManager.DlgText_Normal;
             m_title.FontName = "IGMenuTitle";
             m_title.AddText(AllResources.FE_NET_MATCH_INVITE);
 
-            m_back = new TBSFEMenuButton(InputManager.GamePadButton.XBOX_360_B);
+            m_back = new TBSFEMenuButton(InputManager.GamePadButton.B);
             m_back.HasFrame = false;
-            m_back.ClientDock = UIWidget.ClientDockType.LOWER_RIGHT;
-            m_back.HorizontalAlignment = TextActor.Alignment.CENTER;
+            m_back.ClientDock = UIWidget.ClientDockType.BottomRight;
+            m_back.HorizontalAlignment = TextActor.Alignment.Center;
             m_back.FontName = "ShowcardGothicUIBigger";
             m_back.Text = AllResources.FE_BACK;
             m_back.TextColor_Highlight = TBSGameManager.DlgText_Selected;
@@ -249,10 +249,10 @@ namespace TBS
 
             SetBackground(@"UI\pause_menu", 78, 40);
 
-            m_friends.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.OFF;
-            m_title.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.OFF;
-            m_back.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.OFF;
-            m_none.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.OFF;
+            m_friends.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            m_title.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            m_back.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            m_none.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
 
             m_friends.ClientPosition = new Vector2(-5, -105);
             m_friends.ScreenSize = new Vector2(215, 216);
@@ -266,9 +266,9 @@ namespace TBS
         public override void Start()
         {
             base.Start();
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.XBOX_360_A, OnSelectButtonDown, this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.XBOX_360_B, OnCancelButtonDown, this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BACK, OnCancelButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.A, OnSelectButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.B, OnCancelButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Back, OnCancelButtonDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Space, OnSelectKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Enter, OnSelectKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Escape, OnCancelKeyDown, this);
@@ -326,9 +326,9 @@ namespace TBS
         {
             base.Stop();
             m_friends.HasFocus = false;
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.XBOX_360_A, OnSelectButtonDown, this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.XBOX_360_B, OnCancelButtonDown, this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.BACK, OnCancelButtonDown, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.A, OnSelectButtonDown, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.B, OnCancelButtonDown, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Back, OnCancelButtonDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Space, OnSelectKeyDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Enter, OnSelectKeyDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Escape, OnCancelKeyDown, this);
@@ -369,7 +369,7 @@ namespace TBS
         {
             UILabel label = new UILabel();
             label.FontName = m_friends.FontName;
-            label.HorizontalAlignment = TextActor.Alignment.CENTER;
+            label.HorizontalAlignment = TextActor.Alignment.Center;
             // The friend object is kept as user data, but Select reads the label text, so the
             // gamertag must stay in Text.
             label.UserData = userData;
@@ -439,7 +439,7 @@ namespace TBS
 
         public override bool MouseDownEvent(Vector2 screenCoordinates, InputManager.MouseButton button)
         {
-            if (button == InputManager.MouseButton.BUTTON_LEFT)
+            if (button == InputManager.MouseButton.Left)
             {
                 if (m_back.ResolutionAdjustedScreenBoundingBox.Contains(screenCoordinates))
                 {
@@ -447,7 +447,7 @@ namespace TBS
                     return true;
                 }
             }
-            else if (button == InputManager.MouseButton.BUTTON_RIGHT)
+            else if (button == InputManager.MouseButton.Right)
             {
                 // A right click anywhere cancels.
                 Cancel();
@@ -553,7 +553,7 @@ namespace TBS
         {
             // Only drags go to the list, for scrolling; the list still sees the drag end from this
             // guard, so its count resets at the next threshold instead.
-            if (touches.Length > 0 && touches[0].type == GestureManager.Touch.Type.DRAG)
+            if (touches.Length > 0 && touches[0].type == GestureManager.Touch.Type.Drag)
             {
                 m_friends.TouchGestureEvent(touches);
                 return true;

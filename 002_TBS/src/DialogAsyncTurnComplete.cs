@@ -65,13 +65,13 @@ namespace TBS
             m_label.HorizontalAlignment = TextActor.Alignment.Center;
             m_label.FontName = "RoundTitlePlayer";
             m_label.HorizontalAlignment = TextActor.Alignment.Center;
-            m_label.VerticalAlignment = UILabel.VerticalAlignmentType.Middle;
-            m_label.ClientDock = UIWidget.ClientDockType.Centered;
+            m_label.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
+            m_label.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_label.AddText(Properties.AllResources.DLG_ASYNC_TURNCOMPLETE);
             m_label.DropShadowColor = Color.Black;
 
             m_loadingAnim = new UISpriteWidget();
-            m_loadingAnim.ClientDock = UIWidget.ClientDockType.Centered;
+            m_loadingAnim.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_loadingAnim.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
             m_loadingAnim.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
             m_loadingAnim.LoadASEFile("Anims\\UI\\Loading.ase", true);

@@ -51,7 +51,7 @@ namespace TBS
             m_bkgd.ClientDock = UIWidget.ClientDockType.TopLeft;
             m_bkgd.ClientPosition = Vector2.Zero;
             m_bkgd.ScreenSize = new Vector2(UIWidget.BaseWindowWidth, UIWidget.BaseWindowHeight);
-            m_bkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.FullScreen;
+            m_bkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             m_bkgd.SetSprite("UI/buygame");
 
             m_buyLabel.HorizontalAlignment = TextActor.Alignment.Right;
@@ -77,7 +77,7 @@ namespace TBS
             m_contLabel.LineSpacing = -5;
         }
 
-        public bool WantsMultiLine(String labelText)
+        public static bool WantsMultiLine(String labelText)
         {
             // Labels over 18 characters are split; null and short text stay on one line.
             return (labelText != null && labelText.Length > 18);
@@ -363,7 +363,7 @@ namespace TBS
         /// <returns>true if the event should stop propogating</returns>
         public override bool MouseDownEvent(Vector2 screenCoordinates, InputManager.MouseButton button)
         {
-            if (button == InputManager.MouseButton.LeftButton)
+            if (button == InputManager.MouseButton.Left)
             {
                 BoundingBox2D buyLabel = m_buyLabel.ResolutionAdjustedScreenBoundingBox;
                 if (buyLabel.Contains(screenCoordinates))
@@ -395,7 +395,7 @@ namespace TBS
         public override bool TouchUpEvent(int id, Vector2 screenCoordinates)
         {
             // A touch release counts as a left click at the same spot.
-            return MouseDownEvent(screenCoordinates, AngelXNA.Input.InputManager.MouseButton.LeftButton);
+            return MouseDownEvent(screenCoordinates, AngelXNA.Input.InputManager.MouseButton.Left);
         }
 
 

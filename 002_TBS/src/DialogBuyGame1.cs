@@ -25,7 +25,7 @@ namespace TBS
             }
             // bShowExit picks between an exit/buy/next row and a single continue button; the
             // choice is passed along to later pages.
-            s_instance.m_mode = bShowExit ? ButtonMode.ExitBuyNext : ButtonMode.Continue;
+            s_instance.m_mode = bShowExit ? ButtonMode.ExitBuyNext : ButtonMode.LaterBuyNext;
 
             s_instance.PlayerIndex = player;
             return s_instance;
@@ -58,11 +58,11 @@ namespace TBS
             int OFFS = 60;
             int XOFFS = 0;
             int BASEY = 250;
-            m_b1.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Max1080;
-            m_b2.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Max1080;
-            m_b3.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Max1080;
-            m_b4.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Max1080;
-            m_b5.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Max1080;
+            m_b1.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
+            m_b2.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
+            m_b3.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
+            m_b4.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
+            m_b5.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
 
             m_header.FontName = "ShowcardGothicUIBig";
             m_b1.FontName = "ShowcardGothicUIMed";

@@ -21,7 +21,7 @@ namespace TBS
             {
                 s_instance = new DialogBuyGame2();
             }
-            s_instance.m_mode = bShowExit ? ButtonMode.ExitBuyNext : ButtonMode.Continue;
+            s_instance.m_mode = bShowExit ? ButtonMode.ExitBuyNext : ButtonMode.LaterBuyNext;
 
             s_instance.PlayerIndex = player;
             return s_instance;
@@ -39,7 +39,7 @@ namespace TBS
             m_bkgd.SetSprite("UI\\upsell_2");
 
             m_title = new UILabel();
-            m_title.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Max1080;
+            m_title.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             m_title.FontName = "TargetLabel";
             m_title.Color = Color.White;
             m_title.HorizontalAlignment = TextActor.Alignment.Center;
@@ -49,7 +49,7 @@ namespace TBS
             for (int i = 0; i < 6; ++i)
             {
                 UILabel lbl = new UILabel();
-                lbl.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Max1080;
+                lbl.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
                 lbl.FontName = "ShowcardGothicUISmall";
                 lbl.LineSpacing = -5;
                 

@@ -25,7 +25,7 @@ namespace TBS
             {
                 s_instance = new DialogBuyGame3();
             }
-            s_instance.m_mode = bShowExit ? ButtonMode.ExitBuyNext : ButtonMode.Continue;
+            s_instance.m_mode = bShowExit ? ButtonMode.ExitBuyNext : ButtonMode.LaterBuyNext;
 
             s_instance.PlayerIndex = player;
             return s_instance;
@@ -44,8 +44,8 @@ namespace TBS
 
             m_title = new UILabel();
             m_prompt = new UILabel();
-            m_title.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Max1080;
-            m_prompt.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Max1080;
+            m_title.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
+            m_prompt.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
 
             m_prompt.FontName = GetButtonLabelFont();
 
@@ -62,7 +62,7 @@ namespace TBS
             for (int i = 0; i < NUMQUOTES; ++i)
             {
                 UILabel lbl = new UILabel();
-                lbl.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Max1080;
+                lbl.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
                 lbl.LineSpacing = -6;
                 // The first four awards form the top row and use a larger font; the remaining
                 // eight use the tiny font.
@@ -78,7 +78,7 @@ namespace TBS
                 lbl.HorizontalAlignment = TextActor.Alignment.Center;
                 // Middle vertical alignment centres each award on its point, so labels of
                 // differing line counts stay level within a row.
-                lbl.VerticalAlignment = UILabel.VerticalAlignmentType.Middle;
+                lbl.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
 
                 m_awards.Add(lbl);
             }

@@ -42,7 +42,7 @@ namespace TBS
             m_bkgd.SetSprite("UI/buygame");
 
             m_achieveLabel = new UILabel();
-            m_achieveLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.FullScreen;
+            m_achieveLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             m_achieveLabel.HorizontalAlignment = TextActor.Alignment.Center;
             m_achieveLabel.Color = Color.Black;
             m_achieveLabel.HorizontalAlignment = TextActor.Alignment.Center;
@@ -50,7 +50,7 @@ namespace TBS
             m_achieveLabel.AddText(Properties.AllResources.DLG_BUY_ACHIEVEMENT);
 
             m_warningLabel = new UILabel();
-            m_warningLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.FullScreen;
+            m_warningLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             m_warningLabel.HorizontalAlignment = TextActor.Alignment.Center;
             m_warningLabel.FontName = "ShowcardGothicUIMed";
             m_warningLabel.Color = Color.Black;

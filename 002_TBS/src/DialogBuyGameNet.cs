@@ -40,7 +40,7 @@ namespace TBS
         {
             m_bkgd.SetSprite("UI/buygame");
             m_achieveLabel = new UILabel();
-            m_achieveLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Max1080;
+            m_achieveLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             m_achieveLabel.HorizontalAlignment = TextActor.Alignment.Center;
             m_achieveLabel.Color = Color.Black;
             
@@ -51,7 +51,7 @@ namespace TBS
             m_achieveLabel.AddText(AllResources.DLG_BUY_NET);
 
             m_warningLabel = new UILabel();
-            m_warningLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Max1080;
+            m_warningLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             m_warningLabel.HorizontalAlignment = TextActor.Alignment.Center;
             m_warningLabel.FontName = "ShowcardGothicUIMed";
             m_warningLabel.Color = Color.Black;

@@ -47,7 +47,7 @@ namespace TBS
 
         private DialogChooseLeaderboard()
         {            
-            ClientDock = AngelXNA.UI.UIWidget.ClientDockType.CENTER;
+            ClientDock = AngelXNA.UI.UIWidget.ClientDockType.MiddleCenter;
 
             const string fontName = "ShowcardGothicTitle";
 

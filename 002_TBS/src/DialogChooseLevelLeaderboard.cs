@@ -51,20 +51,20 @@ namespace TBS
             m_levels.DropShadow_Selected = TBSGameManager.DlgDrpShdw_Highlight;
             m_levels.DropShadow_Unselected = TBSGameManager.DlgDrpShdw_Normal;
             m_levels.FontName = "ShowcardGothicUIBigger";
-            m_levels.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.CENTER;
+            m_levels.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.MiddleCenter;
             m_levels.ScrollBarEnabled = true;
 
             m_title = new UILabel();
-            m_title.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.CENTER;
-            m_title.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.CENTER;
+            m_title.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
+            m_title.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.MiddleCenter;
             m_title.Color = TBSGameManager.DlgText_Normal;
             m_title.FontName = "IGMenuTitle";
             m_title.AddText( AllResources.DLG_PAUSE_LEADERBOARDS );
 
             m_back = new TBSFEMenuButton( InputManager.GamePadButton.B );
             m_back.HasFrame = false;
-            m_back.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.BOTTOM;
-            m_back.HorizontalAlignment = TextActor.Alignment.CENTER;
+            m_back.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.BottomCenter;
+            m_back.HorizontalAlignment = TextActor.Alignment.Center;
             m_back.FontName = "ShowcardGothicUIBigger";
             m_back.Text = AllResources.FE_BACK;
 
@@ -84,7 +84,7 @@ namespace TBS
             SoundCue_Stop = "UI_Dialog_Exit";
 
             SetBackground( "UI\\pause_menu", 180, 150 );
-            m_levels.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.VERTICAL;
+            m_levels.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             m_levels.ScreenSize = new Vector2( 260, 400 );
             // Converts the line spacing from window pixels to base-resolution units, since the
             // list is sized against the base window height.
@@ -128,7 +128,7 @@ namespace TBS
         {
             UILabel label = new UILabel();
             label.FontName = m_levels.FontName;
-            label.HorizontalAlignment = TextActor.Alignment.CENTER;
+            label.HorizontalAlignment = TextActor.Alignment.Center;
 
             label.AddText( lvlName );
             label.Text = lvlName;
@@ -271,7 +271,7 @@ namespace TBS
         public override bool MouseDownEvent( Vector2 screenCoordinates, InputManager.MouseButton button )
         {
             // Left click only cancels on the back button; right click cancels anywhere.
-            if ( button == InputManager.MouseButton.Button0 )
+            if ( button == InputManager.MouseButton.Left )
             {
                 if ( m_back.ResolutionAdjustedScreenBoundingBox.Contains( screenCoordinates ) )
                 {
@@ -279,7 +279,7 @@ namespace TBS
                     return true;
                 }
             }
-            else if ( button == InputManager.MouseButton.Button1 )
+            else if ( button == InputManager.MouseButton.Right )
             {
                 Cancel();
                 return true;
@@ -374,7 +374,7 @@ namespace TBS
         public override bool TouchGestureEvent( AngelXNA.Input.GestureManager.Touch[] touches )
         {
             // Only motion gestures are passed on, for scrolling the list.
-            if ( touches.Length > 0 && touches[ 0 ].type == AngelXNA.Input.GestureManager.Touch.Type.Motion )
+            if ( touches.Length > 0 && touches[ 0 ].type == AngelXNA.Input.GestureManager.Touch.Type.Drag )
             {
                 m_levels.TouchGestureEvent( touches );
                 return true;

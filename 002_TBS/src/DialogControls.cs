@@ -26,10 +26,10 @@ namespace TBS
 		protected DialogControls()
 		{
 			m_bkgd = new UIWidget();
-			m_bkgd.ClientDock = UIWidget.ClientDockType.m_fill;
+			m_bkgd.ClientDock = UIWidget.ClientDockType.TopLeft;
 			m_bkgd.ClientPosition = Vector2.Zero;
 			m_bkgd.ScreenSize = new Vector2( UIWidget.BaseWindowWidth, UIWidget.BaseWindowHeight );
-			m_bkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.m_adjustPercentOnly;
+			m_bkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
 			
 			m_contLabel = new UILabel();
 
@@ -39,10 +39,10 @@ namespace TBS
 			string fontPrefix = "";
 			#endif
 
-			m_contLabel.HorizontalAlignment = TextActor.Alignment.m_center;
+			m_contLabel.HorizontalAlignment = TextActor.Alignment.Center;
 			m_contLabel.FontName = fontPrefix + "GothicUIBigger";
 			m_contLabel.Color = Color.Black;
-			m_contLabel.ClientDock = UIWidget.ClientDockType.m_bottomCenter;
+			m_contLabel.ClientDock = UIWidget.ClientDockType.BottomCenter;
 			m_contLabel.ClientPosition = new Vector2( 0, -155 );
 
 			SoundCue_Start = "UI_Dialog_Enter";
@@ -67,20 +67,20 @@ namespace TBS
 			World.Instance.Add( m_bkgd, "UI" );
 			World.Instance.Add( m_contLabel, "UI" );
 			
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_buttonA, OnButtonDown, this );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_buttonB, OnButtonDown, this );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_buttonX, OnButtonDown, this );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_buttonY, OnButtonDown, this );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_buttonDPadDown, OnButtonDown, this );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_buttonDPadLeft, OnButtonDown, this );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_buttonDPadRight, OnButtonDown, this );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_buttonDPadUp, OnButtonDown, this );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_leftShoulder, OnButtonDown, this );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_rightShoulder, OnButtonDown, this );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_rightTriggerDigital, OnButtonDown, this );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_leftTriggerDigital, OnButtonDown, this );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_rightStick, OnButtonDown, this, true );
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.m_leftStick, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.A, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.B, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.X, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.Y, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.DPadDown, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.DPadLeft, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.DPadRight, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.DPadUp, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.LeftShoulder, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.RightShoulder, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.RightTrigger, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.LeftTrigger, OnButtonDown, this );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.RightStick, OnButtonDown, this, true );
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.LeftStick, OnButtonDown, this );
 
 			InputManager.Instance.AssignOnKeyDownDelegate( Keys.Space, OnKeyDown, this );
 			InputManager.Instance.AssignOnKeyDownDelegate( Keys.Escape, OnKeyDown, this );
@@ -96,20 +96,20 @@ namespace TBS
 			World.Instance.Remove( m_bkgd );
 			World.Instance.Remove( m_contLabel );
 			
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_buttonA, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_buttonB, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_buttonX, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_buttonY, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_buttonDPadDown, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_buttonDPadLeft, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_buttonDPadRight, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_buttonDPadUp, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_leftShoulder, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_rightShoulder, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_rightTriggerDigital, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_leftTriggerDigital, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_rightStick, OnButtonDown, this );
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.m_leftStick, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.A, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.B, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.X, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.Y, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.DPadDown, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.DPadLeft, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.DPadRight, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.DPadUp, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.LeftShoulder, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.RightShoulder, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.RightTrigger, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.LeftTrigger, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.RightStick, OnButtonDown, this );
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.LeftStick, OnButtonDown, this );
 
 			InputManager.Instance.RemoveOnKeyDownDelegate( Keys.Space, OnKeyDown, this );
 			InputManager.Instance.RemoveOnKeyDownDelegate( Keys.Escape, OnKeyDown, this );
@@ -135,13 +135,13 @@ namespace TBS
 		
 		public override bool MouseDownEvent (Vector2 screenCoordinates, InputManager.MouseButton button)
 		{
-			if (button == InputManager.MouseButton.m_left)
+			if (button == InputManager.MouseButton.Left)
 			{
 				World.Instance.SoundManager.PlayInGameSound( "2D_MenuCancel", this );
 				m_bDone = true;
 				return true;
 			}
-			else if (button == InputManager.MouseButton.m_right)
+			else if (button == InputManager.MouseButton.Right)
 			{
 				World.Instance.SoundManager.PlayInGameSound( "2D_MenuCancel", this );
 				m_bDone = true;
@@ -185,18 +185,18 @@ namespace TBS
 			m_bkgd.SetSprite( "UI/controllerlayout" );
 			m_contLabel.AddText( AllResources.UI_LOAD_CONTINUEBTN );
 			
-			m_zoomLabel = CreateLabel( AllResources.DLG_CONTROLS_TRIGGERS, TextActor.Alignment.m_center );
-			m_endTurnLabel = CreateLabel( AllResources.DLG_CONTROLS_ENDTURN, TextActor.Alignment.m_right );
-			m_playerInfoLabel = CreateLabel( AllResources.DLG_CONTROLS_PLAYERINFO, TextActor.Alignment.m_left );
-			m_LStickLabel = CreateLabel( AllResources.DLG_CONTROLS_MOVESELECT, TextActor.Alignment.m_right );
-			m_RStickLabel = CreateLabel( AllResources.DLG_CONTROLS_CAMERA, TextActor.Alignment.m_center );
-			m_DPadLabel = CreateLabel( AllResources.DLG_CONTROLS_CYCLEUNITS, TextActor.Alignment.m_center );
-			m_useLabel = CreateLabel( AllResources.DLG_CONTROLS_EATSKULL_HAUNT, TextActor.Alignment.m_left );
-			m_attackLabel = CreateLabel( AllResources.HUD_BTNHINT_ATTACK, TextActor.Alignment.m_left );
-			m_cancelLabel = CreateLabel( AllResources.DLG_CONTROLS_CANCEL, TextActor.Alignment.m_left );
-			m_orderLabel = CreateLabel( AllResources.DLG_CONTROLS_ORDER, TextActor.Alignment.m_left );
-			m_controlsLabel = CreateLabel( AllResources.UI_HELP_CONTROLS, TextActor.Alignment.m_center );
-			m_pauseLabel = CreateLabel( AllResources.DLG_CONTROLS_PAUSE, TextActor.Alignment.m_center );
+			m_zoomLabel = CreateLabel( AllResources.DLG_CONTROLS_TRIGGERS, TextActor.Alignment.Center );
+			m_endTurnLabel = CreateLabel( AllResources.DLG_CONTROLS_ENDTURN, TextActor.Alignment.Right );
+			m_playerInfoLabel = CreateLabel( AllResources.DLG_CONTROLS_PLAYERINFO, TextActor.Alignment.Left );
+			m_LStickLabel = CreateLabel( AllResources.DLG_CONTROLS_MOVESELECT, TextActor.Alignment.Right );
+			m_RStickLabel = CreateLabel( AllResources.DLG_CONTROLS_CAMERA, TextActor.Alignment.Center );
+			m_DPadLabel = CreateLabel( AllResources.DLG_CONTROLS_CYCLEUNITS, TextActor.Alignment.Center );
+			m_useLabel = CreateLabel( AllResources.DLG_CONTROLS_EATSKULL_HAUNT, TextActor.Alignment.Left );
+			m_attackLabel = CreateLabel( AllResources.HUD_BTNHINT_ATTACK, TextActor.Alignment.Left );
+			m_cancelLabel = CreateLabel( AllResources.DLG_CONTROLS_CANCEL, TextActor.Alignment.Left );
+			m_orderLabel = CreateLabel( AllResources.DLG_CONTROLS_ORDER, TextActor.Alignment.Left );
+			m_controlsLabel = CreateLabel( AllResources.UI_HELP_CONTROLS, TextActor.Alignment.Center );
+			m_pauseLabel = CreateLabel( AllResources.DLG_CONTROLS_PAUSE, TextActor.Alignment.Center );
 			
 			m_zoomLabel.Color = Color.White;
 
@@ -246,9 +246,9 @@ namespace TBS
 			#endif
 
 			label.FontName = fontPrefix + "GothicUIMed";
-			label.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.m_adjustPercentOnly;
+			label.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
 			label.HorizontalAlignment = align;
-			label.VerticalAlignment = UILabel.VerticalAlignmentType.m_center;
+			label.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
 			label.Color = Color.Black;
 			label.LineSpacing = -10;
 			label.AddText( s );

@@ -111,9 +111,9 @@ namespace TBS
         {
             public CustomizeKeyTextBox()
             {
-                BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Nothing;
+                BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
                 HorizontalAlignment = TextActor.Alignment.Center;
-                VerticalAlignment = UILabel.VerticalAlignmentType.Middle;
+                VerticalAlignment = UILabel.VerticalAlignmentType.Center;
                 Color = Color.Black;
                 FontName = "ShowcardGothicUIMed";
             }
@@ -232,7 +232,7 @@ namespace TBS
 
             public CustomizeKeySelector()
             {
-                BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Nothing;
+                BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
                 m_editBox = new CustomizeKeyTextBox();
                 Color = Color.Black;
             }
@@ -299,7 +299,7 @@ namespace TBS
                 }
                 // The outline is four 5-pixel bars drawn from the default texture. The bottom bar
                 // is 5 wider so it covers the corner below the right bar.
-                World.Instance.RenderStateManager.Begin(ObjectSpace.Screen);
+                World.Instance.RenderStateManager.Begin(ObjectSpace.SCREEN_SPACE);
                 // primitive outline box
                 Rectangle rc = new Rectangle((int)m_screenPosAdjustRes.X, (int)m_screenPosAdjustRes.Y, 5, (int)m_screenSizeAdjustRes.Y);
                 World.Instance.RenderStateManager.Draw(tex, rc, Color);
@@ -329,7 +329,7 @@ namespace TBS
         {
             UILabel l = new UILabel();
             l.FontName = "ShowcardGothicUIMed";
-            l.BaseResolutionAdjustSize = BaseResolutionAdjust.RequestedSize;
+            l.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
             l.HorizontalAlignment = align;
             l.VerticalAlignment = UILabel.VerticalAlignmentType.Top;
             l.Color = Color.Black;
@@ -341,24 +341,24 @@ namespace TBS
         {
             keyImage = new UIWidget();
             keyImage.SetSprite("UI\\key");
-            keyImage.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Nothing;
+            keyImage.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
             keyImage.ScreenSize = new Vector2((float)width, (float)KEY_IMAGE_HEIGHT);
             keyImage.ScreenPosition = new Vector2((float)x, (float)y);
             keyLabel = new UILabel();
             keyLabel.FontName = "ShowcardGothicUIMed";
-            keyLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Nothing;
-            keyLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Nothing;
+            keyLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            keyLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
             keyLabel.HorizontalAlignment = TextActor.Alignment.Center;
-            keyLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Middle;
+            keyLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
             keyLabel.Color = Color.Black;
             keyLabel.Text = key;
             keyLabel.AddText(key);
             infoLabel = new UILabel();
             infoLabel.FontName = "ShowcardGothicUIMed";
-            infoLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Nothing;
-            infoLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Nothing;
+            infoLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            infoLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
             infoLabel.HorizontalAlignment = TextActor.Alignment.Left;
-            infoLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Middle;
+            infoLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
             infoLabel.Color = Color.Black;
             infoLabel.AddText(info);
         }

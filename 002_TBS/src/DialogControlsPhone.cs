@@ -45,14 +45,14 @@ namespace TBS
 		/// </summary>
 		private DialogControlsPhone(){
 			m_bkgd.SetSprite(@"UI\controllerlayout_phone");
-			m_contLabel.ClientDock =  MenuDialog.MENU_BUTTON_DOCK;
+			m_contLabel.ClientDock = UIWidget.ClientDockType.BottomCenter;
 			m_contLabel.ClientPosition = new Vector2(0f, 75f);
 			m_contLabel.AddText(TBS.Properties.AllResources.UI_LOAD_CONTINUE_TOUCH);
 			
-			m_pinchLabel = CreateLabel(TBS.Properties.AllResources.DLG_CONTROLS_PINCH, TextActor.Alignment.CENTER);
-			m_touchLabel = CreateLabel(TBS.Properties.AllResources.DLG_CONTROLS_TOUCH, TextActor.Alignment.CENTER);
-			m_doubleTouchLabel = CreateLabel(TBS.Properties.AllResources.UI_PC_CYCLE, TextActor.Alignment.CENTER);
-			m_dragLabel = CreateLabel(TBS.Properties.AllResources.DLG_CONTROLS_TOUCHDRAG, TextActor.Alignment.CENTER);
+			m_pinchLabel = CreateLabel(TBS.Properties.AllResources.DLG_CONTROLS_PINCH, TextActor.Alignment.Center);
+			m_touchLabel = CreateLabel(TBS.Properties.AllResources.DLG_CONTROLS_TOUCH, TextActor.Alignment.Center);
+			m_doubleTouchLabel = CreateLabel(TBS.Properties.AllResources.UI_PC_CYCLE, TextActor.Alignment.Center);
+			m_dragLabel = CreateLabel(TBS.Properties.AllResources.DLG_CONTROLS_TOUCHDRAG, TextActor.Alignment.Center);
 						
 			// Fixed screen coordinates chosen to sit over the phone layout sprite; moving the
 			// sprite means moving these.
@@ -67,11 +67,11 @@ namespace TBS
 		{
 			UILabel label = new UILabel();
 			label.FontName = "ShowcardGothic";
-			label.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.BOTH;
+			label.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
 			// On high resolution devices the larger font replaces the default one set above.
 			if(skullsoftheshogun.droid.MainActivity.HighRes) {label.FontName = "ShowcardGothicUIBigRetina";}
 			label.HorizontalAlignment = align;
-			label.VerticalAlignment = UILabel.VerticalAlignmentType.MIDDLE;
+			label.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
 			label.Color = Color.Black;
 			// Negative spacing pulls wrapped lines of a label closer together.
 			label.LineSpacing = -10;

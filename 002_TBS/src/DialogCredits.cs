@@ -12,7 +12,6 @@ using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
 using AngelXNA.Messaging;
-using HashTable = TBS.HashTable;
 
 
 namespace TBS
@@ -58,17 +57,17 @@ namespace TBS
 			m_title = new UILabel();
 			m_title.FontName = "RoundTitlePlayer";
 			m_title.Color = Color.White;
-			m_title.ClientDock = UIWidget.ClientDockType.TOP;
-			m_title.HorizontalAlignment = TextActor.Alignment.CENTER;
-			m_title.VerticalAlignment = UILabel.VerticalAlignmentType.TOP;
+			m_title.ClientDock = UIWidget.ClientDockType.TopCenter;
+			m_title.HorizontalAlignment = TextActor.Alignment.Center;
+			m_title.VerticalAlignment = UILabel.VerticalAlignmentType.Top;
 			m_title.AddText(TBS.Properties.AllResources.CREDITS_TITLE);
 			
 			m_text = new UILabel();
 			m_text.FontName = "ShowcardGothicUIBigger";
 			m_text.Color = Color.White;
-			m_text.ClientDock = UIWidget.ClientDockType.TOP;
-			m_text.HorizontalAlignment = TextActor.Alignment.CENTER;
-			m_text.VerticalAlignment = UILabel.VerticalAlignmentType.TOP;
+			m_text.ClientDock = UIWidget.ClientDockType.TopCenter;
+			m_text.HorizontalAlignment = TextActor.Alignment.Center;
+			m_text.VerticalAlignment = UILabel.VerticalAlignmentType.Top;
 			m_text.LineSpacing = -5;
 			m_text.AddText(TBS.Properties.AllResources.CREDITS);
 			

@@ -111,7 +111,7 @@ namespace TBS
             DropShadow_Normal = TBSGameManager.DlgDrpShdw_Normal;
 
             // Setup our format for the menu.
-            ClientDock = ClientDockType.Center; // The client is the whole screen
+            ClientDock = UIWidget.ClientDockType.MiddleCenter; // The client is the whole screen
 
             // Offsets are relative to the screen centre because ClientDock is Center.
             float left_start = -290;
@@ -148,7 +148,7 @@ namespace TBS
             // align left.
             for (int i = 0; i < m_menuItems.Count - 1; i++)
             {
-                m_menuItems[i].HorizontalAlignment = TextActor.Alignment.Left_Ctr;
+                m_menuItems[i].HorizontalAlignment = TextActor.Alignment.Left;
             }
 
             SoundCue_Select = "2D_MenuSelect";

@@ -24,7 +24,7 @@ namespace TBS
 
         public DialogEmblemCraftingPick()
         {
-            base.ClientDock = UIWidget.ClientDockType.Center;
+            base.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             base.TextColor_Highlight = TBSGameManager.DlgText_Selected;
             base.TextColor_Normal = TBSGameManager.DlgText_Normal;
             base.TextColor_Disabled = TBSGameManager.DlgText_Normal;
@@ -32,9 +32,9 @@ namespace TBS
             base.DropShadow_Normal = TBSGameManager.DlgDrpShdw_Normal;
             this.m_background = new UIWidget();
             this.m_background.SetSprite("UI\\pause_menu");
-            this.m_background.ClientDock = UIWidget.ClientDockType.Center;
-            this.m_background.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
-            this.m_background.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Scale;
+            this.m_background.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+            this.m_background.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            this.m_background.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             // Offset is half of the 700x425 screen size, so the centre-docked background sits
             // centred on screen.
             this.m_background.ClientPosition = new Microsoft.Xna.Framework.Vector2(-350f, -212f);
@@ -51,9 +51,9 @@ namespace TBS
             this.m_helpText = new UILabel();
             this.m_helpText.FontName = this.HELP_TEXT_FONT;
             this.m_helpText.Color = Microsoft.Xna.Framework.Color.Black;
-            this.m_helpText.ClientDock = UIWidget.ClientDockType.Center;
-            this.m_helpText.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
-            this.m_helpText.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Scale;
+            this.m_helpText.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+            this.m_helpText.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            this.m_helpText.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             this.m_helpText.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
             // 0x1a4 is 420 (HELP_TEXT_POS_Y) measured from the top of the base window, converted
             // to an offset from the centre dock.
@@ -65,8 +65,8 @@ namespace TBS
             // 290, Back at 350, each shifted by half the base window height for the centre dock.
             for (int i = 0; i < base.m_menuItems.Count; i++)
             {
-                base.m_menuItems[i].BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Scale;
-                base.m_menuItems[i].BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
+                base.m_menuItems[i].BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
+                base.m_menuItems[i].BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 base.m_menuItems[i].ClientPosition = new Microsoft.Xna.Framework.Vector2(0f, (float)(230 + (i * 60) - (UIWidget.BaseWindowHeight / 2)));
             }
             base.SoundCue_Select = "2D_MenuSelect";

@@ -74,24 +74,24 @@ namespace TBS
             for (int i = 0; i < Enum.GetValues(typeof(EmblemUtility.RankType)).Length - 1; i++)
             {
                 UILabel arrowLabel = new UILabel();
-                arrowLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.MAINTAIN_ASPECT_RATIO;
-                arrowLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.MAINTAIN_HEIGHT;
-                arrowLabel.HorizontalAlignment = TextActor.Alignment.CENTER;
-                arrowLabel.VerticalAlignment = UILabel.VerticalAlignmentType.CENTER;
+                arrowLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+                arrowLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
+                arrowLabel.HorizontalAlignment = TextActor.Alignment.Center;
+                arrowLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
                 arrowLabel.ScreenPosition = new Vector2(BACKGROUND_POS_X_NEW + BACKGROUND_SIZE_X_NEW / 2, RANK_POS_Y_NEW + i * RANK_PAD_Y_NEW);
                 arrowLabel.AddImage(COMBINE_ICON_PATH_NAME, new Vector2(RANK_SIZE_X_NEW, RANK_SIZE_Y_NEW));
                 m_combineSprites.Add(arrowLabel);
 
                 //for the rank text
                 UILabel combineLabel = new UILabel();
-                combineLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.MAINTAIN_ASPECT_RATIO;
-                combineLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.MAINTAIN_ASPECT_RATIO;
+                combineLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+                combineLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
                 combineLabel.ScreenPosition = new Vector2(BACKGROUND_POS_X_NEW + BACKGROUND_SIZE_X_NEW / 2, RANK_POS_Y_NEW + i * RANK_PAD_Y_NEW);
                 combineLabel.FontName = RANK_FONT;
                 combineLabel.Color = COMBINE_TEXT_COLOR;
                 combineLabel.DropShadowColor = Color.Black;
-                combineLabel.HorizontalAlignment = TextActor.Alignment.CENTER;
-                combineLabel.VerticalAlignment = UILabel.VerticalAlignmentType.CENTER;
+                combineLabel.HorizontalAlignment = TextActor.Alignment.Center;
+                combineLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
                 // Cost shown on row i reads RANK_FORGE_REQUIREMENTS[2 - i], the same index
                 // RefreshEnabledStatus checks against the owned count.
                 combineLabel.AddText("-" + EmblemUtility.RANK_FORGE_REQUIREMENTS[(2 - i)].ToString());
@@ -105,13 +105,13 @@ namespace TBS
 
                 //add the result +1 or damage
                 UILabel damagetLabel = new UILabel();
-                damagetLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.MAINTAIN_ASPECT_RATIO;
-                damagetLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.MAINTAIN_ASPECT_RATIO;
+                damagetLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+                damagetLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
                 damagetLabel.ScreenPosition = new Vector2(BACKGROUND_POS_X_NEW + BACKGROUND_SIZE_X_NEW / 2 + 100, RANK_POS_Y_NEW + i * RANK_PAD_Y_NEW);
                 damagetLabel.FontName = RANK_FONT;
                 damagetLabel.DropShadowColor = Color.Black;
-                damagetLabel.HorizontalAlignment = TextActor.Alignment.RIGHT;
-                damagetLabel.VerticalAlignment = UILabel.VerticalAlignmentType.CENTER;
+                damagetLabel.HorizontalAlignment = TextActor.Alignment.Right;
+                damagetLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
                 damagetLabel.AddText("+1");
                 m_resultTexts.Add(damagetLabel);
             }

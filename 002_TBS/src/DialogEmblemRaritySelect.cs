@@ -51,8 +51,8 @@ namespace TBS
         {
             this.m_emblemIndex = emblemIndex;
             this.m_title = new UILabel();
-            this.m_title.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
-            this.m_title.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Scale;
+            this.m_title.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            this.m_title.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             this.m_title.ScreenPosition = new Vector2(640f, 90f);
             this.m_title.FontName = "IGMenuTitle";
             this.m_title.Color = Color.Black;
@@ -60,12 +60,12 @@ namespace TBS
             this.m_title.AddText(AllResources.DLG_EMBLEM_RANK_SELECT_TITLE);
             this.m_background = new UIWidget();
             this.m_background.SetSprite("UI\\pause_menu");
-            this.m_background.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
-            this.m_background.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Scale;
+            this.m_background.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            this.m_background.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             this.m_background.ScreenPosition = new Vector2(240f, 15f);
             this.m_background.ScreenSize = new Vector2(800f, 700f);
             this.m_selector = new UILabel();
-            this.m_selector.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ForHeight;
+            this.m_selector.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             this.m_selector.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
             this.m_selector.VerticalAlignment = UILabel.VerticalAlignmentType.Bottom;
             this.m_selector.AddImage("UI\\Emblems\\highlight_block_wide", Color.Black, new Vector2(196f, 86f));
@@ -74,8 +74,8 @@ namespace TBS
             for (int i = 0; i < Enum.GetValues(typeof(EmblemUtility.RankType)).Length; i++)
             {
                 UILabel item = new UILabel();
-                item.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
-                item.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Scale;
+                item.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+                item.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
                 // Rows step 80 base pixels from y=200: with four ranks, rows at 200, 280, 360 and
                 // 440.
                 item.ScreenPosition = new Vector2(610f, (float)(200 + (i * 80)));
@@ -97,8 +97,8 @@ namespace TBS
             this.m_helpText = new UILabel();
             this.m_helpText.FontName = this.HELP_TEXT_FONT;
             this.m_helpText.Color = Color.Black;
-            this.m_helpText.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
-            this.m_helpText.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Scale;
+            this.m_helpText.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            this.m_helpText.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             this.m_helpText.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
             // Wraps the help text into lines of 0x1b (27) characters.
             TextUtil.SetupTextLabelFixed(this.m_helpText, AllResources.DLG_EMBLEM_RARITY_HELP, 0x1b);
@@ -228,7 +228,7 @@ namespace TBS
                 base.AddMenuItem(0f, 0f, "", "");
             }
             base.AddMenuItem(0f, 575f, AllResources.FE_BACK, "ShowcardGothic");
-            base.m_menuItems[base.m_menuItems.Count - 1].ClientDock = UIWidget.ClientDockType.Center;
+            base.m_menuItems[base.m_menuItems.Count - 1].ClientDock = UIWidget.ClientDockType.MiddleCenter;
             // The Back position is scaled by hand from 0x23f (575) base pixels, measured from the
             // centre of the current window height.
             float num2 = ((float)AngelXNA.Infrastructure.World.Instance.Camera.WindowHeight) / ((float)UIWidget.BaseWindowHeight);

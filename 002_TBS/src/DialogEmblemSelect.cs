@@ -198,22 +198,22 @@ namespace TBS
         protected DialogEmblemSelect() 
 		{
             m_bkgd = new UIWidget();
-            m_bkgd.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_bkgd.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_bkgd.ClientPosition = new Vector2( -560.0f, -390.0f );
             m_bkgd.ScreenSize = new Vector2( 1120, 780 );
-            m_bkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.FULL;
+            m_bkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             m_bkgd.SetSprite("UI/gameover_menu");
 
             m_emblemMask = new UIWidget();
-            m_emblemMask.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_emblemMask.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_emblemMask.ClientPosition = new Vector2( -560.0f, -390.0f );
             m_emblemMask.ScreenSize = new Vector2( 1120, 780 );
-            m_emblemMask.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.FULL;
+            m_emblemMask.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             m_emblemMask.SetSprite("UI/EmblemMask");
 
-            m_backLabel = new TBSFEMenuButton( InputManager.GamePadButton.BUTTON_BACK );
-            m_backLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
-            m_backLabel.ClientDock = UIWidget.ClientDockType.BOTTOM_LEFT;
+            m_backLabel = new TBSFEMenuButton( InputManager.GamePadButton.Back );
+            m_backLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            m_backLabel.ClientDock = UIWidget.ClientDockType.BottomLeft;
             m_backLabel.Text = Properties.AllResources.FE_BACK;
             int pos_x = BUTTON_LABEL_POS_X;
             int pos_y = BUTTON_LABEL_POS_Y;
@@ -232,9 +232,9 @@ namespace TBS
                 pad_y += 25;
             }
             m_backLabel.ClientPosition = new Vector2( pos_x, pos_y );
-            m_confirmLabel = new TBSFEMenuButton( InputManager.GamePadButton.BUTTON_A );
-            m_confirmLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
-            m_confirmLabel.ClientDock = UIWidget.ClientDockType.BOTTOM_LEFT;
+            m_confirmLabel = new TBSFEMenuButton( InputManager.GamePadButton.A );
+            m_confirmLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            m_confirmLabel.ClientDock = UIWidget.ClientDockType.BottomLeft;
             m_confirmLabel.Text = Properties.AllResources.FE_MATCH_SELECT;
             m_confirmLabel.ClientPosition = new Vector2( pos_x, pos_y + pad_y );
 
@@ -242,7 +242,7 @@ namespace TBS
             m_title.FontName = "IGMenuTitle";
             m_title.ScreenPosition = new Vector2( TITLE_X, TITLE_Y );
             m_title.Color = Color.Black;
-            m_title.HorizontalAlignment = TextActor.Alignment.CENTER;
+            m_title.HorizontalAlignment = TextActor.Alignment.Center;
             m_title.AddText( Properties.AllResources.DLG_PICK_EMBLEM );            
 
             String level_font;
@@ -259,8 +259,8 @@ namespace TBS
             {
                 level_font = "CustardPlayerName";
             }
-            m_text.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.FULL;
-            m_text.HorizontalAlignment = TextActor.Alignment.LEFT;
+            m_text.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
+            m_text.HorizontalAlignment = TextActor.Alignment.Left;
             m_text.Color = Color.Black;
             m_text.AddText( "Uninitialized m_Text" );
 
@@ -268,23 +268,23 @@ namespace TBS
 
             m_selector = new UILabel();
             m_selector.AddImage( "UI\\Emblems\\highlight_block", Color.Black, new Vector2( 97, 97 ) );
-            m_selector.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.WIDTH;
-            m_selector.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.FULL;
-            m_selector.HorizontalAlignment = TextActor.Alignment.CENTER;
-            m_selector.VerticalAlignment = UILabel.VerticalAlignmentType.CENTER;
+            m_selector.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
+            m_selector.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_selector.HorizontalAlignment = TextActor.Alignment.Center;
+            m_selector.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
 
             m_upArrow = new UIWidget();
             m_upArrow.SetSprite( ARROW_ACTIVE_SPRITE );
-            m_upArrow.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.FULL;
-            m_upArrow.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.WIDTH;                
-            m_upArrow.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_upArrow.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_upArrow.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;                
+            m_upArrow.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_upArrow.ScreenPosition = new Vector2( ARROW_X, ARROW_UP_Y );
             m_upArrow.ScreenSize = new Vector2( ARROW_SIZE, ARROW_SIZE );
 
             m_downArrow = new UIWidget();
             m_downArrow.SetSprite( ARROW_ACTIVE_SPRITE );
-            m_downArrow.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.FULL;
-            m_downArrow.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.WIDTH;                
+            m_downArrow.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_downArrow.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;                
             m_downArrow.ScreenPosition = new Vector2( ARROW_X, ARROW_DOWN_Y );
             m_downArrow.ScreenSize = new Vector2( ARROW_SIZE, -ARROW_SIZE );
 
@@ -297,18 +297,18 @@ namespace TBS
             for ( int i = 0; i < Enum.GetValues( typeof( EmblemUtility.RankType ) ).Length; ++i )
             {
                 UILabel rank = new UILabel();
-                rank.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.FULL;
-                rank.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.FULL;
+                rank.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+                rank.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
                 rank.ScreenPosition = new Vector2( RANK_POS_X + i * RANK_PAD_X + temp_RANK_TEXT_OFFSET_X, 475 );
                 
                 rank.FontName = level_font;
-                rank.HorizontalAlignment = TextActor.Alignment.CENTER;
+                rank.HorizontalAlignment = TextActor.Alignment.Center;
                 rank.DropShadowColor = Color.Black;
                 m_rankCounts.Add( rank );
 
                 UIWidget icon = new UIWidget();
-                icon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.FULL;
-                icon.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.WIDTH;
+                icon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+                icon.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
                 icon.ScreenPosition = new Vector2( RANK_POS_X + i * RANK_PAD_X, RANK_POS_Y );
                 icon.ScreenSize = new Vector2( RANK_SIZE_X, RANK_SIZE_Y );
                 icon.SetSprite( RANK_ICON_PATH_PREPEND + i );
@@ -316,9 +316,9 @@ namespace TBS
             }
 
             m_rankLabel = new UILabel();
-            m_rankLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.FULL;
-            m_rankLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.FULL;
-            m_rankLabel.HorizontalAlignment = TextActor.Alignment.RIGHT;
+            m_rankLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_rankLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
+            m_rankLabel.HorizontalAlignment = TextActor.Alignment.Right;
             m_rankLabel.ScreenPosition = new Vector2( RANK_LABEL_POS_X, RANK_LABEL_POS_Y );
             String help_font = HELP_TEXT_FONT;
             if ( MainActivity.HighRes )
@@ -331,11 +331,11 @@ namespace TBS
 
             // rarity and acquisition help text
             m_helpText = new UILabel();
-            m_helpText.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.FULL;
-            m_helpText.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.FULL;
+            m_helpText.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_helpText.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             m_helpText.ScreenPosition = new Vector2( HELP_TEXT_POS_X, HELP_TEXT_POS_Y );
             m_helpText.FontName = help_font;
-            m_helpText.HorizontalAlignment = TextActor.Alignment.LEFT;
+            m_helpText.HorizontalAlignment = TextActor.Alignment.Left;
             m_helpText.Color = Color.Black;
             m_helpText.AddText( Properties.AllResources.DLG_EMBLEM_RARITY_HELP );
         }
@@ -474,10 +474,10 @@ namespace TBS
 
         private void SetupInput()
         {
-            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_BACK, OnBackButtonDown, this );
-            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_A, OnSelectButtonDown, this );
-            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_START, OnBackButtonDown, this );
-            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_X, OnSelectButtonDown, this );
+            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.Back, OnBackButtonDown, this );
+            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.A, OnSelectButtonDown, this );
+            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.Start, OnBackButtonDown, this );
+            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.X, OnSelectButtonDown, this );
 
             InputManager.Instance.AssignOnKeyDownDelegate( TBSOptionsCampaign.Instance.Key_Cancel, OnBackKeyDown, this );
 
@@ -543,7 +543,7 @@ namespace TBS
         {
             if ( Enabled )
             {
-                if ( button == InputManager.MouseButton.LEFT )
+                if ( button == InputManager.MouseButton.Left )
                 {
                     BoundingBox2D bboxBack = m_backLabel.ResolutionAdjustedScreenBoundingBox;
                     if ( bboxBack.Contains( screenCoordinates ) )
@@ -589,7 +589,7 @@ namespace TBS
                         }
                     }
                 }
-                else if ( button == InputManager.MouseButton.RIGHT )
+                else if ( button == InputManager.MouseButton.Right )
                 {
                     OnBackKeyDown( this, Keys.Escape );
                     return true;
@@ -753,7 +753,7 @@ namespace TBS
 		{
 			if (touches.Length > 0)
 			{
-				if (touches[0].type == GestureManager.Touch.Type.DragFree)
+				if (touches[0].type == GestureManager.Touch.Type.Drag)
 				{
 					m_dragDelta += touches[0].curPos.Y - touches[0].lastPos.Y;
 					if (m_dragDelta < -GestureManager.DragLength * 2.0f)
@@ -769,7 +769,7 @@ namespace TBS
 					
 					return true;
 				}
-				else if (touches[0].type == GestureManager.Touch.Type.FreeSlide)
+				else if (touches[0].type == GestureManager.Touch.Type.DragDone)
 				{
 					m_dragDelta = 0.0f;
 					return true;
@@ -1303,10 +1303,10 @@ namespace TBS
         /// </summary>
         private void StopInput()
         {
-            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_BACK, OnBackButtonDown, this );
-            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_A, OnSelectButtonDown, this );
-            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_START, OnBackButtonDown, this );
-            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_X, OnSelectButtonDown, this );
+            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.Back, OnBackButtonDown, this );
+            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.A, OnSelectButtonDown, this );
+            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.Start, OnBackButtonDown, this );
+            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.X, OnSelectButtonDown, this );
 
             InputManager.Instance.RemoveOnKeyDownDelegate( TBSOptionsCampaign.Instance.Key_Cancel, OnBackKeyDown, this );
 

@@ -82,8 +82,8 @@ namespace TBS
 			height = manualDescBoxSize_Height;
 
 			m_descriptionLabel.HorizontalAlignment = TextActor.Alignment.Center;
-			m_descriptionLabel.ClientDock = UIWidget.ClientDockType.Centered;
-			m_descriptionLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+			m_descriptionLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+			m_descriptionLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
 			m_descriptionLabel.Color = new Color(48, 48, 48, 255);
 
 			SetBackground("UI" + PathSeparator + "dialogue_confirm", width, height);

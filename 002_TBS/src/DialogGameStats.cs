@@ -378,7 +378,7 @@ namespace TBS
             m_titleFontName = "TargetLabel";
             m_title = new AngelXNA.UI.UILabel();
             m_title.FontName = m_titleFontName;
-            m_title.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_title.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             m_title.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.TopCenter;
             m_title.Color = Color.Black;
             m_title.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
@@ -387,7 +387,7 @@ namespace TBS
 
             m_numRounds = new AngelXNA.UI.UILabel();
             m_numRounds.FontName = "ShowcardGothicUIBigger";
-            m_numRounds.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.StretchX;
+            m_numRounds.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByX;
             m_numRounds.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
             m_numRounds.VerticalAlignment = AngelXNA.UI.UILabel.VerticalAlignmentType.Center;
             m_numRounds.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
@@ -398,7 +398,7 @@ namespace TBS
             m_asyncRematchLabel = new TBS.TBSFEMenuButton(InputManager.GamePadButton.Y);
             m_asyncRematchLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Right;
             m_asyncRematchLabel.Text = AllResources.FE_ASYNC_REMATCH;
-            m_asyncRematchLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_asyncRematchLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             m_asyncRematchLabel.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.BottomRight;
             m_asyncRematchLabel.ClientPosition = new Vector2(-200, 540);
             m_asyncRematchLabel.FontName = "ShowcardGothicUIBig";
@@ -570,8 +570,8 @@ namespace TBS
             m_expBar = new AngelXNA.UI.UISpriteWidget();
             m_expBar.LoadASEFile(EXP_BAR_ANIM_PATH, true);
             m_expBar.ScreenPosition = new Vector2(EXP_BAR_POS_X, EXP_BAR_POS_Y);
-            m_expBar.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
-            m_expBar.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.StretchX;
+            m_expBar.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
+            m_expBar.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByX;
 
             m_expBarSM = new AnimStateMachine();
             m_expBarSM.Owner = m_expBar;
@@ -586,7 +586,7 @@ namespace TBS
             m_pileOSkulls = new AngelXNA.UI.UIWidget();
             m_pileOSkulls.SetSprite(PILE_O_SKULLS_PATH);
             m_pileOSkulls.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.None;
-            m_pileOSkulls.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.StretchX;
+            m_pileOSkulls.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByX;
 
             m_nextExpText = new AngelXNA.UI.UILabel();
             m_nextExpText.ScreenPosition = new Vector2(EXP_TEXT_X, EXP_TEXT_NEXT_Y);
@@ -594,7 +594,7 @@ namespace TBS
             m_nextExpText.FontName = EXP_TEXT_FONT;
             if (skullsoftheshogun.droid.MainActivity.HighRes)
                 m_nextExpText.FontName = EXP_TEXT_FONT_RETINA;
-            m_nextExpText.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_nextExpText.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             m_nextExpText.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
             m_nextExpText.Color = Color.Black;
 
@@ -604,13 +604,13 @@ namespace TBS
             m_curExpText.FontName = EXP_TEXT_FONT;
             if (skullsoftheshogun.droid.MainActivity.HighRes)
                 m_curExpText.FontName = EXP_TEXT_FONT_RETINA;
-            m_curExpText.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_curExpText.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             m_curExpText.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
             m_curExpText.Color = Color.Black;
 
             m_skullFalling = new AngelXNA.UI.UISpriteWidget();
-            m_skullFalling.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
-            m_skullFalling.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.StretchX;
+            m_skullFalling.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
+            m_skullFalling.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByX;
             m_skullFalling.ScreenPosition = new Vector2(SKULL_FALL_POS_X, SKULL_FALL_POS_Y);
 
             m_skullFalling.LoadASEFile(SKULL_ANIM_PATH, true);
@@ -673,14 +673,14 @@ namespace TBS
             const AngelXNA.UI.UIWidget.ClientDockType dockType = AngelXNA.UI.UIWidget.ClientDockType.TopCenter;
 
             m_totalBar = new AngelXNA.UI.UIWidget();
-            m_totalBar.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_totalBar.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             m_totalBar.ClientDock = dockType;
             m_totalBar.ScreenSize = new Vector2(STAT_TOTAL_SUM_BAR_SIZE_X, STAT_TOTAL_SUM_BAR_SIZE_Y);
             m_totalBar.SetSprite(TOTAL_SUM_BAR_PATH);
 
             AngelXNA.UI.UILabel totalStatLabel = new AngelXNA.UI.UILabel();
             totalStatLabel.FontName = "CustardParse";
-            totalStatLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            totalStatLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             totalStatLabel.ClientDock = dockType;
             totalStatLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
             totalStatLabel.Color = Color.Black;
@@ -690,7 +690,7 @@ namespace TBS
 
             AngelXNA.UI.UILabel totalExperienceLabel = new AngelXNA.UI.UILabel();
             totalExperienceLabel.FontName = "CustardParse";
-            totalExperienceLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            totalExperienceLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             totalExperienceLabel.ClientDock = dockType;
             totalExperienceLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
             totalExperienceLabel.Color = Color.Black;
@@ -727,7 +727,7 @@ namespace TBS
                     //name
                     AngelXNA.UI.UILabel statLabel = new AngelXNA.UI.UILabel();
                     statLabel.FontName = STAT_FONT;
-                    statLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+                    statLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
                     statLabel.ClientDock = dockType;
                     statLabel.ScreenPosition = new Vector2(STAT_EXP_STRING_X, STAT_EXP_START_Y + STAT_EXP_Y_PAD * curI);
                     statLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
@@ -740,7 +740,7 @@ namespace TBS
                     //count
                     AngelXNA.UI.UILabel countLabel = new AngelXNA.UI.UILabel();
                     countLabel.FontName = STAT_FONT;
-                    countLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+                    countLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
                     countLabel.ClientDock = dockType;
                     countLabel.ScreenPosition = new Vector2(STAT_EXP_COUNT_X, STAT_EXP_START_Y + STAT_EXP_Y_PAD * curI);
                     countLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
@@ -766,7 +766,7 @@ namespace TBS
                     //xp gain
                     AngelXNA.UI.UILabel gainLabel = new AngelXNA.UI.UILabel();
                     gainLabel.FontName = STAT_FONT;
-                    gainLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+                    gainLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
                     gainLabel.ClientDock = dockType;
                     gainLabel.ScreenPosition = new Vector2(STAT_EXP_GAIN_X, STAT_EXP_START_Y + STAT_EXP_Y_PAD * curI);
                     gainLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
@@ -808,7 +808,7 @@ namespace TBS
         {
             m_stampBoxText = new AngelXNA.UI.UILabel();
             m_stampBoxText.FontName = STAMP_BOX_TEXT_FONT;
-            m_stampBoxText.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_stampBoxText.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             m_stampBoxText.ScreenPosition = new Vector2(STAMP_BOX_POS_X + STAMP_BOX_SIZE_X * 0.5f, STAMP_BOX_TEXT_POS_Y);
             m_stampBoxText.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
             m_stampBoxText.Color = Color.DarkRed;
@@ -828,7 +828,7 @@ namespace TBS
             {
                 AngelXNA.UI.UISpriteWidget stamp = new AngelXNA.UI.UISpriteWidget();
                 stamp.LoadASEFile(STAMP_ANIM_PATH, true);
-                stamp.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+                stamp.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
                 stamp.ScreenPosition = new Vector2(MathUtil.RandomInt(STAMP_MIN_POS_X, STAMP_MAX_POS_X), MathUtil.RandomInt(STAMP_MIN_POS_Y, STAMP_MAX_POS_Y));
                 // A random negative width mirrors the stamp horizontally. Together with the random
                 // position and rotation, this keeps stamps from looking identical.
@@ -853,15 +853,15 @@ namespace TBS
         {
             m_popupBackground = new AngelXNA.UI.UIWidget();
             m_popupBackground.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.TopCenter;
-            m_popupBackground.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_popupBackground.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             m_popupBackground.ScreenPosition = new Vector2(POPUP_BACKGROUND_POS_X, POPUP_BACKGROUND_POS_Y);
             m_popupBackground.SetSprite(POPUP_BACKGROUND_PATH);
             m_popupBackground.ScreenSize = new Vector2(POPUP_BACKGROUND_SIZE_X, POPUP_BACKGROUND_SIZE_Y);
-            m_popupBackground.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_popupBackground.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
 
             m_popupTitle = new AngelXNA.UI.UILabel();
             m_popupTitle.FontName = POPUP_TITLE_FONT;
-            m_popupTitle.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_popupTitle.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             m_popupTitle.ScreenPosition = new Vector2(POPUP_TITLE_X, POPUP_TITLE_Y);
             m_popupTitle.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
             m_popupTitle.Color = Color.Black;
@@ -870,8 +870,8 @@ namespace TBS
             m_levelupSprite = new AngelXNA.UI.UISpriteWidget();
             m_levelupSprite.LoadASEFile(LEVELUP_ANIM_PATH, true);
             m_levelupSprite.ScreenPosition = new Vector2(LEVELUP_ANIM_POS_X, LEVELUP_ANIM_POS_Y);
-            m_levelupSprite.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
-            m_levelupSprite.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_levelupSprite.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
+            m_levelupSprite.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
 
             m_levelupSM = new AngelXNA.Actors.AnimStateMachine();
             m_levelupSM.Owner = m_levelupSprite;
@@ -882,7 +882,7 @@ namespace TBS
 
             m_levelupPrepend = new AngelXNA.UI.UILabel();
             m_levelupPrepend.FontName = LEVELUP_PREPEND_FONT;
-            m_levelupPrepend.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_levelupPrepend.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             m_levelupPrepend.ScreenPosition = new Vector2(LEVELUP_PREPEND_X, LEVELUP_PREPEND_Y);
             m_levelupPrepend.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
             m_levelupPrepend.Color = Color.Black;
@@ -890,7 +890,7 @@ namespace TBS
 
             m_levelupNewRank = new AngelXNA.UI.UILabel();
             m_levelupNewRank.FontName = LEVELUP_RANK_FONT;
-            m_levelupNewRank.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_levelupNewRank.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             m_levelupNewRank.ScreenPosition = new Vector2(LEVELUP_RANK_X, LEVELUP_RANK_Y);
             m_levelupNewRank.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
             m_levelupNewRank.Color = Color.Crimson;
@@ -898,7 +898,7 @@ namespace TBS
 
             m_levelupName = new AngelXNA.UI.UILabel();
             m_levelupName.FontName = LEVELUP_NAME_FONT;
-            m_levelupName.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Smallest;
+            m_levelupName.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             m_levelupName.ScreenPosition = new Vector2(LEVELUP_NAME_X, LEVELUP_NAME_Y);
             m_levelupName.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
             m_levelupName.Color = Color.Black;

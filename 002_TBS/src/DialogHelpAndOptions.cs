@@ -32,7 +32,7 @@ namespace TBS
             DropShadow_Highlight = TBSGameManager.DlgDrpShdw_Highlight;
             DropShadow_Normal = TBSGameManager.DlgDrpShdw_Normal;
 
-            ClientDock = ClientDockType.DOCK_TOP_CENTERED;
+            ClientDock = UIWidget.ClientDockType.TopCenter;
 
             int sy = -110;
             int lineSpace = TBSGameManager.DlgLineSpace;
@@ -154,7 +154,7 @@ namespace TBS
             DropShadow_Highlight = Color.Transparent;
             DropShadow_Normal = Color.Transparent;
 
-            ClientDock = ClientDockType.DOCK_TOP_CENTERED;
+            ClientDock = UIWidget.ClientDockType.TopCenter;
 
             int sy = -200;
 
@@ -350,7 +350,7 @@ namespace TBS
         static DialogHelpAndOptions s_instance;
         private DialogHelpAndOptions()
         {
-            ClientDock = ClientDockType.DOCK_TOP_CENTERED;
+            ClientDock = UIWidget.ClientDockType.TopCenter;
             int lineSpace = TBSGameManager.DlgLineSpace + 9;
             string fontText = "ShowcardGothicUIBigger";
             SetBackground("UI\\pause_menu", 80, 80);
@@ -393,7 +393,7 @@ namespace TBS
                     // The controls screen shown matches the input type the player used to select.
                     if (m_selectType == ScreenMenu.SelectInputType.Gamepad)
                         World.Instance.GameManager.AddDialog(DialogControlsGamepad.Create(PlayerIndex));
-                    else if (m_selectType == ScreenMenu.SelectInputType.Phone)
+                    else if (m_selectType == ScreenMenu.SelectInputType.Touch)
                         World.Instance.GameManager.AddDialog(DialogControlsPhone.Create(PlayerIndex));
                     else
                         World.Instance.GameManager.AddDialog(DialogControlsPC.Create(PlayerIndex));

@@ -168,8 +168,8 @@ namespace TBS
                 SetSprite(imgName);
                 ScreenPosition = new Vector2(IMG_MIN_X, IMG_MIN_Y);
                 ScreenSize = new Vector2(IMG_WIDTH, IMG_HEIGHT);
-                BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.FULL;
-                BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.FULL;
+                BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+                BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
 
                 // With one caption it sits centred at half the picture width (351.5); with more,
                 // the first moves to 10% (70.3) so the three columns sit at 10%, 50% and 90%.
@@ -196,18 +196,18 @@ namespace TBS
                 }
 
                 // Caption sizes are adjusted only on high-resolution devices.
-                UIWidget.BaseResolutionAdjust ResAdjusts = UIWidget.BaseResolutionAdjust.NO_ADJUSTMENT;
+                UIWidget.BaseResolutionAdjust ResAdjusts = UIWidget.BaseResolutionAdjust.None;
 
                 if (skullsoftheshogun.droid.MainActivity.HighRes)
                 {
-                    ResAdjusts = UIWidget.BaseResolutionAdjust.POSX_POSY;
+                    ResAdjusts = UIWidget.BaseResolutionAdjust.ByXY;
                 }
 
                 if (!String.IsNullOrEmpty(col1))
                 {
                     m_labels[0] = new UILabel();
                     m_labels[0].ScreenPosition = new Vector2(INFO_MIN_X + offset0, INFO_MIN_Y);
-                    m_labels[0].HorizontalAlignment = TextActor.Alignment.HORIZ_CENTER;
+                    m_labels[0].HorizontalAlignment = TextActor.Alignment.Center;
                     m_labels[0].FontName = font;
                     m_labels[0].Color = Color.Black;
                     m_labels[0].BaseResolutionAdjustSize = ResAdjusts;
@@ -218,7 +218,7 @@ namespace TBS
                 {
                     m_labels[1] = new UILabel();
                     m_labels[1].ScreenPosition = new Vector2(INFO_MIN_X + offset1, INFO_MIN_Y);
-                    m_labels[1].HorizontalAlignment = TextActor.Alignment.HORIZ_CENTER;
+                    m_labels[1].HorizontalAlignment = TextActor.Alignment.Center;
                     m_labels[1].FontName = font;
                     m_labels[1].Color = Color.Black;
                     m_labels[1].BaseResolutionAdjustSize = ResAdjusts;
@@ -229,7 +229,7 @@ namespace TBS
                 {
                     m_labels[2] = new UILabel();
                     m_labels[2].ScreenPosition = new Vector2(INFO_MIN_X + offset2, INFO_MIN_Y);
-                    m_labels[2].HorizontalAlignment = TextActor.Alignment.HORIZ_CENTER;
+                    m_labels[2].HorizontalAlignment = TextActor.Alignment.Center;
                     m_labels[2].FontName = font;
                     m_labels[2].Color = Color.Black;
                     m_labels[2].BaseResolutionAdjustSize = ResAdjusts;
@@ -251,11 +251,11 @@ namespace TBS
 
             m_listBkgd = new UIWidget();
             m_listBkgd.SetSprite("UI\\HowToPlay\\howtoplay_listbkgd");
-            m_listBkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.NO_ADJUSTMENT;
+            m_listBkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
 
-            m_backLabel = new TBSFEMenuButton(InputManager.GamePadButton.One);
-            m_backLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.POSX_POSY;
-            m_backLabel.ClientDock = UIWidget.ClientDockType.SW;
+            m_backLabel = new TBSFEMenuButton(InputManager.GamePadButton.B);
+            m_backLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_backLabel.ClientDock = UIWidget.ClientDockType.BottomLeft;
             m_backLabel.Text = Properties.AllResources.FE_BACK;// "Back";
 
             // Page order must match the order of the list items added below; only the units page
@@ -404,8 +404,8 @@ namespace TBS
             // Face button A, button One and Select all close the dialog; each is removed again in
             // Stop.
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.A, OnBackButtonDown, this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.One, OnBackButtonDown, this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Select, OnBackButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.B, OnBackButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Back, OnBackButtonDown, this);
 
             // The player's attack, order and cancel keys, plus Escape, also close the dialog.
             InputManager.Instance.AssignOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_Attack, OnBackKeyDown, this);
@@ -456,8 +456,8 @@ namespace TBS
             World.Instance.Remove(m_listBkgd);
             World.Instance.Remove(m_backLabel);
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.A, OnBackButtonDown, this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.One, OnBackButtonDown, this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Select, OnBackButtonDown, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.B, OnBackButtonDown, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Back, OnBackButtonDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_Attack, OnBackKeyDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_Order, OnBackKeyDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_Cancel, OnBackKeyDown, this);

@@ -30,7 +30,7 @@ namespace TBS
         public DialogJoinInProgress(TBSPlayer player)
         {
             #region Set up dialog as a menu list
-            ClientDock = UIWidget.ClientDockType.Center;
+            ClientDock = UIWidget.ClientDockType.MiddleCenter;
             SoundCue_Select = "2D_MenuSelect";
             SoundCue_Highlight = "2D_MenuHighlight";
             SoundCue_Cancel = "2D_MenuCancel";

@@ -302,7 +302,7 @@ namespace TBS
             DropShadow_Highlight = TBSGameManager.DlgDrpShdw_Highlight;
             DropShadow_Normal = TBSGameManager.DlgDrpShdw_Normal;
             
-            ClientDock = ClientDockType.Center;
+            ClientDock = UIWidget.ClientDockType.MiddleCenter;
             int xOffset = -290;
             int yOffset = -110;
             int dyOffset = 80;

@@ -53,7 +53,7 @@ namespace TBS
             m_chatLog.ScreenPosition                = new Vector2( SCREEN_MIN_X + 100, SCREEN_MIN_Y + 80 );
             m_chatLog.FontName                      = "CustardSmall";
             m_chatLog.ScrollBarEnabled              = true;
-            m_chatLog.BaseResolutionAdjustSize      = AngelXNA.UI.UIWidget.BaseResolutionAdjust.Height;
+            m_chatLog.BaseResolutionAdjustSize      = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByY;
             // The line spacing is scaled by base height over the actual window height, because the
             // log adjusts its size by height and would otherwise scale the spacing twice.
             m_chatLog.ItemScreenOffset              = (int) ( TBSGameManager.DlgLineSpace * 0.75f * AngelXNA.UI.UIWidget.BaseWindowHeight / World.Instance.Camera.WindowHeight );

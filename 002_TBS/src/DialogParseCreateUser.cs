@@ -100,40 +100,40 @@ namespace TBS
             m_userLabel = new UILabel();
             m_userLabel.Color = Color.Black;
             m_userLabel.HorizontalAlignment = TextActor.Alignment.Left;
-            m_userLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
-            m_userLabel.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_userLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            m_userLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_userLabel.FontName = font;
             m_userLabel.AddText(Properties.AllResources.DLG_PARSE_USER + ":");
 
             m_emailLabel = new UILabel();
             m_emailLabel.Color = Color.Black;
             m_emailLabel.HorizontalAlignment = TextActor.Alignment.Left;
-            m_emailLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
-            m_emailLabel.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_emailLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            m_emailLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_emailLabel.FontName = font;
             m_emailLabel.AddText(Properties.AllResources.DLG_PARSE_EMAIL + ":");
 
             m_pswdLabel = new UILabel();
             m_pswdLabel.Color = Color.Black;
             m_pswdLabel.HorizontalAlignment = TextActor.Alignment.Left;
-            m_pswdLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
-            m_pswdLabel.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_pswdLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            m_pswdLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_pswdLabel.FontName = font;
             m_pswdLabel.AddText(Properties.AllResources.DLG_PARSE_PSWD + ":");
 
             m_retypePswdLabel = new UILabel();
             m_retypePswdLabel.Color = Color.Black;
             m_retypePswdLabel.HorizontalAlignment = TextActor.Alignment.Left;
-            m_retypePswdLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
-            m_retypePswdLabel.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_retypePswdLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            m_retypePswdLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_retypePswdLabel.FontName = font;
             m_retypePswdLabel.AddText(Properties.AllResources.DLG_PARSE_RETYPEPSWD + ":");
 
             m_userTextBox = new UITextBox();
             m_userTextBox.Color = Color.Black;
             m_userTextBox.HorizontalAlignment = TextActor.Alignment.Left;
-            m_userTextBox.ClientDock = UIWidget.ClientDockType.CENTER;
-            m_userTextBox.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+            m_userTextBox.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+            m_userTextBox.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
             m_userTextBox.FontName = font;
             m_userTextBox.DisplayCharacterMax = 12;
             m_userTextBox.SystemKeyboardDescription = Properties.AllResources.DLG_PARSE_USER;
@@ -141,8 +141,8 @@ namespace TBS
             m_pswdTextBox = new UITextBoxPassword();
             m_pswdTextBox.Color = Color.Black;
             m_pswdTextBox.HorizontalAlignment = TextActor.Alignment.Left;
-            m_pswdTextBox.ClientDock = UIWidget.ClientDockType.CENTER;
-            m_pswdTextBox.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+            m_pswdTextBox.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+            m_pswdTextBox.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
             m_pswdTextBox.FontName = font;
             m_pswdTextBox.DisplayCharacterMax = 12;
             m_pswdTextBox.SystemKeyboardDescription = Properties.AllResources.DLG_PARSE_PSWD;
@@ -150,8 +150,8 @@ namespace TBS
             m_retypePswdTextBox = new UITextBoxPassword();
             m_retypePswdTextBox.Color = Color.Black;
             m_retypePswdTextBox.HorizontalAlignment = TextActor.Alignment.Left;
-            m_retypePswdTextBox.ClientDock = UIWidget.ClientDockType.CENTER;
-            m_retypePswdTextBox.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+            m_retypePswdTextBox.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+            m_retypePswdTextBox.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
             m_retypePswdTextBox.FontName = font;
             m_retypePswdTextBox.DisplayCharacterMax = 12;
             m_retypePswdTextBox.SystemKeyboardDescription = Properties.AllResources.DLG_PARSE_RETYPEPSWD;
@@ -159,22 +159,22 @@ namespace TBS
             m_emailTextBox = new UITextBox();
             m_emailTextBox.Color = Color.Black;
             m_emailTextBox.HorizontalAlignment = TextActor.Alignment.Left;
-            m_emailTextBox.ClientDock = UIWidget.ClientDockType.CENTER;
-            m_emailTextBox.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+            m_emailTextBox.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+            m_emailTextBox.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
             m_emailTextBox.FontName = font;
             m_emailTextBox.DisplayCharacterMax = 12;
             m_emailTextBox.SystemKeyboardDescription = Properties.AllResources.DLG_PARSE_EMAIL;
 
             m_rememberPswd = new UIOptionCheckBox();
-            m_rememberPswd.ClientDock = UIWidget.ClientDockType.CENTER;
-            m_rememberPswd.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+            m_rememberPswd.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+            m_rememberPswd.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
             m_rememberPswd.Color = Color.Black;
             m_rememberPswd.Text = Properties.AllResources.DLG_PARSE_REMEMBERPSWD + ":";
             m_rememberPswd.FontName = "CustardParse";
 
             m_notifications = new UIOptionCheckBox();
-            m_notifications.ClientDock = UIWidget.ClientDockType.CENTER;
-            m_notifications.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+            m_notifications.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+            m_notifications.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
             m_notifications.Color = Color.Black;
             m_notifications.Text = Properties.AllResources.UI_SETTINGS_ASYNCEMAIL;
             m_notifications.FontName = "CustardParse";
@@ -204,7 +204,7 @@ namespace TBS
         {
             base.Start();
 
-            m_highlightState = HighlightState.CANCEL;
+            m_highlightState = HighlightState.Cancel;
 
             InputManager.Instance.KeyboardDetection = false;
             ButtonHints.Instance.SetDefaultHints();       
@@ -268,18 +268,18 @@ namespace TBS
 
             if (m_list.IsSelected(m_cancelLabel))
             {
-                m_highlightState = HighlightState.CANCEL;
+                m_highlightState = HighlightState.Cancel;
             }
             else if (m_list.IsSelected(m_confirmLabel))
             {
-                m_highlightState = HighlightState.CONFIRM;
+                m_highlightState = HighlightState.Confirm;
             }
 
-            m_confirmLabel.Color = (m_highlightState == HighlightState.CONFIRM) ? TextColor_Highlight : TextColor_Normal;
-            m_confirmLabel.DropShadowColor = (m_highlightState == HighlightState.CONFIRM) ? DropShadow_Highlight : DropShadow_Normal;
+            m_confirmLabel.Color = (m_highlightState == HighlightState.Confirm) ? TextColor_Highlight : TextColor_Normal;
+            m_confirmLabel.DropShadowColor = (m_highlightState == HighlightState.Confirm) ? DropShadow_Highlight : DropShadow_Normal;
 
-            m_cancelLabel.Color = (m_highlightState == HighlightState.CANCEL) ? TextColor_Highlight : TextColor_Normal;
-            m_cancelLabel.DropShadowColor = (m_highlightState == HighlightState.CANCEL) ? DropShadow_Highlight : DropShadow_Normal;
+            m_cancelLabel.Color = (m_highlightState == HighlightState.Cancel) ? TextColor_Highlight : TextColor_Normal;
+            m_cancelLabel.DropShadowColor = (m_highlightState == HighlightState.Cancel) ? DropShadow_Highlight : DropShadow_Normal;
         }
 
         public override void OnGraphicsDeviceReset()
@@ -468,11 +468,11 @@ namespace TBS
 
             if (m_list.IsSelected(m_cancelLabel))
             {
-                m_highlightState = HighlightState.CANCEL;
+                m_highlightState = HighlightState.Cancel;
             }
             else if (m_list.IsSelected(m_confirmLabel))
             {
-                m_highlightState = HighlightState.CONFIRM;
+                m_highlightState = HighlightState.Confirm;
             }
         }
 
@@ -601,9 +601,9 @@ namespace TBS
                 m_cancelLabel.Color = TBSGameManager.DlgText_Normal;
                 m_cancelLabel.DropShadowColor = TBSGameManager.DlgDrpShdw_Normal;
 
-                if (m_highlightState != HighlightState.CONFIRM)
+                if (m_highlightState != HighlightState.Confirm)
                 {
-                    m_highlightState = HighlightState.CONFIRM;
+                    m_highlightState = HighlightState.Confirm;
                     PlaySound_Highlight();
                 }
 
@@ -623,9 +623,9 @@ namespace TBS
                 m_cancelLabel.Color = TBSGameManager.DlgText_Selected;
                 m_cancelLabel.DropShadowColor = TBSGameManager.DlgDrpShdw_Highlight;
 
-                if (m_highlightState != HighlightState.CANCEL)
+                if (m_highlightState != HighlightState.Cancel)
                 {
-                    m_highlightState = HighlightState.CANCEL;
+                    m_highlightState = HighlightState.Cancel;
                     PlaySound_Highlight();
                 }
 

@@ -50,16 +50,16 @@ namespace TBS
             }
             this.m_emailLabel = new UILabel();
             this.m_emailLabel.Color = Color.Black;
-            this.m_emailLabel.HorizontalAlignment = TextActor.Alignment.LEFT;
-            this.m_emailLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.AUTOADJUST_POSITION;
-            this.m_emailLabel.ClientDock = UIWidget.ClientDockType.CENTER_MIDDLE;
+            this.m_emailLabel.HorizontalAlignment = TextActor.Alignment.Left;
+            this.m_emailLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            this.m_emailLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             this.m_emailLabel.FontName = fontName;
             this.m_emailLabel.AddText(Properties.AllResources.DLG_PARSE_EMAIL + ":");
             this.m_emailTextBox = new UITextBox();
             this.m_emailTextBox.Color = Color.Black;
-            this.m_emailTextBox.HorizontalAlignment = TextActor.Alignment.LEFT;
-            this.m_emailTextBox.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.AUTOADJUST_POSITION;
-            this.m_emailTextBox.ClientDock = UIWidget.ClientDockType.CENTER_MIDDLE;
+            this.m_emailTextBox.HorizontalAlignment = TextActor.Alignment.Left;
+            this.m_emailTextBox.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            this.m_emailTextBox.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             this.m_emailTextBox.FontName = fontName;
             this.m_emailTextBox.DisplayCharacterMax = 12;
             this.m_emailTextBox.SystemKeyboardDescription = Properties.AllResources.DLG_PARSE_EMAIL;
@@ -155,9 +155,9 @@ namespace TBS
                 this.m_confirmLabel.DropShadowColor = TBSGameManager.DlgDrpShdw_Highlight;
                 this.m_cancelLabel.Color = TBSGameManager.DlgText_Normal;
                 this.m_cancelLabel.DropShadowColor = TBSGameManager.DlgDrpShdw_Normal;
-                if (this.m_highlightState != DialogConfirm.HighlightState.CONFIRM)
+                if (this.m_highlightState != DialogConfirm.HighlightState.Confirm)
                 {
-                    this.m_highlightState = DialogConfirm.HighlightState.CONFIRM;
+                    this.m_highlightState = DialogConfirm.HighlightState.Confirm;
                     base.PlaySound_Highlight();
                 }
                 if (this.m_list.IsSelected(this.m_cancelLabel))
@@ -172,9 +172,9 @@ namespace TBS
                 this.m_confirmLabel.DropShadowColor = TBSGameManager.DlgDrpShdw_Normal;
                 this.m_cancelLabel.Color = TBSGameManager.DlgText_Selected;
                 this.m_cancelLabel.DropShadowColor = TBSGameManager.DlgDrpShdw_Highlight;
-                if (this.m_highlightState != DialogConfirm.HighlightState.CANCEL)
+                if (this.m_highlightState != DialogConfirm.HighlightState.Cancel)
                 {
-                    this.m_highlightState = DialogConfirm.HighlightState.CANCEL;
+                    this.m_highlightState = DialogConfirm.HighlightState.Cancel;
                     base.PlaySound_Highlight();
                 }
                 if (this.m_list.IsSelected(this.m_confirmLabel))
@@ -234,11 +234,11 @@ namespace TBS
             }
             if (this.m_list.IsSelected(this.m_cancelLabel))
             {
-                this.m_highlightState = DialogConfirm.HighlightState.CANCEL;
+                this.m_highlightState = DialogConfirm.HighlightState.Cancel;
             }
             else if (this.m_list.IsSelected(this.m_confirmLabel))
             {
-                this.m_highlightState = DialogConfirm.HighlightState.CONFIRM;
+                this.m_highlightState = DialogConfirm.HighlightState.Confirm;
             }
         }
 
@@ -273,7 +273,7 @@ namespace TBS
         public override void Start()
         {
             base.Start();
-            this.m_highlightState = DialogConfirm.HighlightState.CANCEL;
+            this.m_highlightState = DialogConfirm.HighlightState.Cancel;
             InputManager.Instance.KeyboardDetection = false;
             ButtonHints.Instance.SetDefaultHints();
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Tab, new InputManager.DelegateOnKeyEvent(this.OnTab), this);
@@ -354,18 +354,18 @@ namespace TBS
             }
             if (this.m_list.IsSelected(this.m_cancelLabel))
             {
-                this.m_highlightState = DialogConfirm.HighlightState.CANCEL;
+                this.m_highlightState = DialogConfirm.HighlightState.Cancel;
             }
             else if (this.m_list.IsSelected(this.m_confirmLabel))
             {
-                this.m_highlightState = DialogConfirm.HighlightState.CONFIRM;
+                this.m_highlightState = DialogConfirm.HighlightState.Confirm;
             }
             // Label colours are rebuilt every frame from the highlight state, which overrides any
             // colour set by mouse hover.
-            this.m_confirmLabel.Color = this.m_highlightState == DialogConfirm.HighlightState.CONFIRM ? base.TextColor_Highlight : base.TextColor_Normal;
-            this.m_confirmLabel.DropShadowColor = this.m_highlightState == DialogConfirm.HighlightState.CONFIRM ? base.DropShadow_Highlight : base.DropShadow_Normal;
-            this.m_cancelLabel.Color = this.m_highlightState == DialogConfirm.HighlightState.CANCEL ? base.TextColor_Highlight : base.TextColor_Normal;
-            this.m_cancelLabel.DropShadowColor = this.m_highlightState == DialogConfirm.HighlightState.CANCEL ? base.DropShadow_Highlight : base.DropShadow_Normal;
+            this.m_confirmLabel.Color = this.m_highlightState == DialogConfirm.HighlightState.Confirm ? base.TextColor_Highlight : base.TextColor_Normal;
+            this.m_confirmLabel.DropShadowColor = this.m_highlightState == DialogConfirm.HighlightState.Confirm ? base.DropShadow_Highlight : base.DropShadow_Normal;
+            this.m_cancelLabel.Color = this.m_highlightState == DialogConfirm.HighlightState.Cancel ? base.TextColor_Highlight : base.TextColor_Normal;
+            this.m_cancelLabel.DropShadowColor = this.m_highlightState == DialogConfirm.HighlightState.Cancel ? base.DropShadow_Highlight : base.DropShadow_Normal;
         }
 
         /// <summary>

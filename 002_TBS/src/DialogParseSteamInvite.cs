@@ -31,7 +31,7 @@ namespace TBS
 
         protected DialogSteamInviteChoice()
         {
-            ClientDock = ClientDockType.Center;
+            ClientDock = UIWidget.ClientDockType.MiddleCenter;
             SoundCue_Select = "2D_MenuSelect";
             SoundCue_Highlight = "2D_MenuHighlight";
             SoundCue_Cancel = "2D_MenuCancel";
@@ -127,19 +127,19 @@ namespace TBS
             m_friends.DropShadow_Selected = TBSGameManager.DlgDrpShdw_Highlight;
             m_friends.DropShadow_Unselected = TBSGameManager.DlgDrpShdw_Normal;
             m_friends.FontName = "ShowcardGothicUIBigger";
-            m_friends.ClientDock = UIWidget.ClientDockType.Center;
+            m_friends.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_friends.ScrollBarEnabled = true;
 
             m_none = new UILabel();
-            m_none.HorizontalAlignment = TextActor.Alignment.CENTER;
-            m_none.ClientDock = UIWidget.ClientDockType.Center;
+            m_none.HorizontalAlignment = TextActor.Alignment.Center;
+            m_none.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_none.ClientPosition = new Vector2(0f, 0f);
             m_none.Color = TBSGameManager.DlgText_Normal;
             m_none.FontName = "ShowcardGothicUIMed";
 
             m_title = new UILabel();
-            m_title.HorizontalAlignment = TextActor.Alignment.CENTER;
-            m_title.ClientDock = UIWidget.ClientDockType.Center;
+            m_title.HorizontalAlignment = TextActor.Alignment.Center;
+            m_title.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_title.Color = TBSGameManager.DlgText_Normal;
             m_title.FontName = "IGMenuTitle";
             m_title.AddText(TBS.Properties.AllResources.FE_NET_MATCH_INVITE);
@@ -147,7 +147,7 @@ namespace TBS
             m_back = new TBSFEMenuButton(InputManager.GamePadButton.B);
             m_back.HasFrame = false;
             m_back.ClientDock = UIWidget.ClientDockType.BottomLeft;
-            m_back.HorizontalAlignment = TextActor.Alignment.CENTER;
+            m_back.HorizontalAlignment = TextActor.Alignment.Center;
             m_back.FontName = "ShowcardGothicUIBigger";
             m_back.Text = TBS.Properties.AllResources.FE_BACK;
             m_back.TextColor_Highlight = TBSGameManager.DlgText_Selected;
@@ -167,7 +167,7 @@ namespace TBS
 
             SetBackground("UI\\pause_menu",
                 180, 90);
-            m_friends.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Adjust_Height;
+            m_friends.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             m_friends.ScreenSize = new Vector2(260, 400);
             // Converts the line spacing from window pixels to base-resolution units. For example,
             // a spacing of 40 with a base height of 720 in a 1080 window gives 26.
@@ -181,7 +181,7 @@ namespace TBS
         {
             UILabel l = new UILabel();
             l.FontName = m_friends.FontName;
-            l.HorizontalAlignment = TextActor.Alignment.CENTER;
+            l.HorizontalAlignment = TextActor.Alignment.Center;
             l.UserData = userData;
             l.AddText(gamertag);
             l.Text = gamertag;
@@ -456,7 +456,7 @@ namespace TBS
         {
             // A left click on the back button cancels, and a right click anywhere cancels. Any
             // other click goes to the list, and only selects an enabled item.
-            if (button == InputManager.MouseButton.LEFT)
+            if (button == InputManager.MouseButton.Left)
             {
                 if (m_back.ResolutionAdjustedScreenBoundingBox.Contains(screenCoordinates))
                 {
@@ -464,7 +464,7 @@ namespace TBS
                     return true;
                 }
             }
-            else if (button == InputManager.MouseButton.RIGHT)
+            else if (button == InputManager.MouseButton.Right)
             {
                 Cancel();
                 return true;
@@ -555,7 +555,7 @@ namespace TBS
         {
             // Only drag deltas are passed on so the list can scroll; other gestures are left
             // unhandled.
-            if (touches.Length > 0 && touches[0].type == GestureManager.Touch.Type.DragDelta)
+            if (touches.Length > 0 && touches[0].type == GestureManager.Touch.Type.Drag)
             {
                 m_friends.TouchGestureEvent(touches);
                 return true;

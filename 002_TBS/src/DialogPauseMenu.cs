@@ -119,7 +119,7 @@ namespace TBS
 
         private DialogPauseMenu(bool bCampaign) : base()
         {
-            ClientDock = ClientDockType.CENTER;
+            ClientDock = UIWidget.ClientDockType.MiddleCenter;
 
             TextColor_Highlight = TBSGameManager.DlgText_Selected;
             TextColor_Normal = TBSGameManager.DlgText_Normal;
@@ -140,8 +140,8 @@ namespace TBS
             AddMenuItem(0, -b * 1.75f - startOffset, Properties.AllResources.DLG_PAUSE_SAVE_LOAD_RESTART, font);
             AddMenuItem(0, -b * 0.75f - startOffset, Properties.AllResources.UI_HELP, font);
             // The leading space separates the label from the left-aligned icon.
-            AddMenuItem(0, b * 0.25f - startOffset, " " + Properties.AllResources.DLG_PAUSE_ACHIEVEMENTS, font, TextActor.Alignment.LEFT, "games_achievements", true);
-            AddMenuItem(0, b * 1.25f - startOffset, " " + Properties.AllResources.DLG_PAUSE_LEADERBOARDS, font, TextActor.Alignment.LEFT, "games_leaderboards", true);
+            AddMenuItem(0, b * 0.25f - startOffset, " " + Properties.AllResources.DLG_PAUSE_ACHIEVEMENTS, font, TextActor.Alignment.Left, "games_achievements", true);
+            AddMenuItem(0, b * 1.25f - startOffset, " " + Properties.AllResources.DLG_PAUSE_LEADERBOARDS, font, TextActor.Alignment.Left, "games_leaderboards", true);
             AddMenuItem(0, b * 2.25f - startOffset, Properties.AllResources.DLG_PAUSE_QUITMENU, font);
             SoundCue_Select = "2D_MenuSelect";
             SoundCue_Highlight = "2D_MenuHighlight";
@@ -227,7 +227,7 @@ namespace TBS
             // sent, whatever the save rules say.
             if (ScreenPlayLevel.IsAsyncGame)
             {
-                if (AsyncTurnLog.Instance.SendingTurn == false)
+                if (AsyncTurnLog.Instance.SendingTurn != AsyncTurnLog.SendTurnState.Sending)
                 {
                     m_menuItems[1].Enabled = true;
                     if (m_curMenuIndex == 1)

@@ -48,12 +48,12 @@ namespace TBS
                 }
 
                 this.ScreenSize = new Vector2(230, 475);
-                this.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                this.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
 
                 this.m_playerName = new UILabel();
                 this.m_playerName.FontName = "CustardPlayerName";
                 this.m_playerName.Color = Color.Black;
-                this.m_playerName.BaseResolutionAdjustSize = BaseResolutionAdjust.NONE;
+                this.m_playerName.BaseResolutionAdjustSize = BaseResolutionAdjust.None;
                 this.m_playerName.LineSpacing = -10;
 
                 this.m_playerNum = new UILabel();
@@ -62,7 +62,7 @@ namespace TBS
                 this.m_playerNum.Color = Color.Black;
                 if (TBSGameManager.AllowRoundTitlePlayerFontScaling())
                 {
-                    this.m_playerNum.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                    this.m_playerNum.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
                 }
 
                 String profileFont =                       "ShowcardGothicUIBig";
@@ -76,14 +76,14 @@ namespace TBS
                 this.m_riceLabel.AddText(AllResources.UI_RICE);
                 if (TBSGameManager.AllowRoundTitlePlayerFontScaling())
                 {
-                    this.m_riceLabel.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                    this.m_riceLabel.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
                 }
 
                 this.m_riceCount = new UILabel();
                 this.m_riceCount.FontName = profileFont;
                 this.m_riceCount.Color = Color.Black;
-                this.m_riceCount.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                this.m_riceCount.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                this.m_riceCount.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                this.m_riceCount.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
                 this.m_riceCount.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
 
                 this.m_unitLabel = new UILabel();
@@ -91,14 +91,14 @@ namespace TBS
                 this.m_unitLabel.AddText(AllResources.UI_UNITS);
                 if (TBSGameManager.AllowRoundTitlePlayerFontScaling())
                 {
-                    this.m_unitLabel.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                    this.m_unitLabel.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
                 }
 
                 this.m_unitCount = new UILabel();
                 this.m_unitCount.FontName = profileFont;
                 this.m_unitCount.Color = Color.Black;
-                this.m_unitCount.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                this.m_unitCount.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                this.m_unitCount.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                this.m_unitCount.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
                 this.m_unitCount.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
 
                 String smallfont =                         "ShowcardGothicUIMed";
@@ -110,19 +110,19 @@ namespace TBS
                 this.m_allyLabel = new UILabel();
                 this.m_allyLabel.FontName = smallfont;
                 this.m_allyLabel.Color = new Color(55, 55, 55);
-                this.m_allyLabel.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                this.m_allyLabel.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                this.m_allyLabel.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                this.m_allyLabel.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
 
                 this.m_allyStatus = new UILabel();
                 this.m_allyStatus.FontName = smallfont;
-                this.m_allyStatus.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                this.m_allyStatus.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                this.m_allyStatus.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                this.m_allyStatus.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
                 this.m_allyStatus.LineSpacing = -8;
 
                 this.m_general = new UISpriteWidget();
                 this.m_general.LoadASEFile("Anims\\Units\\General.ase");
                 this.m_general.ScreenSize = new Vector2(15.75f, 15.75f);
-                this.m_general.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                this.m_general.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
 
                 // The general is frozen on the last frame of its menu animation, so the full pose
                 // shows at once without playing.
@@ -186,7 +186,7 @@ namespace TBS
                 this.m_general.ScreenPosition = new Vector2(xoffset + 73.5f, 320);
                 
                 UnitArchetypes.P1General.UpdateCrest(this.m_general.SpriteObject, uo.TeamColor);
-                this.m_general.TintColorBlendMode(UnitArchetype.s_teamTints[(int)uo.TeamColor], AngelXNA.Actors.SpritePart.ColorBlendMode.Default);
+                this.m_general.TintColorBlendMode(UnitArchetype.s_teamTints[(int)uo.TeamColor], AngelXNA.Actors.SpritePart.ColorBlendMode.Multiply);
 
                 this.m_unitLabel.ScreenPosition = new Vector2(xoffset, 335);
                 this.m_unitLabel.CalcDisplay();
@@ -326,19 +326,19 @@ namespace TBS
 
             public PlayerSelect()
             {
-                this.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                this.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
                 this.SetSprite("UI\\DA_select");
                 
                 this.m_actBkdg = new UIWidget();
                 this.m_actBkdg.SetSprite("UI\\DA_bubble");
                 this.m_actBkdg.BounceCurveX = TBSGameManager.UITextBounceCurveX;
                 this.m_actBkdg.BounceCurveY = TBSGameManager.UITextBounceCurveX;
-                this.m_actBkdg.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                this.m_actBkdg.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
 
                 this.m_actLabelTop = new UILabel();
                 this.m_actLabelTop.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
                 this.m_actLabelTop.FontName = "ShowcardGothicUIBig";
-                this.m_actLabelTop.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                this.m_actLabelTop.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
 
                 this.m_actLabelBtm = new UILabel();
                 this.m_actLabelBtm.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
@@ -346,14 +346,14 @@ namespace TBS
                 this.m_actLabelBtm.FontName = "FEGameInfoButtonText";
                 if (TBSGameManager.AllowRoundTitlePlayerFontScaling())
                 {
-                    this.m_actLabelBtm.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                    this.m_actLabelBtm.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
                 }
 
                 this.m_actButton = new UIWidget();
                 this.m_actButton.ScreenSize = new Vector2(32, 32);
                 this.m_actButton.BounceCurveX = TBSGameManager.UITextBounceCurveX;
                 this.m_actButton.BounceCurveY = TBSGameManager.UITextBounceCurveX;
-                this.m_actButton.BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                this.m_actButton.BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
 
                 this.m_gamerCardButton = new TBSFEMenuButton(InputManager.GamePadButton.X);
                 this.m_gamerCardButton.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
@@ -573,7 +573,7 @@ namespace TBS
             this.m_prompt.ClientPosition = new Vector2(0, -250);
             this.m_prompt.ClientDock = UIWidget.ClientDockType.TopCenter;
             this.m_prompt.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
-            this.m_prompt.VerticalAlignment = UILabel.VerticalAlignmentType.None;
+            this.m_prompt.VerticalAlignment = UILabel.VerticalAlignmentType.Top;
             this.m_prompt.Color = Color.Black;
             this.m_prompt.AddText(AllResources.DLG_GAMEINFO_ALLYPROMPT);
 
@@ -593,7 +593,7 @@ namespace TBS
                 this.m_skulls[i] = new UISpriteWidget();
                 this.m_skulls[i].LoadASEFile("Anims\\UI\\worldmap_goldskull.ase");
                 this.m_skulls[i].SpriteObject.BlendEnable = false;
-                this.m_skulls[i].BaseResolutionAdjustSize = BaseResolutionAdjust.SCREEN;
+                this.m_skulls[i].BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
                 this.m_skulls[i].ClientPosition = new Vector2(i * 325 + 315, PLAYERINFO_MIN_Y + PLAYERINFO_HEIGHT + 30);
                 this.m_skulls[i].ScreenSize = new Vector2(90, 90);
 
@@ -603,7 +603,7 @@ namespace TBS
                 this.m_skullInfos[i].Color = Color.Black;
                 this.m_skullInfos[i].LineSpacing = -5;
                 this.m_skullInfos[i].HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
-                this.m_skullInfos[i].BaseResolutionAdjustSize = BaseResolutionAdjust.ALL;
+                this.m_skullInfos[i].BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
                 this.m_skullInfos[i].ScreenPosition = new Vector2(i * 325 + 315, PLAYERINFO_MIN_Y + PLAYERINFO_HEIGHT + 70);
             }
         }
@@ -755,7 +755,7 @@ namespace TBS
                 {
                     // Objective slots marked None are never added to the world, which leaves them
                     // hidden.
-                    if(goldSkulls[i] == ScreenWorldMap.GoldSkullType.None)
+                    if(goldSkulls[i] == ScreenWorldMap.GoldSkullType.INVALID)
                     {
                         continue;
                     }
@@ -1003,7 +1003,7 @@ namespace TBS
 
         public override bool MouseDownEvent(Vector2 screenCoordinates, InputManager.MouseButton button)
         {
-            if (button == InputManager.MouseButton.LeftButton && this.m_selector.Visible)
+            if (button == InputManager.MouseButton.Left && this.m_selector.Visible)
             {
                 // A click on an unselected panel only moves the selector and returns; acting needs
                 // a click on the panel that is already selected.
@@ -1028,7 +1028,7 @@ namespace TBS
                     return true;
                 }
             }
-            else if (button == InputManager.MouseButton.RightButton)
+            else if (button == InputManager.MouseButton.Right)
             {
                 this.m_bDone = true;
                 World.Instance.SoundManager.PlayInGameSound("UI_Dialog_Exit", this);
@@ -1100,7 +1100,7 @@ namespace TBS
             }
             // Any other release is handled as a left click at the release point, so touch shares
             // the mouse path for selecting and acting.
-            return this.MouseDownEvent(screenCoordinates, InputManager.MouseButton.LeftButton);
+            return this.MouseDownEvent(screenCoordinates, InputManager.MouseButton.Left);
         }
 
         /// <summary>

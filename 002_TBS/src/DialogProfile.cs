@@ -119,7 +119,7 @@ namespace TBS
             SoundCue_Start = "UI_Dialog_Enter";
             SoundCue_Stop = "UI_Dialog_Exit";
 
-            ClientDock = UIWidget.ClientDockType.Center;
+            ClientDock = UIWidget.ClientDockType.MiddleCenter;
 
             TextColor_Normal = Color.Black;
 
@@ -134,7 +134,7 @@ namespace TBS
             m_generalSprite.LoadASEFile("Anims/Units/General.ase", true);
             m_generalSprite.ClientDock = ClientDock;
             m_generalSprite.ClientPosition = new Vector2(0, 0);
-            m_generalSprite.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
+            m_generalSprite.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
 
             m_generalSpriteSM = new AnimStateMachine();
             m_generalSpriteSM.Owner = m_generalSprite;
@@ -171,12 +171,12 @@ namespace TBS
             //////////////////////////
             // BUTTON HINTS/LABELS
 
-            m_selectLabel = new TBSFEMenuButton(InputManager.GamePadButton.BUTTON_A);
+            m_selectLabel = new TBSFEMenuButton(InputManager.GamePadButton.A);
             m_selectLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
             m_selectLabel.ClientDock = UIWidget.ClientDockType.BottomRight;
             m_selectLabel.Text = "Select!";
 
-            m_backLabel = new TBSFEMenuButton(InputManager.GamePadButton.BUTTON_B);
+            m_backLabel = new TBSFEMenuButton(InputManager.GamePadButton.B);
             m_backLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
             m_backLabel.ClientDock = UIWidget.ClientDockType.BottomRight;
             m_backLabel.Text = TBS.Properties.AllResources.FE_BACK;
@@ -288,7 +288,7 @@ namespace TBS
 
         public override bool MouseDownEvent(Vector2 screenCoordinates, InputManager.MouseButton button)
         {
-            if (button == InputManager.MouseButton.LEFT)
+            if (button == InputManager.MouseButton.Left)
             {
                 BoundingBox2D rect = m_selectLabel.ResolutionAdjustedScreenBoundingBox;
                 if (rect.Contains(screenCoordinates))
@@ -304,7 +304,7 @@ namespace TBS
                     return true;
                 }
             }
-            else if (button == InputManager.MouseButton.RIGHT)
+            else if (button == InputManager.MouseButton.Right)
             {
                 // Any right click cancels, wherever it lands.
                 base.Cancel();
@@ -318,7 +318,7 @@ namespace TBS
         {
             // Whichever row is chosen, this only opens the tech support dialog for the first
             // controller.
-            World.Instance.GameManager.AddDialog(new DialogTechSupport(UI.Screen.GetFirstController()));
+            World.Instance.GameManager.AddDialog(new DialogTechSupport(AngelXNA.UI.Screen.GetFirstController()));
         }
 
         protected void Back()

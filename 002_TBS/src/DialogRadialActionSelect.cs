@@ -49,20 +49,20 @@ namespace TBS
 
             m_infoBkgd = new UIWidget();
             m_infoBkgd.SetSprite("UI\\spellselect_infomenu");
-            m_infoBkgd.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.SCALE_XY;
-            m_infoBkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.SCALE_XY;
+            m_infoBkgd.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_infoBkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             m_infoBkgd.ScreenPosition = new Vector2(140, 580);
             m_infoBkgd.ScreenSize = new Vector2(1000, 120);
 
             m_infoLabel = new UILabel();
-            m_infoLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.SCALE_XY;
-            m_infoLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.SCALE_XY;
+            m_infoLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_infoLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             m_infoLabel.FontName = "ShowcardGothicUISmall";
             m_infoLabel.Color = Color.Black;
-            m_infoLabel.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_infoLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_infoLabel.ClientPosition = new Vector2(0, -80);
-            m_infoLabel.HorizontalAlignment = TextActor.Alignment.CENTER;
-            m_infoLabel.VerticalAlignment = UILabel.VerticalAlignmentType.CENTER;
+            m_infoLabel.HorizontalAlignment = TextActor.Alignment.Center;
+            m_infoLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
         }
 
         public override void Start()
@@ -137,7 +137,7 @@ namespace TBS
             m_inputDelay = INITIAL_INPUT_DELAY;
             m_bDone = false;
 
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BACK, new InputManager.DelegateOnButtonEvent(OnSelectButtonDown), this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Back, new InputManager.DelegateOnButtonEvent(OnSelectButtonDown), this);
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.A, new InputManager.DelegateOnButtonEvent(OnSelectButtonDown), this);
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.B, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Space, new InputManager.DelegateOnKeyEvent(OnSelectKeyDown), this);
@@ -176,7 +176,7 @@ namespace TBS
             }
 
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.A, new InputManager.DelegateOnButtonEvent(OnSelectButtonDown), this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.BACK, new InputManager.DelegateOnButtonEvent(OnSelectButtonDown), this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Back, new InputManager.DelegateOnButtonEvent(OnSelectButtonDown), this);
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.B, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Space, new InputManager.DelegateOnKeyEvent(OnSelectKeyDown), this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Enter, new InputManager.DelegateOnKeyEvent(OnSelectKeyDown), this);
@@ -371,7 +371,7 @@ namespace TBS
 
         public override bool MouseDownEvent(Vector2 screenCoordinates, InputManager.MouseButton button)
         {
-            if (button == InputManager.MouseButton.LEFT)
+            if (button == InputManager.MouseButton.Left)
             {
                 for (int i = 0; i < m_activeIcons.Count; ++i)
                 {
@@ -386,7 +386,7 @@ namespace TBS
                     }
                 }
             }
-            else if (button == InputManager.MouseButton.RIGHT)
+            else if (button == InputManager.MouseButton.Right)
             {
                 Cancel();
                 return true;
@@ -451,7 +451,7 @@ namespace TBS
         public override bool TouchGestureEvent(GestureManager.Touch[] touches)
         {
             GestureManager.Touch.Type type = touches[0].type;
-            if (type == GestureManager.Touch.Type.DROP)
+            if (type == GestureManager.Touch.Type.DragDone)
             {
                 return true;
             }
@@ -545,7 +545,7 @@ namespace TBS
             public ActionIcon()
             {
                 LoadASEFile("Anims\\UI\\pcmultiaction.ase", true);
-                BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+                BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
 
                 m_bgPart = SpriteObject.FindPart("UI\\Talismans\\PCMultiAction_BG");
 

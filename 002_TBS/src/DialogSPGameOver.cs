@@ -168,38 +168,38 @@ namespace TBS
       m_victoryLabel.FontName = "AllianceMessage";
       if (TBSGameManager.AllowRoundTitlePlayerFontScaling())
       {
-        m_victoryLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Vertical;
+        m_victoryLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
       }
       m_victoryLabel.HorizontalAlignment = TextActor.Alignment.Center;
       m_victoryLabel.Color = Color.Black;
-      m_victoryLabel.ClientDock = UIWidget.ClientDockType.Center;
+      m_victoryLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
       m_victoryLabel.AddText(AllResources.DLG_VICTORY_TITLE);
 
       m_curRoundsTextLabel = new UILabel();
       m_curRoundsTextLabel.FontName = "IGMenuTitle";
-      m_curRoundsTextLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Vertical;
+      m_curRoundsTextLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
       m_curRoundsTextLabel.Color = Color.Black;
-      m_curRoundsTextLabel.ClientDock = UIWidget.ClientDockType.Center;
+      m_curRoundsTextLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
       m_curRoundsTextLabel.AddText(AllResources.DLG_VICTORY_ROUNDS);
       m_curRoundsTextLabel.HorizontalAlignment = TextActor.Alignment.Right;
       m_curRoundsValueLabel = new UILabel();
       m_curRoundsValueLabel.FontName = "IGMenuTitle";
-      m_curRoundsValueLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Vertical;
+      m_curRoundsValueLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
       m_curRoundsValueLabel.Color = Color.Black;
-      m_curRoundsValueLabel.ClientDock = UIWidget.ClientDockType.Center;
+      m_curRoundsValueLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
 
       m_curTimeTextLabel = new UILabel();
       m_curTimeTextLabel.FontName = "IGMenuTitle";
-      m_curTimeTextLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Vertical;
+      m_curTimeTextLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
       m_curTimeTextLabel.Color = Color.Black;
-      m_curTimeTextLabel.ClientDock = UIWidget.ClientDockType.Center;
+      m_curTimeTextLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
       m_curTimeTextLabel.AddText(AllResources.DLG_VICTORY_TIME);
       m_curTimeTextLabel.HorizontalAlignment = TextActor.Alignment.Right;
       m_curTimeValueLabel = new UILabel();
       m_curTimeValueLabel.FontName = "IGMenuTitle";
-      m_curTimeValueLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Vertical;
+      m_curTimeValueLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
       m_curTimeValueLabel.Color = Color.Black;
-      m_curTimeValueLabel.ClientDock = UIWidget.ClientDockType.Center;
+      m_curTimeValueLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
       
       String bestMatchFontSmall = "SpaceCadetUISmall";
       String bestMatchFontBig = "ShowcardGothicUIBig";
@@ -212,35 +212,35 @@ namespace TBS
 
       m_bestMatchLabel = new UILabel();
       m_bestMatchLabel.FontName = bestMatchFontBig;
-      m_bestMatchLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Vertical;
+      m_bestMatchLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
       m_bestMatchLabel.Color = s_bestMatchColor;
-      m_bestMatchLabel.ClientDock = UIWidget.ClientDockType.Center;
+      m_bestMatchLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
       m_bestMatchLabel.AddText(AllResources.DLG_VICTORY_BESTMATCH);
       m_bestRoundsTextLabel = new UILabel();
       m_bestRoundsTextLabel.FontName = bestMatchFontSmall;
-      m_bestRoundsTextLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Vertical;
+      m_bestRoundsTextLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
       m_bestRoundsTextLabel.Color = s_bestMatchColor;
-      m_bestRoundsTextLabel.ClientDock = UIWidget.ClientDockType.Center;
+      m_bestRoundsTextLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
       m_bestRoundsTextLabel.AddText(AllResources.DLG_VICTORY_ROUNDS);
       m_bestRoundsTextLabel.HorizontalAlignment = TextActor.Alignment.Right;
       m_bestRoundsValueLabel = new UILabel();
       m_bestRoundsValueLabel.FontName = bestMatchFontSmall;
-      m_bestRoundsValueLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Vertical;
+      m_bestRoundsValueLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
       m_bestRoundsValueLabel.Color = s_bestMatchColor;
-      m_bestRoundsValueLabel.ClientDock = UIWidget.ClientDockType.Center;
+      m_bestRoundsValueLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
 
       m_bestTimeTextLabel = new UILabel();
       m_bestTimeTextLabel.FontName = bestMatchFontSmall;
-      m_bestTimeTextLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Vertical;
+      m_bestTimeTextLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
       m_bestTimeTextLabel.Color = s_bestMatchColor;
-      m_bestTimeTextLabel.ClientDock = UIWidget.ClientDockType.Center;
+      m_bestTimeTextLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
       m_bestTimeTextLabel.AddText(AllResources.DLG_VICTORY_TIME);
       m_bestTimeTextLabel.HorizontalAlignment = TextActor.Alignment.Right;
       m_bestTimeValueLabel = new UILabel();
       m_bestTimeValueLabel.FontName = bestMatchFontSmall;
-      m_bestTimeValueLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Vertical;
+      m_bestTimeValueLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
       m_bestTimeValueLabel.Color = s_bestMatchColor;
-      m_bestTimeValueLabel.ClientDock = UIWidget.ClientDockType.Center;
+      m_bestTimeValueLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
 
       m_statsLabel.ScreenPosition = new Vector2(1095, 176);
       m_lboardsLabel.ScreenPosition = new Vector2(1095, 219);
@@ -298,7 +298,7 @@ namespace TBS
         m_skulls[i] = new UISpriteWidget();
         m_skulls[i].LoadASEFile(@"Anims\UI\worldmap_goldskull.ase", true);
         m_skulls[i].SpriteObject.BlendEnable = false;
-        m_skulls[i].BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Horizontal;
+        m_skulls[i].BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
         // The three skulls sit 325 units apart in columns at x = 315, 640 and 965. The info labels
         // below use the same columns.
         m_skulls[i].ClientPosition = new Vector2(i * 325 + 315, 350);
@@ -311,7 +311,7 @@ namespace TBS
         // tighter.
         m_skullInfos[i].LineSpacing = (int)-5.0f;
         m_skullInfos[i].HorizontalAlignment = TextActor.Alignment.Center;
-        m_skullInfos[i].BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Vertical;
+        m_skullInfos[i].BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
         m_skullInfos[i].ScreenPosition = new Vector2(i * 325 + 315, 390);
       }
 
@@ -453,7 +453,7 @@ namespace TBS
       {
         // Skull slots with an Invalid objective are never added, so the level shows fewer skulls.
         // Stop still removes all three, whether or not they were added.
-        if (goldSkullObj[i] != ScreenWorldMap.GoldSkullType.Invalid)
+        if (goldSkullObj[i] != ScreenWorldMap.GoldSkullType.INVALID)
         {
           World.Instance.Add(m_skulls[i], "UI");
           World.Instance.Add(m_skullInfos[i], "UI");

@@ -46,15 +46,15 @@ namespace TBS
             SoundCue_Stop = "2D_MenuSelect";
 
             m_continueBtn = new TBSFEMenuButton(InputManager.GamePadButton.A);
-            m_continueBtn.HorizontalAlignment = TextActor.Alignment.HAL_Right;
-            m_continueBtn.ClientDock = ClientDockType.CDT_BottomRight;
+            m_continueBtn.HorizontalAlignment = TextActor.Alignment.Right;
+            m_continueBtn.ClientDock = UIWidget.ClientDockType.BottomRight;
             m_continueBtn.ClientPosition = new Vector2(SCREEN_CONTINUE_X, SCREEN_BUTTON_Y);
             m_continueBtn.Text = Properties.AllResources.FE_MATCH_CONTINUE;
             m_continueBtn.FrameColor = new Color(16, 16, 16, 255);
 
             m_loadBtn = new TBSFEMenuButton(InputManager.GamePadButton.Y);
-            m_loadBtn.HorizontalAlignment = TextActor.Alignment.HAL_Left;
-            m_loadBtn.ClientDock = ClientDockType.CDT_BottomLeft;
+            m_loadBtn.HorizontalAlignment = TextActor.Alignment.Left;
+            m_loadBtn.ClientDock = UIWidget.ClientDockType.BottomLeft;
             m_loadBtn.ClientPosition = new Vector2(SCREEN_LOAD_X, SCREEN_BUTTON_Y);
             m_loadBtn.Text = Properties.AllResources.FE_LOAD_GAME;
             m_loadBtn.FrameColor = new Color(16, 16, 16, 255);

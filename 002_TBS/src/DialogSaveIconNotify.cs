@@ -26,12 +26,12 @@ namespace TBS
                 if (s_icon == null)
                 {
                     s_icon = new UISpriteWidget();
-                    s_icon.ClientDock = UIWidget.ClientDockType.CDT_Center;
+                    s_icon.ClientDock = UIWidget.ClientDockType.MiddleCenter;
                     s_icon.ClientPosition = new Vector2(0, 115);
                     // Resolution adjust is off, so the 40x40 size and offset stay in raw screen
                     // pixels.
-                    s_icon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Off;
-                    s_icon.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Off;
+                    s_icon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+                    s_icon.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
                     s_icon.LoadASEFile("Anims\\UI\\saveicon.ase", true);
                     s_icon.ScreenSize = new Vector2(40, 40);
                     if (s_icon.SpriteObject != null)

@@ -107,7 +107,7 @@ namespace TBS
 
         private DialogSaveLoadRestart()
         {
-            this.ClientDock = UIWidget.ClientDockType.CDT_Center;
+            this.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             int spacing = TBSGameManager.DlgLineSpace + 12;
             int backBuffer = 80;
             string fontName = "ShowcardGothicUIIOSBig";

@@ -111,7 +111,7 @@ namespace TBS
             DropShadow_Highlight = TBSGameManager.DlgDrpShdw_Highlight;
             DropShadow_Normal = TBSGameManager.DlgDrpShdw_Normal;
 
-            ClientDock = ClientDockType.CENTER;
+            ClientDock = UIWidget.ClientDockType.MiddleCenter;
             // Offsets are relative to the centre dock. In high resolution xPos becomes -500 and
             // yPos becomes -330.
             int xPos = -290, yPos = -110, yOffset = 80;
@@ -133,7 +133,7 @@ namespace TBS
             AddMenuItem(0, yPos + lineSpace * 4, AllResources.DLG_BACK, "ShowcardGothicUIBig");
             // Count - 1 leaves the Back item centred and left-aligns only the four slot rows.
             for (int menuIndex = 0; menuIndex < m_menuItems.Count - 1; ++menuIndex)
-                m_menuItems[menuIndex].HorizontalAlignment = TextActor.Alignment.LEFT_ALIGN;
+                m_menuItems[menuIndex].HorizontalAlignment = TextActor.Alignment.Left;
                 
             SoundCue_Select = "2D_MenuSelect";
             SoundCue_Highlight = "2D_MenuHighlight";

@@ -237,8 +237,8 @@ namespace TBS
 
             m_textBox = new UITextBox();
             m_textBox.Color = Color.Black;
-            m_textBox.HorizontalAlignment = TextActor.Alignment.ALIGN_CENTER;
-            m_textBox.ClientDock = UIWidget.ClientDockType.SCREEN_CENTER;
+            m_textBox.HorizontalAlignment = TextActor.Alignment.Center;
+            m_textBox.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_textBox.FontName = "SpeechBubble";
             // Limits typed names to 10 characters, the same cap that confirm and the keyboard
             // callback apply.
@@ -303,12 +303,12 @@ namespace TBS
             m_msgLabel.Color = TextColor_Normal;
 
             // ok
-            m_confirmLabel.Color = m_highlightState == HighlightState.CONFIRM ? TextColor_Highlight : TextColor_Normal;
-            m_confirmLabel.DropShadowColor = m_highlightState == HighlightState.CONFIRM ? DropShadow_Highlight : DropShadow_Normal;
+            m_confirmLabel.Color = m_highlightState == HighlightState.Confirm ? TextColor_Highlight : TextColor_Normal;
+            m_confirmLabel.DropShadowColor = m_highlightState == HighlightState.Confirm ? DropShadow_Highlight : DropShadow_Normal;
 
             // cancel
-            m_cancelLabel.Color = m_highlightState == HighlightState.CANCEL ? TextColor_Highlight : TextColor_Normal;
-            m_cancelLabel.DropShadowColor = m_highlightState == HighlightState.CANCEL ? DropShadow_Highlight : DropShadow_Normal;
+            m_cancelLabel.Color = m_highlightState == HighlightState.Cancel ? TextColor_Highlight : TextColor_Normal;
+            m_cancelLabel.DropShadowColor = m_highlightState == HighlightState.Cancel ? DropShadow_Highlight : DropShadow_Normal;
         }
 
         protected override void OnConfirm()

@@ -69,8 +69,8 @@ namespace TBS
             m_options = new SettingsListBox();
 
             SetBackground("UI\\pause_menu", 20, 60);
-            m_options.ClientDock = UIWidget.ClientDockType.SCREEN_CENTER;
-            m_options.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ADJUST_ALL;
+            m_options.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+            m_options.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
 
             SoundCue_Select = "2D_MenuSelect";
             SoundCue_Highlight = "2D_MenuHighlight";
@@ -93,7 +93,7 @@ namespace TBS
             
             m_backLabel = new UILabel();
 
-            m_backLabel.HorizontalAlignment = TextActor.Alignment.ALIGN_LEFT;
+            m_backLabel.HorizontalAlignment = TextActor.Alignment.Left;
             m_backLabel.FontName = "ShowcardGothicTitle";
             if (MainActivity.PhoneRes)
             {
@@ -115,7 +115,7 @@ namespace TBS
             }
             m_backLabel.BounceCurveX = TBSGameManager.UITextBounceCurveX;
             m_backLabel.BounceCurveY = TBSGameManager.UITextBounceCurveY;
-            m_backLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ADJUST_ALL;
+            m_backLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
 
             // call this just to update the back label position in case the mouse is there
             MouseMotionEvent(InputManager.Instance.GetMousePosition());
@@ -130,13 +130,13 @@ namespace TBS
         public override void Start()
         {
             base.Start();
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BACK, OnBackButtonDown, this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.CANCEL, OnBackButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Back, OnBackButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.B, OnBackButtonDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Escape, OnBackKeyDown, this);
             m_backLabel.Bounce = false;
             
             // add the hook for action button used to move on to next item
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.ACTION, OnActionButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.A, OnActionButtonDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Enter, OnActionKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Space, OnActionKeyDown, this);
 
@@ -191,10 +191,10 @@ namespace TBS
         public override void Stop()
         {
             ButtonHints.Instance.SetDefaultHints(false);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.BACK, OnBackButtonDown, this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.CANCEL, OnBackButtonDown, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Back, OnBackButtonDown, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.B, OnBackButtonDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Escape, OnBackKeyDown, this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.ACTION, OnActionButtonDown, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.A, OnActionButtonDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Space, OnActionKeyDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Enter, OnActionKeyDown, this);
             World.Instance.Remove(m_options);

@@ -51,12 +51,12 @@ namespace TBS
             this.SetBackground("UI\\gameover_menu", 85, 40);
 
             m_infoLabel = new UILabel();
-            m_infoLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Pixel;
-            m_infoLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Pixel;
+            m_infoLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            m_infoLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
             m_infoLabel.Color = Color.Black;
-            m_infoLabel.ClientDock = UIWidget.ClientDockType.CenterMiddle;
-            m_infoLabel.HorizontalAlignment = TextActor.Alignment.HCenter;
-            m_infoLabel.VerticalAlignment = UILabel.VerticalAlignmentType.VCenter;
+            m_infoLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+            m_infoLabel.HorizontalAlignment = TextActor.Alignment.Center;
+            m_infoLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
             m_infoLabel.FontName = "ShowcardGothicUIBigger";
             m_infoLabel.ClientPosition = new Vector2(0, -150);
 
@@ -65,8 +65,8 @@ namespace TBS
             m_btn = new UIWidget();
             m_btn.SetSprite(Screen.GetButtonImageName(InputManager.GamePadButton.A));
             m_btn.ScreenSize = new Vector2(48, 48);
-            m_btn.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Pixel;
-            m_btn.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Pixel;
+            m_btn.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            m_btn.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
         }
 
         public override void Start()

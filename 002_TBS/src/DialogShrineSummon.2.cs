@@ -117,7 +117,7 @@ namespace TBS
                 // The unit sprite's Actor is this widget so it is placed with the card.
                 m_unitSprite.Actor = this;
                 m_unitSprite.BlendEnable = false;       // No transparency on the unit images
-                BaseResolutionAdjustPosition = BaseResolutionAdjust.WIDTH;
+                BaseResolutionAdjustPosition = BaseResolutionAdjust.ByX;
 
                 // Load the icons art
                 m_bgPart = SpriteObject.FindPart( "UI\\Talismans\\Summon_BG" );
@@ -157,16 +157,16 @@ namespace TBS
                     {
                         s_offenseWidgetTexture = new UIWidget();
                         s_offenseWidgetTexture.SetSprite( @"UI\scroll_attack" );
-                        s_offenseWidgetTexture.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.WIDTH;
-                        s_offenseWidgetTexture.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.HYBRID;
+                        s_offenseWidgetTexture.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
+                        s_offenseWidgetTexture.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
                         s_offenseWidgetTexture.Color = Color.Black;
                     }
                     if ( s_defenseWidgetTexture == null )
                     {
                         s_defenseWidgetTexture = new UIWidget();
                         s_defenseWidgetTexture.SetSprite( @"UI\scroll_defense" );
-                        s_defenseWidgetTexture.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.WIDTH;
-                        s_defenseWidgetTexture.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.HYBRID;
+                        s_defenseWidgetTexture.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
+                        s_defenseWidgetTexture.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
                         s_defenseWidgetTexture.Color = Color.Black;
                     }
                     // Sizes are set on every card construction, even though the widgets are
@@ -253,7 +253,7 @@ namespace TBS
                     // Strings and the shared stat icons are drawn inside one screen-space batch,
                     // which is closed below.
                     World.Instance.IsRenderBatchActive = true;
-                    World.Instance.RenderStateManager.Begin( ObjectSpace.SCREEN );
+                    World.Instance.RenderStateManager.Begin( ObjectSpace.SCREEN_SPACE );
                     if ( m_riceText != null )
                     {
                         Vector2 stringSize = FontCache.Instance.GetTextExtents( m_riceText, fontName ) * resAdjust;

@@ -207,31 +207,31 @@ namespace TBS
             // Info background
             m_infoBkgd = new UIWidget();
             m_infoBkgd.SetSprite( @"UI\spellselect_infomenu" );
-            m_infoBkgd.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.HEIGHT;
-            m_infoBkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.HEIGHT;
+            m_infoBkgd.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+            m_infoBkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             m_infoBkgd.ScreenPosition = new Vector2( 50.0f, 580.0f );
             m_infoBkgd.ScreenSize = new Vector2( 1180.0f, 120.0f );
 
             // Info
             m_infoLabel = new UILabel();
-            m_infoLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.HEIGHT;
-            m_infoLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.HEIGHT;
+            m_infoLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+            m_infoLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             m_infoLabel.FontName = "ShowcardGothicUISmall";
             m_infoLabel.Color = Color.Black;
-            m_infoLabel.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_infoLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_infoLabel.ClientPosition = new Vector2( 0.0f, -80.0f );
-            m_infoLabel.HorizontalAlignment = TextActor.Alignment.CENTER;
-            m_infoLabel.VerticalAlignment = UILabel.VerticalAlignmentType.CENTER;
+            m_infoLabel.HorizontalAlignment = TextActor.Alignment.Center;
+            m_infoLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
 
             // Player rice
             m_playerRice = new UILabel();
-            m_playerRice.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.HEIGHT;
-            m_playerRice.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.HEIGHT;
+            m_playerRice.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+            m_playerRice.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             m_playerRice.FontName = "ShowcardGothicTitle";
             m_playerRice.Color = Color.White;
-            m_playerRice.ClientDock = UIWidget.ClientDockType.TOP_LEFT;
-            m_playerRice.HorizontalAlignment = TextActor.Alignment.LEFT;
-            m_playerRice.VerticalAlignment = UILabel.VerticalAlignmentType.TOP;
+            m_playerRice.ClientDock = UIWidget.ClientDockType.TopLeft;
+            m_playerRice.HorizontalAlignment = TextActor.Alignment.Left;
+            m_playerRice.VerticalAlignment = UILabel.VerticalAlignmentType.Top;
             m_playerRice.DropShadowColor = Color.Black;
             m_playerRice.ClientPosition = new Vector2( 100.0f, 150.0f );
             
@@ -317,9 +317,9 @@ namespace TBS
             m_bRemoved = false;
 
             // Assign delegates
-            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_X, OnSelectButtonDown, this );
-            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_A, OnSelectButtonDown, this );
-            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_B, OnCancelButtonDown, this );
+            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.X, OnSelectButtonDown, this );
+            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.A, OnSelectButtonDown, this );
+            InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.B, OnCancelButtonDown, this );
 
             InputManager.Instance.AssignOnKeyDownDelegate( TBSOptionsCampaign.Instance.Key_Attack, OnSelectKeyDown, this );
             InputManager.Instance.AssignOnKeyDownDelegate( TBSOptionsCampaign.Instance.Key_Order, OnSelectKeyDown, this );
@@ -423,9 +423,9 @@ namespace TBS
             }
 
             // Stop listening for button events
-            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_A, OnSelectButtonDown, this );
-            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_X, OnSelectButtonDown, this );
-            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.BUTTON_B, OnCancelButtonDown, this );
+            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.A, OnSelectButtonDown, this );
+            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.X, OnSelectButtonDown, this );
+            InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.B, OnCancelButtonDown, this );
 
             InputManager.Instance.RemoveOnKeyDownDelegate( TBSOptionsCampaign.Instance.Key_Attack, OnSelectKeyDown, this );
             InputManager.Instance.RemoveOnKeyDownDelegate( TBSOptionsCampaign.Instance.Key_Order, OnSelectKeyDown, this );
@@ -698,7 +698,7 @@ namespace TBS
                 return false;
             }
 
-            if ( button == InputManager.MouseButton.LEFT )
+            if ( button == InputManager.MouseButton.Left )
             {
                 for ( int i = 0; i < m_activeIcons.Length; i++ )
                 {
@@ -711,7 +711,7 @@ namespace TBS
                     }
                 }
             }
-            else if ( button == InputManager.MouseButton.RIGHT )
+            else if ( button == InputManager.MouseButton.Right )
             {
                 // A right click cancels even when it is not over a card.
                 Cancel();
@@ -790,7 +790,7 @@ namespace TBS
             GestureManager.Touch.Type curEvent = touches[0].type;
 
             // Taps are consumed, so they do not reach the game underneath.
-            if ( curEvent == GestureManager.Touch.Type.TAP )
+            if ( curEvent == GestureManager.Touch.Type.TapInstant )
             {
                 return true;
             }

@@ -32,7 +32,7 @@ namespace TBS
             this.TextColor_Disabled = TBSGameManager.DlgText_Disabled;
             this.DropShadow_Highlight = TBSGameManager.DlgDrpShdw_Highlight;
             this.DropShadow_Normal = TBSGameManager.DlgDrpShdw_Normal;
-            this.ClientDock = UIWidget.ClientDockType.Center;
+            this.ClientDock = UIWidget.ClientDockType.MiddleCenter;
 
             // The order of the items sets the indices OnSelected expects: Resume first at 0, Skip
             // at 1.

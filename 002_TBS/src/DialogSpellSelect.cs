@@ -94,7 +94,7 @@ namespace TBS
 				LoadASEFile("Anims\\UI\\talismans.ase", true);
                 // Position is set in window pixels by the dialog's layout pass, so the
                 // base-resolution conversion is turned off here.
-                BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+                BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
                 
 
                 // These three parts are the slots that SetUnit swaps. The fox_bind and FOX_kanji
@@ -179,7 +179,7 @@ namespace TBS
                         // This centers the text on the computed anchor point.
                         riceWindowPos -= (riceSize * 0.5f);
 
-                        World.Instance.RenderStateManager.Begin(ObjectSpace.Screen);
+                        World.Instance.RenderStateManager.Begin(ObjectSpace.SCREEN_SPACE);
                         World.Instance.RenderStateManager.DrawString(
                             FontCache.Instance[fontName], m_riceText, riceWindowPos,
                             m_bCanPurchase ? Color.Black : Color.DarkRed, 0f,
@@ -522,31 +522,31 @@ namespace TBS
 
             m_infoBkgd = new UIWidget();
             m_infoBkgd.SetSprite("UI\\spellselect_infomenu");
-            m_infoBkgd.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.CONVERT_TO_WINDOW_SIZE;
-            m_infoBkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.CONVERT_TO_WINDOW_SIZE;
+            m_infoBkgd.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_infoBkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             // These values are in base-resolution pixels and are converted to window size by the
             // CONVERT_TO_WINDOW_SIZE flags above.
             m_infoBkgd.ScreenPosition = new Vector2( 140, 580);
             m_infoBkgd.ScreenSize = new Vector2( 1000, 120);
 
             m_infoLabel = new UILabel();
-            m_infoLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.CONVERT_TO_WINDOW_SIZE;
-            m_infoLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.CONVERT_TO_WINDOW_SIZE;
+            m_infoLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_infoLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             m_infoLabel.FontName = "ShowcardGothicUISmall";
             m_infoLabel.Color = Color.Black;
-            m_infoLabel.ClientDock = UIWidget.ClientDockType.CENTER;
+            m_infoLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_infoLabel.ClientPosition = new Vector2(0f, -80f);
-            m_infoLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.CENTER;
-            m_infoLabel.VerticalAlignment = UILabel.VerticalAlignmentType.MID;
+            m_infoLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
+            m_infoLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
 
             m_playerRice = new UILabel();
-            m_playerRice.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.CONVERT_TO_WINDOW_SIZE;
-            m_playerRice.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.CONVERT_TO_WINDOW_SIZE;
+            m_playerRice.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_playerRice.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             m_playerRice.FontName = "ShowcardGothicTitle";
             m_playerRice.Color = Color.White;
-            m_playerRice.ClientDock = UIWidget.ClientDockType.TOP_LEFT;
-            m_playerRice.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.LEFT;
-            m_playerRice.VerticalAlignment = UILabel.VerticalAlignmentType.TOP;
+            m_playerRice.ClientDock = UIWidget.ClientDockType.TopLeft;
+            m_playerRice.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
+            m_playerRice.VerticalAlignment = UILabel.VerticalAlignmentType.Top;
             m_playerRice.DropShadowColor = Color.Black;
             m_playerRice.ClientPosition = new Vector2(100f, 150f);
 
@@ -912,7 +912,7 @@ namespace TBS
 
         public override bool MouseDownEvent(Vector2 screenCoordinates, InputManager.MouseButton button)
         {
-            if (button == InputManager.MouseButton.LEFT)
+            if (button == InputManager.MouseButton.Left)
             {
                 for (int i = 0; i < m_activeIcons.Length; i++)
                 {
@@ -929,7 +929,7 @@ namespace TBS
                     }
                 }
             }
-            else if (button == InputManager.MouseButton.RIGHT)
+            else if (button == InputManager.MouseButton.Right)
             {
                 Cancel();
                 return true;
@@ -1015,7 +1015,7 @@ namespace TBS
         public override bool TouchGestureEvent(AngelXNA.Input.GestureManager.Touch[] touches)
 		{
             GestureManager.Touch.Type t = touches[0].type;
-            if (t == GestureManager.Touch.Type.DOUBLE_TAP)
+            if (t == GestureManager.Touch.Type.DoubleTap)
             {
                 return true;
             }

@@ -26,7 +26,7 @@ namespace TBS
             this.DropShadow_Highlight = TBS.TBSGameManager.DlgDrpShdw_Highlight;
             this.DropShadow_Normal    = TBS.TBSGameManager.DlgDrpShdw_Normal;
 
-            ClientDock   = ClientDockType.CENTER;
+            ClientDock   = UIWidget.ClientDockType.MiddleCenter;
             PlayerIndex  = pi;
 
             AddTitle(0,       -TBS.TBSGameManager.DlgLineSpace * 3,    TBS.Properties.AllResources.DLG_CONTACTUS, "IGMenuTitle");

@@ -74,8 +74,8 @@ namespace TBS
 			public string AnimName;
 			public TransitionAnimActor()
 			{
-				ClientDock = UIWidget.ClientDockType.STRETCH;
-				BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.HEIGHT;
+				ClientDock = UIWidget.ClientDockType.TopLeft;
+				BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
 				LoadUncachedASEFile(@"Anims\UI\menu_transitions.ase", 0);
 				if(SpriteObject != null)
 				{

@@ -10,7 +10,7 @@ namespace TBS
     public class DialogTrayAsyncInterruptConfirm : DialogConfirm
     {
         public DialogTrayAsyncInterruptConfirm()
-            : base(Properties.AllResources.DLG_LOADCONFIRM)
+            : base(Properties.AllResources.DLG_LOADCONFIRM, Properties.AllResources.DLG_CONFIRM, Properties.AllResources.DLG_CANCEL)
         {
             SoundCue_Select = "2D_MenuSelect";
             SoundCue_Highlight = "2D_MenuHighlight";

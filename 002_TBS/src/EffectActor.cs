@@ -70,7 +70,7 @@ namespace TBS
                 String processedPath = value;
                 // for the editor case, use asset pipeline to process and load the file... this
                 // does the work of iOS tool...
-                if (World.Instance.IsEditor && !World.Instance.EditorPreLoadContent(this, value, EditorContentType.xEffect, out processedPath))
+                if (World.Instance.IsEditor && !World.Instance.EditorPreLoadContent(this, value, EditorContentType.Shader, out processedPath))
                 {
                     return;
                 }
@@ -125,7 +125,7 @@ namespace TBS
             String processedPath = newValue;
             // for the editor case, use asset pipeline to process and load the file... this
             // does the work of iOS tool...
-            if (World.Instance.IsEditor && !World.Instance.EditorPreLoadContent(this, newValue, EditorContentType.xTexture, out processedPath))
+            if (World.Instance.IsEditor && !World.Instance.EditorPreLoadContent(this, newValue, EditorContentType.Texture, out processedPath))
             {
                 return;
             }

@@ -147,10 +147,10 @@ namespace TBS
                 // description key uses the same padding.
                 m_emblemIcon.AddImage(EMBLEM_ICON_PATH + m_emblemNum.ToString("D2"));
             }
-            m_emblemIcon.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.WIDTH;
-            m_emblemIcon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.BOTH;
-            m_emblemIcon.HorizontalAlignment = TextActor.Alignment.CENTER;
-            m_emblemIcon.VerticalAlignment = UILabel.VerticalAlignmentType.MIDDLE;
+            m_emblemIcon.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
+            m_emblemIcon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_emblemIcon.HorizontalAlignment = TextActor.Alignment.Center;
+            m_emblemIcon.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
         }
 
         private void SetupRank(EmblemUtility.RankType rank)
@@ -160,10 +160,10 @@ namespace TBS
             m_rankBackdrop = new UILabel();
             // "D1" keeps one digit minimum, so rank 2 loads "coin2".
             m_rankBackdrop.AddImage(RANK_PATH + ((int)m_rank).ToString("D1"));
-            m_rankBackdrop.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.WIDTH;
-            m_rankBackdrop.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.BOTH;
-            m_rankBackdrop.HorizontalAlignment = TextActor.Alignment.CENTER;
-            m_rankBackdrop.VerticalAlignment = UILabel.VerticalAlignmentType.MIDDLE;
+            m_rankBackdrop.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
+            m_rankBackdrop.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_rankBackdrop.HorizontalAlignment = TextActor.Alignment.Center;
+            m_rankBackdrop.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
         }
 
         public bool InMoveTo()
@@ -191,10 +191,10 @@ namespace TBS
             {
                 m_rarityIcon.AddImage(RARITY_PATH + ((int)m_rarity).ToString("D1"));
             }
-            m_rarityIcon.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.WIDTH;
-            m_rarityIcon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.BOTH;
-            m_rarityIcon.HorizontalAlignment = TextActor.Alignment.CENTER;
-            m_rarityIcon.VerticalAlignment = UILabel.VerticalAlignmentType.MIDDLE;
+            m_rarityIcon.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
+            m_rarityIcon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_rarityIcon.HorizontalAlignment = TextActor.Alignment.Center;
+            m_rarityIcon.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
             m_rarityIcon.Visible = m_visible;
             SetScreenSize(m_screenSize);
         }
@@ -203,10 +203,10 @@ namespace TBS
         {
             m_lockIcon = new UILabel();
             m_lockIcon.AddImage(LOCK_ICON_PATH);
-            m_lockIcon.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.WIDTH;
-            m_lockIcon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.BOTH;
-            m_lockIcon.HorizontalAlignment = TextActor.Alignment.CENTER;
-            m_lockIcon.VerticalAlignment = UILabel.VerticalAlignmentType.MIDDLE;
+            m_lockIcon.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
+            m_lockIcon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_lockIcon.HorizontalAlignment = TextActor.Alignment.Center;
+            m_lockIcon.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
             SetLocked(locked);
             // The lock stays hidden until Start or a later SetLocked, even if the emblem is
             // locked.

@@ -29,7 +29,7 @@ namespace TBS
 			m_background.SetSprite("Video/logo_ios");
 			m_background.ContentSlot = 3;
 
-			m_background.ClientDock = UIWidget.ClientDockType.UpperLeft;
+			m_background.ClientDock = UIWidget.ClientDockType.TopLeft;
 			m_background.ClientPosition = Vector2.Zero;
 
             float screenHeight = World.Instance.Camera.WindowHeight;

@@ -169,7 +169,7 @@ namespace TBS
             bool prevUsingSimpleShader = m_bUsingSimpleShader;
             // The animation is chosen again only when the shader requirement changes, or when
             // forced.
-            m_bUsingSimpleShader = PerformanceManager.Instance.Requires(RenderReqs.NO_FLASHLIGHT_SHADER);
+            m_bUsingSimpleShader = PerformanceManager.Instance.Requires(RenderReqs.SINGLE_SHADER);
             if (forceCheckShader || m_bUsingSimpleShader != prevUsingSimpleShader)
             {
                 // Yellow has its own variant for the no-shader path; other teams use

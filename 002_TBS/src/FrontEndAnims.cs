@@ -61,7 +61,7 @@ namespace TBS
         protected TBS.ScriptCommands.SpeechBubbleActor m_label;
         
         public TBSButtonAnimated()
-            : base(ObjectSpace.World)
+            : base(ObjectSpace.WORLD_SPACE)
         {
             LoadASEFile("Anims\\UI\\Buttons.ase", true);
             if (SpriteObject != null)
@@ -569,11 +569,11 @@ namespace TBS
         protected MobileButton()
         {
             ScreenSize = new Vector2(BTN_SIZE, BTN_SIZE);
-            BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
-            BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.NONE;
+            BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+            BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
 
-            m_clientDockOrientRight = ClientDockType.CENTER_RIGHT;
-            m_clientDockOrientLeft = ClientDockType.CENTER_LEFT;
+            m_clientDockOrientRight = ClientDockType.MiddleRight;
+            m_clientDockOrientLeft = ClientDockType.MiddleLeft;
 
             ClientDock = m_clientDockOrientRight;
 
@@ -588,12 +588,12 @@ namespace TBS
         public virtual void OrientationChanged(object sender, EventArgs e)
         {
             float modifier = 1.0f;
-            if (m_clientDockOrientRight == ClientDockType.CENTER_LEFT)
+            if (m_clientDockOrientRight == ClientDockType.MiddleLeft)
             {
                 modifier = -1.0f;
             }
 
-            if (World.Instance.Orientation == ScreenOrientation.LandscapeLeft)
+            if (World.Instance.Orientation == ScreenOrientation.LeftRotate)
             {
                 ClientDock = m_clientDockOrientRight;
                 ClientPosition = new Vector2(-Math.Abs(ClientPosition.X) * modifier, ClientPosition.Y);

@@ -9,6 +9,7 @@ using AngelXNA.PlacementTool;
 using AngelXNA.Util;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Common;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {

@@ -27,7 +27,7 @@ namespace TBS
             Color_UnselectedBackground = new Color(255,255,255,255);
             Color_SelectedDropShadow = Color.Black;
             Color_Disabled = Color.Gray;
-            ClientDock = UIWidget.ClientDockType.Full;
+            ClientDock = UIWidget.ClientDockType.TopLeft;
             FontName = "ShowcardGothicUITiny";
             if (skullsoftheshogun.droid.MainActivity.HighRes)
                 RowSpacing = 30;

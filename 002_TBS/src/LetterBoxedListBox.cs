@@ -19,8 +19,8 @@ namespace TBS
 			m_bLetterBox = true;
 			m_letterBoxBasePos = new Vector2(baseResX, baseResY);
 			// stupid base resolution adjustments...
-			BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Off;
-			ClientDock = UIWidget.ClientDockType.None;
+			BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+			ClientDock = UIWidget.ClientDockType.TopLeft;
 		}
 
 		void UpdateLetterBoxPosition()

@@ -38,8 +38,8 @@ namespace TBS {
 		int m_mapIndex;
 
 		public MapSelectImage() {
-			this.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.VERTICAL;
-			this.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+			this.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
+			this.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
 			// At the lowest texture resolution the atlas cells are half size, so 102 by 76.5
 			// replaces 204 by 153.
 			if (World.Instance.TextureResolution == TextureResolution.Lowest) {
@@ -87,7 +87,7 @@ namespace TBS {
 			// Heights are rounded because the low-resolution cell height of 76.5 is fractional.
 			Rectangle mapRect = new Rectangle(imgCol * MAPIMG_WIDTH + MAPIMG_LEFT, MathUtil.Round(imgRow * MAPIMG_HEIGHT) + MAPIMG_TOP, MAPIMG_WIDTH, MathUtil.Round(MAPIMG_HEIGHT));
 
-			World.Instance.RenderStateManager.Begin(ObjectSpace.UI);
+			World.Instance.RenderStateManager.Begin(ObjectSpace.SCREEN_SPACE);
 			if (s_mapFrame != null) {
 				Vector2 framePos = m_screenPosAdjustRes - new Vector2(MAPFRAME_OFFSETX, MAPFRAME_OFFSETY);
 				// The frame is stretched to cover the image plus the offset margin on every side.

@@ -12,7 +12,7 @@ namespace TBS {
     public class MobileButton_CancelEndTurn : MobileButton {
         public MobileButton_CancelEndTurn (ConfirmBubble parentBubble) {
             m_parentBubble = parentBubble;
-            BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Left;
+            BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
             ClientDock = UIWidget.ClientDockType.TopLeft;
             OnRelease += new EventHandler<EventArgs>(Press);
             m_animSM.AddDefaultState("idle", new AnimState_PlayCustom("Undo_Idle"));
@@ -68,9 +68,9 @@ namespace TBS {
         public ConfirmBubble (Actor speaker) : base(speaker, Properties.AllResources.DLG_ENDTURN, false, TBS.ScriptCommands.SpeechBubble.BubbleType.ENVIRO_HINT, false, TBS.ScriptCommands.SpeechBubbleActor.TailDir.UP) {
             m_confirmButton = new MobileButton_ConfirmEndTurn(this);
             m_cancelButton = new MobileButton_CancelEndTurn(this);
-            m_confirmButton.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Right;
-            m_cancelButton.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Right;
-            m_textLabel.HorizontalAlignment = TextActor.Alignment.LEFT;
+            m_confirmButton.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
+            m_cancelButton.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
+            m_textLabel.HorizontalAlignment = TextActor.Alignment.Left;
             m_textLabel.ScreenSizePadding = new Vector2(40, 10);
             // Captures the unscaled size once, since UpdateSize overwrites ScreenSize with
             // bounce-scaled values.

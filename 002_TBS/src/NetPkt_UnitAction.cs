@@ -93,7 +93,7 @@ namespace TBS
             return (m_action == (byte)UnitAction.Types.ATTACK ||
                     m_action == (byte)UnitAction.Types.SPECIAL ||
                     m_action == (byte)UnitAction.Types.SPECIAL_MOVE ||
-                    (m_action == (byte)UnitAction.Types.CLEANSING_SHRINE && 
+                    (m_action == (byte)UnitAction.Types.CLEANSINGSHRINE_DAMAGE && 
                      Math.Abs(this.m_instigatorCancelMovePos.X - INVALID_CLEANSINGSHRINE_CANCELPOS.X) < 0.1f &&
                      Math.Abs(this.m_instigatorCancelMovePos.Y - INVALID_CLEANSINGSHRINE_CANCELPOS.Y) < 0.1f));
         }
@@ -120,7 +120,7 @@ namespace TBS
                     this.m_targetEndHealth = reader.ReadByte();
 
                     if (m_action == (byte)UnitAction.Types.SPECIAL_MOVE || 
-                        m_action == (byte)UnitAction.Types.CLEANSING_SHRINE)
+                        m_action == (byte)UnitAction.Types.CLEANSINGSHRINE_DAMAGE)
                     {
                         int count = reader.ReadInt32();
                         // On a count of 0 the old list is not cleared, so stale AOE targets from
@@ -170,7 +170,7 @@ namespace TBS
                     writer.Write(this.m_targetEndHealth);
 
                     if (m_action == (byte)UnitAction.Types.SPECIAL_MOVE || 
-                        m_action == (byte)UnitAction.Types.CLEANSING_SHRINE)
+                        m_action == (byte)UnitAction.Types.CLEANSINGSHRINE_DAMAGE)
                     {
                         // A null list is sent as a count of 0 so the reader always finds an Int32
                         // count here.

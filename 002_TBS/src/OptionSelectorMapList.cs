@@ -161,7 +161,7 @@ namespace TBS {
 			}
 
 			m_mapImg = new MapSelectImage();
-			m_mapImg.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.NONE;
+			m_mapImg.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
 			AddChild(m_mapImg);
 
 			if (MainActivity.HighRes)

@@ -7,6 +7,7 @@ using AngelXNA;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.PlacementTool;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {

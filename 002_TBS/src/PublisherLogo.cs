@@ -31,7 +31,7 @@ namespace TBS
 				{
 					s_logo = new UIWidget();
 					s_logo.ContentSlot = 3;
-					s_logo.ClientDock = UIWidget.ClientDockType.TOP_LEFT;
+					s_logo.ClientDock = UIWidget.ClientDockType.TopLeft;
 					s_logo.ClientPosition = Vector2.Zero;
 					s_logo.SetSprite("Video/logo_ios");
 				}

@@ -87,7 +87,7 @@ namespace TBS
         protected static Vector2[] s_circleVerts = null;
         private static bool s_render = true;
 
-        public RadiusActor(Color c, string edgeTexture, string fillTexture, float innerRadius, float uvScaleX) : this(c, edgeTexture, fillTexture, innerRadius, uvScaleX, 16)
+        public RadiusActor(Color c, string edgeTexture, string fillTexture, float innerRadius = 0.0f, float uvScaleX = 1.0f) : this(c, edgeTexture, fillTexture, innerRadius, uvScaleX, 16)
         {
         }
 

@@ -28,7 +28,7 @@ namespace TBS
         public override void Render(Camera aCamera, GraphicsDevice aDevice)
         {
             // On devices that require it, the highlight proxy is never drawn.
-            if (PerformanceManager.Instance.Requires(RenderReqs.DisableShogunHighlights))
+            if (PerformanceManager.Instance.Requires(RenderReqs.MIN_GLEAM))
             {
                 return;
             }

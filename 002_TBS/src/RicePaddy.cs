@@ -307,7 +307,7 @@ namespace TBS
       if (m_owningTeam != UnitArchetype.TeamColor.Max)
       {
         TintColorBlendMode(UnitArchetype.s_effectsTints[(int)m_owningTeam],
-                           SpritePart.ColorBlendMode.Overwrite);
+                           SpritePart.ColorBlendMode.Overlay);
         m_burnAnimActor.TintPartsMatching(UnitArchetype.s_effectsTints[(int)m_owningTeam], "flameball_grey");
         // for flame actors
         Shrine.TintPoof(m_fxActor, m_owningTeam);

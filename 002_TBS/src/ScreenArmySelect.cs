@@ -78,9 +78,9 @@ namespace TBS
 
             public TeamSelector() 
             {
-                BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+                BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
 
-                SelectDirection = SelectType.LEFTRIGHT;
+                SelectDirection = SelectType.LeftRight;
 
                 FontName = "ShowcardGothic";
                 AddOptionText(Properties.AllResources.FE_MATCH_TEAM1);
@@ -137,8 +137,8 @@ namespace TBS
                 m_unit.ScreenPosition = new Vector2(screenX, screenY + 15);
                 m_unit.ScreenSize = m_unit.ScreenSize * 0.68f;
 
-                m_poof.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.STRETCHDOWN;
-                m_unit.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.STRETCHDOWN;
+                m_poof.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
+                m_unit.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
 
                 m_unitAnimSM = new AnimStateMachine();
                 m_unitAnimSM.Owner = m_unit;
@@ -166,7 +166,7 @@ namespace TBS
 
                 m_confirmedLabel = new UILabel();
                 m_confirmedLabel.FontName = "CustardParse";
-                m_confirmedLabel.HorizontalAlignment = TextActor.Alignment.MID;
+                m_confirmedLabel.HorizontalAlignment = TextActor.Alignment.Center;
                 m_confirmedLabel.ScreenPosition = new Vector2(screenX, screenY + 50);
                 if (((TBSGameManager)World.Instance.GameManager).IsAsianLanguage())
                 {
@@ -179,12 +179,12 @@ namespace TBS
 
                 m_highlightedLabel = new UILabel();
                 m_highlightedLabel.FontName = "CustardPlayerName";
-                m_highlightedLabel.HorizontalAlignment = TextActor.Alignment.LEFT;
+                m_highlightedLabel.HorizontalAlignment = TextActor.Alignment.Left;
                 m_highlightedLabel.LineSpacing = 5;
                 m_highlightedLabel.DropShadowColor = Color.Black;
 
-                m_confirmedLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.STRETCH;
-                m_highlightedLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.STRETCH;
+                m_confirmedLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
+                m_highlightedLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
 
                 UpdateHighlightString(false);
 
@@ -201,7 +201,7 @@ namespace TBS
                 m_highlight.ScreenPosition = new Vector2(LEFT_OFFSET + PLAYER_WIDTH * t, TOP_OFFSET);
                 m_highlight.ScreenSize = new Vector2(PLAYER_WIDTH + 5, PLAYER_HEIGHT);
 
-                m_highlight.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.STRETCHDOWN;
+                m_highlight.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             }
 
             public void Add(bool bDisabled)
@@ -607,17 +607,17 @@ namespace TBS
         public ScreenArmySelect()
         {
             m_continueLabel = new TBSFEMenuButton(InputManager.GamePadButton.A);
-            m_continueLabel.ClientDock = UIWidget.ClientDockType.BOTTOM;
-            m_continueLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+            m_continueLabel.ClientDock = UIWidget.ClientDockType.BottomCenter;
+            m_continueLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
 
             m_cancelLabel = new TBSFEMenuButton(InputManager.GamePadButton.B);
-            m_cancelLabel.ClientDock = UIWidget.ClientDockType.BOTTOM;
-            m_cancelLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+            m_cancelLabel.ClientDock = UIWidget.ClientDockType.BottomCenter;
+            m_cancelLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
 
             m_hotseatLabel = new TBSFEMenuButton(InputManager.GamePadButton.X);
-            m_hotseatLabel.HorizontalAlignment = TextActor.Alignment.LEFT;
-            m_hotseatLabel.ClientDock = UIWidget.ClientDockType.BOTTOM_RIGHT;
-            m_hotseatLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+            m_hotseatLabel.HorizontalAlignment = TextActor.Alignment.Left;
+            m_hotseatLabel.ClientDock = UIWidget.ClientDockType.BottomRight;
+            m_hotseatLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
 
             if (skullsoftheshogun.droid.MainActivity.HighRes)
             {
@@ -633,8 +633,8 @@ namespace TBS
             }
 
             m_controllerJoinLabel = new UILabel();
-            m_controllerJoinLabel.HorizontalAlignment = TextActor.Alignment.MID;
-            m_controllerJoinLabel.ClientDock = UIWidget.ClientDockType.TOP;
+            m_controllerJoinLabel.HorizontalAlignment = TextActor.Alignment.Center;
+            m_controllerJoinLabel.ClientDock = UIWidget.ClientDockType.TopCenter;
             m_controllerJoinLabel.ClientPosition = new Vector2(0, 50);
             m_controllerJoinLabel.FontName = "FEMenuLabel";
             m_controllerJoinLabel.AddText(Properties.AllResources.FE_MATCH_PRESSSTART);
@@ -2022,12 +2022,12 @@ namespace TBS
                 return false;
             }
 
-            if (button == InputManager.MouseButton.RBUTTON)
+            if (button == InputManager.MouseButton.Right)
             {
                 Cancel((int)(Screen.GetFirstController()));
                 return true;
             }
-            else if (button == InputManager.MouseButton.LBUTTON)
+            else if (button == InputManager.MouseButton.Left)
             {
                 BoundingBox2D optionSelectLabelBoundingBox = m_continueLabel.ResolutionAdjustedScreenBoundingBox;
                 if (optionSelectLabelBoundingBox.Contains(screenCoordinates))
@@ -2096,7 +2096,7 @@ namespace TBS
                 return false;
             }
 
-            if (button != InputManager.MouseButton.LBUTTON)
+            if (button != InputManager.MouseButton.Left)
             {
                 return false;
             }

@@ -37,16 +37,16 @@ namespace TBS
         public ScreenAsyncArmySelect()
             : base()
         {
-            m_inviteLabel = new TBSFEMenuButton(InputManager.GamePadButton.XBOX_360_START);
+            m_inviteLabel = new TBSFEMenuButton(InputManager.GamePadButton.Start);
 
-            m_inviteLabel.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.LOWER_LEFT;
-            m_inviteLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.LEFT;
-            m_inviteLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.OFF;
+            m_inviteLabel.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.BottomLeft;
+            m_inviteLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
+            m_inviteLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.None;
 
             m_playersLabel = new AngelXNA.UI.UILabel();
-            m_playersLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.LEFT;
-            m_playersLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.OFF;
-            m_playersLabel.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.LOWER_LEFT;
+            m_playersLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
+            m_playersLabel.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.None;
+            m_playersLabel.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.BottomLeft;
 
             // The players label is a child of the invite button, so its client position is
             // relative to the button and it moves with it.
@@ -99,7 +99,7 @@ namespace TBS
             World.Instance.Add(m_inviteLabel, "UI");
             // The start button and the Y key both open the invite dialog; Stop must remove the
             // same delegates with the same owner, or they keep firing after the screen leaves.
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.XBOX_360_START,
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Start,
                 OnInviteButtonDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Y, OnInviteKeyDown, this);
         }
@@ -107,7 +107,7 @@ namespace TBS
         public override void Stop()
         {
             World.Instance.Remove(m_inviteLabel);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.XBOX_360_START,
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Start,
                 OnInviteButtonDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Y, OnInviteKeyDown, this);
             base.Stop();
@@ -168,7 +168,7 @@ namespace TBS
             {
                 return false;
             }
-            if (button == InputManager.MouseButton.BUTTON_LEFT)
+            if (button == InputManager.MouseButton.Left)
             {
                 if (m_inviteLabel.Visible && m_inviteLabel.Enabled)
                 {

@@ -69,7 +69,7 @@ namespace TBS
 
                 m_maxArmies = new UIOptionSelectorBox();
                 string FontName = "ShowcardGothicUIBigger";
-                (m_maxArmies as UISelectBoxControl).SetArrowSprite("UI\\selector_arrow_left", 8);
+                m_maxArmies.SetArrowSprite("UI\\selector_arrow_left", 8);
                 m_maxArmies.FontName = FontName;
                 m_maxArmies.Text = TBS.Properties.AllResources.FE_MATCH_NUMARMIES;
                 m_maxArmies.SoundCue_Select = "2D_MenuHighlight";
@@ -84,7 +84,7 @@ namespace TBS
                 m_maxArmies.OnSelected += new UICancelEventHandler(ValidateNumArmies);
 
                 m_numPlayers = new UIOptionSelectorBox();
-                (m_numPlayers as UISelectBoxControl).SetArrowSprite("UI\\selector_arrow_left", 12);
+                m_numPlayers.SetArrowSprite("UI\\selector_arrow_left", 12);
                 m_numPlayers.FontName = FontName;
                 m_numPlayers.Text = TBS.Properties.AllResources.FE_MATCH_NUMHUMANS;
                 m_numPlayers.SoundCue_Select = "2D_MenuHighlight";
@@ -100,23 +100,23 @@ namespace TBS
                 m_msgLabel = new UILabel();
                 m_msgLabel.HorizontalAlignment = TextActor.Alignment.Left;
                 m_msgLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
-                m_msgLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Width;
+                m_msgLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
                 m_msgLabel.FontName = FontName;
                 m_msgLabel.LineSpacing = -5;
 
-              m_createLabel = new TBSFEMenuButton(InputManager.GamePadButton.ButtonA);
-                m_createLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Width;
+              m_createLabel = new TBSFEMenuButton(InputManager.GamePadButton.A);
+                m_createLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
                 m_createLabel.ClientDock = UIWidget.ClientDockType.TopRight;
                 m_createLabel.Text = TBS.Properties.AllResources.FE_CREATEGAME;
 
-                m_signInLabel = new TBSFEMenuButton(InputManager.GamePadButton.ButtonA);
+                m_signInLabel = new TBSFEMenuButton(InputManager.GamePadButton.A);
                 m_signInLabel.HorizontalAlignment = TextActor.Alignment.Right;
                 m_signInLabel.Text = TBS.Properties.AllResources.FE_NET_SIGNIN;
                 m_signInLabel.ClientDock = UIWidget.ClientDockType.TopRight;
 
                 //The back button
-                m_cancelLabel = new TBSFEMenuButton(InputManager.GamePadButton.ButtonB);
-                m_cancelLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Width;
+                m_cancelLabel = new TBSFEMenuButton(InputManager.GamePadButton.B);
+                m_cancelLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
                 m_cancelLabel.ClientDock = UIWidget.ClientDockType.TopRight;
                 m_cancelLabel.Text = TBS.Properties.AllResources.FE_MATCH_CANCEL;
 
@@ -170,14 +170,14 @@ namespace TBS
 
             // Every binding here uses this screen as owner and must be removed with the same key,
             // owner and handler in Stop, or stale handlers keep firing.
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.ButtonA, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), (object)this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.ButtonStart, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), (object)this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.A, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), (object)this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Start, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), (object)this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Space, new InputManager.DelegateOnKeyEvent(OnStartGameKeyDown), (object)this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Enter, new InputManager.DelegateOnKeyEvent(OnStartGameKeyDown), (object)this);
 
             // Cancel returns to the game list
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.ButtonB, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.ButtonBack, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.B, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Back, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.B, new InputManager.DelegateOnKeyEvent(OnCancelKeyDown), this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Escape, new InputManager.DelegateOnKeyEvent(OnCancelKeyDown), this);
 
@@ -220,13 +220,13 @@ namespace TBS
             World.Instance.Remove(m_signInLabel);
             World.Instance.Remove(m_cancelLabel);
 
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.ButtonA, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), (object)this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.ButtonStart, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), (object)this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.A, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), (object)this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Start, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), (object)this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Space, new InputManager.DelegateOnKeyEvent(OnStartGameKeyDown), (object)this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Enter, new InputManager.DelegateOnKeyEvent(OnStartGameKeyDown), (object)this);
 
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.ButtonB, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.ButtonBack, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.B, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Back, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.B, new InputManager.DelegateOnKeyEvent(OnCancelKeyDown), this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Escape, new InputManager.DelegateOnKeyEvent(OnCancelKeyDown), this);
 

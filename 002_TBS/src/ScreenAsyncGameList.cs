@@ -139,39 +139,39 @@ namespace TBS
                 m_msgLabel = new UILabel();
                 m_msgLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
                 m_msgLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
-                m_msgLabel.ClientDock = UIWidget.ClientDockType.Center;
+                m_msgLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
                 m_msgLabel.FontName = "ShowcardGothicUIBigger";
                 m_msgLabel.LineSpacing = -5;
 
                 m_loadingAnim = new UISpriteWidget();
                 m_loadingAnim.LoadASEFile("Anims/UI/Loading.ase", true);
-                m_loadingAnim.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
-                m_loadingAnim.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.NONE;
+                m_loadingAnim.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+                m_loadingAnim.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
 
                 m_createLabel = new TBSFEMenuButton(InputManager.GamePadButton.Y);
-                m_createLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+                m_createLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
                 m_createLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
                 m_createLabel.ClientDock = UIWidget.ClientDockType.BottomLeft;
 
                 m_searchLabel = new TBSFEMenuButton(InputManager.GamePadButton.X);
-                m_searchLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+                m_searchLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
                 m_searchLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
                 m_searchLabel.ClientDock = UIWidget.ClientDockType.BottomLeft;
 
                 m_backLabel = new TBSFEMenuButton(InputManager.GamePadButton.B);
-                m_backLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+                m_backLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
                 m_backLabel.ClientDock = UIWidget.ClientDockType.BottomRight;
 
                 m_playLabel = new TBSFEMenuButton(InputManager.GamePadButton.A);
-                m_playLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+                m_playLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
                 m_playLabel.ClientDock = UIWidget.ClientDockType.BottomRight;
 
                 m_signInLabel = new TBSFEMenuButton(InputManager.GamePadButton.A);
-                m_signInLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+                m_signInLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
                 m_signInLabel.ClientDock = UIWidget.ClientDockType.BottomRight;
 
                 m_leaveLabel = new TBSFEMenuButton(InputManager.GamePadButton.Back);
-                m_leaveLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NONE;
+                m_leaveLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
                 m_leaveLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
                 m_leaveLabel.ClientDock = UIWidget.ClientDockType.BottomLeft;
 
@@ -1311,7 +1311,7 @@ namespace TBS
             }
             else
             {
-                return MouseDownEvent(screenCoordinates, InputManager.MouseButton.LeftButton);
+                return MouseDownEvent(screenCoordinates, InputManager.MouseButton.Left);
             }
         }
 
@@ -1356,7 +1356,7 @@ namespace TBS
                 m_bScrollingMapList = true;
                 return true;
             }
-            else if (touches[0].type == GestureManager.Touch.Type.End)
+            else if (touches[0].type == GestureManager.Touch.Type.DragDone)
             {
                 m_sessionMoveTo.ShouldStep = false;
                 m_bScrollingMapList = false;
@@ -1417,7 +1417,7 @@ namespace TBS
                 return false;
             }
 
-            if (button == InputManager.MouseButton.LeftButton)
+            if (button == InputManager.MouseButton.Left)
             {
                 if (m_signInLabel.Visible)
                 {
@@ -1801,7 +1801,7 @@ namespace TBS
                 m_counter.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Right;
 
                 m_mapImg = new MapSelectImage();
-                m_mapImg.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.BOTH;
+                m_mapImg.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
                 m_mapImg.MapIndex = -1;
 
                 m_mapName.FontName = "ShowcardGothicUIBig";
@@ -1818,17 +1818,17 @@ namespace TBS
                 AddChild(m_status);
                 AddChild(m_counter);
 
-                m_mapName.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                m_mapImg.BaseResolutionAdjustSize = BaseResolutionAdjust.NONE;
-                m_mapImg.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                m_vs.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                m_enemies.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                m_teammates.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                m_date.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                m_status.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                m_mapImg.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                m_counter.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-                this.BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
+                m_mapName.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                m_mapImg.BaseResolutionAdjustSize = BaseResolutionAdjust.None;
+                m_mapImg.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                m_vs.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                m_enemies.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                m_teammates.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                m_date.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                m_status.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                m_mapImg.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                m_counter.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+                this.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
 
                 m_mapName.ClientDock = ClientDockType.BottomCenter;
                 m_mapName.ClientPosition = new Vector2(0, -13);
@@ -2038,7 +2038,7 @@ namespace TBS
 
             public SessionListArrow(bool bMoveForward)
             {
-                this.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.BOTH;
+                this.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 this.ClientDock = ClientDockType.TopLeft;
                 m_bMoveForward = bMoveForward;
                 this.OnRelease += new EventHandler<EventArgs>(Press);
@@ -2060,11 +2060,11 @@ namespace TBS
                 AnimState toInvalidate = new AnimState_PlayCustomHold("AsyncList_Invalid");
                 this.m_animSM.AddState("invalid", toInvalidate);
 
-                BaseResolutionAdjustSize = BaseResolutionAdjust.BOTH;
+                BaseResolutionAdjustSize = BaseResolutionAdjust.ByXY;
                 // Both arrows are 50 by 150. The forward arrow is given a negative width.
                 this.ScreenSize = new Vector2(bMoveForward ? -50 : 50, 150);
 
-                m_objectSpace = ObjectSpace.Screen;
+                m_objectSpace = ObjectSpace.SCREEN_SPACE;
             }
 
             public override void OnGraphicsDeviceReset()

@@ -102,8 +102,8 @@ namespace TBS
             }
 
             World.Instance.Camera.Position = new Vector3(0, 0, 50);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.START, OnButton, this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BACK, OnButton, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Start, OnButton, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Back, OnButton, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Space, OnKey, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Escape, OnKey, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Enter, OnKey, this);
@@ -117,8 +117,8 @@ namespace TBS
             {
                 LoadingDisplay.Instance.AbortLoad();
             }
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.START, OnButton, this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.BACK, OnButton, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Start, OnButton, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Back, OnButton, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Space, OnKey, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Escape, OnKey, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Enter, OnKey, this);
@@ -207,7 +207,7 @@ namespace TBS
         {
             // right click skips if we're enabled
             if (Enabled && 
-                  button == InputManager.MouseButton.RIGHT)
+                  button == InputManager.MouseButton.Right)
             {
                 World.Instance.GameManager.AddDialog(s_skipDlg);
                 return true;

@@ -168,7 +168,7 @@ namespace TBS
                 // setup speech bubble
                 s_bubble.Text = m_lines[m_curLine];
                 UpdateDummy();
-                s_bubble.Duration = SpeechBubbleActor.CalcDuration(s_bubble.Text.Length);
+                s_bubble.Duration = SpeechBubbleActor.CalcDuration(s_bubble.Text.Length, true);
                 s_bubble.AddedToWorld();
 
                 // setup audio
@@ -219,7 +219,7 @@ namespace TBS
                     s_dlgStrBldr.Append("Dia_SOTD_");
                 }
 
-                SpeechScroll.AddSoundLengthDesignator(textLen, s_dlgStrBldr);
+                SpeechScroll.AddSoundLengthDesignator(textLen, s_dlgStrBldr, -1);
 
                 World.Instance.SoundManager.PlayDialogue(s_dlgStrBldr.ToString(), this);
             }
@@ -584,7 +584,7 @@ namespace TBS
 
         public override bool MouseDoubleClickEvent(Vector2 screenCoordinates, InputManager.MouseButton button)
         {
-            if (button != InputManager.MouseButton.LeftButton)
+            if (button != InputManager.MouseButton.Left)
                 return false;
 
             Shot s = m_anim.AnimSM.GetCurrentState() as Shot;
@@ -602,7 +602,7 @@ namespace TBS
 
         public override bool TouchDownEvent(int id, Vector2 screenCoordinates)
         {
-            return MouseDoubleClickEvent(screenCoordinates, InputManager.MouseButton.LeftButton);
+            return MouseDoubleClickEvent(screenCoordinates, InputManager.MouseButton.Left);
         }
     }
 }

@@ -127,8 +127,8 @@ namespace TBS
 		{
 			UILabel label = new UILabel();
 			label.HorizontalAlignment = TextActor.Alignment.Center;
-			label.VerticalAlignment = UILabel.VerticalAlignmentType.Middle;
-			label.ClientDock = UIWidget.ClientDockType.MiddleMiddle;
+			label.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
+			label.ClientDock = UIWidget.ClientDockType.MiddleCenter;
 			label.ClientPosition = Vector2.Zero;
 			label.FontName = "ShowcardGothicTitle";
 			// Captions start fully transparent and are faded in by the message chain.

@@ -13,8 +13,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Storage;
 
-using Curve = AngelXNA.Anim.Curve;
-using CurveKey = AngelXNA.Anim.CurveKey;
+using Curve = Microsoft.Xna.Framework.Curve;
+using CurveKey = Microsoft.Xna.Framework.CurveKey;
 
 namespace TBS
 {
@@ -129,8 +129,8 @@ namespace TBS
 			// is twice that times 9/16.
 			float size = UISpriteWidget.BaseWindowWidth*2.2f / ROUNDANIM_CAMERA_SCALEX;
 			m_anim.ScreenSize = new Vector2(size, size*2*9.0f/16.0f);
-			m_anim.ClientDock = UISpriteWidget.ClientDockType.kNone;
-			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.kWidthAndHeight;
+			m_anim.ClientDock = UISpriteWidget.ClientDockType.TopLeft;
+			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.ByXY;
 			m_anim.ClientPosition = new Vector2(-20, -20);
 			if (m_anim.SpriteObject != null)
 			{
@@ -198,7 +198,7 @@ namespace TBS
 				// batch that is already running.
 				if (!World.Instance.IsRenderBatchActive)
 				{
-					World.Instance.RenderStateManager.Begin(ObjectSpace.kScreen);
+					World.Instance.RenderStateManager.Begin(ObjectSpace.SCREEN_SPACE);
 				}
 				World.Instance.RenderStateManager.Draw(t, screenRect, null, Color, 0.0f, Vector2.Zero, SpriteEffects.None, 0);
 			}
@@ -274,7 +274,7 @@ namespace TBS
 				return;
 			}
 			m_anim.PlayAnim("menu_round", false);
-			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.kWidthAndHeight;
+			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.ByXY;
 			ResetTint();
 			
 			if (!m_bAddedAnim)
@@ -298,7 +298,7 @@ namespace TBS
 			{
 				m_anim.PlayAnim("menu_player_nofight", false);
 			}
-			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.kWidthAndHeight;
+			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.ByXY;
 			ResetTint();
 			// The banner part at index 44 takes the team tint. The index must match the part
 			// layout in menu_round.ase.
@@ -353,7 +353,7 @@ namespace TBS
 			}
 			World.Instance.SoundManager.StopAll();
 			ResetTint();
-			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.kWidthAndHeight;
+			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.ByXY;
 			m_anim.PlayAnim("menu_gameover", false);
 			
 			if (!m_bAddedAnim)
@@ -402,7 +402,7 @@ namespace TBS
 			World.Instance.SoundManager.StopAll();
 			
 			ResetTint();
-			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.kWidthAndHeight;
+			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.ByXY;
 			if (ScreenPlayLevel.InCampaignMode)
 			{
 				m_anim.PlayAnim("victory", false);
@@ -506,7 +506,7 @@ namespace TBS
 			m_anim.SpriteObject.Parts[100].Tint = UnitArchetype.s_teamTints[(int)t1];
 			m_anim.SpriteObject.Parts[101].Tint = UnitArchetype.s_teamTints[(int)t2];
 			m_anim.Enabled = true;
-			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.kHeight;
+			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.ByY;
 			// RandomInt(0, 2) picks one of two variants. This assumes the upper bound is
 			// exclusive.
 			if (MathUtil.RandomInt(0, 2) == 0)
@@ -533,7 +533,7 @@ namespace TBS
 			m_anim.SpriteObject.Parts[100].Tint = UnitArchetype.s_teamTints[(int)t1];
 			m_anim.SpriteObject.Parts[101].Tint = UnitArchetype.s_teamTints[(int)t2];
 			m_anim.Enabled = true;
-			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.kHeight;
+			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.ByY;
 			if (MathUtil.RandomInt(0, 2) == 0)
 			{
 				m_anim.PlayAnim("DeadlyAlliance_Reject_01", false);
@@ -558,7 +558,7 @@ namespace TBS
 			m_anim.SpriteObject.Parts[100].Tint = UnitArchetype.s_teamTints[(int)t1];
 			m_anim.SpriteObject.Parts[101].Tint = UnitArchetype.s_teamTints[(int)t2];
 			m_anim.Enabled = true;
-			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.kHeight;
+			m_anim.BaseResolutionAdjustSize = UISpriteWidget.BaseResolutionAdjust.ByY;
 			if (MathUtil.RandomInt(0, 2) == 0)
 			{
 				m_anim.PlayAnim("DeadlyAlliance_Fail_01", false);

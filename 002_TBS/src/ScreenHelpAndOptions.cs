@@ -146,11 +146,11 @@ namespace TBS
         {
             if (index == 0)
             {
-                if (m_selectType == SelectInputType.Xbox)
+                if (m_selectType == SelectInputType.Gamepad)
                 {
                     World.Instance.GameManager.AddDialog(DialogControlsGamepad.Create(Screen.GetFirstController()));
                 }
-                else if (m_selectType == SelectInputType.Phone)
+                else if (m_selectType == SelectInputType.Touch)
                 {
                     World.Instance.GameManager.AddDialog(DialogControlsPhone.Create(Screen.GetFirstController()));
                 }

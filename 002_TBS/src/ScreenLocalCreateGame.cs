@@ -76,10 +76,10 @@ namespace TBS
 
                 m_createLabel = new TBSFEMenuButton( InputManager.GamePadButton.A );
                 m_createLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
-                m_createLabel.ClientDock = UIWidget.ClientDockType.BOTTOM_RIGHT;
+                m_createLabel.ClientDock = UIWidget.ClientDockType.BottomRight;
                 m_cancelLabel = new TBSFEMenuButton( InputManager.GamePadButton.B );
                 m_cancelLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
-                m_cancelLabel.ClientDock = UIWidget.ClientDockType.BOTTOM_RIGHT;
+                m_cancelLabel.ClientDock = UIWidget.ClientDockType.BottomRight;
                                 
                 m_options = new LetterBoxedListBox();
 

@@ -105,7 +105,7 @@ namespace TBS
             label.FontName = "ShowcardGothic";
             label.HorizontalAlignment = TextActor.Alignment.Center;
             label.Color = TextColor_Normal;
-            label.ClientDock = UIWidget.ClientDockType.Center;
+            label.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             label.Visible = false;
 
             return label;

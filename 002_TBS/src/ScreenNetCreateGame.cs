@@ -17,6 +17,7 @@ using AngelXNA.Util;
 using AngelXNA.UI;
 using ManagedSteam;
 using TBS.Properties;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {
@@ -127,7 +128,7 @@ namespace TBS
 
                 m_msgLabel = new UILabel();
                 m_msgLabel.HorizontalAlignment = TextActor.Alignment.Left;
-                m_msgLabel.VerticalAlignment = UILabel.VerticalAlignmentType.VA_Top;
+                m_msgLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Top;
                 m_msgLabel.ScreenPosition = new Vector2(SettingsListBox.SCREENPOS.X, (float)World.Instance.Camera.WindowHeight * 0.725f);
                 m_msgLabel.FontName = "ShowcardGothicUIBigger";
                 m_msgLabel.LineSpacing = -5;

@@ -92,8 +92,8 @@ namespace TBS
                 // The "Searching for games" label
                 //
                 m_msgLabel = new UILabel();
-                m_msgLabel.HorizontalAlignment = TextActor.Alignment.MIDDLE;
-                m_msgLabel.VerticalAlignment = UILabel.VerticalAlignmentType.MIDDLE;
+                m_msgLabel.HorizontalAlignment = TextActor.Alignment.Center;
+                m_msgLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
                 m_msgLabel.ScreenPosition = new Vector2(640, 430);
                 m_msgLabel.FontName = "ShowcardGothicUIBigger";
                 m_msgLabel.AddText(TBS.Properties.AllResources.FE_NET_MSG_SEARCHING);
@@ -121,20 +121,20 @@ namespace TBS
                 // Selector arrow si...similar to the first option selector box, leftright arrow, shouldn't need to make it a member
                 m_maxArmies.SetArrowSprite("UI\\selector_arrow_left", 15);
 
-                m_joinLabel = new TBSFEMenuButton(InputManager.GamePadButton.ButtonA);
-                m_joinLabel.HorizontalAlignment = TextActor.Alignment.RIGHT;
+                m_joinLabel = new TBSFEMenuButton(InputManager.GamePadButton.A);
+                m_joinLabel.HorizontalAlignment = TextActor.Alignment.Right;
                 m_joinLabel.Text = TBS.Properties.AllResources.FE_NET_JOIN_JOINGAME; // "Join Game";
                 m_joinLabel.ScreenPosition = new Vector2(1120, 515);
                 m_joinLabel.Visible = false;
 
-                m_signInLabel = new TBSFEMenuButton(InputManager.GamePadButton.ButtonA);
-                m_signInLabel.HorizontalAlignment = TextActor.Alignment.RIGHT;
+                m_signInLabel = new TBSFEMenuButton(InputManager.GamePadButton.A);
+                m_signInLabel.HorizontalAlignment = TextActor.Alignment.Right;
                 m_signInLabel.Text = TBS.Properties.AllResources.FE_NET_SIGNIN;
                 m_signInLabel.ScreenPosition = new Vector2(1120, 515);
                 m_signInLabel.Visible = true;
 
-                m_cancelLabel = new TBSFEMenuButton(InputManager.GamePadButton.ButtonB);
-                m_cancelLabel.HorizontalAlignment = TextActor.Alignment.RIGHT;
+                m_cancelLabel = new TBSFEMenuButton(InputManager.GamePadButton.B);
+                m_cancelLabel.HorizontalAlignment = TextActor.Alignment.Right;
                 m_cancelLabel.Text = TBS.Properties.AllResources.FE_MATCH_CANCEL; // "Cancel";
                 m_cancelLabel.ScreenPosition = new Vector2(1120, 575);
 
@@ -190,12 +190,12 @@ namespace TBS
             m_signInLabel.LetterBox(1120, 515);
             m_cancelLabel.LetterBox(1120, 575);
 
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.ButtonA, OnJoinGameButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.A, OnJoinGameButtonDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Space, OnJoinGameKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Enter, OnJoinGameKeyDown, this);
 
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.ButtonBack, OnCancelButtonDown, this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.ButtonB, OnCancelButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Back, OnCancelButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.B, OnCancelButtonDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.B, OnCancelKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Escape, OnCancelKeyDown, this);
 
@@ -258,12 +258,12 @@ namespace TBS
             World.Instance.Remove(m_cancelLabel);
             World.Instance.Remove(m_options);
 
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.ButtonA, OnJoinGameButtonDown, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.A, OnJoinGameButtonDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Space, OnJoinGameKeyDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Enter, OnJoinGameKeyDown, this);
 
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.ButtonBack, OnCancelButtonDown, this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.ButtonB, OnCancelButtonDown, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Back, OnCancelButtonDown, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.B, OnCancelButtonDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.B, OnCancelKeyDown, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Escape, OnCancelKeyDown, this);
 

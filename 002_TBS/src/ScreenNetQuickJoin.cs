@@ -69,7 +69,7 @@ namespace TBS
                 m_msgLabel = new UILabel();
                 m_msgLabel.HorizontalAlignment = TextActor.Alignment.Center;
                 m_msgLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
-                m_msgLabel.ClientDock = UIWidget.ClientDockType.Center;
+                m_msgLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
                 m_msgLabel.ClientPosition = Vector2.Zero;
                 m_msgLabel.FontName = "ShowcardGothicUIBigger";
                 m_msgLabel.AddText(Properties.AllResources.FE_NET_MSG_SEARCHING);

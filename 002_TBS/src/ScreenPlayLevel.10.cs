@@ -52,6 +52,7 @@ namespace TBS
       ROUND_PLAY,
       ROUND_EXIT,
       ROUND_GAMEOVER,
+      ROUND_SAVED,
     };
 
     public enum Stage
@@ -140,9 +141,9 @@ namespace TBS
         m_roundPlayerLabel.Visible = false;
         m_roundTeamLabel.Visible = false;
 
-        m_roundPlayerLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.CENTER;
-        m_roundPlayerLabel.VerticalAlignment = AngelXNA.UI.UILabel.VerticalAlignmentType.CENTER;
-        m_roundPlayerLabel.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.TOP_LEFT;
+        m_roundPlayerLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Center;
+        m_roundPlayerLabel.VerticalAlignment = AngelXNA.UI.UILabel.VerticalAlignmentType.Center;
+        m_roundPlayerLabel.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.TopLeft;
         // The offset scales with screen scale: at a scale of 2 the label sits 20 units above its
         // docked corner.
         m_roundPlayerLabel.ClientPosition = new Vector2( 0, -10f*skullsoftheshogun.droid.MainActivity.ScreenScale );
@@ -158,9 +159,9 @@ namespace TBS
         // bottom left, so it is not added again here.
         m_roundPlayerLabel.Visible = false;
 
-        m_roundPlayerLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.LEFT;
-        m_roundPlayerLabel.VerticalAlignment = AngelXNA.UI.UILabel.VerticalAlignmentType.CENTER;
-        m_roundPlayerLabel.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.BOTTOM_LEFT;
+        m_roundPlayerLabel.HorizontalAlignment = AngelXNA.Actors.TextActor.Alignment.Left;
+        m_roundPlayerLabel.VerticalAlignment = AngelXNA.UI.UILabel.VerticalAlignmentType.Center;
+        m_roundPlayerLabel.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.BottomLeft;
         m_roundPlayerLabel.ClientPosition = new Vector2( 100, 85 );
 
         for( int i = 0; i < m_equippedEmblems.Count; i++ )

@@ -59,11 +59,11 @@ namespace TBS
             #region Round display label
             m_roundNumLabel = new UILabel();
             this.m_roundNumLabel.Visible = true;
-            this.m_roundNumLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.X;
-            this.m_roundNumLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.X_AND_Y_SEPARATELY;
-            this.m_roundNumLabel.HorizontalAlignment = TextActor.Alignment.CENTER;
-            this.m_roundNumLabel.VerticalAlignment = UILabel.VerticalAlignmentType.BOTTOM;
-            this.m_roundNumLabel.ClientDock = UIWidget.ClientDockType.MIDDLE_CENTER;
+            this.m_roundNumLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
+            this.m_roundNumLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
+            this.m_roundNumLabel.HorizontalAlignment = TextActor.Alignment.Center;
+            this.m_roundNumLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Bottom;
+            this.m_roundNumLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             this.m_roundNumLabel.FontName = "RoundTitle";
             this.m_roundNumLabel.ClientPosition = Vector2.Zero;
             this.m_roundNumLabel.DropShadowColor = Color.Black;
@@ -73,12 +73,12 @@ namespace TBS
 
             m_roundPlayerLabel = new UILabel();
             this.m_roundPlayerLabel.Visible = true;
-            this.m_roundPlayerLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.X_AND_Y_SEPARATELY;
+            this.m_roundPlayerLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
             if (TBSGameManager.AllowRoundTitlePlayerFontScaling())
-                this.m_roundPlayerLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.X_AND_Y_SEPARATELY;
-            this.m_roundPlayerLabel.HorizontalAlignment = TextActor.Alignment.CENTER;
-            this.m_roundPlayerLabel.VerticalAlignment = UILabel.VerticalAlignmentType.TOP;
-            this.m_roundPlayerLabel.ClientDock = UIWidget.ClientDockType.MIDDLE_CENTER;
+                this.m_roundPlayerLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
+            this.m_roundPlayerLabel.HorizontalAlignment = TextActor.Alignment.Center;
+            this.m_roundPlayerLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Top;
+            this.m_roundPlayerLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             this.m_roundPlayerLabel.FontName = "RoundTitlePlayer";
             this.m_roundPlayerLabel.LineSpacing = 0;
             this.m_roundPlayerLabel.ClientPosition = new Vector2(0f, -30);
@@ -86,11 +86,11 @@ namespace TBS
 
             m_roundTeamLabel = new UILabel();
             this.m_roundTeamLabel.Visible = true;
-            this.m_roundTeamLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.X_AND_Y_SEPARATELY;
-            this.m_roundTeamLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.X_AND_Y_SEPARATELY;
-            this.m_roundTeamLabel.HorizontalAlignment = TextActor.Alignment.CENTER;
-            this.m_roundTeamLabel.VerticalAlignment = UILabel.VerticalAlignmentType.TOP;
-            this.m_roundTeamLabel.ClientDock = UIWidget.ClientDockType.MIDDLE_CENTER;
+            this.m_roundTeamLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            this.m_roundTeamLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
+            this.m_roundTeamLabel.HorizontalAlignment = TextActor.Alignment.Center;
+            this.m_roundTeamLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Top;
+            this.m_roundTeamLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             this.m_roundTeamLabel.FontName = "TargetLabel";
             this.m_roundTeamLabel.LineSpacing = 0;
             this.m_roundTeamLabel.ClientPosition = new Vector2(0f, 180);
@@ -112,13 +112,13 @@ namespace TBS
             #region Net wait label
             m_waitNetLabel = new UILabel();
             this.m_waitNetLabel.Visible = true;
-            this.m_waitNetLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.X;
+            this.m_waitNetLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
 
             if (TBSGameManager.AllowRoundTitlePlayerFontScaling())
-                this.m_waitNetLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.X_AND_Y_SEPARATELY;
-            this.m_waitNetLabel.HorizontalAlignment = TextActor.Alignment.CENTER;
-            this.m_waitNetLabel.VerticalAlignment = UILabel.VerticalAlignmentType.BOTTOM;
-            this.m_waitNetLabel.ClientDock = UIWidget.ClientDockType.MIDDLE_CENTER;
+                this.m_waitNetLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
+            this.m_waitNetLabel.HorizontalAlignment = TextActor.Alignment.Center;
+            this.m_waitNetLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Bottom;
+            this.m_waitNetLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             this.m_waitNetLabel.FontName = "RoundTitlePlayer";
             this.m_waitNetLabel.ClientPosition = Vector2.Zero;
             this.m_waitNetLabel.DropShadowColor = Color.Black;

@@ -835,8 +835,8 @@ namespace TBS
 
 						switch (targetMode)
 						{
-							case UnitAction.Types.PICK_UP_SKULL_ITEM: m_canPickUpSkull = true; break;
-							case UnitAction.Types.USE_ITEM: m_canPickUpItem = true; break;
+							case UnitAction.Types.PICKUP_SKULL: m_canPickUpSkull = true; break;
+							case UnitAction.Types.PICKUP_ITEM: m_canPickUpItem = true; break;
 							case UnitAction.Types.HAUNT: m_canHaunt = true; break;
 						}
 					}
@@ -846,7 +846,7 @@ namespace TBS
 					// Case: Basic
 					if (selUnit.ActionCount < selUnit.ActionsPerRound)
 					{
-						UnitAction pickUpAction = selUnit.GetAction (UnitAction.Types.PICK_UP_SKULL_ITEM);
+						UnitAction pickUpAction = selUnit.GetAction (UnitAction.Types.PICKUP_SKULL);
 						UnitAction hauntAction = selUnit.GetAction (UnitAction.Types.HAUNT);
 
 						if (! player.SecondaryInputDisabled)

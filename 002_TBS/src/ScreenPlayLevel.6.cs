@@ -37,17 +37,6 @@ namespace TBS
 {
     public partial class ScreenPlayLevel : Screen, IMessageListener, IGestureListener
     {
-        #region Types
-        public enum Mode
-        {
-            ROUND_PLAY,
-            ROUND_EXIT,
-            ROUND_SAVED,
-            ROUND_SCRIPT_ONLY,
-            ROUND_GAMEOVER,
-        }
-        #endregion
-
         #region Round Methods
         public void StartTurn()
         {

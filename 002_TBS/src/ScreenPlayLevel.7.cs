@@ -90,7 +90,7 @@ namespace TBS
 					if (m_selectedObj is IOrderExecutor && (selectedExec = m_selectedObj as IOrderExecutor).IsExecutingOrder) {
 	                    if (((selectedExec) is Unit)) {
 	                        ((Unit)selectedExec).ActionTargetCancel();
-	                        ((Unit)selectedExec).ActionStart(UnitAction.Types.DO_NOTHING);
+	                        ((Unit)selectedExec).ActionStart(UnitAction.Types.ORDER_DEACTIVATE);
 	                    }
 	                    else {
 	                        selectedExec.OrderExecuteStop();
@@ -342,7 +342,7 @@ namespace TBS
 							return true;
 						}
 					}
-					else if (selectedUnitObj.GetMode() == Unit.Modes.IDLE || selectedUnitObj.GetMode() == Unit.Modes.MOVING_INTO_BLDG) {
+					else if (selectedUnitObj.GetMode() == Unit.Modes.MOVING || selectedUnitObj.GetMode() == Unit.Modes.MOVING_INTO_BLDG) {
 						// A unit that is moving is stopped so the click can pick a new action
 						// target. ScreenMove tracks the press until an action is chosen.
 						selectedUnitObj.AIStop();
@@ -388,7 +388,7 @@ namespace TBS
 					if (selectedUnitObj.IsExecutingOrder && selectedUnitObj.GetMode() == Unit.Modes.TARGET_SELECT)
 						selectedUnitObj.ActionTargetCancel();
 					else if (selectedUnitObj.IsExecutingOrder)
-						selectedUnitObj.ActionStart(UnitAction.Types.DO_NOTHING);
+						selectedUnitObj.ActionStart(UnitAction.Types.ORDER_DEACTIVATE);
 				}
 			}
 
@@ -635,7 +635,7 @@ namespace TBS
 			}
                 
 			if (selectedUnit != null && selectedUnit.IsExecutingOrder) {
-				if (selectedUnit.GetMode() == Unit.Modes.IDLE || selectedUnit.GetMode() == Unit.Modes.MOVING_INTO_BLDG) {
+				if (selectedUnit.GetMode() == Unit.Modes.MOVING || selectedUnit.GetMode() == Unit.Modes.MOVING_INTO_BLDG) {
 					// A double click moves the unit to the nav node nearest the click, but only
 					// with movement left and a nav graph present. If the unit can still act,
 					// whatever is under the cursor becomes its UI target.
@@ -879,7 +879,7 @@ namespace TBS
 			// Dragging while the selected unit is idle or moving into a building drives the unit
 			// move instead of the camera.
 			bool bIsMoving = unit != null && unit.IsExecutingOrder && 
-				(unit.GetMode() == Unit.Modes.IDLE || unit.GetMode() == Unit.Modes.MOVING_INTO_BLDG);
+				(unit.GetMode() == Unit.Modes.MOVING || unit.GetMode() == Unit.Modes.MOVING_INTO_BLDG);
 			
 			if (bIsMoving) {
 				return TouchUnitMove(unit, touch);
@@ -922,7 +922,7 @@ namespace TBS
 						TargetClick(unit, screenCoordinates, false);
 						handled = true;
 					}
-					else if (unit.GetMode() == Unit.Modes.IDLE || unit.GetMode() == Unit.Modes.MOVING_INTO_BLDG) {
+					else if (unit.GetMode() == Unit.Modes.MOVING || unit.GetMode() == Unit.Modes.MOVING_INTO_BLDG) {
 						SelectActionTargets(screenCoordinates, m_pickTargets, m_pickActions);
 						if (HasMultipleActions(m_pickActions)) {
 							World.Instance.GameManager.AddDialog(DialogRadialActionSelect.Create(screenCoordinates, GetCurrentPlayer(), unit, m_pickActions));

@@ -192,7 +192,7 @@ namespace TBS
             {
                 if (selUnit != null && selUnit.IsExecutingOrder)
                 {
-                    selUnit.ActionStart(UnitAction.Types.CANCEL);
+                    selUnit.ActionStart(UnitAction.Types.ORDER_CANCEL);
                 }
 				 
                 selShrine.Purchase();
@@ -236,7 +236,7 @@ namespace TBS
 				}
 				if (bOtherUnitActive)
 				{
-					selUnit.ActionStart(UnitAction.Types.CANCEL);
+					selUnit.ActionStart(UnitAction.Types.ORDER_CANCEL);
 				}
 				if (clickUnit.IsExecutingOrder)
 				{
@@ -289,7 +289,7 @@ namespace TBS
 		{
 			if (selUnit == null || !selUnit.IsExecutingOrder || target == null)
 				return;
-			if (selUnit.GetMode() != Unit.Modes.FLYOUT && selUnit.GetMode() != Unit.Modes.MOVING_INTO_BLDG)
+			if (selUnit.GetMode() != Unit.Modes.MOVING && selUnit.GetMode() != Unit.Modes.MOVING_INTO_BLDG)
 				return;
 
 			m_pickActions.Clear();
@@ -685,10 +685,10 @@ namespace TBS
 
         public void FilterActorsOnGraphicsQuality()
         {
-            bool bRemoveDecals = PerformanceManager.Instance.Requires(RenderReqs.RemoveDecals);
-            bool bRemoveGrass = PerformanceManager.Instance.Requires(RenderReqs.RemoveGrass);
-            bool bReduceWeather = PerformanceManager.Instance.Requires(RenderReqs.ReduceWeather);
-            bool bNoOverlays = PerformanceManager.Instance.Requires(RenderReqs.RemoveMostDecorations);
+            bool bRemoveDecals = PerformanceManager.Instance.Requires(RenderReqs.MIN_DECORATIONS);
+            bool bRemoveGrass = PerformanceManager.Instance.Requires(RenderReqs.NO_BEACHGRASS);
+            bool bReduceWeather = PerformanceManager.Instance.Requires(RenderReqs.MIN_OVERLAYS);
+            bool bNoOverlays = PerformanceManager.Instance.Requires(RenderReqs.ZERO_OVERLAYS);
 
             if (bNoOverlays)
             {

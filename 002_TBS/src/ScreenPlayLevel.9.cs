@@ -74,7 +74,7 @@ public partial class ScreenPlayLevel : Screen, IMessageListener, IGestureListene
         UnitAction.Types action = controlUnit.GetTargetModeAction();
         // With a targeting reticule up, only a primary action can be confirmed; any other target
         // mode swallows the press.
-        if (action != UnitAction.Types.NULL)
+        if (action != UnitAction.Types.NONE)
         {
             if (controlUnit.IsPrimaryAction(action))
             {
@@ -151,7 +151,7 @@ public partial class ScreenPlayLevel : Screen, IMessageListener, IGestureListene
         }
 
         UnitAction.Types action = controlUnit.GetTargetModeAction();
-        if (action != UnitAction.Types.NULL)
+        if (action != UnitAction.Types.NONE)
         {
             if (controlUnit.IsSecondaryAction(action))
             {
@@ -225,7 +225,7 @@ public partial class ScreenPlayLevel : Screen, IMessageListener, IGestureListene
         UnitAction.Types action = controlUnit.GetTargetModeAction();
         // Unlike the primary and secondary inputs, any pending target-mode action is confirmed
         // here.
-        if (action != UnitAction.Types.NULL)
+        if (action != UnitAction.Types.NONE)
         {
             controlUnit.ActionStart(action);
             return;
@@ -248,7 +248,7 @@ public partial class ScreenPlayLevel : Screen, IMessageListener, IGestureListene
         }
 
         // Cancel targeting reticule
-        if (controlUnit.GetTargetModeAction() != UnitAction.Types.NULL)
+        if (controlUnit.GetTargetModeAction() != UnitAction.Types.NONE)
         {
             controlUnit.ActionTargetCancel();
             return;

@@ -19,6 +19,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {

@@ -49,7 +49,7 @@ namespace TBS
         public ScreenRating()
         {
             m_esrbLogo = new UIWidget();
-            m_esrbLogo.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Resize;
+            m_esrbLogo.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             m_esrbLogo.ScreenSize = new Vector2(UIWidget.BaseWindowWidth, UIWidget.BaseWindowHeight);
 
             switch (Region)

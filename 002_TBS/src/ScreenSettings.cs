@@ -50,12 +50,12 @@ namespace TBS
 			// every later visit.
 			if (m_options == null)
 			{
-			    m_confirmLabel = new TBSFEMenuButton(InputManager.GamePadButton.GP_CONFIRM);
-				m_confirmLabel.HorizontalAlignment = TextActor.Alignment.ALIGN_RIGHT;
+			    m_confirmLabel = new TBSFEMenuButton(InputManager.GamePadButton.A);
+				m_confirmLabel.HorizontalAlignment = TextActor.Alignment.Right;
 				m_confirmLabel.Text = AllResources.UI_SETTINGS_CONFIRM;
-                m_confirmLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.NEVER;
+                m_confirmLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
 
-                m_confirmLabel.ClientDock = UIWidget.ClientDockType.BOTTOM;
+                m_confirmLabel.ClientDock = UIWidget.ClientDockType.BottomCenter;
                 // The label is docked to the bottom, so this offset counts from that dock. Phone
                 // resolution swaps in a smaller offset just below.
                 m_confirmLabel.ClientPosition = new Vector2(-160, -205);
@@ -121,10 +121,10 @@ namespace TBS
 
             // Confirm, start, back and cancel all leave the screen. None of them touches a
             // setting; the list box handles its own input.
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.GP_CONFIRM, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.GP_START, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.GP_BACK, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.GP_CANCEL, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.A, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Start, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Back, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.B, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
 
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Space, new InputManager.DelegateOnKeyEvent(OnBackKeyDown), this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Enter, new InputManager.DelegateOnKeyEvent(OnBackKeyDown), this);
@@ -162,10 +162,10 @@ namespace TBS
                 World.Instance.Remove(m_options);
                 World.Instance.Remove(m_confirmLabel);
 
-                InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.GP_CONFIRM, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
-                InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.GP_START, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
-                InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.GP_BACK, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
-                InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.GP_CANCEL, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
+                InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.A, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
+                InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Start, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
+                InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Back, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
+                InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.B, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
                 InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Space, new InputManager.DelegateOnKeyEvent(OnBackKeyDown), this);
                 InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Enter, new InputManager.DelegateOnKeyEvent(OnBackKeyDown), this);
                 InputManager.Instance.RemoveOnKeyDownDelegate(Keys.B, new InputManager.DelegateOnKeyEvent(OnBackKeyDown), this);
@@ -222,7 +222,7 @@ namespace TBS
 
         public override bool MouseDownEvent(Vector2 screenCoordinates, InputManager.MouseButton button)
         {
-            if (button == InputManager.MouseButton.LEFT_BUTTON)
+            if (button == InputManager.MouseButton.Left)
             {
                 if (m_confirmLabel.ResolutionAdjustedScreenBoundingBox.Contains(screenCoordinates))
                     { Back(); return true; }

@@ -72,19 +72,19 @@ namespace TBS
 			}
 
 			// Resume/New
-			((TextActor)m_menuItems[0].m_label).Clear();
-			((TextActor)m_menuItems[1].m_label).Clear();
+			m_menuItems[0].m_label.Clear();
+			m_menuItems[1].m_label.Clear();
 			if (m_bCampaignStarted)
 			{
-				((TextActor)(m_menuItems[0].m_label)).AddText(AllResources.FE_SINGLEPLAYER_RESUME );
-				((TextActor)(m_menuItems[1].m_label)).AddText(AllResources.FE_SINGLEPLAYER_NEW );
+				m_menuItems[0].m_label.AddText(AllResources.FE_SINGLEPLAYER_RESUME );
+				m_menuItems[1].m_label.AddText(AllResources.FE_SINGLEPLAYER_NEW );
 				((Renderable)(m_menuItems[1].m_label)).Enabled = true;
 				((Actor)(m_menuItems[1].m_label)).Color = (m_curMenuIndex == 1 ? TextColor_Highlight : TextColor_Normal) ;
 			}
 			else
 			{
-				((TextActor)(m_menuItems[0].m_label)).AddText(AllResources.FE_SINGLEPLAYER_NEW );
-				((TextActor)(m_menuItems[1].m_label)).AddText(AllResources.FE_SINGLEPLAYER_RESUME );
+				m_menuItems[0].m_label.AddText(AllResources.FE_SINGLEPLAYER_NEW );
+				m_menuItems[1].m_label.AddText(AllResources.FE_SINGLEPLAYER_RESUME );
 				((Renderable)(m_menuItems[1].m_label)).Enabled = false;
 				((Actor)(m_menuItems[1].m_label)).Color = TextColor_Disabled;
 			}
@@ -108,8 +108,8 @@ namespace TBS
 
             World.Instance.Camera.Position = new Vector3(0, 0, 50);
 
-			InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.GP_BACK, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
-			InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.GP_CANCEL, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
+			InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Back, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
+			InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.B, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
 			InputManager.Instance.AssignOnKeyDownDelegate(Keys.Escape, new InputManager.DelegateOnKeyEvent(OnBackKeyDown), this);
 
 			// These fix the match rules for every campaign battle started from here, before the
@@ -124,8 +124,8 @@ namespace TBS
 
 		public override void Stop()
 		{
-			InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.GP_BACK, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
-			InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.GP_CANCEL, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
+			InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Back, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
+			InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.B, new InputManager.DelegateOnButtonEvent(OnBackButtonDown), this);
 			InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Escape, new InputManager.DelegateOnKeyEvent(OnBackKeyDown), this);
 
 			base.Stop();

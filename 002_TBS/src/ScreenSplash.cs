@@ -38,9 +38,9 @@ namespace TBS
 			{
 				m_label = new UILabel();
 				m_label.FontName = "ShowcardGothicTitle";
-				m_label.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.BOTTOM;
+				m_label.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.BottomCenter;
 				m_label.ClientPosition = new Vector2(0.0f, 200.0f);
-				m_label.HorizontalAlignment = TextActor.Alignment.CENTER;
+				m_label.HorizontalAlignment = TextActor.Alignment.Center;
 				m_label.Color = Color.White;
 				m_label.AddText(AllResources.FE_PRESS_START);
 				m_label.Bounce = true;
@@ -67,10 +67,10 @@ namespace TBS
 			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.Y, OnButton, this);
 			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.Start, OnButton, this);
 			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.Back, OnButton, this);
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.Up, OnButton, this);
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.Down, OnButton, this);
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.Right, OnButton, this);
-			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.Left, OnButton, this);
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.DPadUp, OnButton, this);
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.DPadDown, OnButton, this);
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.DPadRight, OnButton, this);
+			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.DPadLeft, OnButton, this);
 			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.RightStickRight, OnButton, this);
 			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.RightStickLeft, OnButton, this);
 			InputManager.Instance.AssignOnButtonDownDelegate( InputManager.GamePadButton.RightStickUp, OnButton, this);
@@ -126,10 +126,10 @@ namespace TBS
 			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.Y, OnButton, this);
 			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.Start, OnButton, this);
 			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.Back, OnButton, this);
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.Up, OnButton, this);
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.Down, OnButton, this);
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.Right, OnButton, this);
-			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.Left, OnButton, this);
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.DPadUp, OnButton, this);
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.DPadDown, OnButton, this);
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.DPadRight, OnButton, this);
+			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.DPadLeft, OnButton, this);
 			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.RightStickRight, OnButton, this);
 			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.RightStickLeft, OnButton, this);
 			InputManager.Instance.RemoveOnButtonDownDelegate( InputManager.GamePadButton.RightStickUp, OnButton, this);

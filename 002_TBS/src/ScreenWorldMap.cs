@@ -809,7 +809,7 @@ namespace TBS
                     m_startLabel.FontName = "ShowcardGothicUIBig";
                 m_startLabel.HorizontalAlignment = TextActor.Alignment.Right;
                 m_startLabel.ClientDock = UIWidget.ClientDockType.TopLeft;
-                m_startLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
+                m_startLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 m_startLabel.ScreenPosition = new Vector2(1180, 550);
                 m_startLabel.Text = Properties.AllResources.FE_WORLDMAP_START;
                 m_startLabel.DropShadow_Highlight = TBSGameManager.DlgDrpShdw_Highlight;
@@ -820,7 +820,7 @@ namespace TBS
             {
                 m_backLabel = new TBSFEMenuButton(InputManager.GamePadButton.B);
                 m_backLabel.ClientDock = UIWidget.ClientDockType.TopLeft;
-                m_backLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
+                m_backLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 m_backLabel.FontName = "ShowcardGothicUIBigger";
                 if ( MainActivity.PhoneRes)
                     m_backLabel.FontName = "ShowcardGothicUIBig";
@@ -836,7 +836,7 @@ namespace TBS
                 m_statsLabel.FontName = "ShowcardGothicUIBigger";
                 if ( MainActivity.PhoneRes)
                     m_statsLabel.FontName = "ShowcardGothicUIBig";
-                m_statsLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
+                m_statsLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 m_statsLabel.ClientDock = UIWidget.ClientDockType.TopLeft;
                 m_statsLabel.HorizontalAlignment = TextActor.Alignment.Right;
                 m_statsLabel.Text = Properties.AllResources.DLG_VICTORY_STATS;
@@ -2660,8 +2660,8 @@ namespace TBS
             {
                 // Double or tandem taps select the marker under the tap or, failing that, the
                 // neighbour on that side.
-                if (touch.type == GestureManager.Touch.Type.TANDEM_TAP ||
-                    touch.type == GestureManager.Touch.Type.DOUBLE_TAP)
+                if (touch.type == GestureManager.Touch.Type.TandemTap ||
+                    touch.type == GestureManager.Touch.Type.DoubleTap)
                 {
                     int markerAt = GetMarkerAtPoint(screenCoordinates);
                     if (markerAt > -1)
@@ -3620,17 +3620,17 @@ namespace TBS
             {
                 m_infoBkgd = new UIWidget();
                 m_infoBkgd.SetSprite("UI\\spellselect_infomenu");
-                m_infoBkgd.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
-                m_infoBkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Scale;
-                m_infoBkgd.ClientDock = UIWidget.ClientDockType.LeftBottom;
+                m_infoBkgd.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+                m_infoBkgd.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
+                m_infoBkgd.ClientDock = UIWidget.ClientDockType.BottomLeft;
                 m_infoBkgd.ClientPosition = new Vector2(10, -120);
                 m_infoBkgd.ScreenSize = new Vector2(995, 110);
 
-                this.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Scale;
-                this.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Scale;
+                this.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+                this.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
                 this.FontName = "ShowcardGothicUISmall";
                 this.Color = Color.Black;
-                this.ClientDock = UIWidget.ClientDockType.LeftBottom;
+                this.ClientDock = UIWidget.ClientDockType.BottomLeft;
                 this.ClientPosition = new Vector2(508, -63);
                 this.HorizontalAlignment = TextActor.Alignment.Center;
                 this.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
@@ -3665,7 +3665,7 @@ namespace TBS
             public MapInfoWindow()
                 : base()
             {
-                this.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Device;
+                this.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 this.SetSprite("UI\\pause_menu");
 
                 this.ScreenPosition = new Vector2(SCREEN_X, 40);
@@ -3691,7 +3691,7 @@ namespace TBS
                 
                 m_mapName = new UILabel();
                 this.AddChild(m_mapName);
-                this.m_mapName.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Device;
+                this.m_mapName.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 this.m_mapName.FontName = "ShowcardGothicUIMed";
                 this.m_mapName.ClientDock = UIWidget.ClientDockType.TopCenter;
                 this.m_mapName.ClientPosition = yOffset;
@@ -3708,7 +3708,7 @@ namespace TBS
                     m_goldSkulls[i] = new UISpriteWidget();
                     m_goldSkulls[i].LoadASEFile("Anims\\UI\\worldmap_goldskull.ase", true);
                     m_goldSkulls[i].SpriteObject.BlendEnable = false;
-                    m_goldSkulls[i].BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Device;
+                    m_goldSkulls[i].BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                     this.AddChild(m_goldSkulls[i]);
 
                     m_goldSkulls[i].ClientPosition = new Vector2(i * increment + increment, goldSkullOffset);
@@ -3718,7 +3718,7 @@ namespace TBS
 
                 m_bestTime = new UILabel();
                 this.AddChild(m_bestTime);
-                this.m_bestTime.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Device;
+                this.m_bestTime.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 this.m_bestTime.FontName = "ShowcardGothicUIMed";
                 this.m_bestTime.ClientDock = UIWidget.ClientDockType.TopCenter;
                 this.m_bestTime.ClientPosition = yOffset2;
@@ -3729,7 +3729,7 @@ namespace TBS
                 m_separator = new UIWidget();
                 this.AddChild(m_separator);
                 m_separator.SetSprite("UI\\black_line");
-                m_separator.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Device;
+                m_separator.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 m_separator.ScreenSize = separatorSize;
                 m_separator.ClientDock = UIWidget.ClientDockType.TopLeft;
                 m_separator.ClientPosition = separatorOffset;
@@ -3866,7 +3866,7 @@ namespace TBS
             public CampaignInfoWindow()
                 : base()
             {
-                this.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Device;
+                this.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 this.ScreenSize = new Vector2(MapInfoWindow.SCREEN_WIDTH, 150);
                 this.ClientDock = UIWidget.ClientDockType.TopLeft;
                 this.ScreenPosition = new Vector2(MapInfoWindow.SCREEN_X, 305);
@@ -3889,7 +3889,7 @@ namespace TBS
             
                 m_total = new UILabel();
                 this.AddChild(m_total);
-                this.m_total.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Device;
+                this.m_total.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 this.m_total.FontName = "ShowcardGothicUIMed";
                 this.m_total.ClientPosition = yOffset;
                 this.m_total.ClientDock = UIWidget.ClientDockType.TopCenter;
@@ -3900,7 +3900,7 @@ namespace TBS
                 m_goldSkull = new UISpriteWidget();
                 m_goldSkull.LoadASEFile("Anims\\UI\\worldmap_goldskull.ase", true);
                 m_goldSkull.SpriteObject.BlendEnable = false;
-                this.m_goldSkull.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Device;
+                this.m_goldSkull.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 this.AddChild(m_goldSkull);
                 m_goldSkull.ClientDock = UIWidget.ClientDockType.TopLeft;
                 m_goldSkull.ScreenSize = goldSkullSize;
@@ -3911,18 +3911,18 @@ namespace TBS
                 m_goldSkull.AddChild(this.m_skullCount);
                 this.m_skullCount.FontName = "ShowcardGothicUIMed";
                 this.m_skullCount.ClientPosition = new Vector2(0, 0);
-                this.m_skullCount.ClientDock = UIWidget.ClientDockType.LeftCenter;
+                this.m_skullCount.ClientDock = UIWidget.ClientDockType.MiddleLeft;
                 this.m_skullCount.HorizontalAlignment = TextActor.Alignment.Left;
                 this.m_skullCount.VerticalAlignment = UILabel.VerticalAlignmentType.Top;
                 this.m_skullCount.Color = Color.Black;
                 this.m_skullCount.AddText("X ");
-                this.m_skullCount.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Device;
+                this.m_skullCount.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
 
                 m_goldSkull.ClientPosition = new Vector2(0.5f * (this.ScreenSize.X - (m_goldSkull.ScreenSize.X + this.m_skullCount.ScreenSize.X)), goldSkullOffset);
 
                 m_totalTime = new UILabel();
                 this.AddChild(m_totalTime);
-                this.m_totalTime.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Device;
+                this.m_totalTime.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 this.m_totalTime.FontName = "ShowcardGothicUIMed";
                 this.m_totalTime.ClientDock = UIWidget.ClientDockType.TopCenter;
                 this.m_totalTime.ClientPosition = yOffset2;

@@ -20,7 +20,7 @@ namespace TBS
         /// <summary>
         /// Every enemy on this map uses the Kurokawa color, whatever the map position.
         /// </summary>
-        public override AngelXNA.Actors.UnitArchetype.TeamColor GetEnemyColor(int mapPos)
+        public override UnitArchetype.TeamColor GetEnemyColor(int mapPos)
         {
             return UnitArchetype.TeamColor.Kurokawa;
         }
@@ -32,7 +32,7 @@ namespace TBS
         {
             // Team color Max with the flag off removes any red tint carried over from the previous
             // scene.
-            new TBS.ScriptCommands.TintUnit("Archer", AngelXNA.Actors.UnitArchetype.TeamColor.Max, false); // clear archer if the last scene ended with red tint
+            new TBS.ScriptCommands.TintUnit("Archer", UnitArchetype.TeamColor.Max, false); // clear archer if the last scene ended with red tint
             new TBS.ScriptCommands.SetActorVisible("GoArrow2", false);
             new TBS.ScriptCommands.SetActorVisible("GoArrow3", false);
             new TBS.ScriptCommands.SetActorVisible("OceanEffectActor_Top", false);
@@ -80,7 +80,7 @@ namespace TBS
                     TBS.Properties.AllResources.BEACH_2_1_ARCHER_HA);
             // Red tint marks the archer as hostile here. The constructor's first command clears it
             // on the next load.
-            new TBS.ScriptCommands.TintUnit("Archer", AngelXNA.Actors.UnitArchetype.TeamColor.Red, true);
+            new TBS.ScriptCommands.TintUnit("Archer", UnitArchetype.TeamColor.Red, true);
 
             new TBS.ScriptCommands.StartBattle();
             new TBS.ScriptCommands.SetMissionText(TBS.Properties.AllResources.MISSION_KILLALL);

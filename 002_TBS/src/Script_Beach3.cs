@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using TBS.ScriptCommands;
-using TBS.ScriptCommands.Util;
+using static TBS.ScriptCommands.Util;
 using TBS.Properties;
 using AngelXNA.UI;
 using AngelXNA.Infrastructure;

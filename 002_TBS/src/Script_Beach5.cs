@@ -361,7 +361,7 @@ namespace TBS
                     m_colorChange.Step(dt);
                     for (int i = 0; i < m_lineUnits.Count; i++)
                     {
-                        m_lineUnits[i].TintColorBlendMode(m_colorChange.Current, SpritePart.ColorBlendMode.PERPIXEL_1MINUS);
+                        m_lineUnits[i].TintColorBlendMode(m_colorChange.Current, SpritePart.ColorBlendMode.Overlay);
                     }
                 }
             }
@@ -381,7 +381,7 @@ namespace TBS
                 UnitOwner line = Util.GetPlayerByMapPos(0);
                 for (int i = 0; i < m_lineUnits.Count; i++)
                 {
-                    m_lineUnits[i].TintColorBlendMode(UnitArchetype.s_teamTints[(int)line.TeamColor], SpritePart.ColorBlendMode.PERPIXEL_1MINUS);
+                    m_lineUnits[i].TintColorBlendMode(UnitArchetype.s_teamTints[(int)line.TeamColor], SpritePart.ColorBlendMode.Overlay);
                 }
             }
 

@@ -3,7 +3,7 @@ using TBS.Properties;
 using Microsoft.Xna.Framework;
 using AngelXNA.Actors;
 using TBS.ScriptCommands;
-using TBS.ScriptCommands.Util;
+using static TBS.ScriptCommands.Util;
 using AngelXNA.UI;
 
 namespace TBS
@@ -27,7 +27,7 @@ namespace TBS
             new SendMsg(Messages.ModeScriptOnly);
             new SetActorVisible("Spirit", false);
             new SetActorVisible("FightCloud", false);
-            new PlaySound("Story_Spring1_SwordFight", AngelXNA.Infrastructure.SoundManager.SoundBankType.AMBIENCE);
+            new PlaySound("Story_Spring1_SwordFight", AngelXNA.Infrastructure.SoundManager.SoundBankType.Ambient);
             new Timer(0.5f);
             new PlayAnim("Enemy2", "ATTACK_hit", true);
             new UseCamera("Choppin_Cam", 4f);
@@ -44,7 +44,7 @@ namespace TBS
             new PlayAnim("Enemy2", "IDLE", true);
             new SpeechBubble("Enemy1", AllResources.SPRING_1_1_ENEMY1_OH, SpeechBubble.BubbleType.NONBLOCKING);
             new Timer(1f);
-            new PlaySound("Story_Spring1_GeneralScuffle", AngelXNA.Infrastructure.SoundManager.SoundBankType.AMBIENCE);
+            new PlaySound("Story_Spring1_GeneralScuffle", AngelXNA.Infrastructure.SoundManager.SoundBankType.Ambient);
             new ActorHop("Hero", "FightCloud_Hero", 1f);
             new SetActorVisible("FightCloud", true);
             new PlayAnim("Enemy2", "FIGHT OVERLAY", true);

@@ -543,7 +543,7 @@ namespace TBS
                 // facing.
                 MoveToPoint.FacingDir oldFacingDir = kuro.AuthoredFacingDir;
                 kuro.AuthoredFacingDir = MoveToPoint.FacingDir.RIGHT;
-                kuro.AnimSM.InitAuthoredDirection();
+                ((UnitAnimSM)kuro.AnimSM).InitAuthoredDirection();
                 kuro.AuthoredFacingDir = oldFacingDir;
                 kuro.AnimSM.Direction = Vector2.Zero; //Needed to make sure he doesn't attack again and un-bust-out
 

@@ -115,7 +115,7 @@ namespace TBS
 
         public override void Update(GameTime aTime)
         {
-            if (PerformanceManager.Instance.Requires(RenderReqs.NoUnitFX))
+            if (PerformanceManager.Instance.Requires(RenderReqs.MIN_GLEAM))
                 return;
 
             base.Update(aTime);
@@ -130,7 +130,7 @@ namespace TBS
 
         public override void Render(AngelXNA.Infrastructure.Camera aCamera, GraphicsDevice aDevice)
         {
-            if (PerformanceManager.Instance.Requires(RenderReqs.NoUnitFX))
+            if (PerformanceManager.Instance.Requires(RenderReqs.MIN_GLEAM))
                 return;
 
             base.Render(aCamera, aDevice);

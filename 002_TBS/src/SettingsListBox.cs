@@ -237,7 +237,7 @@ namespace TBS
 		{
 			if (m_autoAdvanceText.SelectedOption == 0)
 			{
-				TBSOptionsCampaign.Instance.AdvanceText = TBSOptionsCampaign.AutoAdvanceText.None;
+				TBSOptionsCampaign.Instance.AdvanceText = TBSOptionsCampaign.AutoAdvanceText.NoAdvance;
 			}
 			else if (m_autoAdvanceText.SelectedOption == 1)
 			{

@@ -20,7 +20,6 @@ using FarseerPhysics;
 using FarseerPhysics.Collision;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Common;
-using FarseerPhysics.Controllers;
 using FarseerPhysics.Common.ConvexHull;
 using FarseerPhysics.Common.Decomposition;
 using FarseerPhysics.Common.PhysicsLogic;
@@ -30,6 +29,7 @@ using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Dynamics.Joints;
 using FarseerPhysics.Factories;
 using FarseerPhysics.SamplesFramework;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {
@@ -1008,7 +1008,7 @@ namespace TBS
 					targeter != null
 					&& targeter.IsExecutingOrder == true
 					&& targeter.ActionCount < targeter.ActionsPerRound
-					&& actionType == UnitAction.Types.MOVE
+					&& actionType == UnitAction.Types.NONE
 					)
 				{
 					UnitAction gust_action = targeter.GetAction(UnitAction.Types.GUST);
@@ -1099,7 +1099,7 @@ namespace TBS
 					if ( actionType == UnitAction.Types.RESURRECT || actionType == UnitAction.Types.GUST )
 					{
 						Color targetColor = s_brightnessLow;
-						UnitAction resAction = targeter.GetAction( UnitAction.Types.UNBIND );
+						UnitAction resAction = targeter.GetAction( UnitAction.Types.RESURRECT );
 						if ( resAction != null && m_corpseUnit != null && resAction.ValidTargets.Contains(m_corpseUnit) )
 						{
 							if ( m_corpseUnit == targeter.GetRawTarget() )

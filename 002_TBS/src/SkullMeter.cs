@@ -24,8 +24,8 @@ namespace TBS
 				m_icons[i].LoadASEFile("Anims\\UI\\Skull_Cursor_menu.ase", true);
 				m_icons[i].SpriteObject.BlendEnable = false;
 				AddChild(m_icons[i]);
-				m_icons[i].BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Off;
-				m_icons[i].BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Off;
+				m_icons[i].BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
+				m_icons[i].BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
 				m_icons[i].PlayAnim("SkullMeter", false);
 				// Icons are placed 48 pixels apart, starting at x = 20, so the third icon sits at
 				// x = 116.

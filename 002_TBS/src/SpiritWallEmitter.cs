@@ -352,7 +352,7 @@ namespace TBS
 
             // Low-end phones draw only the ring sprites; CreateParticles and UpdateParticles also
             // skip particles there.
-            if (PerformanceManager.Instance.Requires(RenderReqs.LOW_END_PHONE))
+            if (PerformanceManager.Instance.Requires(RenderReqs.MIN_SPIRITWALL))
             {
                 return;
             }
@@ -486,7 +486,7 @@ namespace TBS
             
 
             float fWhitenessFac = 0.3f;
-            if( PerformanceManager.Instance.Requires(RenderReqs.LOW_END_PHONE) )
+            if( PerformanceManager.Instance.Requires(RenderReqs.MIN_SPIRITWALL) )
             {
                 NumEmitPoints = 12;                
                 fWhitenessFac = 1.0f;
@@ -498,7 +498,7 @@ namespace TBS
             }            
             else
             {                
-                m_perfSizeMult.Y = PerformanceManager.Instance.Requires(RenderReqs.FORCE_LOW_INTERNAL_RES) ? 0.5f : 1.0f;
+                m_perfSizeMult.Y = PerformanceManager.Instance.Requires(RenderReqs.MED_SPIRITWALL) ? 0.5f : 1.0f;
                 m_perfSizeMult.X = 1.0f;
 
                 Sprite = "FX/SELECTED_glow";
@@ -553,7 +553,7 @@ namespace TBS
         /// </summary>
         public override void CreateParticles(int numToCreate)
         {                  
-            if (PerformanceManager.Instance.Requires(RenderReqs.LOW_END_PHONE))
+            if (PerformanceManager.Instance.Requires(RenderReqs.MIN_SPIRITWALL))
             {
                 return;
             }
@@ -618,7 +618,7 @@ namespace TBS
         /// <param name="dt">Elapsed time.</param>
         public override void UpdateParticles(float dt)
         {
-            if (PerformanceManager.Instance.Requires(RenderReqs.LOW_END_PHONE))
+            if (PerformanceManager.Instance.Requires(RenderReqs.MIN_SPIRITWALL))
             {
                 return;
             }
@@ -714,7 +714,7 @@ namespace TBS
                     }
                     else if (owner == UnitArchetype.TeamColor.Yellow)
                     {
-                        if (PerformanceManager.Instance.Requires(RenderReqs.LOW_END_PHONE))
+                        if (PerformanceManager.Instance.Requires(RenderReqs.MIN_SPIRITWALL))
                         {
                             Size = new Vector2(0.6f, m_perfSizeMult.Y * .5f);
                             m_baseColor = new Color(m_color) * .5f;

@@ -131,7 +131,7 @@ namespace TBS
            this.MaxParticles = 12;
            this.MinSpeed = 3;
            this.MaxSpeed = 6;
-           this.BlendMode = SpriteBlendMode.ADDITIVE;
+           this.BlendMode = SpriteBlendMode.Additive;
            this.InitialRotationSpread = 359;
            this.AngularVelocity = 8;
            this.AngularVelocitySpread = 9;

@@ -200,8 +200,8 @@ namespace TBS
 
             // Base-resolution adjustment and docking are turned off so only the position computed
             // in UpdateLetterBoxPosition applies.
-            BaseResolutionAdjustPosition = BaseResolutionAdjust.NONE;
-            ClientDock = ClientDockType.NONE;
+            BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
+            ClientDock = ClientDockType.TopLeft;
         }
 
         private void UpdateLetterBoxPosition()

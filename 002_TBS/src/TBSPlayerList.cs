@@ -1233,6 +1233,32 @@ namespace TBS
       }
     }
 
+    /// <summary>
+    /// Binds the session's local network gamers to the local players signed in as them; the
+    /// guests and hotseat players of such a player share its network gamer.
+    /// </summary>
+    public void SetNetGamersJoined(IEnumerable<Microsoft.Xna.Framework.Net.LocalNetworkGamer> localGamers)
+    {
+      if (localGamers == null) return;
+
+      foreach (Microsoft.Xna.Framework.Net.LocalNetworkGamer netGamer in localGamers)
+      {
+        if (netGamer == null) continue;
+        TBSPlayer player = GetPlayerByGamertag(netGamer.Gamertag, true);
+        if (player == null) continue;
+
+        player.NetGamer = netGamer;
+        for (int i = 0; i < player.GuestPlayers.Count; ++i)
+        {
+          player.GuestPlayers[i].NetGamer = netGamer;
+        }
+        for (int i = 0; i < player.HotseatPlayers.Count; ++i)
+        {
+          player.HotseatPlayers[i].NetGamer = netGamer;
+        }
+      }
+    }
+
     public static TBSPlayerList Instance = new TBSPlayerList();
 
     /// <summary>
@@ -1252,5 +1278,29 @@ namespace TBS
     private bool m_bReturnToStartMenu;
 
     private SignedInGamer m_waitingForGamer;
+  }
+
+  /// <summary>
+  /// Orders the players of an async game by army (their seat in the game), players without an
+  /// army last; a parent before its guests.
+  /// </summary>
+  public class AsyncTBSPlayerComparer : IComparer<TBSPlayer>
+  {
+    public static AsyncTBSPlayerComparer Instance = new AsyncTBSPlayerComparer();
+
+    public int Compare(TBSPlayer p1, TBSPlayer p2)
+    {
+      if (p1 == p2) return 0;
+      if (p1 == null) return 1;
+      if (p2 == null) return -1;
+
+      int army1 = p1.Army < 0 ? int.MaxValue : p1.Army;
+      int army2 = p2.Army < 0 ? int.MaxValue : p2.Army;
+      if (army1 != army2)
+      {
+        return army1.CompareTo(army2);
+      }
+      return p1.GuestIndex.CompareTo(p2.GuestIndex);
+    }
   }
 }

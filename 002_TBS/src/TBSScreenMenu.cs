@@ -483,7 +483,7 @@ namespace TBS
 			TextColor_Normal = new Color(196, 196, 196, 255);
 			TextColor_Disabled = new Color(100, 100, 100, 230);
 
-			ClientDock = UIWidget.ClientDockType.BOTTOM_RIGHT;
+			ClientDock = UIWidget.ClientDockType.BottomRight;
 
 			SoundCue_Select = "2D_MenuSelect";
 			SoundCue_Highlight = "2D_MenuHighlight";
@@ -555,7 +555,7 @@ namespace TBS
 				s_icon = new UISpriteWidget();
 				s_icon.ContentSlot = 0;
 				s_icon.LoadASEFile("Anims\\UI\\Skull_Cursor_menu.ase");
-				s_icon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.SCALE;
+				s_icon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 s_icon.ScreenSize = new Vector2(12, 12);
                 s_icon.PlayAnim("Idle");
 			}
@@ -567,8 +567,8 @@ namespace TBS
 			if (s_storeSignIn == null)
 			{
 				s_storeSignIn = new AndroidSignInWidget();
-				s_storeSignIn.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.KEEP_RATIO_AND_MAKE_SMALLER;
-				s_storeSignIn.ClientDock = UIWidget.ClientDockType.TOP_LEFT;
+				s_storeSignIn.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+				s_storeSignIn.ClientDock = UIWidget.ClientDockType.TopLeft;
 				s_storeSignIn.ClientPosition = new Vector2(20, 10);
 			}
 			if ( m_bShowSignIn )
@@ -579,8 +579,8 @@ namespace TBS
 			if (s_signIn == null)
 			{
 				s_signIn = new ParseSignInWidget();
-				s_signIn.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.KEEP_RATIO_AND_MAKE_SMALLER;
-				s_signIn.ClientDock = UIWidget.ClientDockType.BOTTOM_LEFT;
+				s_signIn.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+				s_signIn.ClientDock = UIWidget.ClientDockType.BottomLeft;
 				s_signIn.ClientPosition = new Vector2(20, -10);
 			}
 			if ( m_bShowSignIn )
@@ -771,13 +771,13 @@ namespace TBS
 
 			switch ((menuLabel as UILabel).HorizontalAlignment)
 			{
-				case TextActor.Alignment.LEFT:
+				case TextActor.Alignment.Left:
 					// The icon is placed at the edge the text is aligned to. For example, a
 					// left-aligned label 200 wide centred at X 500 gives X 400. Centred labels
 					// keep their centre X.
 					pos.X -= menuLabel.ResolutionAdjustedScreenSize.X / 2.0f;
 					break;
-				case TextActor.Alignment.RIGHT:
+				case TextActor.Alignment.Right:
 					pos.X += menuLabel.ResolutionAdjustedScreenSize.X / 2.0f;
 					break;
 			}

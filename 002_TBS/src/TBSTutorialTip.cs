@@ -13,8 +13,8 @@ using AngelXNA.Util;
 using TBS.ScriptCommands;
 using AngelXNA.Input;
 using TBS.Properties;
-using Curve = AngelXNA.Anim.Curve;
-using CurveKey = AngelXNA.Anim.CurveKey;
+using Curve = Microsoft.Xna.Framework.Curve;
+using CurveKey = Microsoft.Xna.Framework.CurveKey;
 
 namespace TBS
 {
@@ -66,10 +66,10 @@ namespace TBS
 			DisplayDuration = 5.5f;
 			FontName = "TutorialTip";
 			LineSpacing = 0;
-			HorizontalAlignment = TextActor.Alignment.LEFT;
-			VerticalAlignment = UILabel.VerticalAlignmentType.TOP;
+			HorizontalAlignment = TextActor.Alignment.Left;
+			VerticalAlignment = UILabel.VerticalAlignmentType.Top;
 
-			ClientDock = AngelXNA.UI.UIWidget.ClientDockType.MIDDLECENTER;
+			ClientDock = AngelXNA.UI.UIWidget.ClientDockType.MiddleCenter;
 			ClientPosition = new Vector2(0, -110);
 
 			//Prepare background:
@@ -81,11 +81,11 @@ namespace TBS
 				// This is sized in base-resolution units and scaled by PRESERVE_X_FIT. The -2
 				// offset and +2 size below push the edges past the screen border.
 				s_bkgd.ScreenSize = new Vector2(1282, 782);
-				s_bkgd.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.TOPLEFT;
+				s_bkgd.ClientDock = AngelXNA.UI.UIWidget.ClientDockType.TopLeft;
 				s_bkgd.ClientPosition = Vector2.Zero;
 				s_bkgd.ClientPosition = new Vector2(-2, -2);
 				s_bkgd.ScreenSize += new Vector2(2, 2);
-				s_bkgd.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.PRESERVE_X_FIT;
+				s_bkgd.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.ByX;
 			}
 			//Prepare Speech Bubble:
 			if (s_bgTexture == null)
@@ -100,10 +100,10 @@ namespace TBS
 				s_continueButton = new AngelXNA.UI.UISpriteWidget();
 				s_continueButton.LoadASEFile("Anims\\UI\\Buttons.ase", true);
 				s_continueButton.PlayAnim("AIFastForward_Idle", false);
-				s_continueButton.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.NONE;
-				s_continueButton.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.NONE;
+				s_continueButton.BaseResolutionAdjustPosition = AngelXNA.UI.UIWidget.BaseResolutionAdjust.None;
+				s_continueButton.BaseResolutionAdjustSize = AngelXNA.UI.UIWidget.BaseResolutionAdjust.None;
 				s_continueButton.ScreenSize = new Vector2(MobileButton.BTN_SIZE, MobileButton.BTN_SIZE);
-				s_continueButton.ClientDock = UIWidget.ClientDockType.BOTTOMRIGHT;
+				s_continueButton.ClientDock = UIWidget.ClientDockType.BottomRight;
 				s_continueButton.ClientPosition = new Vector2(-MobileButton.OFFSET_X - MobileButton.BTN_SIZE / 2, -MobileButton.OFFSET_Y);
 			}
 
@@ -304,7 +304,7 @@ namespace TBS
 				Vector2 offset = new Vector2(-t, -t);
 				Vector2 textureSize = new Vector2(s_bgTexture.Width, s_bgTexture.Height);
 
-				World.Instance.RenderStateManager.Begin(ObjectSpace.COORD2D);
+				World.Instance.RenderStateManager.Begin(ObjectSpace.SCREEN_SPACE);
 
 				//Draw border in white
 				World.Instance.RenderStateManager.Draw(s_bgTexture, srcPos + offset, null, Color.White, 0, Vector2.Zero, borderSize / textureSize, SpriteEffects.None, 0);

@@ -109,7 +109,7 @@ namespace TBS
             if (null != selectedUnit)
             {
                 // this rule will probably only apply to the samurai at the start
-                if (selectedUnit.Name == "Inf" && selectedUnit.IsExecutingOrder && selectedUnit.GetMode() == Unit.Modes.NORMAL)
+                if (selectedUnit.Name == "Inf" && selectedUnit.IsExecutingOrder && selectedUnit.GetMode() == Unit.Modes.MOVING)
                 {
                     // Moved more than 90% of the remaining move. For example, with MoveLeft 5 that
                     // means more than 4.5 units from where the move started.

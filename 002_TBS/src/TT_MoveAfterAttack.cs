@@ -24,7 +24,7 @@ namespace TBS
             Unit u = ScreenPlayLevel.GetPlayerSelectedUnit();
             // All actions spent, no mode active and at least 3.0 move left, so the unit can still
             // reposition after acting.
-            if (u != null && u.ActionCount >= u.ActionsPerRound && u.GetMode() == Unit.Modes.NONE && u.MoveLeft >= 3.0f)
+            if (u != null && u.ActionCount >= u.ActionsPerRound && u.GetMode() == Unit.Modes.MOVING && u.MoveLeft >= 3.0f)
                 return true;
 
             return false;

@@ -23,7 +23,7 @@ namespace TBS
             Unit u = ScreenPlayLevel.GetPlayerSelectedUnit();
             // Same test as TT_MoveAfterAttack: actions spent, mode NONE and at least 3.0 move
             // left.
-            if (u != null && u.ActionCount >= u.ActionsPerRound && u.GetMode() == Unit.Modes.NONE && u.MoveLeft >= 3.0f)
+            if (u != null && u.ActionCount >= u.ActionsPerRound && u.GetMode() == Unit.Modes.MOVING && u.MoveLeft >= 3.0f)
                 return true;
 
             return false;

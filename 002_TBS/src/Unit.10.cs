@@ -16,6 +16,7 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Collision;
 using AngelXNA.PlacementTool;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {

@@ -20,9 +20,10 @@ using AngelXNA.Net;
 using AngelXNA.Level;
 using AngelXNA.Infrastructure;
 using AngelXNA.Util;
-using Curve = AngelXNA.Anim.Curve;
-using CurveKey = AngelXNA.Anim.CurveKey;
+using Curve = Microsoft.Xna.Framework.Curve;
+using CurveKey = Microsoft.Xna.Framework.CurveKey;
 using PolenterAttribute = Polenter.Serialization;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {

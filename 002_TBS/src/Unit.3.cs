@@ -387,16 +387,16 @@ namespace TBS
 
         public bool IsPathfinding()
         {
-            return m_boid.Path.Status == Path.StatusType.FinalSegment || 
-                   m_boid.Path.Status == Path.StatusType.InProgress ||
-                   m_boid.Path.Status == Path.StatusType.New;
+            return m_boid.Path.Status == Path.StatusType.FOLLOW || 
+                   m_boid.Path.Status == Path.StatusType.SEARCHING ||
+                   m_boid.Path.Status == Path.StatusType.FINISHED;
         }
 
         public bool IsPathFailed()
         {
             // A path still marked New counts as existing. Failure means the boid is moving but has
             // no path or is stuck.
-            bool bHasPath = m_boid.HasPath || m_boid.Path.Status == Path.StatusType.New;
+            bool bHasPath = m_boid.HasPath || m_boid.Path.Status == Path.StatusType.FINISHED;
             return m_boid.IsMoving && (!bHasPath || m_boid.IsStuck);
         }
 
@@ -407,7 +407,7 @@ namespace TBS
 
         public bool IsPathFinished()
         {
-            return m_boid.Path.Status == Path.StatusType.Finished;
+            return m_boid.Path.Status == Path.StatusType.CAN_SKIP;
         }
 
         public bool WantsToMove()

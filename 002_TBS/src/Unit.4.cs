@@ -921,7 +921,7 @@ namespace TBS
                     int itemHealthAdd = 0;
 
                     // Items: recalculate
-                    foreach (UnitItem.Type item in this.m_items)
+                    foreach (UnitItem.ItemType item in this.m_items)
                     {
                         // Item values outside the ItemDB range are ignored rather than indexed.
                         int itemDBItem = (int)item;

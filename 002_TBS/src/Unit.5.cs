@@ -682,7 +682,7 @@ namespace TBS
 
             if (m_target != null)
             {
-                m_target.SetTargetingState(TargetingState.NONE);
+                m_target.SetTargetingState(TargetingState.NONE, this, m_actionType, false);
             }
 
             m_actionType = UnitAction.Types.NONE;
@@ -701,7 +701,7 @@ namespace TBS
 
             if (m_target != null)
             {
-                m_target.SetTargetingState(TargetingState.NONE);
+                m_target.SetTargetingState(TargetingState.NONE, this, m_actionType, false);
             }
 
             m_actionType = UnitAction.Types.NONE;
@@ -753,11 +753,11 @@ namespace TBS
                 // replaces it below.
                 if (m_target is Skull)
                 {
-                    action = GetAction(UnitAction.Types.EAT_SKULL);
+                    action = GetAction(UnitAction.Types.PICKUP_SKULL);
                 }
                 else if (m_target is UnitItem)
                 {
-                    action = GetAction(UnitAction.Types.EAT_ITEM);
+                    action = GetAction(UnitAction.Types.PICKUP_ITEM);
                 }
                 else if (m_target is BuildingHauntable)
                 {
@@ -789,7 +789,7 @@ namespace TBS
             if (action.IsValid(this) && !bTouchingUnit)
             {
                 // If we have a valid target or the action doesn't need one.
-                if (action.TargetType == UnitAction.TargetTypes.NONE ||
+                if (action.TargetType == UnitAction.Targets.NONE ||
                     action.IsTargetValid(this, m_target))
                 {
                     if (!bNotEnoughRice)
@@ -845,7 +845,7 @@ namespace TBS
 
             if (target != null && !ScreenPlayLevel.IsRunningGameScript)
             {
-                target.SetTargetingState(TargetingState.ACTING, (ISelectable)this, m_actionType, false);
+                target.SetTargetingState(TargetingState.ACTING, this, m_actionType, false);
             }
 
             if (bImmediate)
@@ -944,7 +944,7 @@ namespace TBS
         public void CommitMovementNet(Vector2 endPos, float moveLeft)
         {
             // Execute as if the unit is commiting a remote move.
-            HandleNetMove(endPos, Vector2.Zero, false);
+            HandleNetMove(endPos, Vector2.Zero, false, -1f);
 
             // Only deduct the residual movement left.
             m_moveLeft = System.Math.Max(moveLeft, 0);

@@ -1017,9 +1017,9 @@ namespace TBS
             }
 
             // Color each opponent unit that couldn't possibly be targeted by this unit a bit more faded out
-            ColorMode baseMode = m_mode == Modes.TARGET_SELECT ? ColorMode.NORMAL_DIMMED : ColorMode.DARK;
+            ColorMode baseMode = m_mode == Modes.TARGET_SELECT ? ColorMode.MID : ColorMode.DARK;
             // Opponents that no primary action could ever target are set to DARK, or to
-            // NORMAL_DIMMED while choosing a target. This overrides the passes above for those
+            // MID while choosing a target. This overrides the passes above for those
             // units.
             UnitOwner owner = GetOwner();
             if (owner != null)

@@ -24,9 +24,6 @@ using TBS.Properties;
 
 namespace TBS
 {
-    [APTCategory("Units")]
-    [APTExport]
-    [APTSizable(false)]
     public partial class Unit : SpriteActor, INetGameObject, ISelectable, IMessageListener, ITargetable, IEffectOwner, IOrderExecutor, IUsePhysics
     { 
         #region Avoiding Unit
@@ -154,7 +151,7 @@ namespace TBS
             }
 
             // purchase validity
-            if (a.TargetType != UnitAction.TARGET_TYPE.SELF && ScreenPlayLevel.RoundMode() == ScreenPlayLevel.Mode.ROUND_PLAY)
+            if (a.TargetType != UnitAction.Targets.NONE && ScreenPlayLevel.RoundMode() == ScreenPlayLevel.Mode.ROUND_PLAY)
             {
                 // Rice already promised to an alliance is not spendable, so the cost is checked
                 // against what remains. The error checks take priority in this order: rice, then
@@ -521,6 +518,9 @@ namespace TBS
 
             screenRect = new Rectangle(leftbb, bottombb, rightbb - leftbb, topbb - bottombb);
         }
+
+        // Screen rectangle of the unit, reused by the outline passes of each render.
+        private Rectangle m_tempScreenRect;
 
         public override void Render(Camera aCamera, GraphicsDevice aDevice)
         {

@@ -20,7 +20,6 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Joints;
 
 using World = AngelXNA.Infrastructure.World;
-using PhysicsWorld = AngelXNA.Physics.World;
 
 namespace TBS
 {
@@ -845,7 +844,7 @@ namespace TBS
 
             if (!m_bMoveRadiusJointAdded)
             {
-                PhysicsWorld.AddJoint(m_moveRadiusJoint);
+                AngelXNA.Physics.World.AddJoint(m_moveRadiusJoint);
                 m_bMoveRadiusJointAdded = true;
             }
         }
@@ -868,11 +867,11 @@ namespace TBS
 
             if (m_bMoveRadiusJointAdded)
             {
-                PhysicsWorld.RemoveJoint(m_moveRadiusJoint);
+                AngelXNA.Physics.World.RemoveJoint(m_moveRadiusJoint);
                 m_bMoveRadiusJointAdded = false;
 
                 // force the processing to avoid problems with re-adding the joint again...
-                PhysicsWorld.ProcessChanges();
+                AngelXNA.Physics.World.ProcessChanges();
             }
         }
 

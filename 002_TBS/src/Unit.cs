@@ -18,7 +18,6 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Joints;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Factories;
-using FarseerPhysics.Controllers;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -28,6 +27,7 @@ using Vector3 = Microsoft.Xna.Framework.Vector3;
 using Polenter.Serialization;
 using System.Xml.Serialization;
 using System.ComponentModel;
+using World = AngelXNA.Infrastructure.World;
 
 
 namespace TBS
@@ -277,7 +277,7 @@ namespace TBS
 
         protected bool m_bDisableTargetOutlineTooManyUnits;
 
-        protected static AngelXNA.Anim.Curve s_missCurve;
+        protected static Curve s_missCurve;
 
         [Polenter.Serialization.ExcludeFromSerializationAttribute]
         [System.ComponentModel.BrowsableAttribute(false)]
@@ -985,13 +985,13 @@ namespace TBS
 
         ScriptCommands.SpeechBubbleActor m_APLeftBubble;
         ScriptCommands.SpeechBubbleActor m_missPctBubble;
-        AngelXNA.Anim.Curve s_missAppearCurve;
+        Curve s_missAppearCurve;
         static ScriptCommands.SpeechBubbleActor s_spellUnlockBubble;
 
         [System.Xml.Serialization.XmlIgnoreAttribute]
         [System.ComponentModel.BrowsableAttribute(false)]
         [Polenter.Serialization.ExcludeFromSerializationAttribute]
-        public bool DisableMovementAnims;
+        public bool DisableMovementAnims { get; set; }
 
         bool m_bHasImpulse;
 

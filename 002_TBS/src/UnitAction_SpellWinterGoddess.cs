@@ -6,6 +6,7 @@ using AngelXNA.Util;
 using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 using TBS.ScriptCommands;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {

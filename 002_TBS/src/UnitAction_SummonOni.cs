@@ -11,6 +11,7 @@ using S = AngelXNA.ScriptCommands.LScript;
 using System.Linq;
 
 using Microsoft.Xna.Framework;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {

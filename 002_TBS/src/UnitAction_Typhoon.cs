@@ -11,6 +11,7 @@ using S = AngelXNA.ScriptCommands.LScript;
 using TBS.Properties;
 using FarseerPhysics.Dynamics;
 using TBS.ScriptCommands;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {

@@ -252,7 +252,7 @@ namespace TBS
 
         public bool UseSimpleShaders()
         {
-            return PerformanceManager.Instance.Requires(RenderReqs.DirectionalLighting);
+            return PerformanceManager.Instance.Requires(RenderReqs.SINGLE_SHADER);
         }
         /// <summary>
         /// Assumes GetTypeFromColor returns a value from 0 to 13; anything else overruns the table.
@@ -399,7 +399,7 @@ namespace TBS
             for (int i = 0; i < s.Parts.Count; ++i)
             {
                 p = s.Parts[i];
-                if (p.Data.ColorBlend == SpritePart.ColorBlendMode.Red)
+                if (p.Data.ColorBlend == SpritePart.ColorBlendMode.Overlay)
                 {
                     p.Tint = newTint;
                 }
@@ -607,7 +607,7 @@ namespace TBS
             for (int i = 0; i < s.Parts.Count; ++i)
             {
                 p = s.Parts[i];
-                if (p.Data.ColorBlend == SpritePart.ColorBlendMode.Red)
+                if (p.Data.ColorBlend == SpritePart.ColorBlendMode.Overlay)
                 {
                     p.Tint = newTint;
                 }

@@ -61,7 +61,7 @@ public class UnitArchetype_FoxMonk : UnitArchetype_Monk
 
         foreach( SpritePart part in s.Parts ) {
             // only tint parts are part of the team
-            if( part.Data.ColorBlend == SpritePart.ColorBlendMode.Tint ) {
+            if( part.Data.ColorBlend == SpritePart.ColorBlendMode.Overlay ) {
                 // The collar uses its own colours for Blue and Hero instead of the shared team
                 // tint, so it reads apart from the body tint.
                 if( Path.GetFileNameWithoutExtension( part.Data.FileName ) == "fox_COLLAR" ) {

@@ -141,7 +141,7 @@ namespace TBS
             // fixed part name, so every tassel part is caught.
             foreach (SpritePart sp in s.Parts)
             {
-                if (sp.Data.ColorBlend == SpritePart.ColorBlendMode.ColorizeOverlay &&
+                if (sp.Data.ColorBlend == SpritePart.ColorBlendMode.Overlay &&
                     Path.GetFileNameWithoutExtension(sp.Data.FileName).Contains("tanuki_HATTASSLE"))
                 {
                     sp.Visible = true;
@@ -184,7 +184,7 @@ namespace TBS
 
             foreach (SpritePart sp in s.Parts)
             {
-                if (sp.Data.ColorBlend == SpritePart.ColorBlendMode.ColorizeOverlay &&
+                if (sp.Data.ColorBlend == SpritePart.ColorBlendMode.Overlay &&
                     Path.GetFileNameWithoutExtension(sp.Data.FileName).Contains("tanuki_HATTASSLE"))
                 {
                     sp.Visible = false;

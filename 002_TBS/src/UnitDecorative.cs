@@ -206,7 +206,7 @@ namespace TBS
                 }
 
                 // And reset the neutral unit to all white so all tints match.
-                TintColorBlendMode(Color.White, SpritePart.ColorBlendMode.ColorizeOverlay);
+                TintColorBlendMode(Color.White, SpritePart.ColorBlendMode.Overlay);
             }
             else
             {

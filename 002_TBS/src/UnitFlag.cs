@@ -174,7 +174,7 @@ namespace TBS
                 s_healthBarsOverlay = SpriteObject.GetAnimIndex("Flag_BarOverlay");
                 s_healthBarsStillOverlay = SpriteObject.GetAnimIndex("Flag_BarOverlay_Still");
 
-                if (World.Instance.TextureResolution == TextureResolution.DOUBLE)
+                if (World.Instance.TextureResolution == TextureResolution.Medium)
                 {
                     s_flagBaseOrigin = 0.5f * new Vector2(46, 176);
                     s_flagBaseTexScale *= 2.0f;
@@ -187,7 +187,7 @@ namespace TBS
                     if (part != null)
                     {
                         Rectangle r = part.SpriteSheetRectangle;
-                        if (World.Instance.TextureResolution == TextureResolution.DOUBLE)
+                        if (World.Instance.TextureResolution == TextureResolution.Medium)
                         {
                             // Part rectangles are moved into the flag region of the all_flags
                             // sheet. At double resolution the X offset is halved and the Y values
@@ -202,7 +202,7 @@ namespace TBS
                         // just above using the original r.
                         if (part.FileName.Contains("flag_healing"))
                         {
-                            if (World.Instance.TextureResolution == TextureResolution.DOUBLE)
+                            if (World.Instance.TextureResolution == TextureResolution.Medium)
                             {
                                 part.SpriteSheetRectangle = new Rectangle(r.X + 256, (r.Y * 2) + 207, r.Width, r.Height * 2);
                             }
@@ -279,7 +279,7 @@ namespace TBS
                 int numRects = 0;
                 for (int i = 1; i <= (s_colCount - 4); ++i) numRects += i;
                 
-                int resolutionScalar = (World.Instance.TextureResolution == TextureResolution.DOUBLE) ? 2 : 1;
+                int resolutionScalar = (World.Instance.TextureResolution == TextureResolution.Medium) ? 2 : 1;
                 int flagWidth = (int)(92 / resolutionScalar);
                 int flag1Height = (int)(352 / resolutionScalar);
                 int flag2Height = (int)(640 / resolutionScalar);
@@ -410,7 +410,7 @@ namespace TBS
             {
                 if (m_owner != null && m_owner.IsSelected)
                 {
-                    if (m_owner.GetMode() == Unit.Modes.MOVE_SP
+                    if (m_owner.GetMode() == Unit.Modes.MOVING
                         || m_owner.GetMode() == Unit.Modes.MOVING_INTO_BLDG
                         || m_owner.GetMode() == Unit.Modes.AVOIDING_UNIT /* don't get flag stuck in remove state while dodging enemy unit */)
                     {

@@ -196,7 +196,7 @@ namespace TBS
                 return;
             }
             // Outline Shader Technique
-            if (PerformanceManager.Instance.Requires( RenderReqs.PERF_SHADER_2 ))
+            if (PerformanceManager.Instance.Requires( RenderReqs.SINGLE_SHADER ))
             {
                 // Phase speed is 7 radians per second.
                 float sinTime = 7 * World.Instance.GetElapsedSeconds();

@@ -310,7 +310,7 @@ namespace TBS
 
                 if (winterGoddess != null)
                 {
-                    DelegateSequencer.AddStartTurn(DelegateSequencer.StartTurnActionCategory.LevelSpell, winterGoddess, winterGoddess.GetAction(UnitAction.Types.SMOKE_SCREEN));
+                    DelegateSequencer.AddStartTurn(DelegateSequencer.StartTurnActionCategory.LevelSpell, winterGoddess, winterGoddess.GetAction(UnitAction.Types.SPELL_WINTERGODDESS));
                 }
             }
         }

@@ -17,6 +17,7 @@ using AngelXNA.Messaging;
 using AngelXNA.Net;
 using AngelXNA.PlacementTool;
 using Message = AngelXNA.Messaging.Message;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
 {
@@ -36,7 +37,7 @@ namespace TBS
                 {
                     if (IsExecutingOrder)
                     {
-                        if (m_mode == Modes.IDLE && m_insideBldg == null)
+                        if (m_mode == Modes.MOVING && m_insideBldg == null)
                         {
                             // An idle unit with an order tries once to enter a building; if that
                             // switches it to MOVING_INTO_BLDG, the next check completes the move
@@ -82,7 +83,7 @@ namespace TBS
 
             // A unit still running an order at turn end is made to retreat.
             if (IsExecutingOrder)
-                UnitActionManager.Instance.Immediate(UnitAction.Types.RETREAT, this, null);
+                UnitActionManager.Instance.Immediate(UnitAction.Types.ORDER_DEACTIVATE, this, null);
 
             if (!InCollectionMode)
             {
@@ -362,7 +363,7 @@ namespace TBS
                 // The move radius shows only for a selected unit that is still executing an order
                 // in a movement-related mode.
                 s_moveRadiusActor.Visible =
-                (IsExecutingOrder && (newMode == Modes.IDLE || newMode == Modes.MOVING_INTO_BLDG || newMode == Modes.AVOIDING_UNIT));
+                (IsExecutingOrder && (newMode == Modes.MOVING || newMode == Modes.MOVING_INTO_BLDG || newMode == Modes.AVOIDING_UNIT));
                 if ( s_moveRadiusActor.Visible )
                 {
                     s_moveRadiusActor.Color = Color.White ;
@@ -466,8 +467,8 @@ namespace TBS
 
             // Outside target selection, valid targets are marked for action and invalid ones are
             // cleared rather than marked invalid.
-            TargetingState targetType =   (m_mode == Modes.TARGET_SELECT) ? TargetingState.VALID : TargetingState.DO_ACTION;
-            TargetingState invalidType = (m_mode == Modes.TARGET_SELECT) ? TargetingState.INVALID : TargetingState.NONE;
+            TargetingState targetType =   (m_mode == Modes.TARGET_SELECT) ? TargetingState.NOTSELECTED : TargetingState.GLEAM;
+            TargetingState invalidType = (m_mode == Modes.TARGET_SELECT) ? TargetingState.NOTVALID : TargetingState.NONE;
 
             // Outlines are only drawn during target selection
             bool targetSelecting = (m_mode == Modes.TARGET_SELECT);

@@ -91,7 +91,7 @@ namespace TBS
                     AISpeedComboBox.SelectedIndex = 1;
 
                 // Advance Text
-                if (TBSOptionsCampaign.Instance.AdvanceText == TBSOptionsCampaign.AutoAdvanceText.None)
+                if (TBSOptionsCampaign.Instance.AdvanceText == TBSOptionsCampaign.AutoAdvanceText.NoAdvance)
                     TextSpeedComboBox.SelectedIndex = 0;
                 else if (TBSOptionsCampaign.Instance.AdvanceText == TBSOptionsCampaign.AutoAdvanceText.Slow)
                     TextSpeedComboBox.SelectedIndex = 1;
@@ -138,7 +138,7 @@ namespace TBS
 
                 // Text speed
                 if (TextSpeedComboBox.SelectedIndex == 0)
-                    TBSOptionsCampaign.Instance.AdvanceText = TBSOptionsCampaign.AutoAdvanceText.None;
+                    TBSOptionsCampaign.Instance.AdvanceText = TBSOptionsCampaign.AutoAdvanceText.NoAdvance;
                 else if (TextSpeedComboBox.SelectedIndex == 1)
                     TBSOptionsCampaign.Instance.AdvanceText = TBSOptionsCampaign.AutoAdvanceText.Slow;
                 else if (TextSpeedComboBox.SelectedIndex == 2)

@@ -1423,7 +1423,7 @@ namespace AngelXNA.Actors
         {
             // In high texture resolution the sheet is read at authoring size, so no rescale is
             // needed.
-            if (World.Instance.TextureResolution == World.TextureQuality.High)//No need to change since we are not reading this texture in low resolution
+            if (World.Instance.TextureResolution == TextureResolution.High)//No need to change since we are not reading this texture in low resolution
                 return;
             if (p == null || SpriteSheetTexture == null)
                 return;

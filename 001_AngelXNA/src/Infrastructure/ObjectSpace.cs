@@ -1,11 +1,11 @@
 namespace AngelXNA.Infrastructure
 {
 	/// <summary>
-	/// WORLD is zero, so a default value means world space.
+	/// WORLD_SPACE is zero, so a default value means world space.
 	/// </summary>
 	public enum ObjectSpace
 	{
-		WORLD,
-		SCREEN
+		WORLD_SPACE,
+		SCREEN_SPACE
 	}
 }

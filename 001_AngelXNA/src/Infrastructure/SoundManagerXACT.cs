@@ -111,7 +111,7 @@ namespace AngelXNA.Infrastructure
                 m_soundBanks.Add(null);
                 m_soundBanks.Add(null);
                 m_soundBanks.Add(null);
-                m_soundBanks[(int)SoundManager.SoundBankType.SFX] = new SoundBank(m_engine, dirContentName + "Sound Bank.xsb");
+                m_soundBanks[(int)SoundManager.SoundBankType.InGame] = new SoundBank(m_engine, dirContentName + "Sound Bank.xsb");
                 m_soundBanks[(int)SoundManager.SoundBankType.Music] = new SoundBank(m_engine, dirContentName + "Music Bank.xsb");
                 m_soundBanks[(int)SoundManager.SoundBankType.Dialogue] = new SoundBank(m_engine, dirContentName + "Dialogue Bank.xsb");
             }

@@ -4,5 +4,5 @@ namespace AngelXNA.Infrastructure
     /// <summary>
     /// The completion callback gets the finished task together with an exception value.
     /// </summary>
-    public delegate void TaskComplete(Task task, System.Exception error);
+    public delegate void TaskComplete(System.Threading.Tasks.Task task, System.Exception error);
 }

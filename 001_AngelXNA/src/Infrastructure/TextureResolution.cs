@@ -1,13 +1,13 @@
 namespace AngelXNA.Infrastructure
 {
 	/// <summary>
-	/// Disabled is zero; from High to Low, each lower resolution has a higher number.
+	/// Disabled is zero; from High to Lowest, each lower resolution has a higher number.
 	/// </summary>
 	public enum TextureResolution
 	{
 		Disabled = 0,
 		High,
 		Medium,
-		Low
+		Lowest
 	}
 }

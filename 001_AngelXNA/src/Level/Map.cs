@@ -182,7 +182,7 @@ namespace AngelXNA.Level
                 if ( p != null ) {
                     // A page is shown if its box overlaps the camera view at all, not only when
                     // fully inside it.
-                    p.Visible = ( ( p.BoundingBox.Contains( ref extents ) != BoundingBox2D.ContainmentType.Disjoint ) ? true : false );
+                    p.Visible = ( ( p.BoundingBox.Contains( extents ) != BoundingBox2D.ContainmentType.Disjoint ) ? true : false );
                 }
             }
         }

@@ -35,18 +35,18 @@ namespace AngelXNA.Net
                 if (String.IsNullOrEmpty(SessionId))
 		            strBldr.Append("\"SessionId\":null");
                 else
-                    JSON.WritePair("SessionId", SessionId, strBldr);
+                    WebUtil.JSON.WritePair("SessionId", SessionId, strBldr);
 	        strBldr.Append(",");
-            JSON.WritePair("TitleId", TitleId, strBldr);
+            WebUtil.JSON.WritePair("TitleId", TitleId, strBldr);
 	        strBldr.Append(",");
             // The JSON key is spelled GiveupDuration. Renaming the field does not change it.
-            JSON.WritePair("GiveupDuration", GiveUpDuration, strBldr);
+            WebUtil.JSON.WritePair("GiveupDuration", GiveUpDuration, strBldr);
 	        strBldr.Append(",");
-            JSON.WritePair("SeatsOccupied", SeatsOccupied, strBldr);
+            WebUtil.JSON.WritePair("SeatsOccupied", SeatsOccupied, strBldr);
 	        strBldr.Append(",");
-            JSON.WritePair("MinSeats", MinSeats, strBldr);
+            WebUtil.JSON.WritePair("MinSeats", MinSeats, strBldr);
 	        strBldr.Append(",");
-            JSON.WritePair("MaxSeats", MaxSeats, strBldr);
+            WebUtil.JSON.WritePair("MaxSeats", MaxSeats, strBldr);
 	        strBldr.Append(",");
             // The criteria are written straight into this object after the comma, so MatchCriteria
             // must not be null.

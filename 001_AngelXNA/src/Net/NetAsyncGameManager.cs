@@ -538,18 +538,46 @@ namespace AngelXNA.Net
             return null;
         }
 
+        static string s_parseServerUrl;
+
+        /// <summary>
+        /// Base address of the Parse REST API, ending in "/". The command-line argument
+        /// -parseurl=&lt;address&gt; or else the TBS_PARSE_URL environment variable replaces the
+        /// default. Read when a manager is made.
+        /// </summary>
+        public static string ParseServerUrl
+        {
+            get
+            {
+                if (s_parseServerUrl == null)
+                {
+                    string url = Environment.GetEnvironmentVariable("TBS_PARSE_URL");
+                    foreach (string arg in Environment.GetCommandLineArgs())
+                    {
+                        string a = arg.TrimStart('-', '/');
+                        if (a.StartsWith("parseurl=", StringComparison.OrdinalIgnoreCase))
+                            url = a.Substring("parseurl=".Length);
+                    }
+                    ParseServerUrl = string.IsNullOrEmpty(url) ? "https://api.parse.com/1/" : url;
+                }
+                return s_parseServerUrl;
+            }
+            set { s_parseServerUrl = value.EndsWith("/") ? value : value + "/"; }
+        }
+
         private void SetupEnvironmentEndpoints()
         {
-            m_httpLoginUserUrl = "https://api.parse.com/1/login";
-            m_httpCreateUserUrl = "https://api.parse.com/1/users";
-            m_httpCreateSession = "https://api.parse.com/1/classes/Session";
-            m_httpSessionMsg = "https://api.parse.com/1/classes/SessionMsg";
-            m_httpInvites = "https://api.parse.com/1/classes/SessionInvite";
-            m_httpChatMsg = "https://api.parse.com/1/classes/SessionChat";
-            m_httpResetPswdUrl = "https://api.parse.com/1/requestPasswordReset";
-            m_httpChannelsUrl = "https://api.parse.com/1/installations";
-            m_httpPushUrl = "https://api.parse.com/1/push";
-            Infrastructure.Storage.CloudSaveDevice.SetupEndpoints("https://api.parse.com/1/");
+            string baseUrl = ParseServerUrl;
+            m_httpLoginUserUrl = baseUrl + "login";
+            m_httpCreateUserUrl = baseUrl + "users";
+            m_httpCreateSession = baseUrl + "classes/Session";
+            m_httpSessionMsg = baseUrl + "classes/SessionMsg";
+            m_httpInvites = baseUrl + "classes/SessionInvite";
+            m_httpChatMsg = baseUrl + "classes/SessionChat";
+            m_httpResetPswdUrl = baseUrl + "requestPasswordReset";
+            m_httpChannelsUrl = baseUrl + "installations";
+            m_httpPushUrl = baseUrl + "push";
+            Infrastructure.Storage.CloudSaveDevice.SetupEndpoints(baseUrl);
         }
 
         [ConsoleMethod]
@@ -1112,7 +1140,8 @@ namespace AngelXNA.Net
                             // Has to be a sent request since we can't delete back days of messages
                             //  in one request.
                             if (messageCount > 0) m_jsonStrBuilder.Append(",");
-                            m_jsonStrBuilder.Append("{\"method\":\"DELETE\",\"path\":\"/1/classes/SessionMsg/");
+                            m_jsonStrBuilder.Append("{\"method\":\"DELETE\",\"path\":\"");
+                            m_jsonStrBuilder.Append(new Uri(ParseServerUrl).AbsolutePath + "classes/SessionMsg/");
                             m_jsonStrBuilder.Append(message.ObjId);
                             m_jsonStrBuilder.Append("\"}");
                             ++messageCount;
@@ -1122,7 +1151,7 @@ namespace AngelXNA.Net
                     data = Encoding.UTF8.GetBytes(m_jsonStrBuilder.ToString());
                 }
 
-                WebRequester.Instance.ServiceRequest<AsyncGameSession>(null, "https://api.parse.com/1/batch",
+                WebRequester.Instance.ServiceRequest<AsyncGameSession>(null, ParseServerUrl + "batch",
                     "POST", data, null, null, null, WebRequester.RequestFlags.CompleteOnExit);
             }
             catch { if (callback != null) callback(null); }

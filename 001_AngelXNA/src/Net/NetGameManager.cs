@@ -6,7 +6,6 @@ using AngelXNA.Infrastructure.Logging;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
-using Steamworks;
 
 namespace AngelXNA.Net
 {

@@ -18,44 +18,8 @@ namespace AngelXNA.UI
     /// </summary>
     public class DialogMessage : Dialog
     {
-        public Color TextColor_Highlight
-        {
-            get { return m_colorHighlight; }
-            set { m_colorHighlight = value; }
-        }
-        public Color TextColor_Normal
-        {
-            get { return m_colorNormal; }
-            set { m_colorNormal = value; }
-        }
-        public Color DropShadow_Highlight
-        {
-            get { return m_colorDrpShdwHighlight; }
-            set { m_colorDrpShdwHighlight = value; }
-        }
-        public Color DropShadow_Normal
-        {
-            get { return m_colorDrpShdwNormal; }
-            set { m_colorDrpShdwNormal = value; }
-        }
-
-        // Optional bounce curves to apply to highlighted text
-        protected Curve HighlightText_BounceCurveX { get; set; }
-        protected Curve HighlightText_BounceCurveY { get; set; }
-
-
-        protected bool m_bDone;
         protected UILabel m_msgLabel;
         protected UILabel m_okLabel;
-
-        private Color m_colorNormal = new Color(164, 164, 164, 255);
-        private Color m_colorHighlight = Color.White;
-        /// <summary>
-        /// Transparent by default, so the prompt has no visible drop shadow unless one is set.
-        /// </summary>
-        private Color m_colorDrpShdwNormal = Color.Transparent;
-        private Color m_colorDrpShdwHighlight = Color.Transparent;
-        private string m_fontName = "Console";
 
         protected bool m_bDisplayButtons;
 
@@ -315,12 +279,12 @@ namespace AngelXNA.UI
             return base.TouchUpEvent(id, screenCoordinates);
         }
 
-        public string FontName
+        public override string FontName
         {
-            get { return m_fontName; }
+            get { return base.FontName; }
             set 
             { 
-                m_fontName = value;
+                base.FontName = value;
 
                 if (m_msgLabel != null)
                 {

@@ -66,6 +66,16 @@ namespace AngelXNA.UI
             set;
         }
 
+        /// <summary>
+        /// Category numbers of the general tips. Tips of one category are removed together
+        /// through TutorialTipManager.UnRegisterCategory.
+        /// </summary>
+        public static class TTCategory
+        {
+            public const int TTC_GENERAL = 0;
+            public const int TTC_ACTNOTSELECTED = 1;
+        }
+
         public int Category
         {
             get;

@@ -59,6 +59,20 @@ namespace AngelXNA.UI
     public class TutorialTipManager
     {
         /// <summary>
+        /// Category of the tips a level script registers for itself, so it can remove them all
+        /// when it ends. It is apart from the general categories of TutorialTip.TTCategory.
+        /// </summary>
+        public const int CATEGORY_LEVEL_SCRIPT = 2;
+
+        /// <summary>
+        /// Categories of tips that tell the story.
+        /// </summary>
+        public static class PriorityCategory
+        {
+            public const int STORY = 3;
+        }
+
+        /// <summary>
         /// A single shared instance, created on first use of Instance.
         /// </summary>
         static private TutorialTipManager s_instance;

@@ -944,7 +944,7 @@ namespace AngelXNA.UI
                 }
             }
 
-            World.Instance.RenderStateManager.Begin(ObjectSpace.SCREEN);
+            World.Instance.RenderStateManager.Begin(ObjectSpace.SCREEN_SPACE);
 
             if (m_bkgdColor.A > 0)
             {

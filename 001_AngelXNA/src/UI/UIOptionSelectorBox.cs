@@ -158,7 +158,7 @@ namespace AngelXNA.UI
 
         public UIOptionSelectorBox()
         {
-            m_label.HorizontalAlignment = Alignment.Left;
+            m_label.HorizontalAlignment = TextActor.Alignment.Left;
             m_label.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
             AddChild(m_label);
             PlayerIndex = Screen.GetFirstController();
@@ -169,7 +169,7 @@ namespace AngelXNA.UI
             UILabel newLabel = new UILabel();
             newLabel.AddText(text);
             newLabel.FontName = this.FontName;
-            newLabel.HorizontalAlignment = Alignment.Left;
+            newLabel.HorizontalAlignment = TextActor.Alignment.Left;
             newLabel.Color = this.Color;
             newLabel.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
             m_label.AddChild(newLabel);
@@ -625,7 +625,7 @@ namespace AngelXNA.UI
         public bool MouseDownEvent(Vector2 screenCoordinates, InputManager.MouseButton button)
         {
             // Only the left button changes the selection. Other buttons are not consumed.
-            if (button != InputManager.MouseButton.BUTTON_LEFT)
+            if (button != InputManager.MouseButton.Left)
             {
                 return false;
             }

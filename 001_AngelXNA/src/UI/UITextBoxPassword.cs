@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ManagedSteam;
+using ManagedSteam.CallbackStructures;
 
 namespace AngelXNA.UI
 {
@@ -49,6 +50,20 @@ namespace AngelXNA.UI
                 // A limit of zero or less falls back to 30 characters.
                 int maxLen = InputCharacterMax > 0 ? InputCharacterMax : 30;
                 Steam.Instance.Utils.ShowGamepadTextInput(SteamTypes.GamepadTextInputMode.Password, SteamTypes.GamepadTextInputLineMode.SingleLine, SystemKeyboardDescription, (uint)maxLen);
+            }
+        }
+
+        /// <summary>
+        /// The Steam keyboard closed: its text, when submitted, replaces the box's text.
+        /// </summary>
+        private void SteamGamepadTextInputDismissed(GamepadTextInputDismissed value)
+        {
+            Steam.Instance.Utils.GamepadTextInputDismissed -= SteamGamepadTextInputDismissed;
+            string text;
+            if (value.Submitted && Steam.Instance.Utils.GetEnteredGamepadTextInput(out text, value.SubmittedTextLength + 1))
+            {
+                Clear();
+                AddText(text);
             }
         }
     }

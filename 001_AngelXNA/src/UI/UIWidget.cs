@@ -609,7 +609,7 @@ namespace AngelXNA.UI
                 // drawn one after another share the same batch.
                 if (!World.Instance.IsRenderBatchActive)
                 {
-                    World.Instance.RenderStateManager.Begin(ObjectSpace.SCREEN);
+                    World.Instance.RenderStateManager.Begin(ObjectSpace.SCREEN_SPACE);
                 }
                 // Rotation is stored in degrees and converted here. The origin is the top-left
                 // corner, so rotation turns around that corner and not the centre.

@@ -603,7 +603,7 @@ namespace AngelXNA.Util
             Vector2 offset = Vector2.Zero;
 
             RenderStateManager rsm = World.Instance.RenderStateManager;
-            rsm.Begin(ObjectSpace.SCREEN);
+            rsm.Begin(ObjectSpace.SCREEN_SPACE);
 
             // Button 0 is always drawn, which is why Item0AlwaysVisible is true.
             m_buttons[0].Render(rsm, aCamera, m_pos);

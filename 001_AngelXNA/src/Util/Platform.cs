@@ -1,52 +1,144 @@
 using System;
 using System.Collections.Generic;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
 using ManagedSteam;
 
 namespace AngelXNA.Util {
 	/// <summary>
-	/// Platform-neutral front for system UI, trial state and achievements. Callers go through
-	/// Instance, which always yields the Steam implementation.
+	/// Platform-neutral front for system UI, trial state and achievements. Base class for the
+	/// platform specific implementations; mostly abstract. Callers go through Instance, which
+	/// always yields the Steam implementation.
 	/// </summary>
-	public abstract class Platform {
+	public abstract partial class Platform {
+		#region Nested Types
 		/// <summary>
 		/// Pairs a gamer object with the caller's own async state so both can travel through one
-		/// state argument.
+		/// state argument. Stored so End methods can find the gamer that started the async call;
+		/// callbacks must read the caller's own state through AsyncState, since the IAsyncResult
+		/// state is this wrapper.
 		/// </summary>
 		protected class GamerAsyncState {
+			/// <summary>
+			/// Gets the gamer instance.
+			/// </summary>
 			public object Gamer;
+
+			/// <summary>
+			/// Gets the original async state.
+			/// </summary>
 			public object AsyncState;
 
 			public GamerAsyncState() {
 			}
+
+			/// <summary>
+			/// Instantiates a new GamerAsyncState.
+			/// </summary>
 			public GamerAsyncState( object gamer, object state ) {
 				Gamer = gamer;
 				AsyncState = state;
 			}
 		}
+		#endregion
 
 		private static Platform s_instance;
+
+		#region Public Properties
+		/// <summary>
+		/// Gets a value indicating whether the game runs in trial mode.
+		/// </summary>
 		public abstract bool IsTrialMode { get; }
+
+		/// <summary>
+		/// Gets a value indicating whether game UI is showing.
+		/// </summary>
 		public abstract bool IsVisible { get; }
+
+		/// <summary>
+		/// Gets or sets whether trial mode is simulated.
+		/// </summary>
 		public abstract bool SimulateTrialMode { get; set; }
+		#endregion
+
+		#region Public Functions
+		/// <summary>
+		/// Displays a keyboard with the options provided.
+		/// </summary>
 		public abstract IAsyncResult BeginShowKeyboardInput( int playerIndex, string title, string description, string defaultText, AsyncCallback callback, object state );
+
+		/// <summary>
+		/// Displays a keyboard with the options provided.
+		/// </summary>
 		public abstract IAsyncResult BeginShowKeyboardInput( int playerIndex, string title, string description, string defaultText, AsyncCallback callback, object state, bool usePasswordMode );
 
+		/// <summary>
+		/// Displays a message box with the options provided.
+		/// </summary>
 		public abstract IAsyncResult BeginShowMessageBox( string title, string text, IEnumerable<string> buttons, int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state );
+
+		/// <summary>
+		/// Displays a message box with the options provided.
+		/// </summary>
 		public abstract IAsyncResult BeginShowMessageBox( int playerIndex, string title, string text, IEnumerable<string> buttons, int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state );
+
+		/// <summary>
+		/// Wraps Guide.DelayNotifications.
+		/// </summary>
 		public abstract void DelayNotifications( TimeSpan delay );
+
+		/// <summary>
+		/// Completes an asynchronous call and returns the text provided by the user.
+		/// </summary>
 		public abstract string EndShowKeyboardInput( IAsyncResult result );
+
+		/// <summary>
+		/// Completes an asynchronous call and returns the button pressed by the user.
+		/// </summary>
 		public abstract int? EndShowMessageBox( IAsyncResult result );
+
+		/// <summary>
+		/// Wraps Guide.ShowGamerCard.
+		/// </summary>
 		public abstract void ShowGamerCard( int playerIndex, object gamer );
+
+		/// <summary>
+		/// Wraps Guide.ShowMarketplace.
+		/// </summary>
 		public abstract void ShowMarketplace( int playerIndex );
+
+		/// <summary>
+		/// Wraps Guide.ShowPlayers.
+		/// </summary>
 		public abstract void ShowPlayers( int playerIndex );
+
+		/// <summary>
+		/// Wraps Guide.ShowSignIn.
+		/// </summary>
 		public abstract void ShowSignIn( int paneCount, bool onlineOnly );
 
+		/// <summary>
+		/// Begins an asynchronous call to SignedInGamer.BeginAwardAchievement.
+		/// </summary>
 		public abstract IAsyncResult BeginAwardAchievement( object gamer, string achievementKey, AsyncCallback callback, object state );
+
+		/// <summary>
+		/// Begins an asynchronous call to SignedInGamer.BeginGetAchievements.
+		/// </summary>
 		public abstract IAsyncResult BeginGetAchievements( object gamer, AsyncCallback callback, object asyncState );
+
+		/// <summary>
+		/// Wraps SignedInGamer.EndAwardAchievements.
+		/// </summary>
 		public abstract void EndAwardAchievement( IAsyncResult result );
+
+		/// <summary>
+		/// Wraps SignedInGamer.EndGetAchievements.
+		/// </summary>
 		public abstract AchievementCollection EndGetAchievements( IAsyncResult result );
+		#endregion
 
 		/// <summary>
 		/// Created lazily on first access and kept for the life of the process; no other platform

@@ -160,6 +160,11 @@ namespace AngelXNA.Util
             Guide.ShowSignIn(paneCount, onlineOnly);    
             }
 
+        public override void DelayNotifications(TimeSpan delay)
+            {
+            Guide.DelayNotifications(delay);
+            }
+
         #endregion
 
         /// <summary>

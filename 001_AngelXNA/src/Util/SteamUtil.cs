@@ -6,15 +6,8 @@ using System.Threading;
 using System.Timers;
 
 using ManagedSteam;
-using ManagedSteam.Enums;
 using ManagedSteam.Exceptions;
-using Msn = ManagedSteam.MessagesEnum;
-using Mss = ManagedSteam.MessagesStructures;
-using Msc = ManagedSteam.MessagesClasses;
-using Irc = ManagedSteam.InternalsReceivedClasses;
-using CallResultReceived = ManagedSteam.Delegates.CallResultCompleted;
 using ManagedSteam.CallbackStructures;
-using Callbacks = ManagedSteam.CallbackClasses;
 using AngelXNA.Infrastructure.Logging;
 using AngelXNA.Infrastructure;
 using Microsoft.Xna.Framework.Net;

@@ -7,6 +7,7 @@ using AngelXNA.Util;
 using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS.Buildings
 {

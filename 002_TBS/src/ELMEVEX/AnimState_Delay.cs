@@ -10,9 +10,9 @@ using AngelXNA.Util;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Collision;
-using SpeechBubble = ELMEVEX.ScriptCommands.SpeechBubble;
+using SpeechBubble = TBS.ScriptCommands.SpeechBubble;
 
-namespace ELMEVEX
+namespace TBS
 {
 	/// <summary>
 	/// Anim state that only waits out the given duration, then moves on to its next state.

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
@@ -10,7 +11,7 @@ using AngelXNA.Actors;
 using AngelXNA.Util;
 
 
-namespace ELMEVEX
+namespace TBS
 {
 	// ----------------------------------------------------------------------------------------
 	// Lightning Bolt

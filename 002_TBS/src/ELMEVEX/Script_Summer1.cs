@@ -8,11 +8,11 @@ using AngelXNA.Infrastructure;
 using AngelXNA.UI;
 using AngelXNA.Util;
 
-using ELMEVEX;
-using ELMEVEX.ScriptCommands;
+using TBS.ScriptCommands;
+using TBS.Properties;
 
 
-namespace ELMEVEX
+namespace TBS
 {
 	/// <summary>
 	/// Opening level of the summer chapter: intro cutscene, battle, then epilogue. Each command

@@ -22,6 +22,7 @@ using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Dynamics.Joints;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Mathematics;
+using World = AngelXNA.Infrastructure.World;
 
 
 namespace TBS.ScriptCommands

@@ -14,6 +14,13 @@ namespace TBS.ScriptCommands
 		private string m_soundCue;
 		private SoundManager.SoundBankType m_bank;
 
+		/// <summary>
+		/// A cue of the in-game bank.
+		/// </summary>
+		public PlaySound(string cueName) : this(cueName, SoundManager.SoundBankType.InGame)
+		{
+		}
+
 		public PlaySound(string cueName, SoundManager.SoundBankType bank)
 		{
 			m_soundCue = cueName;

@@ -12,8 +12,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using AngelXNA.Infrastructure.Console;
 using TBS.Properties;
-using Curve = AngelXNA.Anim.Curve;
-using CurveKey = AngelXNA.Anim.CurveKey;
+using Curve = Microsoft.Xna.Framework.Curve;
+using CurveKey = Microsoft.Xna.Framework.CurveKey;
 
 namespace TBS.ScriptCommands
 {
@@ -264,8 +264,8 @@ namespace TBS.ScriptCommands
 				m_bubble.ContentSlot = 0;
 				m_bubble.SetSprite("FX\\SpeechBubble");
 				m_bubble.Color = mBubbleType == SpeechBubble.BubbleType.ENVIRO_HINT ? Color.Black : Color.LightGray;
-				m_bubble.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Enable;
-				m_bubble.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Enable;
+				m_bubble.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+				m_bubble.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
 			}
 
 			if (m_tail == null)
@@ -283,16 +283,16 @@ namespace TBS.ScriptCommands
                     m_tail.SetSprite("FX\\SpeechBubbleTail");
                     m_tail.Color = Color.LightGray;
                 }
-				m_tail.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Enable;
-				m_tail.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Enable;
+				m_tail.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+				m_tail.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
 			}
 
 			if (m_textLabel == null)
 			{
 				// Setup the label
 				m_textLabel = new UILabel();
-				m_textLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Enable;
-				m_textLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Position;
+				m_textLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+				m_textLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
 				m_textLabel.HorizontalAlignment = TextActor.Alignment.Center;
 				m_textLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
 				m_textLabel.FontName = "SpeechBubble";
@@ -318,7 +318,7 @@ namespace TBS.ScriptCommands
             {
                 s_buttonImg = new UIWidget();
                 s_buttonImg.ContentSlot = 0;
-                s_buttonImg.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Enable;
+                s_buttonImg.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 s_buttonImg.SetSprite(Screen.GetButtonImageName(InputManager.GamePadButton.GP_A));
                 s_buttonImg.ScreenSize = new Vector2((float)MobileButton.BTN_SIZE, (float)MobileButton.BTN_SIZE);
                 s_buttonImg.BounceCurveX = m_sizeCurve;
@@ -344,9 +344,9 @@ namespace TBS.ScriptCommands
 			m_bubble.BounceCurveY = m_sizeCurve;
 			m_bubble.Bounce = true;
 			
-			m_bubble.ClientDock = UIWidget.ClientDockType.TOP_CENTER;
-			m_textLabel.ClientDock = UIWidget.ClientDockType.CENTER;
-			m_tail.ClientDock = UIWidget.ClientDockType.BOTTOM_CENTER;
+			m_bubble.ClientDock = UIWidget.ClientDockType.TopCenter;
+			m_textLabel.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+			m_tail.ClientDock = UIWidget.ClientDockType.BottomCenter;
 
 			// The tail is the root widget; the bubble and label are docked children, so moving the
 			// tail moves all three.
@@ -816,12 +816,12 @@ namespace TBS.ScriptCommands
 
 			if(bYFlipped)
 			{
-				m_bubble.ClientDock = UIWidget.ClientDockType.TOP_LEFT;
+				m_bubble.ClientDock = UIWidget.ClientDockType.TopLeft;
 				m_bubble.ClientPosition = new Vector2(screenX - tailPositionX, -m_bubble.BounceScale.Y * (m_tail.ScreenSize.Y + 10));
 			}
 			else
 			{
-				m_bubble.ClientDock = UIWidget.ClientDockType.BOTTOM_LEFT;
+				m_bubble.ClientDock = UIWidget.ClientDockType.BottomLeft;
 				m_bubble.ClientPosition = new Vector2( screenX - tailPositionX,
 														  -0.5f * m_bubble.ScreenSize.Y + m_bubble.BounceScale.Y * -0.5f*m_bubble.ScreenSize.Y + m_bubble.BounceScale.Y *(-m_tail.ScreenSize.Y + 10));
 			}
@@ -829,20 +829,20 @@ namespace TBS.ScriptCommands
 			if(m_preferredDir == TailDir.RIGHT)
 			{
 				m_tail.Rotation = -90;
-				m_bubble.ClientDock = UIWidget.ClientDockType.CENTER_LEFT;
+				m_bubble.ClientDock = UIWidget.ClientDockType.MiddleLeft;
 				m_bubble.ClientPosition = new Vector2(-m_bubble.BounceScale.X * m_bubble.ScreenSize.X + 10, -m_bubble.BounceScale.Y * 0.5f*m_bubble.ScreenSize.Y - m_tail.ScreenSize.Y);
 			}
 			else if(m_preferredDir == TailDir.LEFT)
 			{
 				m_tail.Rotation = 90;
-				m_bubble.ClientDock = UIWidget.ClientDockType.CENTER_RIGHT;
+				m_bubble.ClientDock = UIWidget.ClientDockType.MiddleRight;
 				m_bubble.ClientPosition = new Vector2(-m_tail.ScreenSize.X - 10, -m_bubble.BounceScale.Y * 0.5f * m_bubble.ScreenSize.Y);
 			}
 
             if (s_buttonImg != null)
             {
                 s_buttonImg.ClientPosition = new Vector2(screenMaxX - s_buttonImg.ScreenSize.X, screenMaxY - s_buttonImg.ScreenSize.Y);
-                s_buttonImg.ClientDock = UIWidget.ClientDockType.TOP_LEFT;
+                s_buttonImg.ClientDock = UIWidget.ClientDockType.TopLeft;
                 // The skip button fades in over the shrink time once skipping is allowed; before
                 // then it is transparent.
                 s_buttonImg.Color = IsSkippable ? Color.Multiply(Color.White, (m_totalTime - m_remainingTime) / m_bubbleShrinkTime) : Color.Transparent;                
@@ -958,7 +958,7 @@ namespace TBS.ScriptCommands
 			Vector2 originalTailPosition = m_tail.ScreenPosition;
 
 			World.Instance.IsRenderBatchActive = true;
-			World.Instance.RenderStateManager.Begin(ObjectSpace.Screen);
+			World.Instance.RenderStateManager.Begin(ObjectSpace.SCREEN_SPACE);
 
             if (mBubbleType != SpeechBubble.BubbleType.ENVIRO_HINT && s_buttonImg != null && ScreenPlayLevel.IsRunningGameScript && InputManager.Instance.IsGamePadConnected())
             {

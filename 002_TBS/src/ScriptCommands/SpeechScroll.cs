@@ -66,20 +66,20 @@ namespace TBS.ScriptCommands
                 s_scroll = new UIWidget();
                 s_scroll.ContentSlot = 0;
                 s_scroll.SetSprite("UI\\speech_scroll");
-                s_scroll.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.HAdjust;
+                s_scroll.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
             }
 
             if (s_textLabel == null)
             {
                 s_textLabel = new UILabel();
-                s_textLabel.HorizontalAlignment = TextActor.Alignment.LEFT;
-                s_textLabel.VerticalAlignment = UILabel.VerticalAlignmentType.TOP;
+                s_textLabel.HorizontalAlignment = TextActor.Alignment.Left;
+                s_textLabel.VerticalAlignment = UILabel.VerticalAlignmentType.Top;
                 s_textLabel.FontName = "SpeechScroll";
                 s_textLabel.Color = Color.Black;
                 // Negative line spacing tightens the wrapped lines so the text fits in the
                 // scroll's height.
                 s_textLabel.LineSpacing = -6;
-                s_textLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.HAdjust;
+                s_textLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
             }
 
             if (s_btnLabel == null)
@@ -87,8 +87,8 @@ namespace TBS.ScriptCommands
                 s_btnLabel = new UIWidget();
                 s_btnLabel.ContentSlot = 0;
                 s_btnLabel.SetSprite(Screen.GetButtonImageName(InputManager.GamePadButton.A));
-                s_btnLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.HAdjust;
-                s_btnLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.SizeAdjust;
+                s_btnLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
+                s_btnLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
                 s_btnLabel.ScreenSize = new Vector2(40, 40);
             }
         }
@@ -581,7 +581,7 @@ namespace TBS.ScriptCommands
             if (s_props.ContainsKey(spriteFileName) == false)
             {
                 UISpriteWidget spr = new UISpriteWidget();
-                spr.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.SizeAdjust;
+                spr.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
                 if (bIsPlainSprite)
                 {
                     spr.SetSprite(spriteFileName);
@@ -798,7 +798,7 @@ namespace TBS.ScriptCommands
             actor.LoadASEFile(name, true);
             actor.SpriteObject.BlendEnable = false;
             actor.SpriteObject.PlayAnim("IDLE", true);
-            actor.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.SizeAdjust;
+            actor.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             return actor;
         }
         /// <summary>

@@ -5,6 +5,7 @@ using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Util;
 using FarseerPhysics.Dynamics;
+using World = AngelXNA.Infrastructure.World;
 
 namespace TBS.ScriptCommands
 {

@@ -114,7 +114,7 @@ namespace TBS.UI.FrontEnd
             // Pause Menu background sprite widget.
             m_popupBackground = new UIWidget();
             m_popupBackground.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
-            m_popupBackground.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.AdjustX;
+            m_popupBackground.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
             m_popupBackground.SetSprite(POPUP_BACKGROUND_PATH);
             m_popupBackground.ScreenSize = new Vector2(POPUP_BACKGROUND_SIZE_X, POPUP_BACKGROUND_SIZE_Y);
             m_popupBackground.Enabled = false;
@@ -123,9 +123,9 @@ namespace TBS.UI.FrontEnd
             // Pause Menu title.
             m_popupTitle = new UILabel();
             m_popupTitle.FontName = POPUP_TITLE_FONT;
-            m_popupTitle.ClientDock = UIWidget.ClientDockType.KeepCenter;
-            m_popupTitle.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.AdjustBoth;
-            m_popupTitle.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.AdjustBoth;
+            m_popupTitle.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+            m_popupTitle.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_popupTitle.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             // KeepCenter positions are offsets from the screen centre, so a top-based y is
             // converted by subtracting half the base height.
             m_popupTitle.ClientPosition = new Vector2(0, POPUP_TITLE_Y - (UIWidget.BaseWindowHeight / 2));
@@ -140,7 +140,7 @@ namespace TBS.UI.FrontEnd
         {
             m_emblemPopupMask = new UIWidget();
             m_emblemPopupMask.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
-            m_emblemPopupMask.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.AdjustX;
+            m_emblemPopupMask.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
             m_emblemPopupMask.ScreenSize = new Vector2(POPUP_BACKGROUND_SIZE_X, POPUP_BACKGROUND_SIZE_Y);
             m_emblemPopupMask.SetSprite(EMBLEM_POPUP_MASK_PATH);
             m_emblemPopupMask.Enabled = false;
@@ -149,13 +149,13 @@ namespace TBS.UI.FrontEnd
             for (int i = 0; i < EMBLEM_CHOICES_COUNT; ++i)
             {
                 UIWidget icon = new UIWidget();
-                icon.ClientDock = UIWidget.ClientDockType.KeepCenter;
-                icon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.AdjustBoth;
+                icon.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+                icon.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
                 // The four backs start 100 apart at y 75, 175, 275 and 375, which is the same
                 // spacing the wrap in UpdatePopupSpinning keeps.
                 icon.ClientPosition = new Vector2(EMBLEM_CHOICE_POS_X - (UIWidget.BaseWindowWidth / 2),
                                                     EMBLEM_CHOICE_POS_Y_START + (i*EMBLEM_CHOICE_Y_STEP) - (UIWidget.BaseWindowHeight / 2));
-                icon.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.AdjustX;
+                icon.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
                 icon.SetSprite(EMBLEM_CHOICE_PATH);
                 icon.ScreenSize = new Vector2(EMBLEM_CHOICE_SIZE, EMBLEM_CHOICE_SIZE);
                 icon.Enabled = false;
@@ -165,23 +165,23 @@ namespace TBS.UI.FrontEnd
 
             m_emblemBarTop = new UIWidget();
             m_emblemBarTop.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
-            m_emblemBarTop.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.AdjustX;
+            m_emblemBarTop.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
             m_emblemBarTop.SetSprite(TOTAL_SUM_BAR_PATH);
             m_emblemBarTop.Enabled = false;
             m_emblemBarTop.Visible = false;
 
             m_emblemBarBottom = new UIWidget();
             m_emblemBarBottom.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
-            m_emblemBarBottom.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.AdjustX;
+            m_emblemBarBottom.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
             m_emblemBarBottom.SetSprite(TOTAL_SUM_BAR_PATH);
             m_emblemBarBottom.Enabled = false;
             m_emblemBarBottom.Visible = false;
 
             m_emblemSkelly = new UISpriteWidget();
             m_emblemSkelly.LoadASEFile(EMBLEM_SKELLY_PATH, true);
-            m_emblemSkelly.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.AdjustBoth;
+            m_emblemSkelly.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
             m_emblemSkelly.ScreenPosition = new Vector2(EMBLEM_SKELLY_POS_X, EMBLEM_SKELLY_POS_Y);
-            m_emblemSkelly.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.AdjustX;
+            m_emblemSkelly.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
             m_emblemSkelly.ScreenSize = new Vector2(EMBLEM_SKELLY_SIZE_X, EMBLEM_SKELLY_SIZE_Y);
             m_emblemSkelly.Enabled = false;
             m_emblemSkelly.Visible = false;
@@ -231,9 +231,9 @@ namespace TBS.UI.FrontEnd
         {
             m_emblemRewardText = new UILabel();
             m_emblemRewardText.FontName = STAT_FONT;
-            m_emblemRewardText.ClientDock = UIWidget.ClientDockType.KeepCenter;
-            m_emblemRewardText.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.AdjustBoth;
-            m_emblemRewardText.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.AdjustBoth;
+            m_emblemRewardText.ClientDock = UIWidget.ClientDockType.MiddleCenter;
+            m_emblemRewardText.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
+            m_emblemRewardText.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
             m_emblemRewardText.ClientPosition = new Vector2(EMBLEM_REWARD_TEXT_POS_X - (UIWidget.BaseWindowWidth / 2),
                                                             EMBLEM_REWARD_TEXT_POS_Y - (UIWidget.BaseWindowHeight / 2));
             m_emblemRewardText.HorizontalAlignment = TextActor.Alignment.Left;

@@ -101,8 +101,8 @@ namespace TBS.UI.InGameDialogs {
             : base(emblemIndex) {
             for (int i = 0; i < Enum.GetValues(typeof(EmblemUtility.RankType)).Length; ++i) {
                 UILabel newCombineSprite = new UILabel();
-                newCombineSprite.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.X;
-                newCombineSprite.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Both;
+                newCombineSprite.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
+                newCombineSprite.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByXY;
                 newCombineSprite.HorizontalAlignment = TextActor.Alignment.Center;
                 newCombineSprite.VerticalAlignment = UILabel.VerticalAlignmentType.Center;
                 newCombineSprite.ScreenPosition = new Vector2(RANK_POS_X_NEW + RANK_PAD_X,
@@ -111,8 +111,8 @@ namespace TBS.UI.InGameDialogs {
                 m_combineSprites.Add(newCombineSprite);
 
                 UILabel newCombineText = new UILabel();
-                newCombineText.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.X;
-                newCombineText.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.X;
+                newCombineText.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
+                newCombineText.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
                 newCombineText.ScreenPosition = new Vector2(RANK_POS_X_NEW + RANK_PAD_X,
                     RANK_POS_Y_NEW + RANK_PAD_Y_NEW * i);
                 newCombineText.FontName = RANK_FONT;
@@ -124,8 +124,8 @@ namespace TBS.UI.InGameDialogs {
                 m_combineTexts.Add(newCombineText);
 
                 UISpriteWidget newFuseBar = new UISpriteWidget();
-                newFuseBar.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.X;
-                newFuseBar.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.X;
+                newFuseBar.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
+                newFuseBar.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
                 newFuseBar.ScreenPosition = new Vector2(RANK_POS_X_NEW + RANK_PAD_X * 2,
                     RANK_POS_Y_NEW + RANK_PAD_Y_NEW * i + RANK_FUSE_OFFSET_Y);
                 newFuseBar.LoadASEFile(FUSE_BAR_PATH, true);
@@ -134,15 +134,15 @@ namespace TBS.UI.InGameDialogs {
             }
 
             m_fuseBar = new UISpriteWidget();
-            m_fuseBar.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.X;
-            m_fuseBar.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.X;
+            m_fuseBar.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
+            m_fuseBar.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
             m_fuseBar.ScreenPosition = new Vector2(FUSE_BAR_POS_X, FUSE_BAR_POS_Y);
             m_fuseBar.LoadASEFile(FUSE_BAR_PATH, true);
             m_fuseBar.ScreenSize = new Vector2(FUSE_BAR_SIZE_X, FUSE_BAR_SIZE_Y);
 
             m_fuseBar2 = new UISpriteWidget();
-            m_fuseBar2.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.X;
-            m_fuseBar2.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.X;
+            m_fuseBar2.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
+            m_fuseBar2.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByX;
             m_fuseBar2.ScreenPosition = new Vector2(FUSE_BAR_POS_X, FUSE_BAR_POS_Y);
             m_fuseBar2.LoadASEFile(FUSE_BAR_PATH, true);
             m_fuseBar2.ScreenSize = new Vector2(FUSE_BAR_SIZE_X, FUSE_BAR_SIZE_Y);

@@ -78,8 +78,8 @@ namespace TBS.UI.InGameDialogs
         {
             m_skelly = new UISpriteWidget();
             m_skelly.LoadASEFile (RESET_ANIM_PATH, true);
-            m_skelly.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Single;
-            m_skelly.BaseResolutionAdjustSize     = UIWidget.BaseResolutionAdjust.Single;
+            m_skelly.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+            m_skelly.BaseResolutionAdjustSize     = UIWidget.BaseResolutionAdjust.ByY;
             m_skelly.ScreenPosition = new Vector2(SKELLY_POS_X, SKELLY_POS_Y);
 
             // The state machine drives the skull sprite, so Owner and Sprite must be set before
@@ -103,8 +103,8 @@ namespace TBS.UI.InGameDialogs
             m_helpText.FontName = HELP_TEXT_FONT;
             m_helpText.Color = Color.Black;
 
-            m_helpText.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Single;
-            m_helpText.BaseResolutionAdjustSize     = UIWidget.BaseResolutionAdjust.Single;
+            m_helpText.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+            m_helpText.BaseResolutionAdjustSize     = UIWidget.BaseResolutionAdjust.ByY;
             m_helpText.HorizontalAlignment = TextActor.Alignment.Left;
 
             // Wraps the help line at TEXT_CHARACTER_LENGTH (33) characters before positioning.
@@ -178,21 +178,21 @@ namespace TBS.UI.InGameDialogs
 
         private void ModifyBaseElements()
         {
-            m_background.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Single;
-            m_background.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Single;
+            m_background.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+            m_background.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             m_background.ScreenSize = new Vector2(BACKGROUND_SIZE_X, BACKGROUND_SIZE_Y);
             m_background.ScreenPosition = new Vector2(240, 15);
 
-            m_msgLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Single;
-            m_msgLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Single;
+            m_msgLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+            m_msgLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
 
-            m_confirmLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Single;
-            m_confirmLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Single;
+            m_confirmLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+            m_confirmLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
             m_confirmLabel.HorizontalAlignment = TextActor.Alignment.Right;
-            m_divLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Single;
-            m_divLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Single;
-            m_cancelLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.Single;
-            m_cancelLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.Single;
+            m_divLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+            m_divLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
+            m_cancelLabel.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByY;
+            m_cancelLabel.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.ByY;
         }
 
         public override void Update(GameTime aTime)
