@@ -1202,7 +1202,7 @@ namespace TBS
 					Overlay.Instance.DrawText2D( Overlay.Channel_Default, objPos, obj.Rank.ToString(), priorityColor, "ConsoleSmall" );
 				}
 
-				if( ( obj.Stage != AIObjective.UnitStage.Default )
+				if( ( obj.Stage != AIObjective.UnitStage.Invalid )
 					&& ( obj.Stage != AIObjective.UnitStage.Init )
 					&& ( obj.Stage != AIObjective.UnitStage.Finished )
 					&& ( obj.AssignedUnits.Count > 0 ) )

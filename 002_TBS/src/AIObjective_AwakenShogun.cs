@@ -39,7 +39,7 @@ namespace TBS
             m_rank = 0.0f;
             // Respond differently if we are in the opening or a big fight
             int aliveLimit = 5;
-            if (m_ai.AIObjectives.Strategy == AIObjectiveList.StrategyPriority.None ||
+            if (m_ai.AIObjectives.Strategy == AIObjectiveList.StrategyPriority.Resources ||
                 AreAllOpponentArmiesUnderSize(6) ||
                 (AreAllOpponentArmiesUnderSize(7) && m_ai.General.HealthMax <= 8))
             {
@@ -99,7 +99,7 @@ namespace TBS
 
 		public override bool UpdateUnitMoveTo(Unit u, float dt)
 		{
-            ActionStart(u, UnitAction.Types.AWAKEN_SHOGUN);
+            ActionStart(u, UnitAction.Types.AWAKEN_SHOGUN, null);
 			return false;
 		}
 

@@ -155,7 +155,7 @@ namespace TBS
 			}
 
 			float multiplier = 1f;
-            int damage = u.CalcDamage(m_enemy);
+            int damage = u.CalcDamage(m_enemy, false);
 			// Determine if we are going to hit, consider if we can kill this guy
 			// Don't want normal AI to use an Oku unit that will get killed unnecessarily
 			bool bPrioritizeKnockback = PrioritizeKnockbackAttack(u);
@@ -523,7 +523,7 @@ namespace TBS
 			}
 
             bool bCounter = TestCounter(u, m_enemy);
-            if (bCounter && u.CalcDamage(m_enemy) < m_enemy.Health)
+            if (bCounter && u.CalcDamage(m_enemy, false) < m_enemy.Health)
             {
                 if (m_enemy.GetArchetype() is UnitArchetype_Shogun &&
                     m_enemy.Health <= 8 &&

@@ -71,7 +71,7 @@ namespace TBS
             {
                 score *= GetScoreMultForRechargeSake(u);
             }
-            else if (m_item.Item == UnitItem.ItemType.Health)
+            else if (m_item.Item == UnitItem.ItemType.AttackSake)
             {
                 score *= GetScoreMultForAttackSake(u);
             }

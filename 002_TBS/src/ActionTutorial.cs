@@ -114,7 +114,7 @@ namespace TBS
             if (InputManager.Instance.IsGamePadConnected())
             {
                 m_speechBubble.TextLabel.AddText(AllResources.TT_EATSKULL);
-                m_speechBubble.TextLabel.AddImage(Screen.GetButtonImageName(InputManager.GamePadButton.ButtonY));
+                m_speechBubble.TextLabel.AddImage(Screen.GetButtonImageName(InputManager.GamePadButton.Y));
             }
             else if (InputManager.Instance.IsTouchConnected())
             {
@@ -543,9 +543,9 @@ namespace TBS
                 AddImage(Screen.GetButtonImageName(InputManager.GamePadButton.LeftShoulder));
                 NewLine();
                 AddText(AllResources.TT_CAMZOOM2_GAMEPAD);
-                AddImage(Screen.GetButtonImageName(InputManager.GamePadButton.Plus));
+                AddImage(Screen.GetButtonImageName(InputManager.GamePadButton.RightTrigger));
                 AddText(" ");
-                AddImage(Screen.GetButtonImageName(InputManager.GamePadButton.Minus));
+                AddImage(Screen.GetButtonImageName(InputManager.GamePadButton.LeftTrigger));
             }
             else if (InputManager.Instance.IsTouchConnected())
             {

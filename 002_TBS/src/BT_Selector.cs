@@ -634,6 +634,13 @@ namespace TBS
 		protected Type m_playerType;
 		private string m_saveID;
 
+        /// <summary>
+        /// The wait command does all the work itself once the player's turn comes.
+        /// </summary>
+        public TT_WaitForCommand(string ID, Command wait) : this(ID, wait, null)
+        {
+        }
+
         public TT_WaitForCommand(string ID, Command wait, Command c) : this(ID, wait, c, typeof(UnitOwner_Player))
         {
         }

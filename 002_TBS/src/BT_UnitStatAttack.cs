@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using AngelXNA;
 using AngelXNA.Actors;
+using AngelXNA.Infrastructure;
 using TBS.ScriptCommands;
 
 namespace TBS

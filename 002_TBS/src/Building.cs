@@ -7,8 +7,6 @@ using FarseerPhysics;
 using FarseerPhysics.Collision;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Common;
-using FarseerPhysics.Common.ConvexHull;
-using FarseerPhysics.Common.Decomposition;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Dynamics.Joints;
@@ -52,6 +50,10 @@ namespace TBS
         protected Terrain.Types m_terType;
         protected Unit m_occupier;
         protected bool m_bSelected;
+        /// <summary>
+        /// Set by buildings whose collision stands above the map's own collision (shrines).
+        /// </summary>
+        protected bool m_bCollisionAboveMap;
         protected SpriteActor m_hauntFX;
         protected Vector2 m_flameOffset;
         protected Vector2 m_origSize;

@@ -958,7 +958,7 @@ namespace TBS
             /// With a find function the wait is for that one living unit to be a demon. With null,
             /// any living unit of the team at the map position counts.
             /// </summary>
-            public WaitForDemon(int teamMapPos, Util.FindActor optionalDesiredActor)
+            public WaitForDemon(int teamMapPos, Util.FindActor optionalDesiredActor = null)
             {
                 m_mapPos = teamMapPos;
                 m_findFunc = optionalDesiredActor;

@@ -71,13 +71,13 @@ namespace TBS
                     // The archetype follows the owner's map placement (0 to 3), not the team
                     // colour; any other placement summons nothing.
                     if (owner.MapPlacement == 0)
-                        return global::UnitArchetypes.P1CrowMonk;
+                        return UnitArchetypes.P1CrowMonk;
                     if (owner.MapPlacement == 1)
-                        return global::UnitArchetypes.P2CrowMonk;
+                        return UnitArchetypes.P2CrowMonk;
                     if (owner.MapPlacement == 2)
-                        return global::UnitArchetypes.P3CrowMonk;
+                        return UnitArchetypes.P3CrowMonk;
                     if (owner.MapPlacement == 3)
-                        return global::UnitArchetypes.P4CrowMonk;
+                        return UnitArchetypes.P4CrowMonk;
                 }
             }
             // Unowned shrines, or owners outside placements 0 to 3, summon nothing.

@@ -629,7 +629,7 @@ namespace TBS
                 m_bDone = true;
                 // With a time limit in purchase mode the timer stays at 0 so the dialog closes a
                 // frame later; otherwise it waits SPAWN_TIMER seconds so the spawn can be seen.
-                if ( ScreenPlayLevel.TimeLimit == ScreenPlayLevel.LimitedTimeOption.NONE || !m_bPurchase )
+                if ( ScreenPlayLevel.TimeLimit == ScreenPlayLevel.RoundTime.None || !m_bPurchase )
                 {
                     m_doneTimer = SPAWN_TIMER;
                 }

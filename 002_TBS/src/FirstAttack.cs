@@ -1,6 +1,5 @@
 using AngelXNA.Messaging;
 using TBS.ScriptCommands;
-using TBS.Messages;
 using AngelXNA.Actors;
 
 
@@ -34,7 +33,7 @@ namespace TBS
             // played as part of the level script.
             MapScript.s_internalDefaultScript.internalRemoveLast(1);
             // Stays subscribed until Stop, which unsubscribes.
-            Switchboard.Instance.Subscribe(Messages.Messages.UnitDamaged.Name, this);
+            Switchboard.Instance.Subscribe(Messages.UnitDamaged.Name, this);
         }
 
         public void ReceiveMessage(Message message)
@@ -56,7 +55,7 @@ namespace TBS
         //OR, the player has opted to never see it
         public override void Stop()
         {
-            Switchboard.Instance.Unsubscribe(Messages.Messages.UnitDamaged.Name, this);
+            Switchboard.Instance.Unsubscribe(Messages.UnitDamaged.Name, this);
             base.Stop();
            
         }

@@ -69,13 +69,13 @@ namespace TBS
                     // The fox monk variant follows the owner's map placement 0 to 3; any other
                     // placement gives null.
                     if (owner.MapPlacement == 0)
-                        return global::UnitArchetypes.P1FoxMonk;
+                        return UnitArchetypes.P1FoxMonk;
                     if (owner.MapPlacement == 1)
-                        return global::UnitArchetypes.P2FoxMonk;
+                        return UnitArchetypes.P2FoxMonk;
                     if (owner.MapPlacement == 2)
-                        return global::UnitArchetypes.P3FoxMonk;
+                        return UnitArchetypes.P3FoxMonk;
                     if (owner.MapPlacement == 3)
-                        return global::UnitArchetypes.P4FoxMonk;
+                        return UnitArchetypes.P4FoxMonk;
                 }
             }
             return null;

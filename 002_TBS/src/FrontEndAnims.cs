@@ -303,7 +303,7 @@ namespace TBS
 
         public virtual bool MouseDownEvent(Vector2 screenCoordinates, InputManager.MouseButton button)
         {
-            if (ResolutionAdjustedScreenBoundingBox.Contains(screenCoordinates) && button == InputManager.MouseButton.LEFT && Visible && State != StateType.Disabled)
+            if (ResolutionAdjustedScreenBoundingBox.Contains(screenCoordinates) && button == InputManager.MouseButton.Left && Visible && State != StateType.Disabled)
             {
                 if (m_bAllowNoUpdatePress || Enabled)
                 {
@@ -339,7 +339,7 @@ namespace TBS
         {
             // Dragging with the left button held cancels the press on leaving and presses again on
             // re-entering. It is only consumed while the button stays pressed.
-            if (InputManager.Instance.IsMouseButtonDown(InputManager.MouseButton.LEFT) && Visible && Enabled && State != StateType.Disabled && m_bMouseDown)
+            if (InputManager.Instance.IsMouseButtonDown(InputManager.MouseButton.Left) && Visible && Enabled && State != StateType.Disabled && m_bMouseDown)
             {
                 if (State == StateType.Pressed)
                 {

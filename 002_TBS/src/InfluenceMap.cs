@@ -593,7 +593,7 @@ namespace TBS
 		public void DebugDisplay(int minValue, int maxValue, Color minColor, Color maxColor)
 		{
 			// The midpoint color is black with the average of the two alphas.
-			Color midColor = new Color(0, 0, 0, (byte)(((float)minColor.A + (float)maxColor.A) * 0.5f));
+			Color midColor = new Color((byte)0, (byte)0, (byte)0, (byte)(((float)minColor.A + (float)maxColor.A) * 0.5f));
 
 			float range = maxValue - minValue;
 

@@ -1559,7 +1559,7 @@ namespace TBS
 			TBSAsyncBlob_StartGame startData = s.CustomData as TBSAsyncBlob_StartGame;
 			
 			// Teams are split out only in two-versus-two games.
-			bool teams = startData != null ? startData.GameType == (int)ScreenPlayLevel.GameType.TwoVTwo : false;
+			bool teams = startData != null ? startData.GameType == (int)ScreenPlayLevel.GameType.TeamDeathMatch : false;
 				
 			AsyncPlayer player = s.GetPlayerByXuid(AsyncGameList.Instance.Xuid);
 			int localteam = startData != null ? startData.GetPlayerTeam(player) : -1;
@@ -1652,7 +1652,7 @@ namespace TBS
 
             TBSAsyncBlob_StartGame startData = s.CustomData as TBSAsyncBlob_StartGame;
 
-            bool teams = startData != null ? startData.GameType == (int)ScreenPlayLevel.GameType.TwoVTwo : false;
+            bool teams = startData != null ? startData.GameType == (int)ScreenPlayLevel.GameType.TeamDeathMatch : false;
 
             AsyncPlayer player = s.GetPlayerByXuid(AsyncGameList.Instance.Xuid);
             int localteam = startData != null ? startData.GetPlayerTeam(player) : -1;

@@ -675,7 +675,7 @@ namespace TBS
                 {
                     UnconfirmArmy(player);
                     HighlightArmy(player, army, false);
-                    NetPkt_PlayerSelect pkt = NetPkt_PlayerSelect.CreatePacket(player, NetPkt_PlayerSelect.State.Denied);
+                    NetPkt_PlayerSelect pkt = NetPkt_PlayerSelect.CreatePacket(player, NetPkt_PlayerSelect.State.Fail);
                     World.Instance.NetGameManager.SendAll(pkt);
                     NetPkt_PlayerSelect pkt2 = NetPkt_PlayerSelect.CreatePacket(outPlayer);
                     World.Instance.NetGameManager.SendAll(pkt2);

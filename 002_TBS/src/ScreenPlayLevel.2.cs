@@ -440,8 +440,8 @@ namespace TBS
 
                 World.Instance.Add(SelectedActor.Instance, "OrderFlames");
                 World.Instance.Add(SelectedActor.Proxy, "PlayerScroll");
-                World.Instance.Add(TargetedActor.Instance, "OrderFlames");
-                World.Instance.Add(TargetedActor.Proxy, "PlayerScroll");
+                World.Instance.Add(SelectedTargetActor.Instance, "OrderFlames");
+                World.Instance.Add(SelectedTargetActor.Proxy, "PlayerScroll");
                 World.Instance.Add(KnockbackIndicator.Instance, "OrderFlames");
                 KnockbackIndicator.Instance.Visible = false;
                 World.Instance.Add(OrdersHUD.Instance, "UI");

@@ -175,32 +175,32 @@ namespace TBS
         public void AssignInputHandlers()
         {
             //////////////////////////////////////// End Turn
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BTN_Y, OnEndTurnButtonDown, this);
-            InputManager.Instance.AssignOnButtonUpDelegate(InputManager.GamePadButton.BTN_Y, OnEndTurnButtonUp, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Y, OnEndTurnButtonDown, this);
+            InputManager.Instance.AssignOnButtonUpDelegate(InputManager.GamePadButton.Y, OnEndTurnButtonUp, this);
             InputManager.Instance.AssignOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_EndTurn, OnEndTurnKeyDown, this);
             InputManager.Instance.AssignOnKeyUpDelegate(TBSOptionsCampaign.Instance.Key_EndTurn, OnEndTurnKeyUp, this);
             //////////////////////////////////////// Attack
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BTN_X, OnPrimaryButtonDown, this);
-            InputManager.Instance.AssignOnButtonUpDelegate(InputManager.GamePadButton.BTN_X, OnPrimaryButtonUp, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.X, OnPrimaryButtonDown, this);
+            InputManager.Instance.AssignOnButtonUpDelegate(InputManager.GamePadButton.X, OnPrimaryButtonUp, this);
             
 			InputManager.Instance.AssignOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_Attack, OnPrimaryKeyDown, this);
             InputManager.Instance.AssignOnKeyUpDelegate(TBSOptionsCampaign.Instance.Key_Attack, OnPrimaryKeyUp, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.NumPad1, OnPrimaryKeyDown, this);
             InputManager.Instance.AssignOnKeyUpDelegate(Keys.NumPad1, OnPrimaryKeyUp, this);
             //////////////////////////////////////// Use
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BTN_B, OnSecondaryButtonDown, this);
-            InputManager.Instance.AssignOnButtonUpDelegate(InputManager.GamePadButton.BTN_B, OnSecondaryButtonUp, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.B, OnSecondaryButtonDown, this);
+            InputManager.Instance.AssignOnButtonUpDelegate(InputManager.GamePadButton.B, OnSecondaryButtonUp, this);
             InputManager.Instance.AssignOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_Use, OnSecondaryKeyDown, this);
             InputManager.Instance.AssignOnKeyUpDelegate(TBSOptionsCampaign.Instance.Key_Use, OnSecondaryKeyUp, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.NumPad3, OnSecondaryKeyDown, this);
             InputManager.Instance.AssignOnKeyUpDelegate(Keys.NumPad3, OnSecondaryKeyUp, this);
             //////////////////////////////////////// Order
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BTN_A, OnTertiaryButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.A, OnTertiaryButtonDown, this);
             // Order and Cancel bind only press events, with no release handler.
             InputManager.Instance.AssignOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_Order, OnTertiaryKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.NumPad0, OnTertiaryKeyDown, this);
             //////////////////////////////////////// Cancel
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BTN_BACK, OnCancelButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Back, OnCancelButtonDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_Cancel, OnCancelKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Decimal, OnCancelKeyDown, this);
             //////////////////////////////////////// Change Selectable - For Units And Sub CObjs
@@ -218,10 +218,10 @@ namespace TBS
                 InputManager.Instance.AssignOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_AsyncChat, MobileButton_OnlineChat.Instance.OnChatKeyDown, this);
             }
             //////////////////////////////////////// Change Selection of Units or SubObjs
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BTN_LEFT, OnChangeUnitLeftButtonDown, this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BTN_RIGHT, OnChangeUnitRightButtonDown, this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BTN_UP, OnChangeUnitUpButtonDown, this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BTN_DOWN, OnChangeUnitDownButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.DPadLeft, OnChangeUnitLeftButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.DPadRight, OnChangeUnitRightButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.DPadUp, OnChangeUnitUpButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.DPadDown, OnChangeUnitDownButtonDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_Left, OnChangeUnitLeftKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_Right, OnChangeUnitRightKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_Up, OnChangeUnitUpKeyDown, this);
@@ -235,12 +235,12 @@ namespace TBS
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.NumPad8, OnChangeUnitUpKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.NumPad2, OnChangeUnitDownKeyDown, this);
             //////////////////////////////////////// Quit Game
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BTN_START, OnStartButtonDown, this);            
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Start, OnStartButtonDown, this);            
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Escape, OnQuitGameKeyDown, this);
             //////////////////////////////////////// Access Pause Menu
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BTN_BIG, OnStartButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BigButton, OnStartButtonDown, this);
             //////////////////////////////////////// Stat Overlay
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.BTN_RT, OnInfoButtonDown, this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.RightTrigger, OnInfoButtonDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(TBSOptionsCampaign.Instance.Key_PlayerInfo, OnInfoKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.NumPad9, OnInfoKeyDown, this);
             //////////////////////////////////////// Camera Zoom In / Out

@@ -139,7 +139,7 @@ namespace TBS
         /// </summary>
         public static void AllianceMessage(DialogAllianceMsg.Message msg, UnitArchetype.TeamColor t1, UnitArchetype.TeamColor t2)
         {
-            if (msg == DialogAllianceMsg.Message.Accept)
+            if (msg == DialogAllianceMsg.Message.Accepted)
             {
                 s_roundOverlay.AllianceForm(t1, t2);
             }
@@ -198,7 +198,7 @@ namespace TBS
             // ask the mapscript to clean up after itself (minus queueserver stuff)
             if (MapScript != null)
             {
-                MapScript.Exit(exiting: true);
+                MapScript.Exit(true);
             }
 
             // The PreSolve hook is detached before teardown, so Unit.PhysicsPreSolve is not
@@ -281,8 +281,8 @@ namespace TBS
 
             World.Instance.Remove(SelectedActor.Instance);
             World.Instance.Remove(SelectedActor.Proxy);
-            World.Instance.Remove(TargetedActor.Instance);
-            World.Instance.Remove(TargetedActor.Proxy);
+            World.Instance.Remove(SelectedTargetActor.Instance);
+            World.Instance.Remove(SelectedTargetActor.Proxy);
             World.Instance.Remove(KnockbackIndicator.Instance);
 
             // s_roundOverlay is static and may be null here, so it is checked before removal.

@@ -17,12 +17,13 @@ using AngelXNA.Messaging;
 using AngelXNA.Infrastructure.Console;
 
 using TBS.ScriptCommands;
+using TBS.Properties;
+using AngelXNA.Util;
 
 #if __ANDROID__
 using ExpansionDownloader.Client;
 using ExpansionDownloader;
 
-using TBS.Properties;
 using Android.App;
 using Android.Content;
 using Android.Content.Res;
@@ -30,7 +31,6 @@ using Android.OS;
 using ExpansionDownloader.Service;
 using ExpansionDownloader.Database;
 
-using AngelXNA.Util;
 #endif
 
 namespace TBS

@@ -832,15 +832,15 @@ namespace TBS
 				return false;
 			}
 			switch (touches[0].type) {
-			case GestureManager.Touch.Type.DRAG_START_DOT:
+			case GestureManager.Touch.Type.Hold:
 				return false;
-			case GestureManager.Touch.Type.DRAG_START:
+			case GestureManager.Touch.Type.DragStart:
 				return false;
-			case GestureManager.Touch.Type.DRAG:
+			case GestureManager.Touch.Type.Drag:
 				return this.TouchDoDrag(touches[0]);
-			case GestureManager.Touch.Type.DRAG_END:
+			case GestureManager.Touch.Type.DragDone:
 				return this.TouchDoDragDone(touches[0]);
-			case GestureManager.Touch.Type.TAP:
+			case GestureManager.Touch.Type.TapInstant:
 				return this.TouchDoTap(touches[0]);
 			case GestureManager.Touch.Type.DOUBLE_TAP:
 				// A double tap counts as a tap only if it has not timed out. After a timeout it
@@ -849,20 +849,20 @@ namespace TBS
 					return this.TouchDoTap(touches[0]);
 				}
 				break;
-			case GestureManager.Touch.Type.DOUBLE_TAP_FOLLOW:
+			case GestureManager.Touch.Type.DoubleTap:
 				return this.TouchDoDoubleTap(touches[0]);
-			case GestureManager.Touch.Type.DOUBLE_TAP_TANDEM:
+			case GestureManager.Touch.Type.TandemTap:
 				// Two-finger gestures need a second touch entry. Without one they are ignored.
 				if (touches.Length < 2) {
 					return false;
 				}
 				return this.TouchDoTandemTap(touches[0], touches[1]);
-			case GestureManager.Touch.Type.PINCH:
+			case GestureManager.Touch.Type.Pinch:
 				if (touches.Length < 2) {
 					return false;
 				}
 				return this.TouchDoPinch(touches[0], touches[1]);
-			case GestureManager.Touch.Type.PINCH_END:
+			case GestureManager.Touch.Type.PinchDone:
 				if (touches.Length < 2) {
 					return false;
 				}

@@ -18,6 +18,7 @@ using Microsoft.Xna.Framework.Graphics;
 using AngelXNA;
 using AngelXNA.Infrastructure.Storage;
 using System.IO;
+using Touch = AngelXNA.Input.GestureManager.Touch;
 #if DROID
 using TBS.Droid;
 #endif
@@ -206,7 +207,7 @@ namespace TBS
 		/// Checks the closest actors to the clicked point to make sure they are Selectable and Commandable and thus Confirmable
 		/// </summary>
 		/// <returns>True if a confirmable Actor gets clicked</returns>
-		private bool ConfirmedClick(Vector2 screenCoordinates, bool bTargetZoom, bool bAllowActivate, ISelectable closestSel)
+		private bool ConfirmedClick(Vector2 screenCoordinates, bool bTargetZoom, bool bAllowActivate, ISelectable closestSel = null)
 		{
 			Unit selUnit = GetSelectedUnit();
 

@@ -326,7 +326,7 @@ public partial class ScreenPlayLevel : Screen, IMessageListener, IGestureListene
                             continue;
                         }
 
-                        List<Unit> lstAliveUnits = uoOwner.AliveUnits;
+                        IList<Unit> lstAliveUnits = uoOwner.AliveUnits;
                         for (int j = 0; j < lstAliveUnits.Count; ++j)
                         {
                             lstAliveUnits[j].SpiritWallPosDirty = true;

@@ -182,6 +182,12 @@ namespace TBS
         public static RoundTime TimeLimit { get; set; }
 
         /// <summary>
+        /// The kind of network session real-time games are made and searched in. Local network
+        /// play (SystemLink) needs no online sign-in.
+        /// </summary>
+        public static Microsoft.Xna.Framework.Net.NetworkSessionType SessionType { get; set; } = Microsoft.Xna.Framework.Net.NetworkSessionType.SystemLink;
+
+        /// <summary>
         /// Sets the amount of starting rice for each player during any game played.
         /// </summary>
         public static int StartingRice { get; set; }

@@ -99,7 +99,7 @@ namespace TBS
                     m_map.ScriptFileName = MapFileName;
                 }
 
-                this.SavingFileName = fileName;
+                ScreenPlayLevel.SavingFileName = fileName;
 
                 foreach (UnitOwner owner in m_players)
                 {
@@ -155,7 +155,7 @@ namespace TBS
                         {
                             // The icon text is only set for a blocking save. The icon is hidden
                             // again as soon as Save returns.
-                            if (this.IsAutoSave)
+                            if (ScreenPlayLevel.IsAutoSave)
                             {
                                 AngelXNA.UI.SaveAsyncIcon.Instance.Text = TBS.Properties.AllResources.DLG_SAVEICON_AUTOSAVEINPROGRESS;
                             }
@@ -174,7 +174,7 @@ namespace TBS
                         {
                             // When there is no device at all, the autosave flag is cleared here,
                             // because no callback will ever run to clear it.
-                            this.IsAutoSave = false;
+                            ScreenPlayLevel.IsAutoSave = false;
                         }
                     }
                 }
@@ -184,7 +184,7 @@ namespace TBS
                 }
                 catch (Exception)
                 {
-                    this.IsAutoSave = false;
+                    ScreenPlayLevel.IsAutoSave = false;
                     bSavingSucceeded = false;
                 }
 
@@ -347,7 +347,7 @@ namespace TBS
             if (s_bDebugArmiesPlayers)
             {
                 TBSPlayerList.Instance.Players[0].Army = 0;
-                for (int i = 0; i < this.NumArmies - 1; i++)
+                for (int i = 0; i < ScreenPlayLevel.NumArmies - 1; i++)
                 {
                     TBSPlayer p = TBSPlayerList.Instance.Players[0].CreateHotseatPlayer();
                     p.Army = i + 1;
@@ -419,7 +419,7 @@ namespace TBS
                                 // Outside async games, each human is followed straight away by one
                                 // AI, so the owners alternate human, AI, human and so on until
                                 // numAI runs out. Any AI still left is added after the loop.
-                                if (!this.IsAsyncGame && numAI > 0)
+                                if (!ScreenPlayLevel.IsAsyncGame && numAI > 0)
                                 {
                                     UnitArchetype.TeamColor teamColor = GetAITeamColor(m_players.Count);
                                     m_players.Add(new UnitOwner_AI(m_players.Count, teamColor));
@@ -433,7 +433,7 @@ namespace TBS
             else
             {
                 // in debug mode, create a full playing field for each army
-                numAI = this.NumArmies;
+                numAI = ScreenPlayLevel.NumArmies;
             }
 
             // create the AI
@@ -962,7 +962,7 @@ namespace TBS
 
             // in a network game, when a player leaves we need to make him an AI if at any time
             // someone asks to moving to a new session we will convert them back
-            if (!InCampaignMode && !this.IsAsyncGame)
+            if (!InCampaignMode && !ScreenPlayLevel.IsAsyncGame)
             {
                 lock (m_mpPlayersAIConvert)
                 {
@@ -1208,7 +1208,7 @@ namespace TBS
                     // A generic action starts right away. Otherwise the first valid targeted
                     // action is kept, and the search stops early once one is found that has
                     // targets.
-                    if (actions[i].TargetType == UnitAction.TargetModes.GENERIC)
+                    if (actions[i].TargetType == UnitAction.Targets.NONE)
                     {
                         unit.ActionStart(actions[i].ActionType);
                         return true;

@@ -36,7 +36,7 @@ namespace TBS
             {
                 // If it is a pure script call to wake up, no freebies allowed, like letting the
                 // player select the shogun or pre-selecting the shogun action menu.
-                if (m_purpose == Unit.AwakenPurpose.TUTORIAL_OPTIONAL)
+                if (m_purpose == Unit.AwakenPurpose.STORY_EAT_SKULL)
                 {
                     player.General.ActivateShogun(m_purpose);
                     return;
@@ -248,7 +248,7 @@ namespace TBS
             m_pctDist = percentageToTarget;
         }
 
-        public ActorHop(string hopperName, string targetName, float percentageToTarget)
+        public ActorHop(string hopperName, string targetName, float percentageToTarget = 1.0f)
         {
             m_hopperName = hopperName;
             m_targetName = targetName;

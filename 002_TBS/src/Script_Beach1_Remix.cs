@@ -110,7 +110,7 @@ namespace TBS
             new DestroyBoundaries();
 
             // Second battle
-            new SendMsg(ScreenPlayLevel.Messages.ModeScriptOnly);
+            new SendMsg(Messages.ModeScriptOnly);
             new SpawnMsg(0,"ally_set1");
             new SpawnMsg(1,"enemy_set1");
             new TintUnit("Inf", UnitArchetype.TeamColor.Max, false);
@@ -295,7 +295,7 @@ namespace TBS
             new CallFunc(RegisterTipsScene3);
             new WaitForBattleFinished();
             AddBookmark();
-            new SendMsg(ScreenPlayLevel.Messages.ModeScriptOnly);
+            new SendMsg(Messages.ModeScriptOnly);
 
             new CmdAll(
                 new SpeechBubble("Inf",AllResources.BEACH_1_3_ALLY_YEAH,SpeechBubble.BubbleType.NONBLOCKING),
@@ -322,7 +322,7 @@ namespace TBS
                         new CmdQ(
                             new Timer(1.0f),
                             new FadeToNight(),
-                            new SendMsg(ScreenPlayLevel.Messages.ModeLevelComplete)));
+                            new SendMsg(Messages.ModeLevelComplete)));
             AddBookmark();
 
 		}

@@ -624,7 +624,7 @@ namespace TBS
                 return false;
 
             Unit unit = ScreenPlayLevel.GetPlayerSelectedUnit();
-            if (unit != null && unit.GetMode() != Unit.Mode.MENU_ROOT)
+            if (unit != null && unit.GetMode() != Unit.Modes.MOVING)
                 return false;
 
             bool allFullHealth = true;

@@ -269,7 +269,7 @@ namespace TBS {
         }
 
         public static Actor FindPlayerCleansingShrine() {
-            TerritoryMap map = Level.Map.Instance.CurrentPage as TerritoryMap;
+            TerritoryMap map = AngelXNA.Level.Map.Instance.CurrentPage as TerritoryMap;
             if (map == null) {
                 return null;
             }

@@ -209,7 +209,7 @@ new ContinueBattle();
 new WaitForMsg("GoToStage2");
 
 AddBookmark();
-new SendMsg(Script.Messages.ModeScriptOnly);
+new SendMsg(Messages.ModeScriptOnly);
 // This clears the stage-2 waiting flag and disarms the area so a later re-entry cannot resend
 // "GoToStage2". The end trigger has no matching disable, so its flag stays set until Enter or
 // RestoreToIndex.
@@ -287,7 +287,7 @@ new ContinueBattle();
 new WaitForMsg("GoToEnd");
 
 AddBookmark();
-new SendMsg(Script.Messages.ModeScriptOnly);
+new SendMsg(Messages.ModeScriptOnly);
 new SetActorVisible("EndArrow", false);
 
 // This exchange plays only if a Tanuki Monk is alive on the player's side at the exit.
@@ -317,7 +317,7 @@ new CmdAll(new Command[]
     new CmdQ(new Command[]
     {
         new FadeToNight(),
-        new SendMsg(Script.Messages.ModeLevelComplete)
+        new SendMsg(Messages.ModeLevelComplete)
     })
 });
 

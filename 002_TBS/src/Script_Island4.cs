@@ -5,6 +5,7 @@ using AngelXNA.Infrastructure;
 using AngelXNA.Messaging;
 using TBS;
 using TBS.ScriptCommands;
+using TBS.Properties;
 using AngelXNA.UI;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;

@@ -85,7 +85,7 @@ namespace TBS
             ////////////////////////////////////////////////////
             // BATTLE
             ////////////////////////////////////////////////////
-            new UseCamera("Spring_1", -1f, updateFleet: true, purpose: UseCamera.CamPurpose.BATTLE);
+            new UseCamera("Spring_1", -1f, true, UseCamera.CamPurpose.BATTLE);
 
             // The intro enemies are removed once the fade to black has finished so they are gone
             // before the battle map appears.
@@ -243,21 +243,21 @@ namespace TBS
     {
         public WaitForPlayerFox() : base(null)
         {
-            // Captains stay hidden through the suspend and the resume so the tip reads as an
-            // aside, not a full battle pause.
-            m_command = new CmdQ(new SuspendBattle(showCaptains: false),
+            // The suspend and the resume add no bookmarks: the tip runs outside the level
+            // script's bookmarked sequence.
+            m_command = new CmdQ(new SuspendBattle(false),
                                  new CameraFrameActors(20, new FindActor(FindPlayerFox)),
                                  new SpeechBubble(new FindActor(FindPlayerFox), AllResources.SPRING_1_1_FOX_MEET, SpeechBubble.BubbleType.SCRIPTBLOCKING, true, null, true),
                                  new SpeechBubble(new FindActor(FindPlayerFox), AllResources.SPRING_1_1_FOX_HEAL, SpeechBubble.BubbleType.SCRIPTBLOCKING, true, null, true),
                                  new SpeechBubble(new FindActor(FindPlayerFox), AllResources.SPRING_1_1_FOX_SAKURA, SpeechBubble.BubbleType.SCRIPTBLOCKING, true, null, true),
                                  new CameraFrameClear(),
                                  new SpeechBubble(new FindActor(FindPlayerFox), AllResources.TT_MONKS_EAT_SKULLS, SpeechBubble.BubbleType.ENVIRO_HINT, false, null, true),
-                                 new ContinueBattle(showCaptains: false)
+                                 new ContinueBattle(false)
                 );
             // The wrapped command was built while this constructor ran, so it is assumed to have
             // been queued on the default script as well; removing the last entry keeps it running
             // only when the tip fires, not as part of the level script.
-            s_internalDefaultScript.internalRemoveLast(1);
+            MapScript.s_internalDefaultScript.internalRemoveLast(1);
         }
         public override bool HasRequirements()
         {
@@ -271,7 +271,7 @@ namespace TBS
     {
         public WaitForFoxes() : base(null)
         {
-            m_command = new CmdQ(new SuspendBattle(showCaptains: false),
+            m_command = new CmdQ(new SuspendBattle(false),
                                  new CameraFrameActors(10, new FindActor(FindAIFox)),
                                  new SpeechBubble(new FindActor(FindAIFox), AllResources.SPRING_1_1_BLUEFOX_INTRO),
                                  new CameraFrameActors(20, new FindActor(FindPlayerFox), new FindActor(FindAIFox)),
@@ -279,11 +279,11 @@ namespace TBS
                                  new SpeechBubble(new FindActor(FindAIFox), AllResources.SPRING_1_1_BLUEFOX_BUSINESS),
                                  new SpeechBubble(new FindActor(FindPlayerFox), AllResources.SPRING_1_1_FOX_OFCOURSE),
                                  new CameraFrameClear(),
-                                 new ContinueBattle(showCaptains: false)
+                                 new ContinueBattle(false)
                 );
             // Same as in WaitForPlayerFox: drop the command the constructor just appended to the
             // default script so the fox exchange runs only through the tip.
-            s_internalDefaultScript.internalRemoveLast(1);
+            MapScript.s_internalDefaultScript.internalRemoveLast(1);
         }
         public override bool HasRequirements()
         {

@@ -5,17 +5,13 @@ using AngelXNA.Actors;
 using AngelXNA.Messaging;
 using AngelXNA;
 using Path = System.IO.Path;
-using XMLSerializer = AngelXNA.Serialization.Serializer;
 using System.IO;
-using Cost=AngelXNA.Cost;
-using Sequence=AngelXNA.Animation.Sequence;
 using TBS.Properties;
 using TBS.ScriptCommands;
 using AngelXNA.Util;
 using AngelXNA.UI;
 
-using CamFrm = TBS.ScriptCommands.Util.Camera.Framing;
-using MsgAll = TBS.ScriptCommands.CmdAll;
+using MsgAll = TBS.CmdAll;
 
 
 namespace TBS
@@ -137,7 +133,7 @@ namespace TBS
                 AddBookmark();
 
                 // Ending sequence
-                new SendMsg(TBS.Messages.Messages.ModeScriptOnly);
+                new SendMsg(TBS.Messages.ModeScriptOnly);
                 new CameraFrameActors(20f,
                     new Util.FindActor(Util.FindAnyUnitButGeneral), new Util.FindActor(Util.FindPlayerGeneral));
                 new SpeechBubble(new Util.FindActor(Util.FindAnyUnitButGeneral), AllResources.SPRING_3_2_ANY_1);
@@ -145,7 +141,7 @@ namespace TBS
                 new CameraFrameClear();
                 new CmdAll(new MoveAlliesTo("Exit"),
                            new CmdQ(new FadeToNight(),
-                                    new SendMsg(Messages.Messages.ModeLevelComplete)));
+                                    new SendMsg(Messages.ModeLevelComplete)));
             }
             AddBookmark();
         }

@@ -5,18 +5,14 @@ using AngelXNA.Actors;
 using AngelXNA.Messaging;
 using AngelXNA;
 using Path = System.IO.Path;
-using XMLSerializer = AngelXNA.Serialization.Serializer;
 using System.IO;
-using Cost=AngelXNA.Cost;
-using Sequence=AngelXNA.Animation.Sequence;
 using TBS.Properties;
 using TBS.ScriptCommands;
 using AngelXNA.Util;
 using AngelXNA.UI;
 
-using CamFrm = TBS.ScriptCommands.Util.Camera.Framing;
 
-using CmdMsg = TBS.ScriptCommands.CmdAll;
+using CmdMsg = TBS.CmdAll;
 
 
 namespace TBS
@@ -35,7 +31,7 @@ namespace TBS
         public Script_Spring4()
         {
             new TriggerFadeFromBlack(2f);
-            new SendMsg(Messages.Messages.ModeScriptOnly);
+            new SendMsg(Messages.ModeScriptOnly);
             new SetActorVisible("FightCloud", false);
 
             // Each fox is tied to its own shrine before the battle, matching fox 1 to shrine 1 and
@@ -222,7 +218,7 @@ namespace TBS
                 AddBookmark();
 
                 //Eating Sequence
-                new SendMsg(TBS.Messages.Messages.ModeScriptOnly);
+                new SendMsg(TBS.Messages.ModeScriptOnly);
 
                 // The defeat line waits for the death animation so it never plays over it.
                 new WaitForEnemyGeneralDeathAnim();
@@ -252,7 +248,7 @@ namespace TBS
                 new CameraFrameActors(10, "Hero", "KurokawaExit");
                 new CmdMsg(new MoveAlliesTo("KurokawaExit"),
                            new CmdQ(new FadeToNight(),
-                                    new SendMsg(Messages.Messages.ModeLevelComplete)));
+                                    new SendMsg(Messages.ModeLevelComplete)));
                 
             }
             AddBookmark();

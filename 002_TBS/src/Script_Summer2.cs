@@ -569,7 +569,7 @@ namespace TBS
             {
                 // The gold skull flag is cleared when the sender of the death message belongs to
                 // map position 1 and was last attacked by a player-owned unit.
-                if (m_bCheckForNonOniAttack && ((TerritoryMap)Level.Map.Instance.CurrentPage).GoldSkullProgress.Summer2Section2OniOnly)
+                if (m_bCheckForNonOniAttack && ((TerritoryMap)Map.Instance.CurrentPage).GoldSkullProgress.Summer2Section2OniOnly)
                 {
                     Unit killer = message.Sender as Unit;
                     if (killer != null && killer.GetOwner() != null && killer.GetOwner().MapPlacement == 1)
@@ -577,7 +577,7 @@ namespace TBS
                         if (killer.LastAttackedByUnit != null && killer.LastAttackedByUnit.GetOwner() != null &&
                             killer.LastAttackedByUnit.GetOwner() is UnitOwner_Player)
                         {
-                            ((TerritoryMap)Level.Map.Instance.CurrentPage).GoldSkullProgress.Summer2Section2OniOnly = false;
+                            ((TerritoryMap)Map.Instance.CurrentPage).GoldSkullProgress.Summer2Section2OniOnly = false;
                         }
                     }
                 }
@@ -660,7 +660,7 @@ namespace TBS
             // Only a fresh start sets it to true.
             if (!RestoringFromSaveGame)
             {
-                ((TerritoryMap)Level.Map.Instance.CurrentPage).GoldSkullProgress.Summer2Section2OniOnly = true;
+                ((TerritoryMap)Map.Instance.CurrentPage).GoldSkullProgress.Summer2Section2OniOnly = true;
             }
             m_bCheckForNonOniAttack = true;
             Switchboard.Instance.Subscribe(Messages.UnitDeath.Name, this);
@@ -762,7 +762,7 @@ namespace TBS
 
         private void KurokawaDamagedGoldSkull()
         {
-            ((TerritoryMap)Level.Map.Instance.CurrentPage).GoldSkullProgress.OnSummer2KurokawaDamaged();
+            ((TerritoryMap)Map.Instance.CurrentPage).GoldSkullProgress.OnSummer2KurokawaDamaged();
         }
 
         /// <summary>

@@ -529,7 +529,7 @@ namespace TBS
             return m_attacker != null &&
                    m_victim != null &&
                    m_attackerAction != null &&
-                   m_attacker.GetMode() == Unit.Mode.BATTLE &&
+                   m_attacker.GetMode() == Unit.Modes.ACTION &&
                    !m_attackerAction.LastAttackCountered &&
                    !m_victim.IsDead();
         }

@@ -19,6 +19,40 @@ namespace TBS
 	/// </summary>
 	public class SelectedTargetActor : Actor
 	{
+		private static SelectedTargetActor s_instance;
+		private static ActorProxy s_proxy;
+
+		/// <summary>
+		/// The one outline of the level, made when first asked for.
+		/// </summary>
+		public static SelectedTargetActor Instance
+		{
+			get
+			{
+				if (s_instance == null)
+				{
+					s_instance = new SelectedTargetActor();
+				}
+				return s_instance;
+			}
+		}
+
+		/// <summary>
+		/// Draws the outline again in another layer (above the player scroll).
+		/// </summary>
+		public static ActorProxy Proxy
+		{
+			get
+			{
+				if (s_proxy == null)
+				{
+					s_proxy = new ActorProxy();
+					s_proxy.SourceActor = Instance;
+				}
+				return s_proxy;
+			}
+		}
+
 		protected Actor m_selectedTarget;
 		protected Unit m_curUnit;
 		protected RenderTarget2D m_renderTarget;

@@ -476,7 +476,7 @@ namespace TBS
 				// A random start time keeps several shrines' fireflies out of step.
 				m_fireflyActor.SpriteObject.GetCurrentAnim().SetTime( 
 					MathUtil.RandomFloat(m_fireflyActor.SpriteObject.Anims[0].GetDuration()));
-				BoundingBox box = m_fireflyActor.BoundingBox;
+				BoundingBox2D box = m_fireflyActor.BoundingBox;
 			}
 		}
 		public override void RemovedFromWorld()

@@ -20,15 +20,10 @@ using FarseerPhysics;
 using FarseerPhysics.Collision;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Common;
-using FarseerPhysics.Common.ConvexHull;
-using FarseerPhysics.Common.Decomposition;
-using FarseerPhysics.Common.PhysicsLogic;
-using FarseerPhysics.Common.PolygonManipulation;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Dynamics.Joints;
 using FarseerPhysics.Factories;
-using FarseerPhysics.SamplesFramework;
 using World = AngelXNA.Infrastructure.World;
 
 namespace TBS
@@ -1134,7 +1129,7 @@ namespace TBS
 
 				}
 				// Take a normal unit and set it to be normal.
-				else if ( m_targetingState == TargetingState.NORMAL )
+				else if ( m_targetingState == TargetingState.NONE )
 				{
 					// Set it to be Normal Color here
 					sAnimSmProvider.ChangeColorTo( s_brightnessFull, 0.3f, true );

@@ -393,7 +393,7 @@ namespace TBS
             {
                 // A right click dismisses a blocking bubble wherever it lands. A left click
                 // follows the same position rules as a touch.
-                if (button == InputManager.MouseButton.RIGHT)
+                if (button == InputManager.MouseButton.Right)
                 {
                     if (m_bubbleType == BubbleType.SCRIPTBLOCKING)
                     {
@@ -401,7 +401,7 @@ namespace TBS
                         return true;
                     }
                 }
-                if (button == InputManager.MouseButton.LEFT)
+                if (button == InputManager.MouseButton.Left)
                 {
                     return MaybeDismissOnInput(screenCoordinates);
                 }

@@ -452,9 +452,9 @@ namespace TBS
             TT_WaitForCommand tip = new TT_WaitForCommand("Spring2_AllyThornDamage", waitForDamage,
             new CmdQ(
                 new ScriptCommands.SuspendBattle(false),
-                new ScriptCommands.SpeechBubble(ScriptCommands.Util.FindActor(waitForDamage.GetDamagedUnit), AllResources.SPRING_2_0_DAMAGED_OUCH), // Ouch! I told you that this was going to happen.
+                new ScriptCommands.SpeechBubble(new ScriptCommands.Util.FindActor(waitForDamage.GetDamagedUnit), AllResources.SPRING_2_0_DAMAGED_OUCH), // Ouch! I told you that this was going to happen.
                 new ScriptCommands.SpeechBubble(ScriptCommands.Util.FindPlayerGeneral, AllResources.SPRING_2_0_HERO_MANUP), // Man up!
-                new ScriptCommands.SpeechBubble(ScriptCommands.Util.FindActor(waitForDamage.GetDamagedUnit), AllResources.SPRING_2_0_DAMAGED_OK), // Okay, I'll be more careful...
+                new ScriptCommands.SpeechBubble(new ScriptCommands.Util.FindActor(waitForDamage.GetDamagedUnit), AllResources.SPRING_2_0_DAMAGED_OK), // Okay, I'll be more careful...
                 new ScriptCommands.CallFunc(PlayerTriggeredThornDefense),
                 new ScriptCommands.ContinueBattle(false)
                 ), typeof(UnitOwner_AI));
@@ -467,8 +467,8 @@ namespace TBS
             TT_WaitForCommand tip = new TT_WaitForCommand("Scene2_EnemyThornDamage", waitForDamage,
             new CmdQ(
                 new ScriptCommands.SuspendBattle(false),
-                new ScriptCommands.SpeechBubble(ScriptCommands.Util.FindActor(waitForDamage.GetDamagedUnit), AllResources.SPRING_2_0_DAMAGED_THORNS), // Oww! It's got thorns.
-                new ScriptCommands.SpeechBubble(ScriptCommands.Util.FindActor(waitForDamage.GetAttackingUnit), AllResources.SPRING_2_0_ATTACKER_THORNS), // I warned you not to hit it.
+                new ScriptCommands.SpeechBubble(new ScriptCommands.Util.FindActor(waitForDamage.GetDamagedUnit), AllResources.SPRING_2_0_DAMAGED_THORNS), // Oww! It's got thorns.
+                new ScriptCommands.SpeechBubble(new ScriptCommands.Util.FindActor(waitForDamage.GetAttackingUnit), AllResources.SPRING_2_0_ATTACKER_THORNS), // I warned you not to hit it.
                 new ScriptCommands.CallFunc(PlayerTriggeredThornOffense),
                 new ScriptCommands.ContinueBattle(false)
                 ),

@@ -347,7 +347,7 @@ namespace TBS
 			if (RequireButtonPress)
 			{
 				//Right mouse button
-				if (button == InputManager.MouseButton.MB_RIGHT)
+				if (button == InputManager.MouseButton.Right)
 				{
 					// A right click dismisses a button-press tip from anywhere on screen. A left
 					// click has to land on a button.
@@ -355,7 +355,7 @@ namespace TBS
 					return true;
 				}
 				//Left mouse button
-				else if (button == InputManager.MouseButton.MB_LEFT)
+				else if (button == InputManager.MouseButton.Left)
 				{
 					//check continue button:
 					if (s_continueButton != null && s_continueButton.ResolutionAdjustedScreenBoundingBox.Contains(screenCoordinates) ||
@@ -407,7 +407,7 @@ namespace TBS
 			AddText(AllResources.TT_ENDTURN);
 			if (AngelXNA.Input.InputManager.Instance.IsGamePadConnected())
 			{
-				AddImage(Screen.GetButtonImageName(AngelXNA.Input.InputManager.GamePadButton.COWBOY_BUTTON));
+				AddImage(Screen.GetButtonImageName(AngelXNA.Input.InputManager.GamePadButton.Y));
 			}
 			else
 			{
@@ -643,7 +643,7 @@ namespace TBS
 			AddText(AllResources.TT_DEACTIVATE_NOACT1);
 			if (AngelXNA.Input.InputManager.Instance.IsGamePadConnected())
 			{
-				AddImage(Screen.GetButtonImageName(AngelXNA.Input.InputManager.GamePadButton.DEFUSE_BOMB));
+				AddImage(Screen.GetButtonImageName(AngelXNA.Input.InputManager.GamePadButton.X));
 			}
 			else if(AngelXNA.Input.InputManager.Instance.IsMouseConnected())
 			{
@@ -666,7 +666,7 @@ namespace TBS
 			AddText(AllResources.TT_ENDTURN);
 			if (AngelXNA.Input.InputManager.Instance.IsGamePadConnected())
 			{
-				AddImage(Screen.GetButtonImageName(AngelXNA.Input.InputManager.GamePadButton.COWBOY_BUTTON));
+				AddImage(Screen.GetButtonImageName(AngelXNA.Input.InputManager.GamePadButton.Y));
 			}
 			else
 			{

@@ -3,6 +3,9 @@ namespace TBS
 {
 	public class TT_CommandWrapperAnyTurn : TT_CommandWrapper
 	{
+		public TT_CommandWrapperAnyTurn(Command c) : this(c, true)
+		{
+		}
 		public TT_CommandWrapperAnyTurn(Command c, bool removeLast) : base(c, removeLast)
 		{
 		}

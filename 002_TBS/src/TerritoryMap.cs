@@ -773,7 +773,7 @@ namespace TBS
 						// stays on screen. With no extents, any free spot is accepted.
 						if(cameraExtents.HasValue)
 						{
-							if(cameraExtents.Value.Contains(ref tryPos) == false) { continue; } // outside of camera extents
+							if(cameraExtents.Value.Contains(tryPos) == false) { continue; } // outside of camera extents
 						}
 						pos = tryPos;
 						return true;

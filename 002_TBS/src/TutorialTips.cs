@@ -61,7 +61,7 @@ namespace TBS
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.A, OnNothingBtn, this, true);
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.B, OnNothingBtn, this, true);
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.X, OnNothingBtn, this, true);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Menu, OnNothingBtn, this, true);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Start, OnNothingBtn, this, true);
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Y, OnNothingBtn, this, true);
             InputManager.Instance.AssignOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Tab, OnNothingKey, this, true);
             InputManager.Instance.AssignOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Y, OnNothingKey, this, true);
@@ -82,7 +82,7 @@ namespace TBS
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.A, OnNothingBtn, this);
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.B, OnNothingBtn, this);
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.X, OnNothingBtn, this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Menu, OnNothingBtn, this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Start, OnNothingBtn, this);
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Y, OnNothingBtn, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Tab, OnNothingKey, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Y, OnNothingKey, this);

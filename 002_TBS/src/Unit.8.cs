@@ -520,7 +520,7 @@ namespace TBS
         }
 
         // Screen rectangle of the unit, reused by the outline passes of each render.
-        private Rectangle m_tempScreenRect;
+        private static Rectangle m_tempScreenRect;
 
         public override void Render(Camera aCamera, GraphicsDevice aDevice)
         {

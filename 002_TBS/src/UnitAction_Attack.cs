@@ -205,7 +205,7 @@ namespace TBS
         {
             if (ScreenPlayLevel.InCampaignMode)
             {
-                ((TerritoryMap)(Map.Instance.CurrentPage as Page)).GoldSkullProgress.OnUnitAttack(Instigator, TargetUnit);
+                ((TerritoryMap)(Map.Instance.CurrentPage as Map.Page)).GoldSkullProgress.OnUnitAttack(Instigator, TargetUnit);
             }
 
             m_stateTimer = 0.0f;

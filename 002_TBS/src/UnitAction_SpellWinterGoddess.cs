@@ -404,7 +404,7 @@ namespace TBS
             return !RayCastClosestPoint(Instigator.Position + Instigator.CollisionOffset, target.Position + target.CollisionOffset, out contactPt);
         }
 
-        static int s_characterFlag = (int)Unit.CollisionCategories.Character;
+        static int s_characterFlag { get { return (int)AngelXNA.Level.Map.Instance.CollisionCategory("Character"); } }
 
         public static bool RayCastClosestPoint(Vector2 start, Vector2 end, out Vector2 collisionPt)
         {

@@ -7,11 +7,11 @@ using Color = Microsoft.Xna.Framework.Color;
 using System;
 using System.Collections.Generic;
 using FarseerPhysics.Dynamics;
-using S = AngelXNA.ScriptCommands.LScript;
 using System.Linq;
 
 using Microsoft.Xna.Framework;
 using World = AngelXNA.Infrastructure.World;
+using AngelXNA.Level;
 
 namespace TBS
 {

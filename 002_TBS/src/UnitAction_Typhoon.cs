@@ -7,7 +7,6 @@ using AngelXNA.Level;
 using AngelXNA.Infrastructure;
 using AngelXNA.Util;
 using AngelXNA.Messaging;
-using S = AngelXNA.ScriptCommands.LScript;
 using TBS.Properties;
 using FarseerPhysics.Dynamics;
 using TBS.ScriptCommands;
@@ -240,7 +239,7 @@ namespace TBS
                         {
                             numKills++;
                             if (u.GetArchetype() is UnitArchetype_Shogun)
-                                Instigator.GetOwner().StatManager.Add(StatManager.Fields.GeneralKills);
+                                Instigator.GetOwner().StatManager.Add(StatManager.GENERAL_KILLS);
                         }
                         else
                             u.AnimSM.GoToState("hit");
@@ -251,7 +250,7 @@ namespace TBS
                         // Kills are added one at a time, since StatManager.Add takes a single
                         // increment.
                         for (int i = 0; i < numKills; i++)
-                            Instigator.GetOwner().StatManager.Add(StatManager.Fields.Kills);
+                            Instigator.GetOwner().StatManager.Add(StatManager.KILLS);
                     }
 
                     UnitAction_Gust.s_fxActor.AnimTimeScale = Instigator.AnimTimeScale;

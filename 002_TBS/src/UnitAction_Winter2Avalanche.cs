@@ -6,7 +6,6 @@ using AngelXNA.Actors;
 using AngelXNA.Level;
 using AngelXNA.Util;
 using AngelXNA.Infrastructure;
-using S = AngelXNA.ScriptCommands.LScript;
 using AngelXNA.Messaging;
 using TBS.Properties;
 

@@ -67,7 +67,7 @@ public class UnitArchetype_FoxMonk : UnitArchetype_Monk
                 if( Path.GetFileNameWithoutExtension( part.Data.FileName ) == "fox_COLLAR" ) {
                     if( teamColor == TeamColor.Blue ) {
                         part.Tint = new Color(50, 0, 160);
-                    } else if( teamColor == TeamColor.Hero ) {
+                    } else if( teamColor == TeamColor.Red ) {
                         part.Tint = new Color(200, 90, 0);
                     } else
                     {

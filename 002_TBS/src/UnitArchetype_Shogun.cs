@@ -44,7 +44,7 @@ namespace TBS
                 return "Units\\GENERAL_parts\\general_BLUE_SKULL";
             else if( u.GetOwner().TeamColor == UnitArchetype.TeamColor.Shogun )
                 return "Units\\GENERAL_parts\\SOTD\\SOTD_skull";
-            else if( u.GetOwner().TeamColor == UnitArchetype.TeamColor.Hero || u.GetOwner().TeamColor == UnitArchetype.TeamColor.Yellow )
+            else if( u.GetOwner().TeamColor == UnitArchetype.TeamColor.Red || u.GetOwner().TeamColor == UnitArchetype.TeamColor.Yellow )
                 return "Units\\GENERAL_parts\\hero_skull_SD";
             else
                 return "Units\\GENERAL_parts\\general_BLUE_SKULL";
@@ -57,7 +57,7 @@ namespace TBS
         public override string GetJawPartName(Unit u) {
             if( u.GetOwner().TeamColor == UnitArchetype.TeamColor.Shogun )
                 return "Units\\GENERAL_parts\\SOTD\\SOTD_jaw";
-            else if( u.GetOwner().TeamColor == UnitArchetype.TeamColor.Hero )
+            else if( u.GetOwner().TeamColor == UnitArchetype.TeamColor.Red )
                 return "Units\\GENERAL_parts\\Hero_jaw_SD";
             else
                 return "Units\\GENERAL_parts\\general_JAW";
@@ -138,7 +138,7 @@ namespace TBS
             SpritePart springCrest = null;
             SpritePart sotdCrest = null;
             
-            if( teamColor == UnitArchetype.TeamColor.Hero ) {
+            if( teamColor == UnitArchetype.TeamColor.Red ) {
                 heroCrest		= s.FindPart( "Units\\GENERAL_parts\\crest_hero" );
                 crescentCrest	= s.FindPart( "Units\\GENERAL_parts\\crest_crescent" );
                 autumnCrest		= s.FindPart( "Units\\GENERAL_parts\\crest_autumn" );
@@ -216,7 +216,7 @@ namespace TBS
                     s.Parts[96].Visible = true; // neck
                 }
 
-            } else if( teamColor == UnitArchetype.TeamColor.Hero ) {
+            } else if( teamColor == UnitArchetype.TeamColor.Red ) {
                 if ( IsIslandYoko(s) ) {
                     s.Parts[129].Visible = true; // head
                     // For Yoko the neck shows only in demon form and the kimono bottom only in

@@ -431,7 +431,7 @@ namespace TBS
 
             bool bGiveDamageHealthFlag = false;
             bool bGiveHealFlag = false;
-            if (bHandledState == false && playerUnit != null && playerUnit.GetTargetModeAction() != Unit.ActionIndex.NONE)
+            if (bHandledState == false && playerUnit != null && playerUnit.GetTargetModeAction() != UnitAction.Types.NONE)
             {
                 Unit t = targeted as Unit;
                 int dmg, tDmg, intendedTDmg, splashDmg;

@@ -31,7 +31,7 @@ namespace TBS
             if (player != null && level != null && level.GetCurrentPlayer() == player && level.GetMode() == ScreenPlayLevel.Mode.ROUND_PLAY)
             {
                 // Waits until nothing is selected or the selected unit has no action in progress.
-                if (player.GetSelectedUnit() == null || player.GetSelectedUnit().GetMode() == Unit.ActionMode.NONE)
+                if (player.GetSelectedUnit() == null || player.GetSelectedUnit().GetMode() == Unit.Modes.MOVING)
                 {
                     for (int i = 0; i < player.AliveUnits.Count; i++)
                     {

@@ -1,7 +1,6 @@
 using AngelXNA.Actors;
 using AngelXNA.Messaging;
 using TBS.ScriptCommands;
-using TBS.Messages;
 using AngelXNA.Util;
 
 namespace TBS
@@ -35,7 +34,7 @@ namespace TBS
             : this(playerMapPos, false) { }
 
         public WaitForThornDamage(int playerMapPos, bool bIgnoreGeneral)
-            : base(Messages.Messages.UnitDamaged)
+            : base(Messages.UnitDamaged)
         {
             m_playerMapPos = playerMapPos;
             m_bIgnoreGeneral = bIgnoreGeneral;

@@ -36,7 +36,7 @@ namespace TBS
                 // can't batch sprites so we need to have multiple ones...
                 for (int i = 0; i < NUM_ASHES; ++i)
                 {
-                    s_sprites[i] = Sprite.GetCachedSprite("Anims\\Weather\\Lava_Ash.ase", true);
+                    s_sprites[i] = AngelXNA.Actors.Sprite.GetCachedSprite("Anims\\Weather\\Lava_Ash.ase", true);
                     s_sprites[i].Actor = this;
                 }
 

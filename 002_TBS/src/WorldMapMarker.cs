@@ -42,9 +42,9 @@ namespace TBS
         }
 
         /// <summary>
-        /// One entry per objective, three in all, each None until set.
+        /// One entry per objective, three in all, each INVALID until set.
         /// </summary>
-        public ScreenWorldMap.GoldSkullType[] m_objectives = new ScreenWorldMap.GoldSkullType[] { ScreenWorldMap.GoldSkullType.None, ScreenWorldMap.GoldSkullType.None, ScreenWorldMap.GoldSkullType.None};
+        public ScreenWorldMap.GoldSkullType[] m_objectives = new ScreenWorldMap.GoldSkullType[] { ScreenWorldMap.GoldSkullType.INVALID, ScreenWorldMap.GoldSkullType.INVALID, ScreenWorldMap.GoldSkullType.INVALID};
 
         /// <summary>
         /// Builds the marker animations. Only "appear" moves on by itself, to "unlocked_unplayed",

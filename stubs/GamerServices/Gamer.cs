@@ -1,5 +1,6 @@
 // Stands in for Microsoft.Xna.Framework.GamerServices (XNA 4 / MonoGame Android gamer services):
-// Gamer, SignedInGamer, their collection, profile, privileges, friends and the sign-in events.
+// Gamer, SignedInGamer (with the SteamId of the PC edition), their collection, profile,
+// privileges, friends and the sign-in events.
 // No sign-in service is rebuilt: one local profile of this machine signs in, never to LIVE.
 using System;
 using System.Collections.Generic;
@@ -75,7 +76,11 @@ namespace Microsoft.Xna.Framework.GamerServices
     /// </summary>
     public class SignedInGamer : Gamer
     {
-        private readonly HashSet<string> m_awardedAchievements = new HashSet<string>();
+        /// <summary>
+        /// Awarded achievement keys per gamertag: they belong to the profile and outlast a
+        /// sign-out (for the life of the process).
+        /// </summary>
+        private static readonly Dictionary<string, HashSet<string>> s_awardedAchievements = new Dictionary<string, HashSet<string>>();
 
         public static event EventHandler<SignedInEventArgs> SignedIn;
         public static event EventHandler<SignedOutEventArgs> SignedOut;
@@ -103,6 +108,19 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         public GamerPrivileges Privileges { get; private set; }
+
+        /// <summary>
+        /// The Steam account behind the profile: the running Steam user's, or SteamID.Invalid
+        /// while Steam is not started.
+        /// </summary>
+        public ManagedSteam.SteamTypes.SteamID SteamId
+        {
+            get
+            {
+                ManagedSteam.Steam steam = ManagedSteam.Steam.Instance;
+                return steam != null ? steam.User.GetSteamID() : ManagedSteam.SteamTypes.SteamID.Invalid;
+            }
+        }
 
         /// <summary>
         /// Signs the local profile in at that index and raises SignedIn; nothing happens if a
@@ -156,9 +174,15 @@ namespace Microsoft.Xna.Framework.GamerServices
         {
             if (achievementKey == null)
                 throw new ArgumentNullException("achievementKey");
-            lock (m_awardedAchievements)
+            lock (s_awardedAchievements)
             {
-                m_awardedAchievements.Add(achievementKey);
+                HashSet<string> awarded;
+                if (!s_awardedAchievements.TryGetValue(Gamertag, out awarded))
+                {
+                    awarded = new HashSet<string>();
+                    s_awardedAchievements.Add(Gamertag, awarded);
+                }
+                awarded.Add(achievementKey);
             }
             return GamerServicesAsyncResult.Complete(achievementKey, callback, state);
         }
@@ -174,10 +198,14 @@ namespace Microsoft.Xna.Framework.GamerServices
         public IAsyncResult BeginGetAchievements(AsyncCallback callback, object state)
         {
             List<Achievement> list = new List<Achievement>();
-            lock (m_awardedAchievements)
+            lock (s_awardedAchievements)
             {
-                foreach (string key in m_awardedAchievements)
-                    list.Add(new Achievement(key, true));
+                HashSet<string> awarded;
+                if (s_awardedAchievements.TryGetValue(Gamertag, out awarded))
+                {
+                    foreach (string key in awarded)
+                        list.Add(new Achievement(key, true));
+                }
             }
             list.Sort((a, b) => string.CompareOrdinal(a.Key, b.Key));
             return GamerServicesAsyncResult.Complete(new AchievementCollection(list), callback, state);

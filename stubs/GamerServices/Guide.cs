@@ -52,8 +52,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// </summary>
         public static void ShowSignIn(int paneCount, bool onlineOnly)
         {
-            if (paneCount != 1 && paneCount != 2 && paneCount != 4)
-                throw new ArgumentException("paneCount must be 1, 2 or 4");
             if (onlineOnly)
                 return;
             SignedInGamer.SignInLocal(PlayerIndex.One);

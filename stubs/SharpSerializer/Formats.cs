@@ -1,12 +1,11 @@
-// Part of the SharpSerializer stand-in (Polenter.Serialization): the binary and XML formats of
-// the property tree. The binary form writes each type name and property name once and then
+// Part of the SharpSerializer stand-in (Polenter.Serialization): the binary format of the
+// property tree. The binary form writes each type name and property name once and then
 // refers to it by number.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
-using System.Xml;
 
 namespace Polenter.Serialization.Core
 {
@@ -87,46 +86,6 @@ namespace Polenter.Serialization.Core
             if (t == typeof(IntPtr)) return new IntPtr(r.ReadInt64());
             if (t == typeof(UIntPtr)) return new UIntPtr(r.ReadUInt64());
             throw new DeserializingException("Not a simple type: " + t);
-        }
-
-        public static string ToText(object value)
-        {
-            Type t = value.GetType();
-            if (t.IsEnum)
-                return value.ToString();
-            if (value is Type)
-                return SerializationTypes.GetTypeName((Type)value);
-            switch (Type.GetTypeCode(t))
-            {
-                case TypeCode.Char: return ((int)(char)value).ToString(CultureInfo.InvariantCulture);
-                case TypeCode.Single: return ((float)value).ToString("R", CultureInfo.InvariantCulture);
-                case TypeCode.Double: return ((double)value).ToString("R", CultureInfo.InvariantCulture);
-                case TypeCode.DateTime: return ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
-            }
-            if (value is TimeSpan) return ((TimeSpan)value).Ticks.ToString(CultureInfo.InvariantCulture);
-            if (value is DateTimeOffset) return ((DateTimeOffset)value).ToString("o", CultureInfo.InvariantCulture);
-            if (value is IFormattable) return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
-            return value.ToString();
-        }
-
-        public static object FromText(string text, Type t)
-        {
-            if (t.IsEnum)
-                return Enum.Parse(t, text);
-            if (typeof(Type).IsAssignableFrom(t))
-                return SerializationTypes.GetType(text);
-            switch (Type.GetTypeCode(t))
-            {
-                case TypeCode.Char: return (char)int.Parse(text, CultureInfo.InvariantCulture);
-                case TypeCode.DateTime: return DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
-                case TypeCode.String: return text;
-            }
-            if (t == typeof(TimeSpan)) return new TimeSpan(long.Parse(text, CultureInfo.InvariantCulture));
-            if (t == typeof(Guid)) return new Guid(text);
-            if (t == typeof(DateTimeOffset)) return DateTimeOffset.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
-            if (t == typeof(IntPtr)) return new IntPtr(long.Parse(text, CultureInfo.InvariantCulture));
-            if (t == typeof(UIntPtr)) return new UIntPtr(ulong.Parse(text, CultureInfo.InvariantCulture));
-            return Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
         }
     }
 
@@ -305,126 +264,6 @@ namespace Polenter.Serialization.Core
                     nodes.Add(ReadNode());
                 return nodes;
             }
-        }
-    }
-
-    /// <summary>
-    /// XML form: one element per node, named after its kind (Simple, Complex, Collection,
-    /// Dictionary, SingleArray, MultiArray, Reference, Null), with name, type, id and value
-    /// attributes and Properties, Items and Entries child lists.
-    /// </summary>
-    internal static class XmlFormat
-    {
-        public static void Write(Node root, Stream stream, Encoding encoding)
-        {
-            XmlWriterSettings settings = new XmlWriterSettings();
-            settings.Encoding = encoding;
-            settings.Indent = true;
-            settings.CloseOutput = false;
-            using (XmlWriter w = XmlWriter.Create(stream, settings))
-            {
-                w.WriteStartDocument();
-                WriteNode(w, root);
-                w.WriteEndDocument();
-            }
-        }
-
-        private static void WriteNode(XmlWriter w, Node node)
-        {
-            w.WriteStartElement(node.Kind.ToString());
-            if (node.Name != null)
-                w.WriteAttributeString("name", node.Name);
-            if (node.TypeName != null)
-                w.WriteAttributeString("type", node.TypeName);
-            if (node.RefId != 0)
-                w.WriteAttributeString("id", node.RefId.ToString(CultureInfo.InvariantCulture));
-            if (node.Kind == NodeKind.Simple)
-                w.WriteAttributeString("value", SimpleValues.ToText(node.SimpleValue));
-            if (node.Lengths != null)
-            {
-                w.WriteAttributeString("lengths", JoinInts(node.Lengths));
-                w.WriteAttributeString("lowerBounds", JoinInts(node.LowerBounds));
-            }
-            WriteList(w, "Properties", node.Properties);
-            WriteList(w, "Items", node.Items);
-            WriteList(w, "Entries", node.Entries);
-            w.WriteEndElement();
-        }
-
-        private static void WriteList(XmlWriter w, string name, List<Node> nodes)
-        {
-            if (nodes == null || nodes.Count == 0)
-                return;
-            w.WriteStartElement(name);
-            foreach (Node n in nodes)
-                WriteNode(w, n);
-            w.WriteEndElement();
-        }
-
-        private static string JoinInts(int[] values)
-        {
-            string[] parts = new string[values.Length];
-            for (int i = 0; i < values.Length; ++i)
-                parts[i] = values[i].ToString(CultureInfo.InvariantCulture);
-            return string.Join(",", parts);
-        }
-
-        private static int[] SplitInts(string text)
-        {
-            string[] parts = text.Split(',');
-            int[] values = new int[parts.Length];
-            for (int i = 0; i < parts.Length; ++i)
-                values[i] = int.Parse(parts[i], CultureInfo.InvariantCulture);
-            return values;
-        }
-
-        public static Node Read(Stream stream)
-        {
-            XmlDocument doc = new XmlDocument();
-            doc.Load(stream);
-            return ReadNode(doc.DocumentElement);
-        }
-
-        private static Node ReadNode(XmlElement e)
-        {
-            Node node = new Node();
-            NodeKind kind;
-            if (!Enum.TryParse(e.LocalName, out kind))
-                throw new DeserializingException("Unknown element " + e.LocalName);
-            node.Kind = kind;
-            node.Name = e.HasAttribute("name") ? e.GetAttribute("name") : null;
-            node.TypeName = e.HasAttribute("type") ? e.GetAttribute("type") : null;
-            if (e.HasAttribute("id"))
-                node.RefId = int.Parse(e.GetAttribute("id"), CultureInfo.InvariantCulture);
-            if (kind == NodeKind.Simple)
-                node.SimpleValue = SimpleValues.FromText(e.GetAttribute("value"), SerializationTypes.GetType(node.TypeName));
-            if (e.HasAttribute("lengths"))
-            {
-                node.Lengths = SplitInts(e.GetAttribute("lengths"));
-                node.LowerBounds = SplitInts(e.GetAttribute("lowerBounds"));
-            }
-            node.Properties = ReadList(e, "Properties");
-            node.Items = ReadList(e, "Items");
-            node.Entries = ReadList(e, "Entries");
-            return node;
-        }
-
-        private static List<Node> ReadList(XmlElement parent, string name)
-        {
-            List<Node> nodes = new List<Node>();
-            foreach (XmlNode child in parent.ChildNodes)
-            {
-                XmlElement list = child as XmlElement;
-                if (list == null || list.LocalName != name)
-                    continue;
-                foreach (XmlNode item in list.ChildNodes)
-                {
-                    XmlElement itemElement = item as XmlElement;
-                    if (itemElement != null)
-                        nodes.Add(ReadNode(itemElement));
-                }
-            }
-            return nodes;
         }
     }
 }

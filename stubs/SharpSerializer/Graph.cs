@@ -5,8 +5,6 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using Polenter.Serialization.Advanced;
 
 namespace Polenter.Serialization.Core
 {
@@ -86,21 +84,9 @@ namespace Polenter.Serialization.Core
         /// public setter unless the property holds a collection or dictionary (filled in place).
         /// Where a property hides another of the same name, the most derived one counts.
         /// </summary>
-        public static PropertyInfo[] GetProperties(Type type, AdvancedSharpSerializerSettings settings)
+        public static PropertyInfo[] GetProperties(Type type)
         {
-            PropertyInfo[] all = s_properties.GetOrAdd(type, FindProperties);
-            if (settings == null)
-                return all;
-            List<PropertyInfo> result = new List<PropertyInfo>(all.Length);
-            foreach (PropertyInfo p in all)
-            {
-                if (settings.PropertiesToIgnore.Contains(type, p.Name))
-                    continue;
-                if (HasIgnoredAttribute(p, settings.AttributesToIgnore))
-                    continue;
-                result.Add(p);
-            }
-            return result.ToArray();
+            return s_properties.GetOrAdd(type, FindProperties);
         }
 
         private static PropertyInfo[] FindProperties(Type type)
@@ -118,7 +104,7 @@ namespace Polenter.Serialization.Core
                     continue;
                 if (p.GetSetMethod() == null && !(IsCollection(p.PropertyType) || IsDictionary(p.PropertyType)))
                     continue;
-                if (HasIgnoredAttribute(p, null))
+                if (HasExcludeAttribute(p))
                     continue;
 
                 PropertyInfo existing;
@@ -140,25 +126,15 @@ namespace Polenter.Serialization.Core
         }
 
         /// <summary>
-        /// True for an attribute named ExcludeFromSerializationAttribute (whichever assembly
-        /// defines it) or one of the given attribute types.
+        /// True for an attribute named ExcludeFromSerializationAttribute, whichever assembly
+        /// defines it.
         /// </summary>
-        private static bool HasIgnoredAttribute(PropertyInfo p, IList<Type> attributesToIgnore)
+        private static bool HasExcludeAttribute(PropertyInfo p)
         {
             foreach (Attribute a in Attribute.GetCustomAttributes(p, true))
             {
-                Type at = a.GetType();
-                if (attributesToIgnore == null)
-                {
-                    if (at.Name == "ExcludeFromSerializationAttribute")
-                        return true;
-                    continue;
-                }
-                foreach (Type ignored in attributesToIgnore)
-                {
-                    if (ignored == at || ignored.Name == at.Name)
-                        return true;
-                }
+                if (a.GetType().Name == "ExcludeFromSerializationAttribute")
+                    return true;
             }
             return false;
         }
@@ -229,14 +205,7 @@ namespace Polenter.Serialization.Core
     /// </summary>
     internal class GraphWriter
     {
-        private readonly AdvancedSharpSerializerSettings m_settings;
         private readonly Dictionary<object, int> m_refIds = new Dictionary<object, int>(ReferenceEqualityComparer.Instance);
-        private readonly Dictionary<Type, PropertyInfo[]> m_properties = new Dictionary<Type, PropertyInfo[]>();
-
-        public GraphWriter(AdvancedSharpSerializerSettings settings)
-        {
-            m_settings = settings;
-        }
 
         public Node Build(string name, object value)
         {
@@ -350,12 +319,7 @@ namespace Polenter.Serialization.Core
                     return;
                 }
             }
-            PropertyInfo[] props;
-            if (!m_properties.TryGetValue(type, out props))
-            {
-                props = SerializationTypes.GetProperties(type, m_settings);
-                m_properties.Add(type, props);
-            }
+            PropertyInfo[] props = SerializationTypes.GetProperties(type);
             foreach (PropertyInfo p in props)
             {
                 if (bCollection && IsFrameworkType(p.DeclaringType))
@@ -377,14 +341,7 @@ namespace Polenter.Serialization.Core
     /// </summary>
     internal class GraphReader
     {
-        private readonly AdvancedSharpSerializerSettings m_settings;
         private readonly Dictionary<int, object> m_objects = new Dictionary<int, object>();
-        private readonly Dictionary<Type, PropertyInfo[]> m_properties = new Dictionary<Type, PropertyInfo[]>();
-
-        public GraphReader(AdvancedSharpSerializerSettings settings)
-        {
-            m_settings = settings;
-        }
 
         public object Build(Node root)
         {
@@ -513,12 +470,7 @@ namespace Polenter.Serialization.Core
                 return obj;
             }
 
-            PropertyInfo[] props;
-            if (!m_properties.TryGetValue(type, out props))
-            {
-                props = SerializationTypes.GetProperties(type, m_settings);
-                m_properties.Add(type, props);
-            }
+            PropertyInfo[] props = SerializationTypes.GetProperties(type);
             foreach (Node child in node.Properties)
             {
                 PropertyInfo p = null;

@@ -271,6 +271,15 @@ namespace ManagedSteam
         {
             return false;
         }
+
+        /// <summary>
+        /// The text of the last gamepad keyboard; none was ever shown here, so false and "".
+        /// </summary>
+        public bool GetEnteredGamepadTextInput(out string text, uint cchText)
+        {
+            text = "";
+            return false;
+        }
     }
 
     public sealed class SteamMatchmaking

@@ -347,6 +347,7 @@ namespace Microsoft.Xna.Framework.Net
     {
         internal static readonly object s_lock = new object();
         internal static readonly List<SessionCore> s_open = new List<SessionCore>();
+        private static ulong s_nextLobby = 1;
 
         internal sealed class Entry
         {
@@ -363,6 +364,7 @@ namespace Microsoft.Xna.Framework.Net
         public NetworkSessionProperties m_properties;
         public int m_maxGamers;
         public int m_privateSlots;
+        public int m_guestSlots;
         public bool m_bAllowHostMigration;
         public bool m_bAllowJoinInProgress;
         public Entry m_host;
@@ -370,8 +372,6 @@ namespace Microsoft.Xna.Framework.Net
         public readonly List<Entry> m_entries = new List<Entry>();
         public readonly List<NetworkSession> m_views = new List<NetworkSession>();
         private int m_nextId;
-
-        private static ulong s_nextLobby = 1;
 
         public SessionCore()
         {
@@ -393,8 +393,6 @@ namespace Microsoft.Xna.Framework.Net
             }
             return null;
         }
-
-        public int m_guestSlots;
 
         public int OpenPublicSlots
         {
@@ -520,7 +518,17 @@ namespace Microsoft.Xna.Framework.Net
             JoinResult result = new JoinResult(asyncState);
             try
             {
-                result.m_session = Join(availableSession);
+                List<SignedInGamer> gamers = availableSession.m_localGamers;
+                if (gamers == null)
+                {
+                    gamers = new List<SignedInGamer>();
+                    foreach (SignedInGamer g in Gamer.SignedInGamers)
+                    {
+                        if (gamers.Count == 0)
+                            gamers.Add(g);
+                    }
+                }
+                result.m_session = Join(availableSession.m_core, CheckGamers(gamers), false);
             }
             catch (Exception e)
             {
@@ -553,20 +561,19 @@ namespace Microsoft.Xna.Framework.Net
         }
 
         /// <summary>
-        /// Joins the session with that lobby id with up to maxLocalGamers signed-in gamers.
+        /// Joins the session with that lobby id with up to maxLocalGamers signed-in gamers; an
+        /// invited machine may take the private seats.
         /// </summary>
         public static NetworkSession JoinInvited(int maxLocalGamers, SteamID lobbyId, AvailableNetworkSession availableSession)
         {
             SessionCore core = availableSession != null && availableSession.m_core != null ? availableSession.m_core : SessionCore.FindOpen(lobbyId);
-            if (core == null)
-                throw new InvalidOperationException("The session is no longer available.");
             List<SignedInGamer> gamers = new List<SignedInGamer>();
             foreach (SignedInGamer g in Gamer.SignedInGamers)
             {
                 if (gamers.Count < maxLocalGamers)
                     gamers.Add(g);
             }
-            return Join(new AvailableNetworkSession(core, CheckGamers(gamers)));
+            return Join(core, CheckGamers(gamers), true);
         }
 
         /// <summary>
@@ -637,9 +644,8 @@ namespace Microsoft.Xna.Framework.Net
             }
         }
 
-        private static NetworkSession Join(AvailableNetworkSession available)
+        private static NetworkSession Join(SessionCore core, List<SignedInGamer> localGamers, bool bInvited)
         {
-            SessionCore core = available.m_core;
             if (core == null)
                 throw new InvalidOperationException("The session is no longer available.");
             NetworkSession session = new NetworkSession(core);
@@ -649,13 +655,13 @@ namespace Microsoft.Xna.Framework.Net
                     throw new InvalidOperationException("The session is no longer available.");
                 if (core.m_state == NetworkSessionState.Playing && !core.m_bAllowJoinInProgress)
                     throw new InvalidOperationException("The session does not allow joining in progress.");
-                if (core.OpenPublicSlots < available.m_localGamers.Count)
+                if (core.OpenPublicSlots + (bInvited ? core.m_privateSlots : 0) < localGamers.Count)
                     throw new InvalidOperationException("Session full. The session does not have any open public slots.");
 
                 core.m_views.Add(session);
                 for (int i = 0; i < core.m_entries.Count; i++)
                     session.AddGamer(core.m_entries[i], null, true);
-                session.AddViewGamers(available.m_localGamers);
+                session.AddViewGamers(localGamers);
             }
             return session;
         }

@@ -249,6 +249,16 @@ namespace TBS.Tests
         }
 
         [Fact]
+        public void ChatCensorMasksListedWordsOnlyAsWholeWords()
+        {
+            Censor censor = new Censor();
+            censor.AddWords(new[] { "darn", " " });
+
+            Assert.Equal("well **** it, darned", censor.CensorText("well DARN it, darned"));
+            Assert.Equal("no list, no change", new Censor().CensorText("no list, no change"));
+        }
+
+        [Fact]
         public void WindowSizeSetsTheScreenScaleTheLayoutsRead()
         {
             skullsoftheshogun.droid.MainActivity.SetScreenSize(800, 480);

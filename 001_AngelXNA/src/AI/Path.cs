@@ -9,7 +9,7 @@ namespace AngelXNA.AI
     /// A route through a navigation space: the node IDs and positions of its waypoints, start
     /// excluded, goal last. Its status runs NONE, then SEARCHING while the Pathfinder works,
     /// FINISHED when a route was found (FAILED when not), FOLLOW while a follow behaviour walks it,
-    /// CAN_SKIP once the goal is reached, and STOPPED after Stop.
+    /// and CAN_SKIP once it is no longer needed: the goal was reached or the path was stopped.
     /// </summary>
     public class Path
     {
@@ -21,7 +21,6 @@ namespace AngelXNA.AI
             FOLLOW,
             CAN_SKIP,
             FAILED,
-            STOPPED,
         }
 
         protected INavigationSearchSpace m_space;
@@ -76,11 +75,11 @@ namespace AngelXNA.AI
         }
 
         /// <summary>
-        /// Ends any use of the path; the waypoints stay readable.
+        /// Marks the path as no longer needed; the waypoints stay readable.
         /// </summary>
         public void Stop()
         {
-            m_status = StatusType.STOPPED;
+            m_status = StatusType.CAN_SKIP;
         }
 
         public void Reset()

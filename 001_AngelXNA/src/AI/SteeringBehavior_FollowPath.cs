@@ -5,7 +5,7 @@ namespace AngelXNA.AI {
 	/// <summary>
 	/// Steers the boid along a found Path, waypoint by waypoint, at Speed. Taking up a FINISHED
 	/// path marks it FOLLOW; a waypoint counts as passed within WaypointArrivalDistance; reaching
-	/// the last one within GoalArrivalDistance marks the path CAN_SKIP and the force drops to zero.
+	/// the last one within GoalArrivalDistance stops the path (CAN_SKIP) and the force drops to zero.
 	/// On the last leg the boid slows down inside the distance it covers in GoalArrivalSlowDown
 	/// seconds, in proportion to what is left.
 	/// </summary>
@@ -39,7 +39,7 @@ namespace AngelXNA.AI {
 
 			List<Vector2> waypoints = m_path.Waypoints;
 			if( waypoints.Count == 0 ) {
-				m_path.Status = Path.StatusType.CAN_SKIP;
+				m_path.Stop();
 				return Vector2.Zero;
 			}
 
@@ -53,7 +53,7 @@ namespace AngelXNA.AI {
 			float distance = toTarget.Length();
 			bool bLastLeg = m_waypointIndex == waypoints.Count - 1;
 			if( bLastLeg && distance <= GoalArrivalDistance ) {
-				m_path.Status = Path.StatusType.CAN_SKIP;
+				m_path.Stop();
 				return Vector2.Zero;
 			}
 			if( distance <= 0 ) {

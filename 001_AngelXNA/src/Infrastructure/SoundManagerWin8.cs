@@ -322,7 +322,7 @@ namespace AngelXNA.Infrastructure
             // Music is loaded as streamed Songs. Sound and dialogue are loaded as in-memory
             // SoundEffects.
             LoadSoundBankFiles((int)SoundBankType.Music, "Sounds\\Music Bank\\_Music Bank Cues.txt", true);
-            LoadSoundBankFiles((int)SoundBankType.Sound, "Sounds\\Sound Bank\\_Sound Bank Cues.txt", false);
+            LoadSoundBankFiles((int)SoundBankType.InGame, "Sounds\\Sound Bank\\_Sound Bank Cues.txt", false);
             LoadSoundBankFiles((int)SoundBankType.Dialogue, "Sounds\\Dialogue Bank\\_Dialogue Bank Cues.txt", false);
         }
 

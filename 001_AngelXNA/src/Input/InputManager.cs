@@ -348,6 +348,14 @@ namespace AngelXNA.Input
             return m_keyboardState.IsKeyDown(key);
         }
 
+        /// <summary>
+        /// Caps Lock as of this frame's keyboard state.
+        /// </summary>
+        internal bool IsCapsLockOn
+        {
+            get { return m_keyboardState.CapsLock; }
+        }
+
         public bool IsMouseButtonDown(MouseButton button)
         {
             return GetButtonState(m_mouseState, button) == ButtonState.Pressed;

@@ -122,11 +122,39 @@ namespace AngelXNA.UI
         }
 
         /// <summary>
-        /// Top of the row of choices, relative to the screen centre.
+        /// Top of the row of choices, as an offset from the top of the message.
         /// </summary>
         protected virtual float CalculateConfirmTopY()
         {
-            return CalculateMsgY() + m_msgLabel.ScreenSize.Y + MSG_TO_CONFIRM_SPACE;
+            return m_msgLabel.ScreenSize.Y + MSG_TO_CONFIRM_SPACE;
+        }
+
+        /// <summary>
+        /// Lays out the message and the row of choices and fits the background around them. Runs
+        /// at Start and every Update, so text changed meanwhile is laid out again.
+        /// </summary>
+        protected virtual void CalculateItemPositions()
+        {
+            m_msgLabel.CalcDisplay();
+            m_confirmLabel.CalcDisplay();
+            m_divLabel.CalcDisplay();
+            m_cancelLabel.CalcDisplay();
+
+            // The three choice labels are laid out left to right, centred as one row.
+            float totalWidth = m_confirmLabel.ScreenSize.X + m_divLabel.ScreenSize.X + m_cancelLabel.ScreenSize.X;
+            float msgY = CalculateMsgY();
+            float confirmY = msgY + CalculateConfirmTopY();
+            m_msgLabel.ClientPosition = new Vector2(0, msgY);
+            m_confirmLabel.ClientPosition = new Vector2(-totalWidth * 0.5f, confirmY);
+            m_divLabel.ClientPosition = new Vector2(-totalWidth * 0.5f + m_confirmLabel.ScreenSize.X, confirmY);
+            m_cancelLabel.ClientPosition = new Vector2(-totalWidth * 0.5f + m_confirmLabel.ScreenSize.X + m_divLabel.ScreenSize.X, confirmY);
+
+            if (m_background != null)
+            {
+                BoundingBox2D box = BoundingBox2D.CreateMerged(m_msgLabel.ScreenBoundingBox, m_confirmLabel.ScreenBoundingBox);
+                box = BoundingBox2D.CreateMerged(box, m_cancelLabel.ScreenBoundingBox);
+                UpdateBackground(box);
+            }
         }
 
         public override void Start()
@@ -136,18 +164,7 @@ namespace AngelXNA.UI
 
             base.Start();
 
-            m_msgLabel.CalcDisplay();
-            m_confirmLabel.CalcDisplay();
-            m_divLabel.CalcDisplay();
-            m_cancelLabel.CalcDisplay();
-
-            // The three choice labels are laid out left to right, centred as one row.
-            float totalWidth = m_confirmLabel.ScreenSize.X + m_divLabel.ScreenSize.X + m_cancelLabel.ScreenSize.X;
-            float confirmY = CalculateConfirmTopY();
-            m_msgLabel.ClientPosition = new Vector2(0, CalculateMsgY());
-            m_confirmLabel.ClientPosition = new Vector2(-totalWidth * 0.5f, confirmY);
-            m_divLabel.ClientPosition = new Vector2(-totalWidth * 0.5f + m_confirmLabel.ScreenSize.X, confirmY);
-            m_cancelLabel.ClientPosition = new Vector2(-totalWidth * 0.5f + m_confirmLabel.ScreenSize.X + m_divLabel.ScreenSize.X, confirmY);
+            CalculateItemPositions();
 
             m_highlightState = HighlightState.Confirm;
             UpdateHighlight();
@@ -161,13 +178,6 @@ namespace AngelXNA.UI
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Enter, OnSelectKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Space, OnSelectKeyDown, this);
             InputManager.Instance.AssignOnKeyDownDelegate(Keys.Escape, OnCancelKeyDown, this);
-
-            if (m_background != null)
-            {
-                BoundingBox2D box = BoundingBox2D.CreateMerged(m_msgLabel.ScreenBoundingBox, m_confirmLabel.ScreenBoundingBox);
-                box = BoundingBox2D.CreateMerged(box, m_cancelLabel.ScreenBoundingBox);
-                UpdateBackground(box);
-            }
 
             World.Instance.Add(m_msgLabel, "UI");
             World.Instance.Add(m_confirmLabel, "UI");
@@ -194,6 +204,8 @@ namespace AngelXNA.UI
 
         public override void Update(GameTime aTime)
         {
+            CalculateItemPositions();
+
             if (m_inputDelay >= 0.0f)
             {
                 m_inputDelay -= (float)aTime.ElapsedGameTime.TotalSeconds;

@@ -144,16 +144,19 @@ namespace AngelXNA.UI
 
             m_touchId = -1;
 
+            // Items added while this dialog was already on top are in the world already.
             if (m_title != null)
             {
                 m_title.CalcDisplay();
-                World.Instance.Add(m_title, "UI");
+                if (!m_title.IsAddedToWorld)
+                    World.Instance.Add(m_title, "UI");
             }
 
             for (int i = 0; i < m_menuItems.Count; i++)
             {
                 m_menuItems[i].CalcDisplay();
-                World.Instance.Add(m_menuItems[i], "UI");
+                if (!m_menuItems[i].IsAddedToWorld)
+                    World.Instance.Add(m_menuItems[i], "UI");
             }
 
             UpdateBackground();
@@ -412,7 +415,7 @@ namespace AngelXNA.UI
             Select();
         }
 
-        public void OnCancelButtonDown(object o, InputManager.GamePadButton button, int controllerIndex)
+        public virtual void OnCancelButtonDown(object o, InputManager.GamePadButton button, int controllerIndex)
         {
             if (!Enabled || !IsFromPlayer(controllerIndex))
                 return;
@@ -420,7 +423,7 @@ namespace AngelXNA.UI
             Cancel();
         }
 
-        public void OnCancelKeyDown(object o, Keys key)
+        public virtual void OnCancelKeyDown(object o, Keys key)
         {
             if (!Enabled)
                 return;

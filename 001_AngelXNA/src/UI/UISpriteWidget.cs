@@ -54,12 +54,17 @@ namespace AngelXNA.UI
         /// </summary>
         public void LoadUncachedASEFile(string fileName)
         {
+            LoadUncachedASEFile(fileName, ContentSlot);
+        }
+
+        public void LoadUncachedASEFile(string fileName, int contentSlot)
+        {
             string path = fileName.Replace('/', '\\');
             if (!path.Contains(System.IO.Path.VolumeSeparatorChar.ToString()))
                 path = World.Instance.ContentDirectory + System.IO.Path.DirectorySeparatorChar + path;
 
             AngelXNA.Actors.Sprite sprite = new AngelXNA.Actors.Sprite();
-            if (!sprite.Read(path, false, ContentSlot))
+            if (!sprite.Read(path, false, contentSlot))
                 sprite = null;
             SetSpriteObject(sprite);
         }
@@ -74,10 +79,30 @@ namespace AngelXNA.UI
                 m_sprite.Actor = this;
         }
 
+        /// <summary>
+        /// Plays the animation looping.
+        /// </summary>
+        public void PlayAnim(string animName)
+        {
+            PlayAnim(animName, true);
+        }
+
         public void PlayAnim(string animName, bool bLoop)
         {
             if (m_sprite != null)
                 m_sprite.PlayAnim(animName, bLoop);
+        }
+
+        public void PlayAnim(int animIndex, bool bLoop)
+        {
+            if (m_sprite != null)
+                m_sprite.PlayAnim(animIndex, bLoop);
+        }
+
+        public void PlayAnimNoBlend(int animIndex, bool bLoop)
+        {
+            if (m_sprite != null)
+                m_sprite.PlayAnimNoBlend(animIndex, bLoop);
         }
 
         public void PlayAnimNoBlend(string animName, bool bLoop)
@@ -90,6 +115,17 @@ namespace AngelXNA.UI
         {
             if (m_sprite != null)
                 m_sprite.Stop();
+        }
+
+        /// <summary>
+        /// True when the current animation has stopped or reached its last moment.
+        /// </summary>
+        public bool IsAtEndOfAnim()
+        {
+            if (m_sprite == null || !m_sprite.IsPlaying)
+                return true;
+            SpriteAnim anim = m_sprite.GetCurrentAnim();
+            return anim.GetTime() >= anim.GetDuration();
         }
 
         /// <summary>
@@ -113,7 +149,23 @@ namespace AngelXNA.UI
             base.Update(aTime);
 
             if (m_sprite != null)
+            {
                 m_sprite.AdvanceAnim((float)aTime.ElapsedGameTime.TotalSeconds);
+                UpdateSize();
+            }
+        }
+
+        /// <summary>
+        /// Gives the sprite the widget's size, scaled by the bounce (screen-space widgets with a
+        /// size set only).
+        /// </summary>
+        protected void UpdateSize()
+        {
+            if (m_sprite != null && m_objectSpace == ObjectSpace.SCREEN_SPACE && m_screenSizeBaseRes != Vector2.Zero)
+            {
+                Vector2 size = Size;
+                m_sprite.Size = new Vector2(size.X * m_bounceScale.X, size.Y * m_bounceScale.Y);
+            }
         }
 
         public override void Render(Camera aCamera, GraphicsDevice aDevice)
@@ -124,13 +176,8 @@ namespace AngelXNA.UI
                 return;
             }
 
-            // The sprite is drawn in world units at the point under the widget's screen position,
-            // scaled by the bounce like a texture widget.
-            if (m_objectSpace == ObjectSpace.SCREEN_SPACE && m_screenSizeBaseRes != Vector2.Zero)
-            {
-                Vector2 size = Size;
-                m_sprite.Size = new Vector2(size.X * m_bounceScale.X, size.Y * m_bounceScale.Y);
-            }
+            // The sprite is drawn in world units at the point under the widget's screen position.
+            UpdateSize();
             m_sprite.Rotation = Rotation;
             m_sprite.ColorVec = Color.ToVector4();
             m_sprite.Render(aCamera, aDevice, Position);

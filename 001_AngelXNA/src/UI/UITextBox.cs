@@ -192,7 +192,7 @@ namespace AngelXNA.UI
 
             if (k >= Keys.A && k <= Keys.Z)
             {
-                bool bCaps = Keyboard.GetState().CapsLock;
+                bool bCaps = InputManager.Instance.IsCapsLockOn;
                 char c = (char)('a' + (k - Keys.A));
                 return (bShift != bCaps) ? char.ToUpperInvariant(c).ToString() : c.ToString();
             }

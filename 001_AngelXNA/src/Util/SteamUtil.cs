@@ -152,7 +152,7 @@ namespace AngelXNA.Util {
 
 			// The crash log lives in the working directory, which need not be the executable's
 			// folder.
-			String errorPath = Environment.CurrentDirectory + "\\GameCrash.txt";
+			String errorPath = Path.Combine(Environment.CurrentDirectory, "GameCrash.txt");
 
 
 			String osVersion = Environment.OSVersion.ToString();

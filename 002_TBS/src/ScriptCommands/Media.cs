@@ -16,12 +16,10 @@ using Microsoft.Xna.Framework.Input;
 using FarseerPhysics;
 using FarseerPhysics.Collision;
 using FarseerPhysics.Common;
-using FarseerPhysics.Common.Decomposition;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Dynamics.Joints;
 using FarseerPhysics.Factories;
-using FarseerPhysics.Mathematics;
 using World = AngelXNA.Infrastructure.World;
 
 
@@ -143,6 +141,13 @@ namespace TBS.ScriptCommands
         private ScenarioCameraData m_newCamData;
         private CamPurpose m_purpose;
 
+        /// <summary>
+        /// Cuts to the camera at once.
+        /// </summary>
+        public UseCamera(string newCamera)
+            : this(newCamera, -1f)
+        {
+        }
         public UseCamera(string newCamera, float duration)
             : this(newCamera, duration, true)
         {
@@ -1054,6 +1059,12 @@ namespace TBS.ScriptCommands
     public class TriggerFadeFromBlack : InstantCommand
     {
         private float m_duration;
+        /// <summary>
+        /// The two-second fade most levels open with.
+        /// </summary>
+        public TriggerFadeFromBlack() : this(2.0f)
+        {
+        }
         public TriggerFadeFromBlack(float duration)
         {
             m_duration = duration;

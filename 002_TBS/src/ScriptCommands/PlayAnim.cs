@@ -22,6 +22,14 @@ namespace TBS.ScriptCommands
 		private AnimState m_waitOnState;
 		private SpriteActor m_waitOnSprite;
 
+		/// <summary>
+		/// Plays the animation once.
+		/// </summary>
+		public PlayAnim(string actor, string anim) :
+			this(actor, anim, false)
+		{
+		}
+
 		public PlayAnim(string actor, string anim, bool loop) :
 			this(actor, anim, loop, false)
 		{

@@ -319,7 +319,7 @@ namespace TBS.ScriptCommands
                 s_buttonImg = new UIWidget();
                 s_buttonImg.ContentSlot = 0;
                 s_buttonImg.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByXY;
-                s_buttonImg.SetSprite(Screen.GetButtonImageName(InputManager.GamePadButton.GP_A));
+                s_buttonImg.SetSprite(Screen.GetButtonImageName(InputManager.GamePadButton.A));
                 s_buttonImg.ScreenSize = new Vector2((float)MobileButton.BTN_SIZE, (float)MobileButton.BTN_SIZE);
                 s_buttonImg.BounceCurveX = m_sizeCurve;
                 s_buttonImg.BounceCurveY = m_sizeCurve;

@@ -752,7 +752,7 @@ namespace TBS.ScriptCommands
 
             World.Instance.SoundManager.FadeVolume("Music", World.Instance.SoundManager.GetVolume("Music"), TBSOptionsLocalDevice.Instance.MusicVolume, 0.5f);
             World.Instance.SoundManager.FadeVolume("Ambient", World.Instance.SoundManager.GetVolume("Ambient"), TBSOptionsLocalDevice.Instance.MusicVolume, 0.5f);
-            World.Instance.SoundManager.Stop(this, AngelXNA.Infrastructure.SoundManager.AudioStopOptions.AudioFadeOut);
+            World.Instance.SoundManager.Stop(this, AngelXNA.Infrastructure.SoundManager.AudioStopOptions.AsAuthored);
         }
 
         /// <summary>

@@ -38,6 +38,5 @@ namespace AngelXNA.UI
             get { return m_bVisible; }
             set { m_bVisible = value; }
         }
-
     }
 }

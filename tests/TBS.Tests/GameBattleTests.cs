@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using AngelXNA.AI;
+using AngelXNA.Infrastructure;
+using AngelXNA.Level;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace TBS.Tests
+{
+    /// <summary>
+    /// Rules the battle rests on: what terrain does to an attack, how far a unit's move reaches on
+    /// the navigation grid, and whose turn comes next. Units, players and the play screen are made
+    /// without their constructors (those load sprites and need a window); only the fields the rule
+    /// reads are filled in.
+    /// </summary>
+    public class GameBattleTests
+    {
+        private static T Blank<T>()
+        {
+            return (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    f.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        private static Unit MakeUnit(UnitArchetype archetype, Terrain.Types terrain)
+        {
+            Unit u = Blank<Unit>();
+            SetField(u, "m_archetype", archetype);
+            SetField(u, "m_terType", terrain);
+            SetField(u, "m_healthLeft", 10);
+            SetField(u, "m_items", new List<UnitItem.ItemType>());
+            SetField(u, "m_effects", new List<UnitFX>());
+            return u;
+        }
+
+        private static UnitArchetype MakeArchetype(int offense, int defense)
+        {
+            UnitArchetype a = new UnitArchetype("P1Test");
+            a.m_offense = offense;
+            a.m_defense = defense;
+            return a;
+        }
+
+        [Fact]
+        public void AttackDamage_AddsAttackerTerrainOffenseAndDefenderTerrainDefense()
+        {
+            UnitArchetype archetype = MakeArchetype(4, 2);
+            Unit attacker = MakeUnit(archetype, Terrain.Types.NORMAL);
+            Unit defender = MakeUnit(archetype, Terrain.Types.NORMAL);
+
+            // Damage is offense + 3 - defense: 4 + 3 - 2.
+            Assert.Equal(5, attacker.CalcDamage(defender, false));
+
+            Terrain attackFrom = Terrain.AllTypes[(int)Terrain.Types.RICE_PADDY];
+            Terrain defendOn = Terrain.AllTypes[(int)Terrain.Types.SUMMONSHRINE];
+            int oldOffense = attackFrom.m_offenseBonus;
+            int oldDefense = defendOn.m_defenseBonus;
+            try
+            {
+                attackFrom.m_offenseBonus = 1;
+                defendOn.m_defenseBonus = 3;
+                Unit strongAttacker = MakeUnit(archetype, Terrain.Types.RICE_PADDY);
+                Unit shelteredDefender = MakeUnit(archetype, Terrain.Types.SUMMONSHRINE);
+
+                Assert.Equal(6, strongAttacker.CalcDamage(defender, false));
+                Assert.Equal(2, attacker.CalcDamage(shelteredDefender, false));
+                // Terrain defense never brings a hit below one point.
+                defendOn.m_defenseBonus = 20;
+                Assert.Equal(1, attacker.CalcDamage(shelteredDefender, false));
+            }
+            finally
+            {
+                attackFrom.m_offenseBonus = oldOffense;
+                defendOn.m_defenseBonus = oldDefense;
+            }
+        }
+
+        [Fact]
+        public void Attack_OnUnitInBamboo_MissesHalfTheTime()
+        {
+            UnitArchetype archetype = MakeArchetype(2, 2);
+            Unit attacker = MakeUnit(archetype, Terrain.Types.NORMAL);
+            Unit inTheOpen = MakeUnit(archetype, Terrain.Types.NORMAL);
+            Unit inBamboo = MakeUnit(archetype, Terrain.Types.BAMBOO);
+
+            Assert.Equal(0, attacker.GetMissPercent(inTheOpen));
+            Assert.Equal(50, attacker.GetMissPercent(inBamboo));
+        }
+
+        [Fact]
+        public void Terrain_FromCollisionColour_BlocksMovementOnlyOnWallsAndBlockedGround()
+        {
+            UnitArchetype archetype = MakeArchetype(2, 2);
+
+            Assert.False(archetype.CanMoveThroughCollisionColor(Terrain.AllTypes[(int)Terrain.Types.WALL].m_color));
+            Assert.False(archetype.CanMoveThroughCollisionColor(Terrain.AllTypes[(int)Terrain.Types.BLOCKED].m_color));
+            Assert.True(archetype.CanMoveThroughCollisionColor(Terrain.AllTypes[(int)Terrain.Types.ICE].m_color));
+            // A colour the collision image does not know is open ground.
+            Assert.Equal(Terrain.Types.NORMAL, Terrain.GetTypeFromColor(new Color(1, 2, 3)));
+        }
+
+        /// <summary>
+        /// A page with no collision anywhere.
+        /// </summary>
+        private class OpenPage : Map.Page
+        {
+            public override bool TestPathCollision(BoundingBox2D bb)
+            {
+                return false;
+            }
+        }
+
+        [Fact]
+        public void MoveRange_StepsInsideTheRadiusCostTheirLength_StepsOutsideCostMore()
+        {
+            // 7 by 7 unit cells centred on the origin: node centres at -3..3.
+            NavigationGrid grid = new NavigationGrid(new OpenPage(), null, 7, 7, Vector2.One, Vector2.Zero);
+            Vector2 start = new Vector2(-3, -3);
+            // A unit at the corner that can still walk 1.5 cells.
+            PathHeuristic_ToGoalMoveRadius h = new PathHeuristic_ToGoalMoveRadius(grid, start, new Vector2(3, 3), start, 1.5f);
+
+            int corner = grid.GetNodeID(start);
+            int oneRight = grid.GetNodeID(new Vector2(-2, -3));
+            int twoRight = grid.GetNodeID(new Vector2(-1, -3));
+            int farCorner = grid.GetNodeID(new Vector2(3, 3));
+            int besideFarCorner = grid.GetNodeID(new Vector2(2, 3));
+
+            // Inside the move radius a step costs its length (with a tie-breaking 1.0001).
+            Assert.Equal(1.0001f, h.GetCost(corner, oneRight), 3);
+            // Beyond the radius, within 5 more, a step costs double.
+            Assert.Equal(2.0002f, h.GetCost(oneRight, twoRight), 3);
+            // Further out (the far corner is 8.5 away, past 1.5 + 5) a step costs five times.
+            Assert.Equal(5.0005f, h.GetCost(besideFarCorner, farCorner), 3);
+        }
+
+        private static UnitOwner MakePlayer(bool bDefeated)
+        {
+            UnitOwner player = Blank<UnitOwner>();
+            SetField(player, "m_bDefeated", bDefeated);
+            return player;
+        }
+
+        [Fact]
+        public void TurnOrder_PassesBetweenTwoPlayersAndSkipsTheDefeated()
+        {
+            ScreenPlayLevel level = Blank<ScreenPlayLevel>();
+            SetField(level, "m_players", new List<UnitOwner>() { MakePlayer(false), MakePlayer(false) });
+
+            Assert.Equal(1, level.GetNextTurnMapPos(0));
+            Assert.Equal(0, level.GetNextTurnMapPos(1));
+
+            SetField(level, "m_players", new List<UnitOwner>() { MakePlayer(false), MakePlayer(true), MakePlayer(false) });
+            Assert.Equal(2, level.GetNextTurnMapPos(0));
+            Assert.Equal(0, level.GetNextTurnMapPos(2));
+        }
+    }
+}
