@@ -15,8 +15,6 @@ using Android.Content;
 using Android.Content.PM;
 using System.Net;
 using ExpansionDownloader;
-using ExpansionDownloader.Service;
-using ExpansionDownloader.Database;
 using skullsoftheshogun.droid;
 
 namespace TBS

@@ -695,7 +695,7 @@ namespace TBS
                     continue;
                 }
                 UnitArchetype.TeamColor tc = (UnitArchetype.TeamColor)i;
-                if (tc == UnitArchetype.TeamColor.NONE)
+                if (tc == UnitArchetype.TeamColor.Max)
                 {
                     continue;
                 }

@@ -357,7 +357,7 @@ namespace TBS
             if (m_curIcon >= 0 && m_curIcon < m_activeIcons.Count && m_activeIcons[m_curIcon] != null)
             {
                 PlaySound_Select();
-                if (m_activeIcons[m_curIcon].Action.TargetType == UnitAction.Targettypes.INVALID)
+                if (m_activeIcons[m_curIcon].Action.TargetType == UnitAction.Targets.NONE)
                 {
                     m_instigator.ActionStart(m_activeIcons[m_curIcon].Action.ActionType);
                 }

@@ -893,7 +893,7 @@ namespace TBS
                     PlaySound_Select();
                     // Self-target spells act right away. All others hand off to target selection
                     // with the unit, which keeps the preview already running.
-                    if (action.TargetType == UnitAction.TargetTypes.SELF)
+                    if (action.TargetType == UnitAction.Targets.NONE)
                     {
                         m_instigator.ActionStart(m_activeIcons[m_curIcon].Spell);
                     }

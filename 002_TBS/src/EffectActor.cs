@@ -2,7 +2,6 @@ namespace TBS
 {
     using System;
     using System.Collections.Generic;
-    using System.ComponentModel;
     using System.Linq;
     using System.Xml.Serialization;
 

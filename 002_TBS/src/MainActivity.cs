@@ -10,7 +10,7 @@ namespace skullsoftheshogun.droid
     /// window takes its place. The window size stands in for the device screen: the statics the
     /// game reads (ScreenScale, HighRes, PhoneRes) are set from it before the game is created.
     /// </summary>
-    public class MainActivity
+    public class MainActivity : Android.App.Activity
     {
         public const int DEFAULT_WINDOW_WIDTH = 1280;
         public const int DEFAULT_WINDOW_HEIGHT = 720;
@@ -92,6 +92,7 @@ namespace skullsoftheshogun.droid
             int width, height;
             ParseScreenSize(args, out width, out height);
             SetScreenSize(width, height);
+            Game.Activity = new MainActivity();
 
             using (TBS.ClientGame game = new TBS.ClientGame(args))
             {

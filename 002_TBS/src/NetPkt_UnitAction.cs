@@ -91,8 +91,8 @@ namespace TBS
             // must give the same answer on the sender and the receiver. The cancel position is
             // compared within 0.1 rather than exactly because it is a float.
             return (m_action == (byte)UnitAction.Types.ATTACK ||
-                    m_action == (byte)UnitAction.Types.SPECIAL ||
-                    m_action == (byte)UnitAction.Types.SPECIAL_MOVE ||
+                    m_action == (byte)UnitAction.Types.GUST ||
+                    m_action == (byte)UnitAction.Types.TYPHOON ||
                     (m_action == (byte)UnitAction.Types.CLEANSINGSHRINE_DAMAGE && 
                      Math.Abs(this.m_instigatorCancelMovePos.X - INVALID_CLEANSINGSHRINE_CANCELPOS.X) < 0.1f &&
                      Math.Abs(this.m_instigatorCancelMovePos.Y - INVALID_CLEANSINGSHRINE_CANCELPOS.Y) < 0.1f));
@@ -119,7 +119,7 @@ namespace TBS
                     this.m_targetEndPos = new Vector2(reader.ReadSingle(), reader.ReadSingle());
                     this.m_targetEndHealth = reader.ReadByte();
 
-                    if (m_action == (byte)UnitAction.Types.SPECIAL_MOVE || 
+                    if (m_action == (byte)UnitAction.Types.TYPHOON || 
                         m_action == (byte)UnitAction.Types.CLEANSINGSHRINE_DAMAGE)
                     {
                         int count = reader.ReadInt32();
@@ -169,7 +169,7 @@ namespace TBS
                     writer.Write(this.m_targetEndPos.Y);
                     writer.Write(this.m_targetEndHealth);
 
-                    if (m_action == (byte)UnitAction.Types.SPECIAL_MOVE || 
+                    if (m_action == (byte)UnitAction.Types.TYPHOON || 
                         m_action == (byte)UnitAction.Types.CLEANSINGSHRINE_DAMAGE)
                     {
                         // A null list is sent as a count of 0 so the reader always finds an Int32

@@ -1,7 +1,6 @@
 namespace TBS
 {
     using System;
-    using System.ComponentModel;
     using System.Xml.Serialization;
 
     using AngelXNA;

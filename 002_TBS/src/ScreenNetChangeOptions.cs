@@ -511,7 +511,7 @@ namespace TBS
 								player.Army = plrConfirm.m_army;
 
 								// Send the confirmation back to this player
-								NetPkt_PlayerSelect outPlr = NetPkt_PlayerSelect.CreatePacket( player, NetPkt_PlayerSelect.State.Join );
+								NetPkt_PlayerSelect outPlr = NetPkt_PlayerSelect.CreatePacket( player, NetPkt_PlayerSelect.State.Confirm );
 								World.Instance.NetGameManager.SendAll( outPlr );
 
 								// inform the other player

@@ -534,7 +534,7 @@ namespace TBS
             // wildcards in the search.
             NetworkSessionProperties props = new NetworkSessionProperties();
 
-            if (m_gameType.GetGameType() != ScreenPlayLevel.GameType.StandardGame)
+            if (m_gameType.GetGameType() != ScreenPlayLevel.GameType.DeathMatch)
             {
                 props[0] = (int)m_gameType.GetGameType();
             }

@@ -823,7 +823,7 @@ namespace TBS
                 int? mapIndex = null;
 
                 // Are we looking for TwoVTwo?
-                if (m_gameType.GetGameType() != ScreenPlayLevel.GameType.FreeForAll)
+                if (m_gameType.GetGameType() != ScreenPlayLevel.GameType.Any)
                 {
                     gameType = (int)m_gameType.GetGameType();
                 }
@@ -855,7 +855,7 @@ namespace TBS
 
             // A property left null is not sent as a filter, which means "any". The indices 0 to 3
             // match the Steam string filter keys added in SteamFilterSession.
-            if (m_gameType.GetGameType() != ScreenPlayLevel.GameType.FreeForAll)
+            if (m_gameType.GetGameType() != ScreenPlayLevel.GameType.Any)
             {
                 m_netProps[0] = (int)m_gameType.GetGameType();
             }

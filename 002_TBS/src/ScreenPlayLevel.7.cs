@@ -842,7 +842,7 @@ namespace TBS
 				return this.TouchDoDragDone(touches[0]);
 			case GestureManager.Touch.Type.TapInstant:
 				return this.TouchDoTap(touches[0]);
-			case GestureManager.Touch.Type.DOUBLE_TAP:
+			case GestureManager.Touch.Type.DoubleTapFirst:
 				// A double tap counts as a tap only if it has not timed out. After a timeout it
 				// falls through to return false.
 				if (!GestureManager.Instance.DoubleTapDidTimeOut) {

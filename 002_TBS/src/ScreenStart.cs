@@ -102,7 +102,7 @@ namespace TBS
 			}
 			
 			AddMenuItem(x, y, AllResources.FE_START_MULTIPLAYER, defaultFont, Messages.SelectMP, TBSGameManager.FELabelAlign);
-			AddMenuItem(x, y + (space * ++line), AllResources.FE_START_OFFLINE, defaultFont, Messages.SelectSP, TBSGameManager.FELabelAlign);
+			AddMenuItem(x, y + (space * ++line), AllResources.FE_START_CAMPAIGN, defaultFont, Messages.SelectSP, TBSGameManager.FELabelAlign);
             
             // Relies on versus being added first, so it is always m_menuItems[0].
             AchievementAndLeaderboardManager.Instance.RegisterVersusLabel((UILabel) m_menuItems[0].m_label);

@@ -993,9 +993,9 @@ namespace TBS
 
             // The overlay budget depends on device tier: 2 for low end, 3 for medium and 100
             // otherwise.
-            if (PerformanceManager.Instance.Requires(RenderReqs.LowEnd))
+            if (PerformanceManager.Instance.Requires(RenderReqs.MIN_SUPPORT))
                 OverlayActor.SetMaxOverlays(2);
-            else if (PerformanceManager.Instance.Requires(RenderReqs.MediumEnd))
+            else if (PerformanceManager.Instance.Requires(RenderReqs.MED_SUPPORT))
                 OverlayActor.SetMaxOverlays(3);
             else
                 OverlayActor.SetMaxOverlays(100);
@@ -1016,7 +1016,7 @@ namespace TBS
                     {
                         // On low and medium tiers, actors on "Texture2" are skipped. Only overlays
                         // on star layers stay eligible for low-performance drawing.
-                        if (PerformanceManager.Instance.Requires(RenderReqs.MediumEnd) || PerformanceManager.Instance.Requires(RenderReqs.LowEnd))
+                        if (PerformanceManager.Instance.Requires(RenderReqs.MED_SUPPORT) || PerformanceManager.Instance.Requires(RenderReqs.MIN_SUPPORT))
                         {
                             if (a.LayerName == "Texture2")
                                 continue;

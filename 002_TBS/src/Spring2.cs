@@ -61,7 +61,7 @@ namespace TBS
             new ScriptCommands.SpeechBubble(ScriptCommands.Util.FindLastPlayerCavalry, AllResources.SPRING_2_1_CAV_RESURRECT); // resurrect
             new ScriptCommands.SpeechBubble(ScriptCommands.Util.FindPlayerGeneral, AllResources.SPRING_2_1_HERO_GIVEUP); // give up
 
-            // SCENE purpose with defaultCmd false keeps the main camera for this dialogue without
+            // SCENE purpose with updatePosition false keeps the main camera for this dialogue without
             // making it the default battle camera.
             new ScriptCommands.UseCamera("MainCamera", -1, false, ScriptCommands.UseCamera.CamPurpose.SCENE);
             new ScriptCommands.CameraFrameActors(15, ScriptCommands.Util.FindLastPlayerCavalry, ScriptCommands.Util.FindPlayerGeneral,
@@ -136,7 +136,7 @@ namespace TBS
                 );
             
             // Hero mocks enemy
-            new ScriptCommands.UseCamera("MainCamera", defaultCmd: false);
+            new ScriptCommands.UseCamera("MainCamera", -1f, false);
             new ScriptCommands.CameraFrameActors(30, ScriptCommands.Util.FindPlayerGeneral, ScriptCommands.Util.FindPlayerArcher);
             new ScriptCommands.SpeechBubble(ScriptCommands.Util.FindPlayerGeneral, AllResources.SPRING_2_2_HERO_UM); // Um, Deke?
             new ScriptCommands.SpeechBubble(ScriptCommands.Util.FindPlayerArcherFallback, AllResources.SPRING_2_2_ARCHER_LIKES);   // Books and fish, too.
@@ -146,7 +146,7 @@ namespace TBS
             new ScriptCommands.SpeechBubble(ScriptCommands.Util.FindLastAIInfantry, AllResources.SPRING_2_2_ENEMYINF_BONES);        // Danger that close, end up like Bones
 
             // Hero orders cavalry
-            new ScriptCommands.UseCamera("MainCamera", defaultCmd: false);
+            new ScriptCommands.UseCamera("MainCamera", -1f, false);
             // The camera frames FindPlayerCavalry, while the speech uses the Fallback lookup, so
             // the line still has a speaker if the framed unit is missing.
             new ScriptCommands.CameraFrameActors(30, ScriptCommands.Util.FindPlayerCavalry);
@@ -217,7 +217,7 @@ namespace TBS
                         ),
 
                     new ScriptCommands.SpeechBubble(ScriptCommands.Util.FindLastAICavalry, GetQuip(QuipType.ENEMY)),
-                    new ScriptCommands.UseCamera("MainCamera", defaultCmd: false, purpose: ScriptCommands.UseCamera.CamPurpose.BATTLE),
+                    new ScriptCommands.UseCamera("MainCamera", -1f, false, ScriptCommands.UseCamera.CamPurpose.BATTLE),
                     new ScriptCommands.CameraFrameActors(20, ScriptCommands.Util.FindPlayerGeneral),
                     new ScriptCommands.SpeechBubble(ScriptCommands.Util.FindPlayerGeneral, GetQuip(QuipType.HERO)),
                     new ScriptCommands.CameraFrameClear(),

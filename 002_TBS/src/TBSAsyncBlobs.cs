@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using AngelXNA.Net;
 using AngelXNA.Util;
+using JSON = AngelXNA.Util.WebUtil.JSON;
 
 namespace TBS
 {

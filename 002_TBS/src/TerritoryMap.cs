@@ -127,6 +127,11 @@ namespace TBS
 		/// Each per-player array holds 4 slots, one per player index. A setter replaces the whole
 		/// array, so callers must supply 4 entries.
 		/// </summary>
+		/// <summary>
+		/// Armies a map holds; the per-player arrays below have one slot each.
+		/// </summary>
+		public static readonly int s_MaxPlayers = 4;
+
 		private int[] m_playerRiceCounts = new int[4] { 0, 0, 0, 0 };
 		public int[] PlayerRiceCounts
 		{

@@ -388,7 +388,7 @@ namespace TBS
                 //  handle the case where all of an owner's units except his General
                 //  have unequipped
                 if ((m_owner.AliveUnits.Count == 2) && (m_owner.General != null))
-                    m_owner.General.ActionStart(UnitAction.Types.GENERALFALLEN);
+                    m_owner.General.ActionStart(UnitAction.Types.AWAKEN_SHOGUN);
             }
 
             // track kills (for in-game display)

@@ -125,7 +125,7 @@ namespace TBS
             }
 
             Instigator.ActionCount += 1;
-            Instigator.PlayAnim("Magic");
+            Instigator.PlayAnim("Magic", false);
 
             // The god sprite sits 10 units behind the instigator along the push, mirrored to match
             // the direction the instigator faces.
@@ -260,7 +260,7 @@ namespace TBS
                     s_fxActor.Position = TargetBuilding.Position;
                 }
                 s_fxActor.AnimTimeScale = Instigator.AnimTimeScale;
-                s_fxActor.PlayAnim("Wind FX");
+                s_fxActor.PlayAnim("Wind FX", false);
 
                 // This replaces the target position set in the branches above, so the effect
                 // always starts at the instigator.

@@ -58,8 +58,8 @@ namespace TBS
                 Skull.Purify(TargetSkull);
             }
             s_fxActor.AnimTimeScale = Instigator.AnimTimeScale;
-            s_fxActor.PlayAnim(0);
-            s_godActor.PlayAnim("Magic_1_2_3");
+            s_fxActor.PlayAnim(0, false);
+            s_godActor.PlayAnim("Magic_1_2_3", false);
 
             SetGodActorPosition(Instigator);
 
@@ -67,7 +67,7 @@ namespace TBS
             World.Instance.Add(s_godActor, "Flames");
 
             Instigator.ActionCount += 1;
-            Instigator.PlayAnim("HEAL");
+            Instigator.PlayAnim("HEAL", false);
 
             World.Instance.SoundManager.PlayInGameSound("Spell_Fox_Heal", Instigator);
 

@@ -33,7 +33,7 @@ namespace TBS
             UnitFX.AddEffect(TargetUnit, new UnitFX_LightningShield(TargetUnit));
 
             Instigator.ActionCount += 1;
-            Instigator.PlayAnim("Magic");
+            Instigator.PlayAnim("Magic", false);
             World.Instance.SoundManager.PlayInGameSound("Spell_Sal_LighningShield", Instigator);
         }
 

@@ -89,7 +89,7 @@ namespace TBS
         [Browsable(false)]
         [ExcludeFromSerialization]
         [XmlIgnore]
-        public AngelXNA.Net.NetworkGamer NetworkOwner
+        public Microsoft.Xna.Framework.Net.NetworkGamer NetworkOwner
         {
             get
             {

@@ -8,6 +8,7 @@ namespace TBS {
 	using Microsoft.Xna.Framework.Audio;
 	using Microsoft.Xna.Framework.Content;
 	using Microsoft.Xna.Framework.Graphics;
+	using Microsoft.Xna.Framework.Net;
 	
 	using AngelXNA;
 	using AngelXNA.Actors;

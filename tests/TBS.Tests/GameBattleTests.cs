@@ -16,6 +16,7 @@ namespace TBS.Tests
     /// without their constructors (those load sprites and need a window); only the fields the rule
     /// reads are filled in.
     /// </summary>
+    [Collection("World")]
     public class GameBattleTests
     {
         private static T Blank<T>()
@@ -167,6 +168,62 @@ namespace TBS.Tests
             SetField(level, "m_players", new List<UnitOwner>() { MakePlayer(false), MakePlayer(true), MakePlayer(false) });
             Assert.Equal(2, level.GetNextTurnMapPos(0));
             Assert.Equal(0, level.GetNextTurnMapPos(2));
+        }
+
+        /// <summary>
+        /// An action that logs its steps and is complete after two updates.
+        /// </summary>
+        private class LoggedAction : UnitAction
+        {
+            private readonly List<string> m_log;
+            private readonly string m_name;
+            private int m_updates;
+
+            public LoggedAction(List<string> log, string name)
+            {
+                m_log = log;
+                m_name = name;
+            }
+
+            public override bool FrameActors { get { return false; } }
+
+            protected override void Enter() { m_updates = 0; m_log.Add("enter " + m_name); }
+            protected override void Update(float dt) { m_updates++; m_log.Add("update " + m_name); }
+            protected override void Exit() { m_log.Add("exit " + m_name); }
+            public override bool IsComplete() { return m_updates >= 2; }
+        }
+
+        [Fact]
+        public void UnitActions_RunOneAtATimeInOrder_ImmediateOnesFirst()
+        {
+            World.Instance.Camera = new Camera(800, 600, new Vector3(0.0f, 0.0f, 20.0f), Vector3.Zero);
+            try
+            {
+                List<string> log = new List<string>();
+                UnitActionManager manager = new UnitActionManager();
+                manager.Add(new LoggedAction(log, "a"), null, null);
+                manager.Add(new LoggedAction(log, "b"), null, null);
+                Assert.True(manager.HasActions());
+
+                manager.Update(0.1f);
+                manager.Update(0.1f);
+                // "a" is done before "b" starts; an immediate action goes ahead of "b".
+                manager.Immediate(new LoggedAction(log, "c"), null, null);
+                for (int i = 0; i < 4; i++)
+                    manager.Update(0.1f);
+
+                Assert.False(manager.HasActions());
+                Assert.Equal(new List<string>()
+                {
+                    "enter a", "update a", "update a", "exit a",
+                    "enter c", "update c", "update c", "exit c",
+                    "enter b", "update b", "update b", "exit b",
+                }, log);
+            }
+            finally
+            {
+                World.Finalize();
+            }
         }
     }
 }

@@ -88,8 +88,33 @@ namespace AngelXNA.Actors
         }
 
         /// <summary>
+        /// While set, every name given to an actor is made unique (see GetUniqueName), so actors
+        /// need not name themselves when they are built.
+        /// </summary>
+        public static bool ForceUniqueNames { get; set; }
+
+        /// <summary>
+        /// The name itself when no actor holds it, else the name with its trailing number
+        /// ("Unit1") counted up until no actor holds it ("Unit2", "Unit3"...).
+        /// </summary>
+        public static string GetUniqueName(string name)
+        {
+            int stem = name.Length;
+            while (stem > 0 && char.IsDigit(name[stem - 1]))
+                --stem;
+            string baseName = name.Substring(0, stem);
+            long number = stem < name.Length ? long.Parse(name.Substring(stem)) : 1;
+            lock (s_nameTable)
+            {
+                while (s_nameTable.ContainsKey(name))
+                    name = baseName + (++number);
+            }
+            return name;
+        }
+
+        /// <summary>
         /// Setting a name registers the actor under it; a later actor with the same name takes
-        /// the name over.
+        /// the name over, unless ForceUniqueNames makes the name unique first.
         /// </summary>
         public virtual string Name
         {
@@ -101,6 +126,8 @@ namespace AngelXNA.Actors
                     Actor owner;
                     if (m_name != null && s_nameTable.TryGetValue(m_name, out owner) && owner == this)
                         s_nameTable.Remove(m_name);
+                    if (ForceUniqueNames && !string.IsNullOrEmpty(value))
+                        value = GetUniqueName(value);
                     m_name = value;
                     if (!string.IsNullOrEmpty(value))
                         s_nameTable[value] = this;
@@ -221,6 +248,15 @@ namespace AngelXNA.Actors
         {
             m_spriteName = fileName;
             _spriteTexture = string.IsNullOrEmpty(fileName) ? null : World.Instance.LoadContent<Texture2D>(fileName, ContentSlot);
+        }
+
+        /// <summary>
+        /// Forgets the sprite texture and its name, so the actor draws plain white again.
+        /// </summary>
+        public void ClearSpriteInfo()
+        {
+            m_spriteName = null;
+            _spriteTexture = null;
         }
 
         public void SetSpriteTexture(Texture2D texture)

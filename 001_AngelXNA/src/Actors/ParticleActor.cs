@@ -53,6 +53,11 @@ namespace AngelXNA.Actors
         protected float _angularVelocitySpread;
         protected Vector2 _initialVelocity;
         protected Vector2 _emitBoxRegion;
+        /// <summary>
+        /// Bounding box kept by subclasses that measure it themselves; remeasured when _dirtyBB
+        /// is set.
+        /// </summary>
+        protected BoundingBox2D _cachedBB;
         protected Color m_endColor = new Color(1.0f, 1.0f, 1.0f, 0.0f);
         protected SpriteBlendMode m_blendMode = SpriteBlendMode.AlphaBlend;
         /// <summary>

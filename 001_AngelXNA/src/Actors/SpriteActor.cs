@@ -11,8 +11,9 @@ namespace AngelXNA.Actors
     /// An actor drawn by a multi-part animated Sprite (an .ase file) instead of a single
     /// texture. It advances the sprite and its optional AnimStateMachine every update and
     /// draws the sprite at its position, rotation and colour.
-    /// An actor size of (1,1) leaves the sprite at the size it was authored at; any other size
-    /// is handed to the sprite.
+    /// With m_bSetSizeFromAnim (the default) the actor takes the size the sprite was authored at
+    /// when the sprite is set; without it an actor size of (1,1) leaves the sprite at its authored
+    /// size and any other size is handed to the sprite.
     /// </summary>
     public class SpriteActor : Actor
     {
@@ -32,11 +33,16 @@ namespace AngelXNA.Actors
         protected Sprite m_sprite;
         protected AnimStateMachine m_animSM;
         /// <summary>
+        /// The machine's "PlayCustom" state, registered with every machine the actor is built with.
+        /// </summary>
+        protected AnimState_PlayCustom m_playCustomState;
+        /// <summary>
         /// When m_bUsesCachedBoundingBox is set, BoundingBox returns m_bb, which the subclass
         /// keeps up to date, instead of measuring the sprite.
         /// </summary>
         protected BoundingBox2D m_bb;
         protected bool m_bUsesCachedBoundingBox;
+        protected bool m_bSetSizeFromAnim = true;
 
         private float m_animTimeScale = 1.0f;
         private float m_animTimeScaleFrom = 1.0f;
@@ -52,7 +58,11 @@ namespace AngelXNA.Actors
         {
             m_animSM = animSM;
             if (m_animSM != null)
+            {
                 m_animSM.Owner = this;
+                m_playCustomState = new AnimState_PlayCustom();
+                m_animSM.AddState("PlayCustom", m_playCustomState);
+            }
         }
 
         [Browsable(false)]
@@ -186,7 +196,9 @@ namespace AngelXNA.Actors
 
             m_sprite.Actor = this;
             m_sprite.AnimTimeScale = m_animTimeScale;
-            if (base.Size != Vector2.One)
+            if (m_bSetSizeFromAnim)
+                base.Size = m_sprite.Size;
+            else if (base.Size != Vector2.One)
                 m_sprite.Size = base.Size;
             m_sprite.Rotation = Rotation;
         }
@@ -255,6 +267,17 @@ namespace AngelXNA.Actors
         }
 
         /// <summary>
+        /// Tints every part of the sprite; white clears the tint.
+        /// </summary>
+        public void Tint(Color tintColor)
+        {
+            if (m_sprite == null)
+                return;
+            for (int i = 0; i < m_sprite.Parts.Count; ++i)
+                m_sprite.Parts[i].Tint = tintColor;
+        }
+
+        /// <summary>
         /// Tints every part whose file name contains partName.
         /// </summary>
         public void TintPartsMatching(Color tintColor, string partName)
@@ -282,6 +305,26 @@ namespace AngelXNA.Actors
                 if (part.Data.ColorBlend == mode)
                     part.Tint = tintColor;
             }
+        }
+
+        /// <summary>
+        /// The part of the animation's duration one motion cycle takes (0.5 when the clip holds
+        /// two cycles); switching animations keeps the phase within this cycle.
+        /// </summary>
+        public virtual float GetNormalizedPhaseLength(SpriteAnim anim)
+        {
+            return 1.0f;
+        }
+
+        /// <summary>
+        /// Where the animation's time stands within its current cycle, from 0 to 1.
+        /// </summary>
+        public float GetPhaseNormalizedTime(SpriteAnim anim)
+        {
+            float phaseLength = GetNormalizedPhaseLength(anim) * anim.GetDuration();
+            if (phaseLength <= 0.0f)
+                return 0.0f;
+            return (anim.GetTime() % phaseLength) / phaseLength;
         }
 
         public virtual BatchType GetBatchType()

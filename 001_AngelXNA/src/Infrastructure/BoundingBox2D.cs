@@ -88,6 +88,14 @@ namespace AngelXNA.Infrastructure
         }
 
         /// <summary>
+        /// True when the point lies inside the box widened by margin on every side (a touch's radius).
+        /// </summary>
+        public bool Contains(Vector2 point, float margin)
+        {
+            return point.X >= Min.X - margin && point.X <= Max.X + margin && point.Y >= Min.Y - margin && point.Y <= Max.Y + margin;
+        }
+
+        /// <summary>
         /// The area the two boxes share; 0 when they only touch or do not meet.
         /// </summary>
         public float CalculateOverlap(ref BoundingBox2D box)

@@ -30,5 +30,13 @@ namespace AngelXNA.Infrastructure
         /// </summary>
         MED_SUPPORT_PLUS = 1142,
         FULL_SUPPORT = 1 << 11,
+        /// <summary>
+        /// Shogun units swap in their insect texture parts.
+        /// </summary>
+        INC_INSECT = 1 << 12,
+        /// <summary>
+        /// Rice paddy outlines draw under the paddies instead of over them.
+        /// </summary>
+        DuelHunters = 1 << 13,
     }
 }

@@ -54,6 +54,11 @@ namespace AngelXNA.Input
                 Hold,
                 HoldDone,
                 TapInstant,
+                /// <summary>
+                /// The first tap of a double tap, for listeners that tell it apart; this recognizer
+                /// reports that tap as TapInstant and never sends this type.
+                /// </summary>
+                DoubleTapFirst,
                 DoubleTap,
                 TandemTap,
                 Pinch,

@@ -28,6 +28,7 @@ namespace AngelXNA.Messaging
         public object Sender
         {
             get { return _sender; }
+            set { _sender = value; }
         }
     }
 }

@@ -46,6 +46,15 @@ namespace AngelXNA.UI
         /// Set in Start when the choices show game pad buttons instead of a highlight.
         /// </summary>
         protected bool m_bDisplayButtons;
+        private bool m_bConfirmed;
+
+        /// <summary>
+        /// True once the confirm choice was picked; cleared when the dialog starts again.
+        /// </summary>
+        public bool Confirmed
+        {
+            get { return m_bConfirmed; }
+        }
 
         /// <summary>
         /// The highlight is moved with the stick or keys only while no buttons are shown.
@@ -159,6 +168,7 @@ namespace AngelXNA.UI
 
         public override void Start()
         {
+            m_bConfirmed = false;
             m_bDisplayButtons = ShouldDisplayButtons();
             SetupButtons();
 
@@ -293,6 +303,7 @@ namespace AngelXNA.UI
         protected void DoConfirm()
         {
             m_bDone = true;
+            m_bConfirmed = true;
             OnConfirm();
             PlaySound_Select();
         }

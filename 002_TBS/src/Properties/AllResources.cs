@@ -5,6 +5,12 @@ using System.Runtime.CompilerServices;
 namespace TBS.Properties {
     internal partial class AllResources {
         /// <summary>
+        /// Length in seconds of a story script's fades and timers; Script_Fall4 times its camera
+        /// moves as fractions of it.
+        /// </summary>
+        internal const float COMMAND_TIME = 2.0f;
+
+        /// <summary>
         /// Each property here returns the string stored under a key identical to its own name. The
         /// key is a plain string literal, so renaming a property without renaming its resource
         /// entry (or the reverse) still compiles but breaks the lookup at run time.
