@@ -74,7 +74,7 @@ namespace TBS
             m_loadingAnim.ClientDock = UIWidget.ClientDockType.MiddleCenter;
             m_loadingAnim.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
             m_loadingAnim.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
-            m_loadingAnim.LoadASEFile("Anims\\UI\\Loading.ase", true);
+            m_loadingAnim.LoadASEFile("Anims\\UI\\loading.ase", true);
             m_loadingAnim.ScreenSize = new Vector2(24, 24);
             m_loadingAnim.Visible = false;
         }

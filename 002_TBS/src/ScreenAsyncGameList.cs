@@ -144,7 +144,7 @@ namespace TBS
                 m_msgLabel.LineSpacing = -5;
 
                 m_loadingAnim = new UISpriteWidget();
-                m_loadingAnim.LoadASEFile("Anims/UI/Loading.ase", true);
+                m_loadingAnim.LoadASEFile("Anims/UI/loading.ase", true);
                 m_loadingAnim.BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.None;
                 m_loadingAnim.BaseResolutionAdjustSize = UIWidget.BaseResolutionAdjust.None;
 

@@ -499,7 +499,7 @@ namespace TBS
       dummyActor.LoadASEFile( "Anims/Units/Fox.ase" );
       dummyActor.LoadASEFile( "Anims/Units/Crow.ase" );
       dummyActor.LoadASEFile( "Anims/Units/Salamander.ase" );
-      dummyActor.LoadASEFile( "Anims/Units/Oni.ase" );
+      dummyActor.LoadASEFile( "Anims/Units/ONI.ase" );
       dummyActor.LoadASEFile( "Anims/Units/Heal.ase" );
 
       // These paths use backslashes; Oni.ase is also listed above with forward slashes.
@@ -509,7 +509,7 @@ namespace TBS
       dummyActor.LoadASEFile( @"Anims\Units\arrow.ase" );
       dummyActor.LoadASEFile( @"Anims\EFX\Lightning.ase" );
       dummyActor.LoadASEFile( @"Anims\EFX\rice_paddy_BURN.ase" );
-      dummyActor.LoadASEFile( @"Anims\Units\Flag.ase" );
+      dummyActor.LoadASEFile( @"Anims\Units\flag.ase" );
       dummyActor.LoadASEFile( @"Anims\Units\Oni.ase" );
 
       World.Instance.LoadContent<Texture2D>( @"Units\bone_rib" );

@@ -145,6 +145,8 @@ namespace TBS
         {
             SavePath = "SaveGames";
 
+            // The screens built below reach the game manager through World.
+            World.Instance.GameManager = this;
             foreach (KeyValuePair<string, Func<Screen>> entry in ScreenFactories)
             {
                 AddScreen(entry.Key, entry.Value());

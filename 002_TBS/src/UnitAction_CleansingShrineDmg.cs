@@ -48,7 +48,7 @@ namespace TBS
 				m_radiusActor.Size = new Vector2(60.0f, 60.0f);
 				m_dmgFXActor = new SpriteActor();
 				m_dmgFXActor.ContentSlot = 0;
-				m_dmgFXActor.LoadASEFile("Anims\\EFX\\Lightning.ase", true);
+				m_dmgFXActor.LoadASEFile("Anims\\EFX\\lightning.ase", true);
 				if (m_dmgFXActor.SpriteObject != null)
 				{
 					m_dmgFXActor.SpriteObject.BlendEnable = false;

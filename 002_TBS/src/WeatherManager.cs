@@ -177,7 +177,7 @@ namespace TBS
         {
             if (string.IsNullOrEmpty(levelName))
                 return null;
-            string name = System.IO.Path.GetFileNameWithoutExtension(levelName);
+            string name = System.IO.Path.GetFileNameWithoutExtension(levelName.Replace('\\', '/'));
             string letters = "";
             string digits = "";
             foreach (char c in name)

@@ -88,7 +88,8 @@ namespace TBS.Tests
                 TBSGameManager gm = World.Instance.GameManager as TBSGameManager;
                 Assert.NotNull(gm);
 
-                foreach (string name in ScreenNamesInCode())
+                // The two logo screens play once, on the way to the start screen.
+                foreach (string name in ScreenNamesInCode().Where(n => n != "PublisherLogo" && n != "ScreenLogo"))
                 {
                     gm.MoveTo("StartMenu");
                     Assert.Equal("StartMenu", gm.GetCurrentScreen().Name);

@@ -621,7 +621,8 @@ namespace AngelXNA.Infrastructure
         /// <summary>
         /// Loads content into a slot; a slot is freed as a whole by UnloadContentSlot. There is no
         /// content pipeline, so textures load from .png files, sounds from .wav, songs from .ogg,
-        /// .mp3 or .wav, and fonts are generated; anything else goes through the slot's
+        /// .mp3 or .wav, effects from compiled .mgfxo files, and fonts are generated; anything
+        /// else goes through the slot's
         /// ContentManager as .xnb. Returns null (default) when nothing can be loaded.
         /// bResolutionDependent marks sprite sheet textures: Sprite fits their rectangles to the
         /// size of whatever texture loads, so it does not change the file read here.
@@ -730,6 +731,13 @@ namespace AngelXNA.Infrastructure
             if (type == typeof(SpriteFont))
             {
                 return m_device != null ? FontCache.GenerateFont(m_device) : null;
+            }
+            if (type == typeof(Effect))
+            {
+                string file = FindContentFile(name, ".mgfxo");
+                if (file == null || m_device == null)
+                    return null;
+                return new Effect(m_device, File.ReadAllBytes(file));
             }
             if (type == typeof(SoundEffect))
             {

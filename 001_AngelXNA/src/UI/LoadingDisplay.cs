@@ -102,6 +102,14 @@ namespace AngelXNA.UI
             LoadingText = "";
             ContinueText = "";
             m_pointerListener = new PointerListener(this);
+            PrepareLayer();
+        }
+
+        /// <summary>
+        /// Puts the loading layer above everything else, drawn in the order things are added.
+        /// </summary>
+        private static void PrepareLayer()
+        {
             World.Instance.SetLayerDrawOrder(LAYER_NAME, LAYER_DRAW_ORDER);
             World.Instance.SetLayerSort(LAYER_NAME, false);
         }
@@ -114,6 +122,7 @@ namespace AngelXNA.UI
 
             if (!IsAddedToWorld)
             {
+                PrepareLayer();
                 World.Instance.Add(this, LAYER_NAME);
             }
         }
