@@ -88,6 +88,12 @@ namespace TBS.Tests
                 TBSGameManager gm = World.Instance.GameManager as TBSGameManager;
                 Assert.NotNull(gm);
 
+                // The logos pass on their own and the start screen comes up.
+                System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+                while (gm.GetCurrentScreen().Name != "StartMenu" && clock.Elapsed.TotalSeconds < 30)
+                    game.RunOneFrame();
+                Assert.Equal("StartMenu", gm.GetCurrentScreen().Name);
+
                 // The two logo screens play once, on the way to the start screen.
                 foreach (string name in ScreenNamesInCode().Where(n => n != "PublisherLogo" && n != "ScreenLogo"))
                 {
