@@ -698,11 +698,12 @@ namespace TBS
 
                 NetworkSession session = World.Instance.NetGameManager.NetworkSession;
                 int mpWins;
-                // Stats are published only if they can be read. An unread stat adds no lobby key.
-                if (Steam.Instance.Stats.GetStat("MP_wins", out mpWins))
+                // Stats are published only if Steam runs and they can be read. An unread stat adds
+                // no lobby key.
+                if (Steam.Instance != null && Steam.Instance.Stats.GetStat("MP_wins", out mpWins))
                     Steam.Instance.Matchmaking.SetLobbyData(session.GetLobbyId(), "MP_wins", mpWins.ToString());
                 int spWins;
-                if (Steam.Instance.Stats.GetStat("SP_skill", out spWins))
+                if (Steam.Instance != null && Steam.Instance.Stats.GetStat("SP_skill", out spWins))
                     Steam.Instance.Matchmaking.SetLobbyData(session.GetLobbyId(), "SP_skill", spWins.ToString());
 
                 TBSPlayer player = TBSPlayerList.Instance.GetPlayerByGamer(session.Host);

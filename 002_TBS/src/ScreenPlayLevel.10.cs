@@ -507,7 +507,7 @@ namespace TBS
       dummyActor.LoadASEFile( @"Anims\EFX\shields.ase" );
       dummyActor.LoadASEFile( @"Anims\Units\Attack_Shard.ase" );
       dummyActor.LoadASEFile( @"Anims\Units\arrow.ase" );
-      dummyActor.LoadASEFile( @"Anims\EFX\Lightning.ase" );
+      dummyActor.LoadASEFile( @"Anims\EFX\lightning.ase" );
       dummyActor.LoadASEFile( @"Anims\EFX\rice_paddy_BURN.ase" );
       dummyActor.LoadASEFile( @"Anims\Units\flag.ase" );
       dummyActor.LoadASEFile( @"Anims\Units\Oni.ase" );

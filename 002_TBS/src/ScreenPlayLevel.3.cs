@@ -142,9 +142,11 @@ namespace TBS
 
             else
             {
-                // In a net game the round display is not started here.
+                // In a net game the round display starts once every machine has loaded the map.
                 if(!World.Instance.IsNetGame)
                     GoToModeRoundDisplayNum();
+                else
+                    WaitForNetPlayers();
 
                 // A "MainCamera" actor limits the physics bounds to its own area and wraps the
                 // existing camera. The wrapped camera's minimum zoom is then set again. Without

@@ -102,6 +102,67 @@ namespace TBS
             
             UnitItem.SendItemNetState();
         }
+
+        /// <summary>
+        /// Machines that have told this one they loaded the map; kept until the round starts.
+        /// </summary>
+        private readonly List<Microsoft.Xna.Framework.Net.NetworkMachine> m_loadedNetMachines = new List<Microsoft.Xna.Framework.Net.NetworkMachine>();
+
+        /// <summary>
+        /// This machine has loaded the map: it tells the others and waits until the host has heard
+        /// from every machine and sends START_ALL_READY.
+        /// </summary>
+        protected void WaitForNetPlayers()
+        {
+            ChangeMode(Mode.WAITING_FOR_NET_PLAYERS);
+            World.Instance.NetGameManager.SendAll(TBSNetPacket.CreatePacket(TBSNetPacket.PacketType.START_PLAYER_LOADED));
+            CheckAllNetPlayersLoaded();
+        }
+
+        /// <summary>
+        /// The host starts the round once it is waiting and every other machine has loaded.
+        /// </summary>
+        private void CheckAllNetPlayersLoaded()
+        {
+            if (m_roundMode != Mode.WAITING_FOR_NET_PLAYERS || !World.Instance.NetGameManager.IsHost)
+                return;
+            foreach (Microsoft.Xna.Framework.Net.NetworkGamer gamer in World.Instance.NetworkSession.RemoteGamers)
+            {
+                if (!m_loadedNetMachines.Contains(gamer.Machine))
+                    return;
+            }
+            m_loadedNetMachines.Clear();
+            SendInitialNetState();
+            GoToModeRoundDisplayNum();
+        }
+
+        /// <summary>
+        /// The packets of the other machines during play: the start handshake, and the moves,
+        /// actions and turn ends each packet applies when dispatched.
+        /// </summary>
+        public override bool HandleNetData(Microsoft.Xna.Framework.Net.NetworkGamer receiver, Microsoft.Xna.Framework.Net.PacketReader reader, Microsoft.Xna.Framework.Net.NetworkGamer sender)
+        {
+            TBSNetPacket pkt = TBSNetPacket.ReadNet(reader);
+            if (pkt == null)
+                return false;
+
+            if (pkt.PktType == TBSNetPacket.PacketType.START_PLAYER_LOADED)
+            {
+                if (!m_loadedNetMachines.Contains(sender.Machine))
+                    m_loadedNetMachines.Add(sender.Machine);
+                CheckAllNetPlayersLoaded();
+            }
+            else if (pkt.PktType == TBSNetPacket.PacketType.START_ALL_READY)
+            {
+                if (m_roundMode == Mode.WAITING_FOR_NET_PLAYERS)
+                    GoToModeRoundDisplayNum();
+            }
+            else
+            {
+                pkt.Dispatch();
+            }
+            return true;
+        }
         protected void InitRenderingResources()
         {
             // Unit rendering resources are set up before all layers are refreshed with the

@@ -224,6 +224,7 @@ namespace TBS
 			}
 
 			AngelXNA.UI.TutorialTipManager.Instance.Visible = true;			
+			AngelXNA.UI.TutorialTipManager.Instance.Update(dt);
 
 			// update shared board elements
 			Terrain.Update (dt);

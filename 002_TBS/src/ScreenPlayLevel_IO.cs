@@ -182,7 +182,7 @@ namespace TBS
                 {
                     throw e;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     ScreenPlayLevel.IsAutoSave = false;
                     bSavingSucceeded = false;

@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Input;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
+using AngelXNA.Messaging;
 using AngelXNA.UI;
 using AngelXNA.Util;
 
@@ -21,7 +22,7 @@ namespace TBS
     /// the emblem forge, leaderboards, achievements and the rank reset. Item indices in OnSelect
     /// follow the order of AddMenuItem in the constructor.
     /// </summary>
-    public class ScreenProfileOverview : TBSScreenMenu
+    public class ScreenProfileOverview : TBSScreenMenu, IMessageListener
     {
         private const int ITEM_EMBLEMS = 0;
         private const int ITEM_CRAFT = 1;
@@ -110,6 +111,7 @@ namespace TBS
 
             World.Instance.Add(m_nameLabel, "UI");
             World.Instance.Add(m_emblemsLabel, "UI");
+            Switchboard.Instance.Subscribe(DialogResetRank.CONFIRM_RESET_RANK_MESSAGE, this);
             RefreshProfile();
         }
 
@@ -121,17 +123,31 @@ namespace TBS
 
             World.Instance.Remove(m_nameLabel);
             World.Instance.Remove(m_emblemsLabel);
+            Switchboard.Instance.Unsubscribe(DialogResetRank.CONFIRM_RESET_RANK_MESSAGE, this);
 
             base.Stop();
         }
 
         /// <summary>
-        /// A dialog on top may have changed the profile (emblems, reset rank).
+        /// A dialog on top may have changed the profile (emblems forged or fused): it is saved.
         /// </summary>
         public override void Unpause()
         {
             base.Unpause();
+            TBSOptionsCampaign.Save();
             RefreshProfile();
+        }
+
+        /// <summary>
+        /// The rank reset was confirmed: the experience starts over at the next prestige.
+        /// </summary>
+        public void ReceiveMessage(Message message)
+        {
+            if (message.Name == DialogResetRank.CONFIRM_RESET_RANK_MESSAGE)
+            {
+                ExperienceUtility.IncrementPrestige(TBSOptionsCampaign.Instance);
+                SaveProfile();
+            }
         }
 
         private void RefreshProfile()
@@ -254,7 +270,7 @@ namespace TBS
                     World.Instance.GameManager.AddDialog(DialogChooseLeaderboard.Create(pi));
                     break;
                 case ITEM_ACHIEVEMENTS:
-                    World.Instance.GameManager.AddDialog(DialogAchievements.Create(pi));
+                    World.Instance.GameManager.AddDialog(DialogAchievements.Create(World.Instance.GameManager.GetFirstSignedInGamer()));
                     break;
                 case ITEM_RESETRANK:
                     World.Instance.GameManager.AddDialog(DialogResetRank.Create());

@@ -31,8 +31,9 @@ namespace TBS
 
         public static int DlgLineSpace = 40;
 
-        public static int FEMenuStartX = 160;
-        public static int FEMenuStartY = 300;
+        // Front-end menus dock to the bottom right corner (TBSScreenMenu), so they start up and left of it.
+        public static int FEMenuStartX = -320;
+        public static int FEMenuStartY = -460;
         public static int FELineSpace = 55;
         public static TextActor.Alignment FELabelAlign = TextActor.Alignment.Center;
 

@@ -59,6 +59,16 @@ namespace ContentGen
         private static readonly string[] s_campaignLevels = { "beach\\beach_1" };
 
         /// <summary>
+        /// The cameras the first level's script (Script_Beach1_Remix) cuts to; each frames the
+        /// whole map, so the units it talks about and the attack it plays are in view.
+        /// </summary>
+        private static readonly string[] s_campaignCameras =
+        {
+            "scene_opening_1", "scene1cam", "fight1cam", "scene_opening_2", "scene2cam", "ledge_intro", "scene3cam",
+            "general_line_cam", "general_unit_talk_cam", "general_what_cam",
+        };
+
+        /// <summary>
         /// The local and network game maps OptionSelectorMapList offers, by number of armies.
         /// </summary>
         private static readonly string[][] s_versusMaps =
@@ -103,10 +113,10 @@ namespace ContentGen
         {
             yield return new KeyValuePair<string, Obj>(WORLD_MAP, WorldMap());
             foreach (string name in s_campaignLevels)
-                yield return new KeyValuePair<string, Obj>(name, Level(2, true));
+                yield return new KeyValuePair<string, Obj>(name, Level(2, name));
             for (int i = 0; i < s_versusMaps.Length; ++i)
                 foreach (string name in s_versusMaps[i])
-                    yield return new KeyValuePair<string, Obj>(name, Level(i + 2, false));
+                    yield return new KeyValuePair<string, Obj>(name, Level(i + 2, null));
         }
 
         #region Maps
@@ -137,19 +147,29 @@ namespace ContentGen
         /// general, an infantry and an archer for each army in its own corner. In the campaign
         /// level a cavalry stands in for the archer, and the first general and the enemy cavalry
         /// carry the names the level script gives the hero and the first enemy ("Hero",
-        /// "CavGuard").
+        /// "CavGuard"). A campaign level's territory map names its script (ScreenWorldMap's map
+        /// list), as ScreenPlayLevel looks the script up by it.
         /// </summary>
-        private static Obj Level(int numArmies, bool bCampaign)
+        private static Obj Level(int numArmies, string scriptFileName)
         {
+            bool bCampaign = scriptFileName != null;
             Items teamColors = new Items { TypeName = "TBS.UnitArchetype+TeamColor[], TBS", IsArray = true };
             for (int i = 0; i < 4; ++i)
                 teamColors.List.Add(new EnumValue { TypeName = TEAM_COLOR, Value = i });
 
             List<object> actors = new List<object>();
-            actors.Add(Placed("TBS.TerritoryMap, TBS", "Map", "Background", Vector2.Zero)
+            Obj map = Placed("TBS.TerritoryMap, TBS", "Map", "Background", Vector2.Zero)
                 .Set("Size", new Vector2(120, 80))
                 .Set("Sprite", "Blank")
-                .Set("TeamColors", teamColors));
+                .Set("TeamColors", teamColors);
+            if (bCampaign)
+                map.Set("ScriptFileName", scriptFileName);
+            actors.Add(map);
+            if (bCampaign)
+            {
+                foreach (string camera in s_campaignCameras)
+                    actors.Add(Placed(typeof(ScenarioCameraData).AssemblyQualifiedName, camera, "ScriptActors", Vector2.Zero).Set("Size", new Vector2(120, 80)));
+            }
             actors.Add(Placed("TBS.SummonShrine, TBS", "Shrine1", "Buildings", new Vector2(0, 15))
                 .Set("OwningTeam", new EnumValue { TypeName = TEAM_COLOR, Value = TEAM_MAX }));
             actors.Add(Placed("TBS.Skull, TBS", "Skull1", "Skulls", new Vector2(0, -15)));

@@ -205,6 +205,9 @@ namespace ContentGen
                 anim.Tracks[0].m_partIndex = 0;
                 anim.Tracks[0].m_scaleXCurve.Keys[0].Value = scale;
                 anim.Tracks[0].m_scaleYCurve.Keys[0].Value = scale;
+                // The winning general's pose is framed by the camera track of its "win" animation.
+                if (name == "win")
+                    anim.AddCameraTrack();
                 sprite.Anims.Add(anim);
             }
             sprite.Write(path);

@@ -42,6 +42,7 @@ namespace AngelXNA.Infrastructure
         /// <summary>
         /// The layer holding this renderable, null while it is not in the world.
         /// </summary>
+        [Polenter.Serialization.ExcludeFromSerialization]
         public RenderLayer Layer
         {
             get { return m_layer; }

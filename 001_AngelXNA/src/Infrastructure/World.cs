@@ -73,7 +73,7 @@ namespace AngelXNA.Infrastructure
 
             foreach (RenderLayer layer in w.m_layers)
             {
-                foreach (Renderable r in layer.Renderables)
+                foreach (Renderable r in new List<Renderable>(layer.Renderables))
                 {
                     r.Layer = null;
                     r.RemovedFromWorld();

@@ -26,7 +26,7 @@ namespace TBS
         }
 
         /// <summary>
-        /// Achievement key of each achievement on the achievement service.
+        /// Achievement key of each achievement on the signed-in gamer's achievement service.
         /// </summary>
         public static Dictionary<AchievementType, string> googleplayAchievementMap = CreateMap();
 
@@ -88,7 +88,7 @@ namespace TBS
 
             try
             {
-                Platform.Instance.BeginAwardAchievement(gamer, googleplayAchievementMap[type], OnAwarded, type);
+                gamer.BeginAwardAchievement(googleplayAchievementMap[type], OnAwarded, gamer);
                 m_awarded.Add(type);
             }
             catch (InvalidOperationException)
@@ -100,7 +100,7 @@ namespace TBS
         {
             try
             {
-                Platform.Instance.EndAwardAchievement(result);
+                ((SignedInGamer)result.AsyncState).EndAwardAchievement(result);
             }
             catch (InvalidOperationException)
             {

@@ -114,7 +114,7 @@ namespace TBS
         public AsyncGameSession LastCreatedSession { get; private set; }
 
         /// <summary>
-        /// The local player's id on the server.
+        /// The local player's id on the server, hashed as the roster's AsyncPlayer.Xuid is.
         /// </summary>
         public ulong Xuid
         {
@@ -124,7 +124,7 @@ namespace TBS
                 SignedInGamer gamer = World.Instance.GameManager != null ? World.Instance.GameManager.GetFirstSignedInGamer() : null;
                 if (mgr == null || gamer == null)
                     return 0;
-                return mgr.GetUniqueGamerID(gamer);
+                return (ulong)AngelXNA.Util.WebUtil.GetStringHash(NetAsyncGameManager.ParseUserObjId);
             }
         }
 
