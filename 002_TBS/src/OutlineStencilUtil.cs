@@ -90,13 +90,13 @@ namespace TBS
                 lock (World.Instance.GraphicsDevice)
                 {
                     s_outlineEffect = World.Instance.LoadContent<Effect>("shadersios/colorize");
-                    if (s_outlineColor == null && s_outlineEffect != null)
+                    if (s_outlineColor == null)
                     {
                         // The color and WVP parameters are looked up only once and kept across
                         // later effect loads.
                         s_outlineColor = s_outlineEffect.Parameters["vOverrideColor"];
                     }
-                    if (s_outlineWVP == null && s_outlineEffect != null)
+                    if (s_outlineWVP == null)
                     {
                         s_outlineWVP = s_outlineEffect.Parameters["WVP"];
                     }

@@ -182,7 +182,7 @@ namespace TBS
                 {
                     throw e;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     ScreenPlayLevel.IsAutoSave = false;
                     bSavingSucceeded = false;

@@ -1,0 +1,21 @@
+#!/bin/bash
+# Builds and runs the tests. Each test that starts the game (its own window and graphics device) runs in a
+# process of its own, since the engine keeps device-bound render states and effects in statics.
+cd "$(dirname "$0")/.."
+dotnet build tests/TBS.Tests/TBS.Tests.csproj -v q -clp:NoSummary || exit 1
+game=$(grep -l "new ClientGame(" tests/TBS.Tests/*.cs | xargs -n1 basename | sed 's/\.cs$//')
+rest=""
+gametests=""
+for c in $game; do
+    rest="$rest&FullyQualifiedName!~TBS.Tests.$c."
+    gametests="$gametests $(dotnet test tests/TBS.Tests/TBS.Tests.csproj --no-build --list-tests --filter "FullyQualifiedName~TBS.Tests.$c." 2>/dev/null | sed -n 's/^    \(TBS\.Tests\.[A-Za-z0-9_.]*\)$/\1/p')"
+done
+passed=0; failed=0; status=0
+for filter in "${rest#&}" $(for t in $gametests; do echo "FullyQualifiedName=$t"; done); do
+    out=$(dotnet test tests/TBS.Tests/TBS.Tests.csproj --no-build --filter "$filter" 2>&1) || status=1
+    echo "$out" | grep -E "^\s+Failed |Error Message|^\s+(at |Assert)|Passed!|Failed!|crashed" | head -40
+    p=$(echo "$out" | sed -n 's/.*Passed: *\([0-9]*\),.*/\1/p' | tail -1); f=$(echo "$out" | sed -n 's/.*Failed: *\([0-9]*\),.*/\1/p' | tail -1)
+    passed=$((passed + ${p:-0})); failed=$((failed + ${f:-0}))
+done
+echo "$passed passed, $failed failed"
+exit $status
