@@ -605,6 +605,36 @@ namespace TBS
             }
         }
 
+        /// <summary>
+        /// The six states of a battle button, playing the animations prefix_Idle … prefix_Prompt.
+        /// </summary>
+        protected void AddButtonStates(string prefix)
+        {
+            m_animSM.AddDefaultState("idle", new AnimState_PlayCustom(prefix + "_Idle"));
+            m_animSM.AddState("pressed", new AnimState_PlayCustomHold(prefix + "_Pressed"));
+            m_animSM.AddState("released", new AnimState_PlayCustom(prefix + "_Released") { NextStateName = "idle" });
+            m_animSM.AddState("invalid", new AnimState_PlayCustomHold(prefix + "_Invalid"));
+            m_animSM.AddState("valid", new AnimState_PlayCustom(prefix + "_Valid") { NextStateName = "idle" });
+            m_animSM.AddState("prompt", new AnimState_PlayCustom(prefix + "_Prompt"));
+        }
+
+        /// <summary>
+        /// Shows the button unless IsHidden, and enables it unless IsDisabled while it is not being pressed.
+        /// </summary>
+        protected void UpdateShown()
+        {
+            if (IsHidden())
+            {
+                // A button still in its release animation stays until it has played.
+                if (State != StateType.Released)
+                    Visible = false;
+                return;
+            }
+            Visible = true;
+            if (State != StateType.Pressed && State != StateType.Released)
+                State = IsDisabled() ? StateType.Disabled : StateType.Enabled;
+        }
+
         public override void OnGraphicsDeviceReset()
         {
             base.OnGraphicsDeviceReset();

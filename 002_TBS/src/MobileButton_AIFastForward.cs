@@ -37,12 +37,7 @@ namespace TBS
             ClientPosition = MobileButtonLayout.Bottom(BTN_ROW_AIFAST, BTN_COL_AIFAST);
             OnPress += new EventHandler<EventArgs>(Hold);
             OnRelease += new EventHandler<EventArgs>(Press);
-            m_animSM.AddDefaultState("idle", new AnimState_PlayCustom("AIFastForward_Idle"));
-            m_animSM.AddState("pressed", new AnimState_PlayCustomHold("AIFastForward_Pressed"));
-            m_animSM.AddState("released", new AnimState_PlayCustom("AIFastForward_Released") { NextStateName = "idle" });
-            m_animSM.AddState("invalid", new AnimState_PlayCustomHold("AIFastForward_Invalid"));
-            m_animSM.AddState("valid", new AnimState_PlayCustom("AIFastForward_Valid") { NextStateName = "idle" });
-            m_animSM.AddState("prompt", new AnimState_PlayCustom("AIFastForward_Prompt"));
+            AddButtonStates("AIFastForward");
         }
 
         /// <summary>
@@ -72,16 +67,7 @@ namespace TBS
         public override void Update(GameTime aTime)
         {
             base.Update(aTime);
-            if (IsHidden())
-            {
-                // A button still in its release animation stays until it has played.
-                if (State != StateType.Released)
-                    Visible = false;
-                return;
-            }
-            Visible = true;
-            if (State != StateType.Pressed && State != StateType.Released)
-                State = IsDisabled() ? StateType.Disabled : StateType.Enabled;
+            UpdateShown();
         }
     }
 }

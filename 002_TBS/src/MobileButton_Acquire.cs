@@ -36,12 +36,7 @@ namespace TBS
             ClientDock = m_clientDockOrientRight;
             ClientPosition = MobileButtonLayout.Bottom(BTN_ROW_ACQUIRE, BTN_COL_ACQUIRE);
             OnRelease += new EventHandler<EventArgs>(Press);
-            m_animSM.AddDefaultState("idle", new AnimState_PlayCustom("Acquire_Idle"));
-            m_animSM.AddState("pressed", new AnimState_PlayCustomHold("Acquire_Pressed"));
-            m_animSM.AddState("released", new AnimState_PlayCustom("Acquire_Released") { NextStateName = "idle" });
-            m_animSM.AddState("invalid", new AnimState_PlayCustomHold("Acquire_Invalid"));
-            m_animSM.AddState("valid", new AnimState_PlayCustom("Acquire_Valid") { NextStateName = "idle" });
-            m_animSM.AddState("prompt", new AnimState_PlayCustom("Acquire_Prompt"));
+            AddButtonStates("Acquire");
         }
 
         protected override bool IsDisabled()
@@ -60,16 +55,7 @@ namespace TBS
         public override void Update(GameTime aTime)
         {
             base.Update(aTime);
-            if (IsHidden())
-            {
-                // A button still in its release animation stays until it has played.
-                if (State != StateType.Released)
-                    Visible = false;
-                return;
-            }
-            Visible = true;
-            if (State != StateType.Pressed && State != StateType.Released)
-                State = IsDisabled() ? StateType.Disabled : StateType.Enabled;
+            UpdateShown();
         }
     }
 }

@@ -36,12 +36,7 @@ namespace TBS
             ClientDock = m_clientDockOrientRight;
             ClientPosition = MobileButtonLayout.TopOfLeftEdge(BTN_COL_CHAT);
             OnRelease += new EventHandler<EventArgs>(Press);
-            m_animSM.AddDefaultState("idle", new AnimState_PlayCustom("Chat_Idle"));
-            m_animSM.AddState("pressed", new AnimState_PlayCustomHold("Chat_Pressed"));
-            m_animSM.AddState("released", new AnimState_PlayCustom("Chat_Released") { NextStateName = "idle" });
-            m_animSM.AddState("invalid", new AnimState_PlayCustomHold("Chat_Invalid"));
-            m_animSM.AddState("valid", new AnimState_PlayCustom("Chat_Valid") { NextStateName = "idle" });
-            m_animSM.AddState("prompt", new AnimState_PlayCustom("Chat_Prompt"));
+            AddButtonStates("Chat");
         }
 
         private bool m_bFetching;
@@ -84,16 +79,7 @@ namespace TBS
         public override void Update(GameTime aTime)
         {
             base.Update(aTime);
-            if (IsHidden())
-            {
-                // A button still in its release animation stays until it has played.
-                if (State != StateType.Released)
-                    Visible = false;
-                return;
-            }
-            Visible = true;
-            if (State != StateType.Pressed && State != StateType.Released)
-                State = IsDisabled() ? StateType.Disabled : StateType.Enabled;
+            UpdateShown();
         }
     }
 }

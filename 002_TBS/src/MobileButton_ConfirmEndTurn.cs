@@ -21,12 +21,7 @@ namespace TBS
             BaseResolutionAdjustPosition = UIWidget.BaseResolutionAdjust.ByX;
             ClientDock = UIWidget.ClientDockType.TopLeft;
             OnRelease += new EventHandler<EventArgs>(Press);
-            m_animSM.AddDefaultState("idle", new AnimState_PlayCustom("Confirm_Idle"));
-            m_animSM.AddState("pressed", new AnimState_PlayCustomHold("Confirm_Pressed"));
-            m_animSM.AddState("released", new AnimState_PlayCustom("Confirm_Released") { NextStateName = "idle" });
-            m_animSM.AddState("invalid", new AnimState_PlayCustomHold("Confirm_Invalid"));
-            m_animSM.AddState("valid", new AnimState_PlayCustom("Confirm_Valid") { NextStateName = "idle" });
-            m_animSM.AddState("prompt", new AnimState_PlayCustom("Confirm_Prompt"));
+            AddButtonStates("Confirm");
         }
 
         /// <summary>

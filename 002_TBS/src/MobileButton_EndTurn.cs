@@ -36,12 +36,7 @@ namespace TBS
             ClientDock = m_clientDockOrientRight;
             ClientPosition = MobileButtonLayout.Top(BTN_COL_ENDTURN);
             OnRelease += new EventHandler<EventArgs>(Press);
-            m_animSM.AddDefaultState("idle", new AnimState_PlayCustom("EndTurn_Idle"));
-            m_animSM.AddState("pressed", new AnimState_PlayCustomHold("EndTurn_Pressed"));
-            m_animSM.AddState("released", new AnimState_PlayCustom("EndTurn_Released") { NextStateName = "idle" });
-            m_animSM.AddState("invalid", new AnimState_PlayCustomHold("EndTurn_Invalid"));
-            m_animSM.AddState("valid", new AnimState_PlayCustom("EndTurn_Valid") { NextStateName = "idle" });
-            m_animSM.AddState("prompt", new AnimState_PlayCustom("EndTurn_Prompt"));
+            AddButtonStates("EndTurn");
         }
 
         private ConfirmBubble m_confirmBubble;
@@ -84,16 +79,7 @@ namespace TBS
         public override void Update(GameTime aTime)
         {
             base.Update(aTime);
-            if (IsHidden())
-            {
-                // A button still in its release animation stays until it has played.
-                if (State != StateType.Released)
-                    Visible = false;
-                return;
-            }
-            Visible = true;
-            if (State != StateType.Pressed && State != StateType.Released)
-                State = IsDisabled() ? StateType.Disabled : StateType.Enabled;
+            UpdateShown();
         }
     }
 }

@@ -36,12 +36,7 @@ namespace TBS
             ClientDock = m_clientDockOrientRight;
             ClientPosition = MobileButtonLayout.Top(BTN_COL_PAUSE);
             OnRelease += new EventHandler<EventArgs>(Press);
-            m_animSM.AddDefaultState("idle", new AnimState_PlayCustom("Pause_Idle"));
-            m_animSM.AddState("pressed", new AnimState_PlayCustomHold("Pause_Pressed"));
-            m_animSM.AddState("released", new AnimState_PlayCustom("Pause_Released") { NextStateName = "idle" });
-            m_animSM.AddState("invalid", new AnimState_PlayCustomHold("Pause_Invalid"));
-            m_animSM.AddState("valid", new AnimState_PlayCustom("Pause_Valid") { NextStateName = "idle" });
-            m_animSM.AddState("prompt", new AnimState_PlayCustom("Pause_Prompt"));
+            AddButtonStates("Pause");
         }
 
         /// <summary>
@@ -68,16 +63,7 @@ namespace TBS
         public override void Update(GameTime aTime)
         {
             base.Update(aTime);
-            if (IsHidden())
-            {
-                // A button still in its release animation stays until it has played.
-                if (State != StateType.Released)
-                    Visible = false;
-                return;
-            }
-            Visible = true;
-            if (State != StateType.Pressed && State != StateType.Released)
-                State = IsDisabled() ? StateType.Disabled : StateType.Enabled;
+            UpdateShown();
         }
     }
 }

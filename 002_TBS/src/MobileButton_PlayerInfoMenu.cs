@@ -36,12 +36,7 @@ namespace TBS
             ClientDock = m_clientDockOrientRight;
             ClientPosition = MobileButtonLayout.TopOfLeftEdge(BTN_COL_INFO);
             OnRelease += new EventHandler<EventArgs>(Press);
-            m_animSM.AddDefaultState("idle", new AnimState_PlayCustom("PlayerInfo_Idle"));
-            m_animSM.AddState("pressed", new AnimState_PlayCustomHold("PlayerInfo_Pressed"));
-            m_animSM.AddState("released", new AnimState_PlayCustom("PlayerInfo_Released") { NextStateName = "idle" });
-            m_animSM.AddState("invalid", new AnimState_PlayCustomHold("PlayerInfo_Invalid"));
-            m_animSM.AddState("valid", new AnimState_PlayCustom("PlayerInfo_Valid") { NextStateName = "idle" });
-            m_animSM.AddState("prompt", new AnimState_PlayCustom("PlayerInfo_Prompt"));
+            AddButtonStates("PlayerInfo");
         }
 
         protected override bool IsHidden()
@@ -65,16 +60,7 @@ namespace TBS
         public override void Update(GameTime aTime)
         {
             base.Update(aTime);
-            if (IsHidden())
-            {
-                // A button still in its release animation stays until it has played.
-                if (State != StateType.Released)
-                    Visible = false;
-                return;
-            }
-            Visible = true;
-            if (State != StateType.Pressed && State != StateType.Released)
-                State = IsDisabled() ? StateType.Disabled : StateType.Enabled;
+            UpdateShown();
         }
     }
 }
