@@ -4,11 +4,12 @@
 cd "$(dirname "$0")/.."
 dotnet build tests/TBS.Tests/TBS.Tests.csproj -v q -clp:NoSummary || exit 1
 game=$(grep -l "new ClientGame(" tests/TBS.Tests/*.cs | xargs -n1 basename | sed 's/\.cs$//')
+all=$(dotnet test tests/TBS.Tests/TBS.Tests.csproj --no-build --list-tests 2>/dev/null | sed -n 's/^    \(TBS\.Tests\.[A-Za-z0-9_.]*\)$/\1/p')
 rest=""
 gametests=""
 for c in $game; do
     rest="$rest&FullyQualifiedName!~TBS.Tests.$c."
-    gametests="$gametests $(dotnet test tests/TBS.Tests/TBS.Tests.csproj --no-build --list-tests --filter "FullyQualifiedName~TBS.Tests.$c." 2>/dev/null | sed -n 's/^    \(TBS\.Tests\.[A-Za-z0-9_.]*\)$/\1/p')"
+    gametests="$gametests $(echo "$all" | grep "^TBS\.Tests\.$c\.")"
 done
 passed=0; failed=0; status=0
 for filter in "${rest#&}" $(for t in $gametests; do echo "FullyQualifiedName=$t"; done); do
