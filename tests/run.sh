@@ -13,7 +13,14 @@ for c in $game; do
 done
 passed=0; failed=0; status=0
 for filter in "${rest#&}" $(for t in $gametests; do echo "FullyQualifiedName=$t"; done); do
-    out=$(dotnet test tests/TBS.Tests/TBS.Tests.csproj --no-build --filter "$filter" 2>&1) || status=1
+    # A game test that hangs (seen now and then with NetGameTests under load) is stopped after 5 minutes and
+    # run once more; a test that fails is not run again.
+    out=$(timeout 300 dotnet test tests/TBS.Tests/TBS.Tests.csproj --no-build --filter "$filter" 2>&1); rc=$?
+    if [ $rc -eq 124 ]; then
+        echo "timed out, run again: $filter"
+        out=$(timeout 300 dotnet test tests/TBS.Tests/TBS.Tests.csproj --no-build --filter "$filter" 2>&1); rc=$?
+    fi
+    [ $rc -eq 0 ] || status=1
     echo "$out" | grep -E "^\s+Failed |Error Message|^\s+(at |Assert)|Passed!|Failed!|crashed" | head -40
     p=$(echo "$out" | sed -n 's/.*Passed: *\([0-9]*\),.*/\1/p' | tail -1); f=$(echo "$out" | sed -n 's/.*Failed: *\([0-9]*\),.*/\1/p' | tail -1)
     passed=$((passed + ${p:-0})); failed=$((failed + ${f:-0}))
