@@ -575,11 +575,12 @@ namespace TBS
 		{
 			if (button == InputManager.MouseButton.Left) {
 			    // The drag distance is turned into world size and X is flipped, so the pan release
-			    // follows the direction the hand moved.
+			    // follows the direction the hand moved. A release that ends no map grab (the grab
+			    // position is then stale) stops the pan instead.
 			    Vector2 vector = screenCoordinates - m_mouseGrabPos;
 			    Vector2 vector2 = World.Instance.Camera.ScreenSizeToWorldSize(vector);
 			    vector2.X = -vector2.X;
-			    World.Instance.Camera.SetPanReleased(vector2, World.Instance.GetDT());
+			    World.Instance.Camera.SetPanReleased(m_bMapScrollGrab ? vector2 : Vector2.Zero, World.Instance.GetDT());
 			    m_bMapScrollGrab = false;
 			    m_bWasCamMoving = false;
 			    ScreenMoveEnabled = false;

@@ -1,4 +1,5 @@
 using AngelXNA.Actors;
+using AngelXNA.Infrastructure;
 using Microsoft.Xna.Framework;
 
 namespace TBS
@@ -76,8 +77,8 @@ namespace TBS
         }
 
         /// <summary>
-        /// Points the marker at a selection (null hides it). bInstant jumps there instead of
-        /// gliding; bForce replaces a locked selection.
+        /// Points the marker at a selection (null hides it) and hands a selection to the play
+        /// screen. bInstant jumps there instead of gliding; bForce replaces a locked selection.
         /// </summary>
         public void SetSelection(ISelectable selection, bool bInstant, bool bForce)
         {
@@ -92,6 +93,13 @@ namespace TBS
             {
                 Visible = false;
                 return;
+            }
+
+            // The play screen holds the selection itself: it selects the unit and moves the camera.
+            ScreenPlayLevel level = World.Instance.GameManager.GetCurrentScreen() as ScreenPlayLevel;
+            if (level != null)
+            {
+                level.SelectObject(m_selection);
             }
 
             Visible = !m_bLocked;

@@ -1,4 +1,5 @@
 using AngelXNA.Infrastructure;
+using AngelXNA.Level;
 using AngelXNA.PlacementTool;
 using Microsoft.Xna.Framework;
 using TBS.Properties;
@@ -36,6 +37,21 @@ namespace TBS
         {
             DestroyHauntCollision();
             base.DestroyPhysics();
+        }
+
+        /// <summary>
+        /// The owner buys a soldier: the summon menu opens in purchase mode, and the soldier
+        /// appears at a free spot by the shrine's spawn point.
+        /// </summary>
+        public override void Purchase()
+        {
+            Vector2 pos = GetSpawnPosition();
+            TerritoryMap territoryMap = Map.Instance.CurrentPage as TerritoryMap;
+            if (territoryMap != null)
+            {
+                territoryMap.FindSafePosition(ref pos, null, Unit.COLLISION_RADIUS_WORLD);
+            }
+            World.Instance.GameManager.AddDialog(DialogShrineSummon.Create(ScreenPlayLevel.GetPlayer(), this, pos, true));
         }
 
         public override string GetInfoString()

@@ -857,8 +857,12 @@ namespace TBS
             if (ScreenPlayLevel.ScreenMoveEnabled)
             {
                 Vector2 pos = ScreenPlayLevel.ScreenMovePosition;
-                // Drag Y is negated to match the stick's up-positive convention.
-                v = new Vector2(ScreenPlayLevel.DragUnitMoveDir.X, -ScreenPlayLevel.DragUnitMoveDir.Y);
+                // A touch drag sets its own direction; a held mouse button steers toward the
+                // pointer. Drag Y is negated to match the stick's up-positive convention.
+                Vector2 drag = ScreenPlayLevel.IsInDragUnitMove ? ScreenPlayLevel.DragUnitMoveDir : pos - World.Instance.Camera.WorldToScreen(Position);
+                if (!ScreenPlayLevel.IsInDragUnitMove && drag.LengthSquared() > 1.0f)
+                    drag.Normalize();
+                v = new Vector2(drag.X, -drag.Y);
             }
             else if (m_owner != null)
             {

@@ -118,10 +118,9 @@ namespace TBS
                     return;
             }
 
-            if (!IsFinished(m_current.m_action))
-            {
-                m_current.m_action.DoUpdate(dt);
-            }
+            // The action is updated before it is tested, so one whose end came about since the
+            // last frame (its confirm dialog closed) still sees that frame.
+            m_current.m_action.DoUpdate(dt);
             if (IsFinished(m_current.m_action))
             {
                 Finish();

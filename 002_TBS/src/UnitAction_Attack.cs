@@ -498,10 +498,11 @@ namespace TBS
                     }
 
                     // A falling target keeps its dynamic body so the fall plays out, and the fall
-                    // is counted.
+                    // is counted. A target carrying out an order keeps the movable body the order
+                    // gave it.
                     if (TargetUnit.GetMode() != Unit.Modes.FALLING)
                     {
-                        TargetUnit.Body.BodyType = FarseerPhysics.Dynamics.BodyType.Static;
+                        TargetUnit.Body.BodyType = TargetUnit.IsExecutingOrder ? FarseerPhysics.Dynamics.BodyType.Dynamic : FarseerPhysics.Dynamics.BodyType.Static;
                     }
                     else
                     {

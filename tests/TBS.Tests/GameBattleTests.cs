@@ -4,8 +4,12 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using AngelXNA.AI;
 using AngelXNA.Infrastructure;
+using AngelXNA.Input;
 using AngelXNA.Level;
+using AngelXNA.UI;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Input.Touch;
 using Xunit;
 
 namespace TBS.Tests
@@ -14,7 +18,7 @@ namespace TBS.Tests
     /// Rules the battle rests on: what terrain does to an attack, how far a unit's move reaches on
     /// the navigation grid, and whose turn comes next. Units, players and the play screen are made
     /// without their constructors (those load sprites and need a window); only the fields the rule
-    /// reads are filled in.
+    /// reads are filled in. The last test plays a battle through the play screen's mouse route.
     /// </summary>
     [Collection("World")]
     public class GameBattleTests
@@ -224,6 +228,110 @@ namespace TBS.Tests
             {
                 World.Finalize();
             }
+        }
+
+        /// <summary>
+        /// Left mouse button presses and releases at a world point, through the input layer.
+        /// </summary>
+        private static void Click(ClientGame game, Vector2 world, int clicks)
+        {
+            Vector2 p = World.Instance.Camera.WorldToScreen(world);
+            GameTime t = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60.0));
+            for (int i = 0; i < clicks * 2 + 1; ++i)
+            {
+                ButtonState b = i % 2 == 1 ? ButtonState.Pressed : ButtonState.Released;
+                InputManager.Instance.Update(t, new KeyboardState(), new MouseState((int)p.X, (int)p.Y, 0, b, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released), new GamePadState[4], new TouchCollection());
+            }
+            LocalGameTests.Frames(game, 2);
+        }
+
+        /// <summary>
+        /// A local game against the AI, played with the mouse: a click selects the infantry, a
+        /// second click gives it its order, a double click on the ground moves it, a double click
+        /// orders the general, and a click on an enemy beside the infantry aims the attack that a
+        /// second click strikes. The camera stays over the map through the AI's turn.
+        /// </summary>
+        [Fact]
+        public void LocalBattle_MouseSelectsOrdersMovesAndAttacks()
+        {
+            World.Finalize();
+            skullsoftheshogun.droid.MainActivity.SetScreenSize(1280, 720);
+            using (ClientGame game = new ClientGame(new string[0]))
+            {
+                for (int i = 0; i < 5 && !(World.Instance.GameManager is TBSGameManager); ++i)
+                    game.RunOneFrame();
+                TBSGameManager gm = (TBSGameManager)World.Instance.GameManager;
+                Assert.True(LocalGameTests.WaitFor(game, () => LocalGameTests.Current<ScreenStart>() != null, 1200));
+                gm.MoveTo("MultiplayerSelect");
+                LocalGameTests.Frames(game, 30);
+                LocalGameTests.Current<ScreenMultiplayerSelect>().OnSelect(1);
+                Assert.True(LocalGameTests.WaitFor(game, () => LocalGameTests.Current<ScreenLocalCreateGame>() != null, 120));
+                LocalGameTests.Frames(game, 120);
+                LocalGameTests.Key(game, Keys.Enter);
+                Assert.True(LocalGameTests.WaitFor(game, () => LocalGameTests.Current<ScreenArmySelect>() != null && !LoadingDisplay.Instance.IsActive, 600));
+                LocalGameTests.Frames(game, 30);
+                LocalGameTests.Key(game, Keys.Enter);
+                LocalGameTests.Frames(game, 10);
+                LocalGameTests.Key(game, Keys.Enter);
+                Assert.True(LocalGameTests.WaitFor(game, () => LocalGameTests.Current<ScreenPlayLevel>() != null && !LoadingDisplay.Instance.IsLoading, 1200));
+                LocalGameTests.Key(game, Keys.Enter);
+                ScreenPlayLevel play = LocalGameTests.Current<ScreenPlayLevel>();
+                Assert.True(LocalGameTests.WaitFor(game, () => play.GetMode() == ScreenPlayLevel.Mode.ROUND_PLAY, 900));
+                LocalGameTests.Frames(game, 30);
+
+                UnitOwner me = play.GetCurrentPlayer();
+                Unit infantry = me.AliveUnits[1];
+                Assert.NotSame(infantry, play.GetSelected());
+                Click(game, infantry.Position, 1);
+                Assert.Same(infantry, play.GetSelected());
+                Click(game, infantry.Position, 1);
+                Assert.True(infantry.IsExecutingOrder);
+
+                Vector2 start = infantry.Position;
+                Click(game, start + new Vector2(6, 0), 2);
+                LocalGameTests.Frames(game, 60);
+                Assert.True(infantry.Position.X > start.X + 1.0f);
+
+                // Ordering the general (its first order wakes it, once confirmed) takes back the
+                // infantry's order; a double click takes the infantry up again.
+                Unit general = me.General;
+                Click(game, general.Position, 2);
+                Assert.IsType<DialogAwakenShogun>(gm.GetCurrentDialog());
+                LocalGameTests.Key(game, Keys.Enter);
+                LocalGameTests.Frames(game, 60);
+                Assert.Same(general, play.GetSelected());
+                Assert.True(general.IsExecutingOrder);
+                Assert.False(infantry.IsExecutingOrder);
+                Click(game, infantry.Position, 2);
+                Assert.Same(infantry, play.GetSelected());
+                Assert.True(infantry.IsExecutingOrder);
+
+                // The armies start across the map; an enemy is put beside the infantry.
+                Unit enemy = me.Opponents[0].AliveUnits[1];
+                enemy.Position = infantry.Position + new Vector2(4, 0);
+                enemy.Body.Position = enemy.Position;
+                LocalGameTests.Frames(game, 10);
+                int health = enemy.Health;
+                Click(game, enemy.Position, 1);
+                Assert.Equal(Unit.Modes.TARGET_SELECT, infantry.GetMode());
+                Click(game, enemy.Position, 1);
+                LocalGameTests.Frames(game, 90);
+                Assert.True(enemy.Health < health);
+                Assert.Equal(1, infantry.ActionCount);
+
+                // The turn ends and the AI plays; the camera stays over the 120 by 80 map.
+                LocalGameTests.Key(game, Keys.Enter);
+                LocalGameTests.Key(game, Keys.Enter);
+                float farthest = 0.0f;
+                Assert.True(LocalGameTests.WaitFor(game, () =>
+                {
+                    Vector3 camera = World.Instance.Camera.Position;
+                    farthest = Math.Max(farthest, new Vector2(camera.X, camera.Y).Length());
+                    return play.GetCurrentPlayer() == me && play.GetMode() == ScreenPlayLevel.Mode.ROUND_PLAY;
+                }, 1500));
+                Assert.True(farthest < 100.0f);
+            }
+            World.Finalize();
         }
     }
 }

@@ -37,7 +37,7 @@ namespace TBS.Tests
             s_draw.Invoke(game, new object[] { t });
         }
 
-        private static void Frames(ClientGame game, int count)
+        internal static void Frames(ClientGame game, int count)
         {
             for (int i = 0; i < count; ++i)
                 Frame(game);
@@ -46,7 +46,7 @@ namespace TBS.Tests
         /// <summary>
         /// One key press as the keyboard would give it: down on one frame, up on the next.
         /// </summary>
-        private static void Key(ClientGame game, Keys key)
+        internal static void Key(ClientGame game, Keys key)
         {
             GameTime t = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60.0));
             InputManager.Instance.Update(t, new KeyboardState(key), new MouseState(), new GamePadState[4], new TouchCollection());
@@ -54,7 +54,7 @@ namespace TBS.Tests
             Frames(game, 2);
         }
 
-        private static bool WaitFor(ClientGame game, Func<bool> done, int maxFrames)
+        internal static bool WaitFor(ClientGame game, Func<bool> done, int maxFrames)
         {
             for (int i = 0; i < maxFrames; ++i)
             {
@@ -65,7 +65,7 @@ namespace TBS.Tests
             return done();
         }
 
-        private static T Current<T>() where T : Screen
+        internal static T Current<T>() where T : Screen
         {
             return World.Instance.GameManager.GetCurrentScreen() as T;
         }

@@ -399,6 +399,8 @@ namespace AngelXNA.Infrastructure
             m_followActor = actor;
             m_followOffset = offset;
             m_followVelocity = Vector2.Zero;
+            // A coast left from an earlier pan ends; it would start once the follow is cleared.
+            m_panVelocity = Vector2.Zero;
             m_bFollowMoving = actor != null;
             if (actor != null && instantly)
             {
@@ -471,12 +473,15 @@ namespace AngelXNA.Infrastructure
         }
 
         /// <summary>
-        /// The user lets go: the view coasts at amount / dt and slows by Deceleration.
+        /// The user lets go of a drag of amount world units: the view coasts that far, slowing by
+        /// Deceleration (from speed v it stops after v * v / (2 * Deceleration)). A zero amount or
+        /// dt stops it.
         /// </summary>
         public void SetPanReleased(Vector2 amount, float dt)
         {
             IsUserPanning = false;
-            m_panVelocity = dt > 0.0f ? amount / dt : Vector2.Zero;
+            float dist = amount.Length();
+            m_panVelocity = (dt > 0.0f && dist > 0.0f) ? amount * ((float)Math.Sqrt(2.0f * Deceleration * dist) / dist) : Vector2.Zero;
         }
 
         private void MoveXY(Vector2 xy)
