@@ -227,6 +227,7 @@ namespace TBS
 			
 			// Setup back key to trigger a quit dialog
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Back, OnPhoneBackBtn, this);
+            InputManager.Instance.AssignOnKeyDownDelegate(Keys.Escape, OnBackKeyDown, this);
 		}
 		
 		protected override void InitHighlight()
@@ -254,6 +255,7 @@ namespace TBS
 			Switchboard.Instance.Unsubscribe(Messages.SelectQuit.Name,this);
 
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Back, OnPhoneBackBtn, this);
+            InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Escape, OnBackKeyDown, this);
 		}
 
         private void OnPhoneBackBtn(object sender, InputManager.GamePadButton b, int controllerIndex)
@@ -262,6 +264,11 @@ namespace TBS
                 return;
 
             World.Instance.GameManager.AddDialog(DialogExitConfirm.Create(Screen.GetFirstController()));
+        }
+
+        private void OnBackKeyDown(object sender, Keys k)
+        {
+            OnPhoneBackBtn(sender, InputManager.GamePadButton.Back, (int)GetFirstController());
         }
 
         private static void RequestSaveDevice()

@@ -4,10 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using AngelXNA.Infrastructure;
+using AngelXNA.Input;
 using AngelXNA.Net;
 using AngelXNA.Util;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Input.Touch;
 using TBS.UI.Util;
 using Xunit;
 
@@ -70,6 +72,62 @@ namespace TBS.Tests
             Assert.Empty(names.Where(n => !registered.Contains(n)));
         }
 
+        /// <summary>
+        /// Runs a new game from the program's start until the logos have passed and the start
+        /// screen shows.
+        /// </summary>
+        private static TBSGameManager RunToStartMenu(ClientGame game)
+        {
+            // The manager is made on the frame after the logo is drawn.
+            for (int i = 0; i < 5 && !(World.Instance.GameManager is TBSGameManager); ++i)
+                game.RunOneFrame();
+            TBSGameManager gm = World.Instance.GameManager as TBSGameManager;
+            Assert.NotNull(gm);
+
+            // The logos pass on their own and the start screen comes up.
+            System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+            while (gm.GetCurrentScreen().Name != "StartMenu" && clock.Elapsed.TotalSeconds < 30)
+                game.RunOneFrame();
+            Assert.Equal("StartMenu", gm.GetCurrentScreen().Name);
+            return gm;
+        }
+
+        /// <summary>
+        /// One press through the input layer, down on one update and up on the next, then a frame.
+        /// </summary>
+        private static void Press(ClientGame game, KeyboardState keys, GamePadState pad)
+        {
+            GameTime t = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60.0));
+            InputManager.Instance.Update(t, keys, new MouseState(), new[] { pad, GamePadState.Default, GamePadState.Default, GamePadState.Default }, new TouchCollection());
+            InputManager.Instance.Update(t, new KeyboardState(), new MouseState(), new GamePadState[4], new TouchCollection());
+            game.RunOneFrame();
+        }
+
+        [Fact]
+        public void EscapeAndThePadsBackOnTheStartScreenAskBeforeQuitting()
+        {
+            World.Finalize();
+            skullsoftheshogun.droid.MainActivity.SetScreenSize(1280, 720);
+            using (ClientGame game = new ClientGame(new string[0]))
+            {
+                TBSGameManager gm = RunToStartMenu(game);
+                KeyboardState escape = new KeyboardState(Keys.Escape);
+                GamePadState back = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.Back);
+
+                // Escape, then the game pad's Back (the phone's Back key), each ask; No returns
+                // to the menu.
+                for (int i = 0; i < 2; ++i)
+                {
+                    Press(game, i == 0 ? escape : new KeyboardState(), i == 0 ? GamePadState.Default : back);
+                    Assert.IsType<DialogExitConfirm>(gm.GetCurrentDialog());
+                    Press(game, escape, GamePadState.Default);
+                    Assert.Null(gm.GetCurrentDialog());
+                    Assert.True(gm.GetCurrentScreen() is ScreenStart && gm.GetCurrentScreen().Enabled);
+                }
+            }
+            World.Finalize();
+        }
+
         [Fact]
         public void GameManagerMovesFromStartMenuToEveryScreenTheCodeNames()
         {
@@ -82,17 +140,7 @@ namespace TBS.Tests
                 gdm.PreferredBackBufferWidth = 1280;
                 gdm.PreferredBackBufferHeight = 720;
 
-                // The manager is made on the frame after the logo is drawn.
-                for (int i = 0; i < 5 && !(World.Instance.GameManager is TBSGameManager); ++i)
-                    game.RunOneFrame();
-                TBSGameManager gm = World.Instance.GameManager as TBSGameManager;
-                Assert.NotNull(gm);
-
-                // The logos pass on their own and the start screen comes up.
-                System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-                while (gm.GetCurrentScreen().Name != "StartMenu" && clock.Elapsed.TotalSeconds < 30)
-                    game.RunOneFrame();
-                Assert.Equal("StartMenu", gm.GetCurrentScreen().Name);
+                TBSGameManager gm = RunToStartMenu(game);
 
                 // The two logo screens play once, on the way to the start screen.
                 foreach (string name in ScreenNamesInCode().Where(n => n != "PublisherLogo" && n != "ScreenLogo"))

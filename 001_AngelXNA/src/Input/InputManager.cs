@@ -685,9 +685,11 @@ namespace AngelXNA.Input
             if (!table.TryGetValue(button, out list) || list.Count == 0)
                 return;
 
+            // Newest first, as the listeners are: a screen's Back opens its dialog before an
+            // older widget's Back looks for an open dialog.
             bool bExclusive = list.Exists(b => b.m_bExclusive);
             ButtonBinding[] bindings = list.ToArray();
-            for (int i = 0; i < bindings.Length; ++i)
+            for (int i = bindings.Length - 1; i >= 0; --i)
             {
                 if (bExclusive && !bindings[i].m_bExclusive)
                     continue;
