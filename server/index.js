@@ -48,6 +48,12 @@ async function main() {
     },
   });
   await server.start();
+  // The game sends an invite slot left empty as null ("I2": null). A create leaves nulls out, so
+  // PostgreSQL makes no column for them, and a later update that names one fails: the Session
+  // fields that may come as null are declared before the server answers.
+  const schema = await server.config.databaseController.loadSchema();
+  await schema.enforceClassExists('Session');
+  for (const field of ['I1', 'I2', 'I3']) await schema.enforceFieldExists('Session', field, 'String');
   const app = express();
   app.use('/1', server.app);
   app.listen(port, host, () => console.log(`parse-server listening on http://${host}:${port}/1/`));

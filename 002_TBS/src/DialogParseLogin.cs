@@ -296,6 +296,18 @@ namespace TBS
                 OpenResetPassword();
         }
 
+        /// <summary>
+        /// Enter and Space open the selected line as the game pad's button does; on a text box
+        /// they sign in.
+        /// </summary>
+        public override void OnSelectKeyDown(Object o, Keys key)
+        {
+            if (m_list.IsSelected(m_userTextBox) || m_list.IsSelected(m_pswdTextBox))
+                base.OnSelectKeyDown(o, key);
+            else
+                OnSelectButtonDown(o, InputManager.GamePadButton.A, (int)PlayerIndex);
+        }
+
         void OpenCreateUser()
         {
             m_bDone = true;

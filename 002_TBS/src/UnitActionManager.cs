@@ -199,6 +199,8 @@ namespace TBS
             else if (action.AutoSendNetPacket)
             {
                 action.SendNetPacket();
+                if (ScreenPlayLevel.IsAsyncGame)
+                    AsyncTurnLog.Instance.StartAction(action);
             }
             action.DoEnter();
         }

@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.Net.Http;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
 using AngelXNA.Net;
+using AngelXNA.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
@@ -17,6 +19,7 @@ namespace TBS.Tests
     [Collection("World")]
     public class AsyncGameUiTests
     {
+        private const string PASSWORD = "pw1234";
         private static readonly GameTime s_frame = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60));
 
         /// <summary>
@@ -44,10 +47,16 @@ namespace TBS.Tests
             }
         }
 
-        private static void RunUntil(ClientGame game, Func<bool> done, string what)
+        private static void Frames(ClientGame game, int count)
+        {
+            for (int i = 0; i < count; ++i)
+                game.RunOneFrame();
+        }
+
+        private static void RunUntil(ClientGame game, Func<bool> done, string what, int seconds = 20)
         {
             Stopwatch clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed.TotalSeconds < 20)
+            while (!done() && clock.Elapsed.TotalSeconds < seconds)
             {
                 game.RunOneFrame();
                 System.Threading.Thread.Sleep(10);
@@ -56,10 +65,12 @@ namespace TBS.Tests
         }
 
         [ParseServerFact]
-        public void ANewUserMadeInTheCreateUserDialogIsSignedInAndPlaysTheFirstTurnOfTheGameSheCreates()
+        public void ANewUserMadeFromTheSignInDialogPlaysAGameAtOnceAndHerTurnReachesTheInvitedPlayerAndHisComesBack()
         {
             string oldUrl = NetAsyncGameManager.ParseServerUrl;
-            string user = "ui" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 10);
+            string user = "ui" + tag;
+            string bob = "bob" + tag;
             string sessionId = null;
             World.Finalize();
             try
@@ -73,21 +84,29 @@ namespace TBS.Tests
                     TBSGameManager gm = World.Instance.GameManager as TBSGameManager;
                     Assert.NotNull(gm);
                     RunUntil(game, () => gm.GetCurrentScreen().Name == "StartMenu", "start screen");
-                    if (NetAsyncGameManager.IsParseSignedIn())
-                        NetAsyncGameManager.ParseSignOut();
+                    SignIn(game, bob, true);
+                    NetAsyncGameManager.ParseSignOut();
 
-                    // The dialog starts on the user name; Tab steps through name, e-mail,
-                    // password, password again, the two check boxes and the create button.
-                    gm.AddDialog(DialogParseCreateUser.Create(PlayerIndex.One));
-                    for (int i = 0; i < 10; ++i)
-                        game.RunOneFrame();
+                    // Enter on the sign-in dialog's "new user" line (after name, password and
+                    // the remember box) opens the create-user dialog.
+                    gm.AddDialog(DialogParseLogin.Create(PlayerIndex.One));
+                    Frames(game, 10);
+                    Press(game, Keys.Tab);
+                    Press(game, Keys.Tab);
+                    Press(game, Keys.Tab);
+                    Press(game, Keys.Enter);
+                    RunUntil(game, () => gm.GetCurrentDialog() is DialogParseCreateUser, "create-user dialog");
+                    Frames(game, 10);
+
+                    // It starts on the user name; Tab steps through name, e-mail, password,
+                    // password again, the two check boxes and the create button.
                     Type(game, user);
                     Press(game, Keys.Tab);
                     Type(game, user + "@example.com");
                     Press(game, Keys.Tab);
-                    Type(game, "pw1234");
+                    Type(game, PASSWORD);
                     Press(game, Keys.Tab);
-                    Type(game, "pw1234");
+                    Type(game, PASSWORD);
                     Press(game, Keys.Tab);
                     Press(game, Keys.Tab);
                     Press(game, Keys.Tab);
@@ -96,18 +115,43 @@ namespace TBS.Tests
                     RunUntil(game, () => NetAsyncGameManager.IsParseSignedIn(), "sign-up of " + user);
                     Assert.Equal(user, NetAsyncGameManager.ParseUserName);
 
-                    // She creates a game; she has no army yet, so its first turn is hers.
+                    // She makes a game for two against Bob; she has no army yet, so its first
+                    // turn is hers, at once.
+                    ScreenPlayLevel.MapFileName = "MP2\\mp2beach_1";
+                    ScreenPlayLevel.NumArmies = 2;
+                    ScreenAsyncGameList.NumCreatePlayers = 2;
+                    AsyncGameList.Instance.CreateInvite(bob);
                     AsyncGameList.Instance.CreateGame();
-                    RunUntil(game, () => AsyncGameList.Instance.Status != AsyncGameList.ListStatus.CreateGame, "create game");
-                    AsyncGameSession created = AsyncGameList.Instance.LastCreatedSession;
-                    Assert.NotNull(created);
-                    sessionId = created.SessionId;
-                    // The list screen fetches the list again; her game is in it, her turn first.
-                    AsyncGameList.Instance.UpdateList(gm.GetFirstSignedInGamer(), true);
-                    RunUntil(game, () => AsyncGameList.Instance.Status == AsyncGameList.ListStatus.Idle, "game list");
-                    AsyncGameSession listed = AsyncGameList.Instance.GetSessionById(created.SessionId);
-                    Assert.NotNull(listed);
-                    Assert.Equal(AsyncGameList.SessionStatus.PlayTurn, AsyncGameList.Instance.GetSessionStatus(listed));
+                    RunUntil(game, () => AsyncGameList.Instance.Status == AsyncGameList.ListStatus.Idle, "create game");
+                    sessionId = AsyncGameList.Instance.LastCreatedSession.SessionId;
+                    Assert.Equal(AsyncGameList.SessionStatus.PlayTurn, AsyncGameList.Instance.GetSessionStatus(AsyncGameList.Instance.LastCreatedSession));
+
+                    // Bob's seat, not yet taken, is a human seat: her turn goes out when it ends.
+                    ScreenPlayLevel play = PlayTurn(game, gm, sessionId);
+                    Assert.Equal(2, play.Players.Count);
+                    Assert.IsType<UnitOwner_Player>(play.Players[1]);
+                    Unit archer = play.Players[0].AliveUnits[2];
+                    Unit bobsArcher = play.Players[1].AliveUnits[2];
+                    int health = bobsArcher.Health;
+                    archer.ActionStart(UnitAction.Types.ATTACK, bobsArcher);
+                    RunUntil(game, () => !UnitActionManager.Instance.HasActions(), "attack");
+                    Assert.True(bobsArcher.Health < health);
+                    health = bobsArcher.Health;
+                    EndTurn(game, gm);
+                    Assert.Contains("\"L\":0", ServerRequest(HttpMethod.Get, "classes/Session/" + sessionId));
+                    Assert.Contains("\"count\":1", ServerRequest(HttpMethod.Get, "classes/SessionMsg?count=1&where=" + Uri.EscapeDataString("{\"session\":\"" + sessionId + "\"}")));
+
+                    // Bob's turn: her attack is played back, then his turn goes out.
+                    SignIn(game, bob, false);
+                    Assert.Equal(AsyncGameList.SessionStatus.PlayTurn, AsyncGameList.Instance.GetSessionStatus(AsyncGameList.Instance.GetSessionById(sessionId)));
+                    play = PlayTurn(game, gm, sessionId);
+                    Assert.Equal(1, play.GetCurrentPlayer().MapPlacement);
+                    Assert.Equal(health, play.Players[1].AliveUnits[2].Health);
+                    EndTurn(game, gm);
+                    Assert.Contains("\"L\":1", ServerRequest(HttpMethod.Get, "classes/Session/" + sessionId));
+
+                    SignIn(game, user, false);
+                    Assert.Equal(AsyncGameList.SessionStatus.PlayTurn, AsyncGameList.Instance.GetSessionStatus(AsyncGameList.Instance.GetSessionById(sessionId)));
                     NetAsyncGameManager.ParseSignOut();
                 }
             }
@@ -121,19 +165,73 @@ namespace TBS.Tests
             }
         }
 
+        private static void SignIn(ClientGame game, string user, bool bCreate)
+        {
+            if (NetAsyncGameManager.IsParseSignedIn())
+                NetAsyncGameManager.ParseSignOut();
+            if (bCreate)
+                NetAsyncGameManager.ParseCreateUser(user, PASSWORD, user + "@example.com");
+            else
+                NetAsyncGameManager.ParseSignIn(user, PASSWORD);
+            RunUntil(game, () => NetAsyncGameManager.IsParseSignedIn(), "sign-in of " + user);
+            AsyncGameList.Instance.UpdateList(World.Instance.GameManager.GetFirstSignedInGamer(), true);
+            RunUntil(game, () => AsyncGameList.Instance.Status == AsyncGameList.ListStatus.Idle, "game list of " + user);
+        }
+
+        /// <summary>
+        /// Plays the game from the list screen (Enter), takes the army offered first when there
+        /// is none yet, and waits in the level for the local player's turn.
+        /// </summary>
+        private static ScreenPlayLevel PlayTurn(ClientGame game, TBSGameManager gm, string sessionId)
+        {
+            gm.MoveTo("AsyncGameList");
+            RunUntil(game, () => ScreenAsyncGameList.GetSession() != null && ScreenAsyncGameList.GetSession().SessionId == sessionId
+                && AsyncGameList.Instance.Status == AsyncGameList.ListStatus.Idle, "game on the list");
+            Frames(game, 30);
+            Press(game, Keys.Enter);
+            RunUntil(game, () => gm.GetCurrentScreen() is ScreenArmySelect && !LoadingDisplay.Instance.IsActive, "army select");
+            Frames(game, 30);
+            Press(game, Keys.Enter);
+            Frames(game, 10);
+            Press(game, Keys.Enter);
+            RunUntil(game, () => gm.GetCurrentScreen() is ScreenPlayLevel && !LoadingDisplay.Instance.IsLoading, "level", 60);
+            Press(game, Keys.Enter);
+            ScreenPlayLevel play = (ScreenPlayLevel)gm.GetCurrentScreen();
+            RunUntil(game, () => play.GetMode() == ScreenPlayLevel.Mode.ROUND_PLAY && AsyncTurnLog.Instance.IsRecording, "own turn", 60);
+            Assert.Same(AsyncTurnLog.Instance.GetLocalUnitOwner(), play.GetCurrentPlayer());
+            return play;
+        }
+
+        /// <summary>
+        /// Ends the turn through the end-turn dialog and waits for the sent turn's dialog.
+        /// </summary>
+        private static void EndTurn(ClientGame game, TBSGameManager gm)
+        {
+            Press(game, Keys.Enter);
+            RunUntil(game, () => gm.GetCurrentDialog() is DialogEndTurn, "end turn dialog");
+            Press(game, Keys.Enter);
+            RunUntil(game, () => gm.GetCurrentDialog() is DialogAsyncTurnComplete, "turn complete dialog");
+            RunUntil(game, () => AsyncTurnLog.Instance.SendingTurn == AsyncTurnLog.SendTurnState.Success, "turn sent");
+        }
+
+        private static string ServerRequest(HttpMethod method, string path)
+        {
+            using (HttpClient http = new HttpClient())
+            {
+                HttpRequestMessage req = new HttpRequestMessage(method, Environment.GetEnvironmentVariable("TBS_PARSE_URL").TrimEnd('/') + "/" + path);
+                req.Headers.Add("X-Parse-Application-Id", WebRequester.ApplicationId);
+                if (!string.IsNullOrEmpty(WebRequester.RestApiKey))
+                    req.Headers.Add("X-Parse-REST-API-Key", WebRequester.RestApiKey);
+                using (HttpResponseMessage answer = http.Send(req))
+                    return answer.Content.ReadAsStringAsync().Result;
+            }
+        }
+
         private static void DeleteSession(string sessionId)
         {
             try
             {
-                using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
-                {
-                    System.Net.Http.HttpRequestMessage req = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Delete,
-                        Environment.GetEnvironmentVariable("TBS_PARSE_URL").TrimEnd('/') + "/classes/Session/" + sessionId);
-                    req.Headers.Add("X-Parse-Application-Id", WebRequester.ApplicationId);
-                    if (!string.IsNullOrEmpty(WebRequester.RestApiKey))
-                        req.Headers.Add("X-Parse-REST-API-Key", WebRequester.RestApiKey);
-                    http.Send(req).Dispose();
-                }
+                ServerRequest(HttpMethod.Delete, "classes/Session/" + sessionId);
             }
             catch (Exception)
             {

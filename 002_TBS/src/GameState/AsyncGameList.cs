@@ -379,6 +379,7 @@ namespace TBS
             }
 
             m_pendingRequests = invites.Count;
+            List<AsyncGameSession> joinedGames = new List<AsyncGameSession>();
             foreach (NetAsyncGameManager.InviteMessage invite in invites)
             {
                 string msgId = invite.m_msgId;
@@ -387,15 +388,28 @@ namespace TBS
                     if (joined != null)
                     {
                         mgr.DeleteUserMessage(msgId);
-                        UpdateSessionState(joined);
+                        joinedGames.Add(joined);
                     }
                     if (--m_pendingRequests <= 0)
-                    {
-                        SortSessions();
-                        m_status = ListStatus.Idle;
-                    }
+                        FetchGameData(joinedGames);
                 });
             }
+        }
+
+        /// <summary>
+        /// A game just made or joined comes back without its game data (a join answers with the
+        /// roster alone): the list is fetched once more, which reads it into the same objects,
+        /// before the request ends.
+        /// </summary>
+        private void FetchGameData(List<AsyncGameSession> games)
+        {
+            Manager.GetAsyncGameSessions(NetAsyncGameManager.ParseUserObjId, delegate(List<AsyncGameSession> sessions)
+            {
+                foreach (AsyncGameSession s in games)
+                    UpdateSessionState(s);
+                SortSessions();
+                m_status = ListStatus.Idle;
+            });
         }
 
         /// <summary>
@@ -494,15 +508,13 @@ namespace TBS
             }
 
             LastCreatedSession = created;
-            UpdateSessionState(created);
-            SortSessions();
 
             SignedInGamer gamer = World.Instance.GameManager.GetFirstSignedInGamer();
             string from = gamer != null ? gamer.Gamertag : NetAsyncGameManager.ParseUserName;
             foreach (string to in invites)
                 mgr.SendInvite(from, to, created, null);
             m_invites.Clear();
-            m_status = ListStatus.Idle;
+            FetchGameData(new List<AsyncGameSession> { created });
         }
 
         /// <summary>

@@ -77,6 +77,7 @@ namespace TBS
         private float m_playbackEndTimer;
         private bool m_bPlaying;
         private Dictionary<Actor, EndState> m_endStates = new Dictionary<Actor, EndState>();
+        private List<TBSPlayer> m_seatPlayers = new List<TBSPlayer>();
 
         private SendTurnState m_sendState = SendTurnState.Playing;
         private bool m_bNeedsTurnSend;
@@ -199,13 +200,55 @@ namespace TBS
             m_sendState = SendTurnState.Playing;
             m_bNeedsTurnSend = false;
             ErrorMapSaveNoSessionUpdate = false;
+            RemoveSeatPlayers();
 
-            if (session == null || session.LastMessages == null)
+            if (session == null)
+                return;
+            AddSeatPlayers(session);
+            if (session.LastMessages == null)
                 return;
 
             List<AsyncGameMessage> messages = new List<AsyncGameMessage>(session.LastMessages);
             messages.Sort(AsyncMessageComparer.Instance);
             m_playback.AddRange(CollectPlayback(messages, AsyncGameList.Instance.Xuid));
+        }
+
+        /// <summary>
+        /// The level seats the confirmed players of the player list and gives the other armies to
+        /// AIs: the game's other players and its open seats join the list as confirmed players
+        /// with their army and team from the start data, in seat order.
+        /// </summary>
+        private void AddSeatPlayers(AsyncGameSession session)
+        {
+            TBSAsyncBlob_StartGame data = GetStartData();
+            if (data == null)
+                return;
+            for (int seat = 0; seat < session.MaxPlayers; ++seat)
+            {
+                AsyncPlayer p = session.GetPlayerBySeatIndex(seat);
+                if (p != null && p == GetLocalAsyncPlayer())
+                    continue;
+                if (p == null)
+                {
+                    p = new AsyncPlayer();
+                    p.SeatIndex = seat;
+                }
+                TBSPlayer player = new TBSPlayer();
+                player.Name = p.Gamertag;
+                TBSPlayerList.Instance.AddInvalidPlayer(player);
+                player.State = TBSPlayer.PlayerState.CONFIRMED;
+                player.Army = data.GetPlayerArmy(p);
+                player.Team = data.GetPlayerTeam(p);
+                m_seatPlayers.Add(player);
+            }
+            TBSPlayerList.Instance.SortAsyncPlayers();
+        }
+
+        private void RemoveSeatPlayers()
+        {
+            foreach (TBSPlayer player in m_seatPlayers)
+                TBSPlayerList.Instance.RemovePlayer(player);
+            m_seatPlayers.Clear();
         }
 
         /// <summary>
@@ -276,7 +319,7 @@ namespace TBS
         }
 
         /// <summary>
-        /// The level is left.
+        /// The level is left; a restart keeps the game's players.
         /// </summary>
         public void EndGame()
         {
@@ -285,6 +328,8 @@ namespace TBS
             m_bPlaying = false;
             m_playback.Clear();
             m_endStates.Clear();
+            if (!ScreenPlayLevel.IsRestartingMap)
+                RemoveSeatPlayers();
         }
 
         /// <summary>
@@ -317,9 +362,12 @@ namespace TBS
         /// </summary>
         public void StartTurn(UnitOwner owner)
         {
-            if (!IsInGame || m_bPlaying)
+            if (!IsInGame || owner == null || owner != GetLocalUnitOwner())
                 return;
-            if (owner != null && owner == GetLocalUnitOwner() && !m_bRecording)
+            // The turns played back lead up to the local player's.
+            if (m_bPlaying && m_playbackIndex >= m_playback.Count)
+                StopPlayback();
+            if (!m_bPlaying && !m_bRecording)
             {
                 m_bRecording = true;
                 m_recordTime = 0.0f;
@@ -335,6 +383,11 @@ namespace TBS
         {
             if (!IsInGame || !m_bRecording || nextOwner == null)
                 return false;
+            // The turn's end is logged as an empty packet; played back, it ends that turn.
+            RecordedPacket end = new RecordedPacket();
+            end.m_time = m_recordTime;
+            end.m_data = new byte[0];
+            m_recorded.Add(end);
             if (nextOwner == GetLocalUnitOwner() || nextOwner is UnitOwner_AI)
                 return false;
 
@@ -345,11 +398,12 @@ namespace TBS
         }
 
         /// <summary>
-        /// The game is over for the local player: the last turn goes out with it.
+        /// The game is over for the local player: the last turn goes out with it. A turn EndTurn
+        /// has just sent suspends the level the same way; the game goes on.
         /// </summary>
         public void FinishGame()
         {
-            if (!IsInGame)
+            if (!IsInGame || m_sendState != SendTurnState.Playing)
                 return;
             TBSAsyncBlob_StartGame data = GetStartData();
             AsyncPlayer me = GetLocalAsyncPlayer();
@@ -393,7 +447,7 @@ namespace TBS
         }
 
         /// <summary>
-        /// Actions that do not send their own packet in an async game are recorded as they start.
+        /// Actions are recorded as they start.
         /// </summary>
         public void StartAction(UnitAction action)
         {
@@ -588,16 +642,27 @@ namespace TBS
             {
                 m_playbackEndTimer -= dt;
                 if (m_playbackEndTimer <= 0.0f)
-                {
-                    m_bPlaying = false;
-                    m_playback.Clear();
-                    m_endStates.Clear();
-                }
+                    StopPlayback();
             }
+        }
+
+        private void StopPlayback()
+        {
+            m_bPlaying = false;
+            m_playback.Clear();
+            m_endStates.Clear();
         }
 
         private void Dispatch(byte[] data)
         {
+            if (data.Length == 0)
+            {
+                ScreenPlayLevel level = World.Instance.GameManager.GetScreen("PlayMap") as ScreenPlayLevel;
+                UnitOwner owner = level != null ? level.GetCurrentPlayer() : null;
+                if (owner != null)
+                    owner.SetWantsEndTurn();
+                return;
+            }
             using (MemoryStream ms = new MemoryStream(data))
             {
                 TBSNetPacket pkt;
