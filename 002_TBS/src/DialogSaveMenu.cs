@@ -318,20 +318,19 @@ namespace TBS
                     bool success = false;
                     try
                     {
-                        Platform.Instance.BeginShowKeyboardInput(0, AllResources.DLG_SAVE_KYBD_TITLE, AllResources.DLG_SAVE_KYBD_DESC, AllResources.DLG_SAVE_KYBD_DEFAULT, new AsyncCallback(OnSaveNameEntered), this);
-                        success = true;
+                        success = Platform.Instance.BeginShowKeyboardInput(0, AllResources.DLG_SAVE_KYBD_TITLE, AllResources.DLG_SAVE_KYBD_DESC, AllResources.DLG_SAVE_KYBD_DEFAULT, new AsyncCallback(OnSaveNameEntered), this) != null;
                     }
                     catch
+                    {
+                    }
+                    
+                    if (!success)
                     {
                         // If the keyboard cannot be shown, the save goes ahead with the default
                         // name.
                         SaveDescription = AllResources.DLG_SAVE_KYBD_DEFAULT;
                         World.Instance.GameManager.AddDialogDeferred(DialogSaveInProgress.Create());
                         DialogPauseMenu.SaveWhilePaused = true;
-                    }
-                    
-                    if (!success)
-                    {
                         try
                         {
                             Platform.Instance.ShowSignIn(1, false);

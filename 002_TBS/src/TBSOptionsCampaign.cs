@@ -154,14 +154,13 @@ namespace TBS
         }
 
         /// <summary>
-        /// Locks every level but the first and forgets all bests.
+        /// Locks every level and forgets all bests.
         /// </summary>
         public void ResetCampaignLevels()
         {
             CampaignData = new CampaignLevelData[NUM_CAMPAIGN_LEVELS];
             for (int i = 0; i < CampaignData.Length; ++i)
                 CampaignData[i] = new CampaignLevelData();
-            CampaignData[0].m_bUnlocked = true;
             Progress.Clear();
         }
 

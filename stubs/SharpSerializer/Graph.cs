@@ -451,7 +451,8 @@ namespace Polenter.Serialization.Core
 
         /// <summary>
         /// Sets the stored properties (or struct fields) on a new instance; names the type no
-        /// longer has are skipped. Returns the instance (a boxed struct for value types).
+        /// longer has, and properties stored as null, are skipped. Returns the instance (a boxed
+        /// struct for value types).
         /// </summary>
         private object FillProperties(Node node, object obj, Type type)
         {
@@ -487,6 +488,9 @@ namespace Polenter.Serialization.Core
                     ToObject(child, null);
                     continue;
                 }
+                // A property stored as null keeps what the constructor set.
+                if (child.Kind == NodeKind.Null)
+                    continue;
                 if (p.GetSetMethod() == null)
                 {
                     object current = p.GetValue(obj, null);

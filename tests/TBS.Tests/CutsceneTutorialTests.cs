@@ -96,7 +96,7 @@ namespace TBS.Tests
         }
 
         /// <summary>
-        /// Start menu, Down and Enter (campaign), Down and Enter (new campaign), Enter (confirm):
+        /// On a profile with no campaign started, start menu, Down and Enter (campaign), Enter (New):
         /// the intro cutscene plays to its end and hands over to the world map; Enter there and
         /// on the loading screen starts the first level, whose script runs its opening: its
         /// speech bubbles wait for the player (text set not to advance by itself) and go on at
@@ -112,9 +112,10 @@ namespace TBS.Tests
                 Assert.True(RunUntil(game, () => gm.GetCurrentScreen() is ScreenStart && gm.GetCurrentScreen().Enabled, 2000));
                 RunUntil(game, () => false, 30);
                 TBSOptionsCampaign.Instance.AdvanceText = TBSOptionsCampaign.AutoAdvanceText.NoAdvance;
+                TBSOptionsCampaign.Instance.ResetCampaignLevels();
 
                 bool bIntroSeen = false;
-                foreach (Keys k in new[] { Keys.Down, Keys.Enter, Keys.Down, Keys.Enter, Keys.Enter })
+                foreach (Keys k in new[] { Keys.Down, Keys.Enter, Keys.Enter })
                 {
                     Key(game, k);
                     RunUntil(game, () => (bIntroSeen |= gm.GetCurrentScreen() is ScreenCutsceneIntro) && false, 20);

@@ -135,7 +135,7 @@ namespace TBS.Tests
             Assert.Equal(TBSOptionsCampaign.AutoAdvanceText.NoAdvance, loaded.AdvanceText);
             Assert.Equal(Keys.F, loaded.Key_Attack);
             Assert.Equal(TBSOptionsCampaign.NUM_CAMPAIGN_LEVELS, loaded.CampaignData.Length);
-            Assert.True(loaded.CampaignData[0].m_bUnlocked);
+            Assert.False(loaded.CampaignData[0].m_bUnlocked);
             Assert.True(loaded.CampaignData[3].m_bUnlocked);
             Assert.False(loaded.CampaignData[4].m_bUnlocked);
             Assert.Equal(7, loaded.CampaignData[3].m_bestRounds);

@@ -67,6 +67,7 @@ namespace AngelXNA.Actors
 
         [Browsable(false)]
         [XmlIgnore]
+        [Polenter.Serialization.ExcludeFromSerialization]
         public Sprite SpriteObject
         {
             get { return m_sprite; }
