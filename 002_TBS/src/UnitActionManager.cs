@@ -63,7 +63,7 @@ namespace TBS
         }
 
         /// <summary>
-        /// Queues an action replayed from a peer; its packet is handed to the action before it starts
+        /// Queues an action replayed from a peer; its packet is handed to the action as it starts
         /// and the action is not sent back out.
         /// </summary>
         public void AddNet(UnitAction action, Unit instigator, ITargetable target, NetPkt_UnitAction pkt)
@@ -192,6 +192,9 @@ namespace TBS
             SetTarget(action, entry.m_target);
 
             m_current = entry;
+            // Enter rolls the outcome (an attack's misses): the packet sent takes it from the
+            // action, the packet received overwrites it.
+            action.DoEnter();
             if (entry.m_netPkt != null)
             {
                 action.NetSetup(entry.m_netPkt);
@@ -202,7 +205,6 @@ namespace TBS
                 if (ScreenPlayLevel.IsAsyncGame)
                     AsyncTurnLog.Instance.StartAction(action);
             }
-            action.DoEnter();
         }
 
         private void Finish()
@@ -210,6 +212,8 @@ namespace TBS
             Entry entry = m_current;
             m_current = null;
             entry.m_action.DoExit();
+            if (ScreenPlayLevel.IsAsyncGame)
+                AsyncTurnLog.Instance.EndAction(entry.m_action);
         }
 
         private static void SetTarget(UnitAction action, ITargetable target)

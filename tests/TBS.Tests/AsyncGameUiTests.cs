@@ -20,6 +20,9 @@ namespace TBS.Tests
     public class AsyncGameUiTests
     {
         private const string PASSWORD = "pw1234";
+        // The first miss roll of an attack hits with one seed and misses with the other.
+        private const int HIT_SEED = 0;
+        private const int MISS_SEED = 58;
         private static readonly GameTime s_frame = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60));
 
         /// <summary>
@@ -130,28 +133,52 @@ namespace TBS.Tests
                     ScreenPlayLevel play = PlayTurn(game, gm, sessionId);
                     Assert.Equal(2, play.Players.Count);
                     Assert.IsType<UnitOwner_Player>(play.Players[1]);
-                    Unit archer = play.Players[0].AliveUnits[2];
-                    Unit bobsArcher = play.Players[1].AliveUnits[2];
-                    int health = bobsArcher.Health;
-                    archer.ActionStart(UnitAction.Types.ATTACK, bobsArcher);
+                    // The placeholder map sets the armies far apart: her infantry is put beside
+                    // Bob's, and its blow knocks his back.
+                    Unit inf = play.Players[0].AliveUnits[1];
+                    Unit bobsInf = play.Players[1].AliveUnits[1];
+                    inf.Position = bobsInf.Position - new Vector2(6, 0);
+                    inf.Body.Position = inf.Position + inf.CollisionOffset;
+                    int health = bobsInf.Health;
+                    Vector2 start = bobsInf.Position;
+                    UnitAction_Attack.RandomSeed(HIT_SEED);
+                    inf.ActionStart(UnitAction.Types.ATTACK, bobsInf);
                     RunUntil(game, () => !UnitActionManager.Instance.HasActions(), "attack");
-                    Assert.True(bobsArcher.Health < health);
-                    health = bobsArcher.Health;
+                    Assert.True(bobsInf.Health < health && bobsInf.Position != start);
+                    health = bobsInf.Health;
+                    Vector2 infPos = inf.Position;
+                    Vector2 bobsInfPos = bobsInf.Position;
                     EndTurn(game, gm);
                     Assert.Contains("\"L\":0", ServerRequest(HttpMethod.Get, "classes/Session/" + sessionId));
                     Assert.Contains("\"count\":1", ServerRequest(HttpMethod.Get, "classes/SessionMsg?count=1&where=" + Uri.EscapeDataString("{\"session\":\"" + sessionId + "\"}")));
 
-                    // Bob's turn: her attack is played back, then his turn goes out.
+                    // Bob's turn: her move and attack are played back, then his turn goes out.
                     SignIn(game, bob, false);
                     Assert.Equal(AsyncGameList.SessionStatus.PlayTurn, AsyncGameList.Instance.GetSessionStatus(AsyncGameList.Instance.GetSessionById(sessionId)));
                     play = PlayTurn(game, gm, sessionId);
                     Assert.Equal(1, play.GetCurrentPlayer().MapPlacement);
-                    Assert.Equal(health, play.Players[1].AliveUnits[2].Health);
+                    Assert.Equal(health, play.Players[1].AliveUnits[1].Health);
+                    Assert.True(Vector2.Distance(infPos, play.Players[0].AliveUnits[1].Position) < 0.01f);
+                    Assert.True(Vector2.Distance(bobsInfPos, play.Players[1].AliveUnits[1].Position) < 0.01f);
+                    Unit archer = play.Players[0].AliveUnits[2];
+                    health = archer.Health;
+                    UnitAction_Attack.RandomSeed(HIT_SEED);
+                    play.Players[1].AliveUnits[2].ActionStart(UnitAction.Types.ATTACK, archer);
+                    RunUntil(game, () => !UnitActionManager.Instance.HasActions(), "attack");
+                    Assert.True(archer.Health < health);
+                    health = archer.Health;
                     EndTurn(game, gm);
                     Assert.Contains("\"L\":1", ServerRequest(HttpMethod.Get, "classes/Session/" + sessionId));
 
+                    // Her turn again: the game opens from her save, his attack is played back,
+                    // and her next turn goes out.
                     SignIn(game, user, false);
                     Assert.Equal(AsyncGameList.SessionStatus.PlayTurn, AsyncGameList.Instance.GetSessionStatus(AsyncGameList.Instance.GetSessionById(sessionId)));
+                    play = PlayTurn(game, gm, sessionId);
+                    Assert.Equal(health, play.Players[0].AliveUnits[2].Health);
+                    EndTurn(game, gm);
+                    Assert.Contains("\"L\":0", ServerRequest(HttpMethod.Get, "classes/Session/" + sessionId));
+                    Assert.Contains("\"count\":3", ServerRequest(HttpMethod.Get, "classes/SessionMsg?count=1&where=" + Uri.EscapeDataString("{\"session\":\"" + sessionId + "\"}")));
                     NetAsyncGameManager.ParseSignOut();
                 }
             }
@@ -180,20 +207,25 @@ namespace TBS.Tests
 
         /// <summary>
         /// Plays the game from the list screen (Enter), takes the army offered first when there
-        /// is none yet, and waits in the level for the local player's turn.
+        /// is none yet, and waits in the level for the local player's turn. An attack played
+        /// back would miss by this side's own roll: it must take the sender's.
         /// </summary>
         private static ScreenPlayLevel PlayTurn(ClientGame game, TBSGameManager gm, string sessionId)
         {
+            UnitAction_Attack.RandomSeed(MISS_SEED);
             gm.MoveTo("AsyncGameList");
             RunUntil(game, () => ScreenAsyncGameList.GetSession() != null && ScreenAsyncGameList.GetSession().SessionId == sessionId
                 && AsyncGameList.Instance.Status == AsyncGameList.ListStatus.Idle, "game on the list");
             Frames(game, 30);
             Press(game, Keys.Enter);
-            RunUntil(game, () => gm.GetCurrentScreen() is ScreenArmySelect && !LoadingDisplay.Instance.IsActive, "army select");
-            Frames(game, 30);
-            Press(game, Keys.Enter);
-            Frames(game, 10);
-            Press(game, Keys.Enter);
+            RunUntil(game, () => gm.GetCurrentScreen() is ScreenArmySelect && !LoadingDisplay.Instance.IsActive || gm.GetCurrentScreen() is ScreenPlayLevel, "army select or level");
+            if (gm.GetCurrentScreen() is ScreenArmySelect)
+            {
+                Frames(game, 30);
+                Press(game, Keys.Enter);
+                Frames(game, 10);
+                Press(game, Keys.Enter);
+            }
             RunUntil(game, () => gm.GetCurrentScreen() is ScreenPlayLevel && !LoadingDisplay.Instance.IsLoading, "level", 60);
             Press(game, Keys.Enter);
             ScreenPlayLevel play = (ScreenPlayLevel)gm.GetCurrentScreen();

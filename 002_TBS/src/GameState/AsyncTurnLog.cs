@@ -68,7 +68,10 @@ namespace TBS
         private AsyncGameSession m_session;
         private bool m_bInGame;
         private bool m_bRecording;
-        private float m_recordTime;
+        private float m_recordStart;
+        private Dictionary<Unit, Vector2> m_unitPositions = new Dictionary<Unit, Vector2>();
+        private UnitAction m_recordedAction;
+        private int m_recordedActionIndex;
         private List<RecordedPacket> m_recorded = new List<RecordedPacket>();
 
         private List<RecordedPacket> m_playback = new List<RecordedPacket>();
@@ -338,7 +341,7 @@ namespace TBS
         public void RestartMap()
         {
             m_recorded.Clear();
-            m_recordTime = 0.0f;
+            m_recordStart = World.Instance.GetElapsedSeconds();
             m_endStates.Clear();
         }
 
@@ -370,8 +373,10 @@ namespace TBS
             if (!m_bPlaying && !m_bRecording)
             {
                 m_bRecording = true;
-                m_recordTime = 0.0f;
+                m_recordStart = World.Instance.GetElapsedSeconds();
                 m_recorded.Clear();
+                m_unitPositions.Clear();
+                RecordMoves(false);
             }
         }
 
@@ -384,8 +389,9 @@ namespace TBS
             if (!IsInGame || !m_bRecording || nextOwner == null)
                 return false;
             // The turn's end is logged as an empty packet; played back, it ends that turn.
+            RecordMoves(true);
             RecordedPacket end = new RecordedPacket();
-            end.m_time = m_recordTime;
+            end.m_time = World.Instance.GetElapsedSeconds() - m_recordStart;
             end.m_data = new byte[0];
             m_recorded.Add(end);
             if (nextOwner == GetLocalUnitOwner() || nextOwner is UnitOwner_AI)
@@ -433,27 +439,78 @@ namespace TBS
                 return;
             TBSNetPacket.DataType oldData = pkt.Data;
             pkt.Data = TBSNetPacket.DataType.Async;
+            RecordedPacket r = new RecordedPacket();
+            r.m_time = World.Instance.GetElapsedSeconds() - m_recordStart;
+            r.m_data = WritePacket(pkt);
+            m_recorded.Add(r);
+            pkt.Data = oldData;
+        }
+
+        private static byte[] WritePacket(TBSNetPacket pkt)
+        {
             using (MemoryStream ms = new MemoryStream())
             {
                 BinaryWriter w = new BinaryWriter(ms);
                 pkt.Write(w);
                 w.Flush();
-                RecordedPacket r = new RecordedPacket();
-                r.m_time = m_recordTime;
-                r.m_data = ms.ToArray();
-                m_recorded.Add(r);
+                return ms.ToArray();
             }
-            pkt.Data = oldData;
         }
 
         /// <summary>
-        /// Actions are recorded as they start.
+        /// Actions are recorded as they start, after the moves that led up to them.
         /// </summary>
         public void StartAction(UnitAction action)
         {
             if (action == null || !m_bRecording)
                 return;
+            RecordMoves(true);
             RecordPacket(action.CreateNetPacket(), true);
+            m_recordedAction = action;
+            m_recordedActionIndex = m_recorded.Count - 1;
+        }
+
+        /// <summary>
+        /// The recorded action is over: its packet takes where its target ended up, and its health
+        /// (254: it fell), which the playback gives the target.
+        /// </summary>
+        public void EndAction(UnitAction action)
+        {
+            Unit target = action.TargetUnit;
+            if (action != m_recordedAction || !m_bRecording || target == null || m_recordedActionIndex >= m_recorded.Count)
+                return;
+            m_recordedAction = null;
+            RecordedPacket r = m_recorded[m_recordedActionIndex];
+            NetPkt_UnitAction pkt;
+            using (MemoryStream ms = new MemoryStream(r.m_data))
+                pkt = TBSNetPacket.ReadAsync(new BinaryReader(ms)) as NetPkt_UnitAction;
+            if (pkt == null || !pkt.UseEndState())
+                return;
+            pkt.m_targetEndPos = target.Position;
+            pkt.m_targetEndHealth = target.FellToDeath || target.GetMode() == Unit.Modes.FALLING
+                ? NetPkt_UnitAction.TARGET_FALL : (byte)Math.Max(0, Math.Min(253, target.Health));
+            r.m_data = WritePacket(pkt);
+            m_recorded[m_recordedActionIndex] = r;
+        }
+
+        /// <summary>
+        /// The local units that stand elsewhere than last noted are noted, and with bRecord
+        /// their moves there are recorded.
+        /// </summary>
+        private void RecordMoves(bool bRecord)
+        {
+            UnitOwner local = GetLocalUnitOwner();
+            if (local == null)
+                return;
+            foreach (Unit u in local.AliveUnits)
+            {
+                Vector2 pos;
+                if (m_unitPositions.TryGetValue(u, out pos) && pos == u.Position)
+                    continue;
+                m_unitPositions[u] = u.Position;
+                if (bRecord)
+                    RecordPacket(NetPkt_UnitMove.Create(u, false));
+            }
         }
 
         /// <summary>
@@ -625,9 +682,6 @@ namespace TBS
 
         public void Update(float dt)
         {
-            if (m_bRecording)
-                m_recordTime += dt;
-
             if (!m_bPlaying)
                 return;
 
