@@ -2,6 +2,9 @@
 # Builds and runs the tests. Each test that starts the game (its own window and graphics device) runs in a
 # process of its own, since the engine keeps device-bound render states and effects in statics.
 cd "$(dirname "$0")/.."
+# The games of one run keep their saves and profile in a folder of their own, so no earlier run's sign-in or
+# saves change what a test sees.
+export TBS_SAVE_DIR=$(mktemp -d)
 dotnet build tests/TBS.Tests/TBS.Tests.csproj -v q -clp:NoSummary || exit 1
 game=$(grep -l "new ClientGame(" tests/TBS.Tests/*.cs | xargs -n1 basename | sed 's/\.cs$//')
 all=$(dotnet test tests/TBS.Tests/TBS.Tests.csproj --no-build --list-tests 2>/dev/null | sed -n 's/^    \(TBS\.Tests\.[A-Za-z0-9_.]*\)$/\1/p')
