@@ -1,93 +1,83 @@
-using System;
+using System.IO;
 using AngelXNA.Infrastructure;
-using AngelXNA.Input;
 using AngelXNA.UI;
-using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Input.Touch;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace TBS.Tests
 {
     [Collection("World")]
     public class CampaignTests
     {
-        private readonly ITestOutputHelper m_out;
-
-        public CampaignTests(ITestOutputHelper output)
-        {
-            m_out = output;
-        }
-
-        private static void Frames(ClientGame game, int count)
-        {
-            for (int i = 0; i < count; ++i)
-                game.RunOneFrame();
-        }
-
-        private static void Key(ClientGame game, Keys key)
-        {
-            GameTime t = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60.0));
-            InputManager.Instance.Update(t, new KeyboardState(key), new MouseState(), new GamePadState[4], new TouchCollection());
-            InputManager.Instance.Update(t, new KeyboardState(), new MouseState(), new GamePadState[4], new TouchCollection());
-            Frames(game, 2);
-        }
-
-        private static bool WaitFor(ClientGame game, Func<bool> done, int maxFrames)
-        {
-            for (int i = 0; i < maxFrames; ++i)
-            {
-                if (done())
-                    return true;
-                game.RunOneFrame();
-            }
-            return done();
-        }
-
-        private static T Current<T>() where T : Screen
-        {
-            return World.Instance.GameManager.GetCurrentScreen() as T;
-        }
-
         /// <summary>
-        /// Campaign select, world map, the first level: it loads with both armies, the shrine and
-        /// the skull, and play (or the level's script) starts with the player's army.
+        /// The campaign played through the world map's own map list: campaign select opens the
+        /// world map, Enter starts the selected map (a missing level file ends in the load error
+        /// dialog), the story-forward key (N) takes the map's script to its end, where MoveTo and
+        /// UseCamera log each actor, mark or camera they look up and miss, and the won map
+        /// unlocks the next marker, which Right selects. After the last map the ending cutscene
+        /// plays.
         /// </summary>
         [Fact]
-        public void FirstCampaignLevelLoadsFromTheWorldMapWithBothArmiesAShrineAndASkull()
+        public void EveryCampaignMapLoadsFromTheWorldMapAndItsScriptRunsToItsEndFindingEveryName()
         {
-            World.Finalize();
-            skullsoftheshogun.droid.MainActivity.SetScreenSize(1280, 720);
-            using (ClientGame game = new ClientGame(new string[0]))
+            // The full game: in trial mode only the second map unlocks.
+            Guide.SimulateTrialMode = false;
+            TextWriter stdout = System.Console.Out;
+            StringWriter log = new StringWriter();
+            TBSGameManager gm;
+            try
             {
-                for (int i = 0; i < 5 && !(World.Instance.GameManager is TBSGameManager); ++i)
-                    game.RunOneFrame();
-                TBSGameManager gm = World.Instance.GameManager as TBSGameManager;
-                Assert.NotNull(gm);
+                using (ClientGame game = CutsceneTutorialTests.StartGame(out gm))
+                {
+                    Assert.True(CutsceneTutorialTests.RunUntil(game, () => gm.GetCurrentScreen() is ScreenStart && gm.GetCurrentScreen().Enabled, 2000));
+                    TBSOptionsCampaign.Instance.AdvanceText = TBSOptionsCampaign.AutoAdvanceText.Fast;
+                    gm.MoveTo("SinglePlayerSelect");
+                    CutsceneTutorialTests.RunUntil(game, () => false, 30);
+                    CutsceneTutorialTests.Key(game, Keys.Enter);
+                    System.Console.SetOut(log);
 
-                Assert.True(WaitFor(game, () => Current<ScreenStart>() != null, 1200));
-                // The start menu's campaign entry.
-                gm.MoveTo("SinglePlayerSelect");
-                Frames(game, 30);
-                Key(game, Keys.Enter);
-                Assert.True(WaitFor(game, () => Current<ScreenWorldMap>() != null && !LoadingDisplay.Instance.IsActive, 1200));
-                Frames(game, 30);
-                Key(game, Keys.Enter);
-                Assert.True(WaitFor(game, () => Current<ScreenPlayLevel>() != null && !LoadingDisplay.Instance.IsLoading, 1200));
-                Key(game, Keys.Enter);
-                ScreenPlayLevel play = Current<ScreenPlayLevel>();
-                // The level's script or the first turn takes over once the round has been shown.
-                Assert.True(WaitFor(game, () => play.GetMode() == ScreenPlayLevel.Mode.ROUND_PLAY || play.GetMode() == ScreenPlayLevel.Mode.ROUND_SCRIPT_ONLY, 900));
+                    int map = 0;
+                    for (; map < 24 && !(gm.GetCurrentScreen() is ScreenCutsceneEnding); ++map)
+                    {
+                        Assert.True(CutsceneTutorialTests.RunUntil(game, () => gm.GetCurrentScreen() is ScreenWorldMap && !LoadingDisplay.Instance.IsActive, 600));
+                        // The hint dialogs the world map opens on the way back are closed.
+                        for (int k = 0; k < 5 && gm.GetCurrentDialog() != null; ++k)
+                            CutsceneTutorialTests.Key(game, Keys.Escape);
+                        // The marker the won map unlocks takes a moment to open.
+                        for (int k = 0; k < 30 && ScreenWorldMap.CurrentMapIndex != map; ++k)
+                        {
+                            CutsceneTutorialTests.Key(game, ScreenWorldMap.CurrentMapIndex < map ? Keys.Right : Keys.Left);
+                            CutsceneTutorialTests.RunUntil(game, () => false, 5);
+                        }
+                        Assert.Equal(map, ScreenWorldMap.CurrentMapIndex);
 
-                UnitOwner me = play.GetCurrentPlayer();
-                Assert.IsType<UnitOwner_Player>(me);
-                Assert.Equal(3, me.AliveUnits.Count);
-                Assert.Single(me.Opponents);
-                Assert.IsType<UnitOwner_AI>(me.Opponents[0]);
-                Assert.Equal(3, me.Opponents[0].AliveUnits.Count);
-                Assert.Single(Skull.Skulls);
-                Assert.Contains(AngelXNA.Level.Map.Instance.CurrentPage.AllActors, a => a is Shrine);
+                        CutsceneTutorialTests.Key(game, Keys.Enter);
+                        bool bLoaded = CutsceneTutorialTests.RunUntil(game, () => gm.GetCurrentDialog() is DialogLoadGameError ||
+                            (gm.GetCurrentScreen() is ScreenPlayLevel && !LoadingDisplay.Instance.IsLoading && ScreenPlayLevel.MapScript != null), 600);
+                        Assert.True(bLoaded && !(gm.GetCurrentDialog() is DialogLoadGameError), "no level file " + ScreenPlayLevel.MapFileName);
+
+                        // N goes from bookmark to bookmark; Enter starts the level and moves on
+                        // the speech bubbles after the last bookmark.
+                        for (int k = 0; k < 300 && !(gm.GetCurrentDialog() is DialogSPGameOver); ++k)
+                        {
+                            CutsceneTutorialTests.Key(game, k % 2 == 0 ? Keys.Enter : Keys.N);
+                            CutsceneTutorialTests.Step(game);
+                        }
+                        Assert.True(gm.GetCurrentDialog() is DialogSPGameOver, ScreenPlayLevel.MapFileName + ": " + gm.GetCurrentScreen().Name + " " + gm.GetCurrentDialog());
+                        string missing = System.Array.Find(log.ToString().Split('\n'), l => l.Contains("couldn't find") || l.Contains("could not find"));
+                        Assert.True(missing == null, ScreenPlayLevel.MapFileName + ": " + missing);
+                        CutsceneTutorialTests.Key(game, Keys.Escape);
+                        CutsceneTutorialTests.RunUntil(game, () => gm.GetCurrentScreen() is ScreenWorldMap || gm.GetCurrentScreen() is ScreenCutsceneEnding, 600);
+                    }
+                    Assert.Equal(20, map);
+                    Assert.IsType<ScreenCutsceneEnding>(gm.GetCurrentScreen());
+                }
+            }
+            finally
+            {
+                System.Console.SetOut(stdout);
+                Guide.SimulateTrialMode = true;
             }
             World.Finalize();
         }

@@ -18,7 +18,7 @@ namespace TBS.Tests
     [Collection("World")]
     public class CutsceneTutorialTests
     {
-        private static ClientGame StartGame(out TBSGameManager gm)
+        internal static ClientGame StartGame(out TBSGameManager gm)
         {
             World.Finalize();
             skullsoftheshogun.droid.MainActivity.SetScreenSize(1280, 720);
@@ -38,13 +38,13 @@ namespace TBS.Tests
         /// One frame of the game (update and draw), then a further 0.1 s update so timed scenes
         /// pass quickly.
         /// </summary>
-        private static void Step(ClientGame game)
+        internal static void Step(ClientGame game)
         {
             game.RunOneFrame();
             World.Instance.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.1)));
         }
 
-        private static bool RunUntil(ClientGame game, Func<bool> done, int maxSteps)
+        internal static bool RunUntil(ClientGame game, Func<bool> done, int maxSteps)
         {
             for (int i = 0; i < maxSteps; ++i)
             {
@@ -58,7 +58,7 @@ namespace TBS.Tests
         /// <summary>
         /// The key held for one frame and let go on the next.
         /// </summary>
-        private static void Key(ClientGame game, Keys key)
+        internal static void Key(ClientGame game, Keys key)
         {
             List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             keys.Add(key);

@@ -1,7 +1,7 @@
 // The plainest level and world map files: APTFileData graphs written in the binary format of
 // FileUtil's serializer (stubs/SharpSerializer). The graphs name the game's classes by type name
-// and set only the properties the loaders (ScreenPlayLevel.LoadAPTStream, ScreenWorldMap) read,
-// so they are written without needing those classes.
+// and set only the properties the loaders (ScreenPlayLevel.LoadAPTStream, ScreenWorldMap) and the
+// level scripts read, so they are written without needing those classes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,18 +56,6 @@ namespace ContentGen
         private const string TEAM_COLOR = "TBS.UnitArchetype+TeamColor, TBS";
         private const long TEAM_MAX = 8; // UnitArchetype.TeamColor.Max: owned by nobody
 
-        private static readonly string[] s_campaignLevels = { "beach\\beach_1" };
-
-        /// <summary>
-        /// The cameras the first level's script (Script_Beach1_Remix) cuts to; each frames the
-        /// whole map, so the units it talks about and the attack it plays are in view.
-        /// </summary>
-        private static readonly string[] s_campaignCameras =
-        {
-            "scene_opening_1", "scene1cam", "fight1cam", "scene_opening_2", "scene2cam", "ledge_intro", "scene3cam",
-            "general_line_cam", "general_unit_talk_cam", "general_what_cam",
-        };
-
         /// <summary>
         /// The local and network game maps OptionSelectorMapList offers, by number of armies.
         /// </summary>
@@ -82,6 +70,31 @@ namespace ContentGen
             new[] { "MP4\\MP4spring_1", "MP4\\MP4summer_1", "MP4\\MP4summer_2", "MP4\\MP4fall_1", "MP4\\MP4fall_2",
                 "MP4\\MP4winter_1", "MP4\\MP4island_2", "MP4\\MP4island_3" },
         };
+
+        /// <summary>
+        /// A campaign level's size: wide enough to hold its named actors apart.
+        /// </summary>
+        private static readonly Vector2 s_mapSize = new Vector2(200, 120);
+        private const float GRID = 8;
+
+        /// <summary>
+        /// Where each kind of a campaign level's actors stands (x, y, width, height): the
+        /// player's army on the left, the enemy's on the right, spawn points at the top, marks
+        /// and small trigger areas in the middle, other actors at the bottom.
+        /// </summary>
+        private static readonly Vector4[] s_bands =
+        {
+            new Vector4(-96, -56, 40, 112), new Vector4(56, -56, 40, 112), new Vector4(-48, 32, 96, 24),
+            new Vector4(-48, -24, 96, 56), new Vector4(-48, -56, 96, 32),
+        };
+
+        /// <summary>
+        /// WeatherManager.WeatherType and SpawnPoint.ArchetypeType by name, in their order.
+        /// </summary>
+        private static readonly string[] s_weathers = { "None", "Rain", "Snow", "Ash" };
+
+        private static readonly string[] s_spawnTypes =
+            { "INFANTRY", "CAVALRY", "ARCHER", "GENERAL", "FOXMONK", "CROWMONK", "SALMONK", "GUARD", "ONI", "SHOGUN", "RIFLEMAN", "TANUKIMONK" };
 
         private const string WORLD_MAP = "Overworld Map\\Overworld_Map";
 
@@ -109,14 +122,24 @@ namespace ContentGen
             { "Background", "RicePaddyOutlines", "TargetHighlights", "Buildings", "Skulls", "Units", "GleamLayer", "ScriptActors", "Flames", "OrderFlames" };
         private static readonly string[] s_worldMapLayers = { "Background", "Markers", "Clouds", "Script" };
 
-        public static IEnumerable<KeyValuePair<string, Obj>> All()
+        /// <summary>
+        /// The maps: the world map, the campaign levels content.txt lists ("level" lines) and the
+        /// versus maps.
+        /// </summary>
+        public static IEnumerable<KeyValuePair<string, Obj>> All(List<string[]> entries)
         {
             yield return new KeyValuePair<string, Obj>(WORLD_MAP, WorldMap());
-            foreach (string name in s_campaignLevels)
-                yield return new KeyValuePair<string, Obj>(name, Level(2, name));
+            List<string> levels = new List<string>();
+            foreach (string[] e in entries)
+            {
+                if (e[0] == "level" && !levels.Contains(e[1]))
+                    levels.Add(e[1]);
+            }
+            foreach (string name in levels)
+                yield return new KeyValuePair<string, Obj>(name, CampaignLevel(name, entries));
             for (int i = 0; i < s_versusMaps.Length; ++i)
                 foreach (string name in s_versusMaps[i])
-                    yield return new KeyValuePair<string, Obj>(name, Level(i + 2, null));
+                    yield return new KeyValuePair<string, Obj>(name, Level(i + 2));
         }
 
         #region Maps
@@ -143,51 +166,144 @@ namespace ContentGen
         }
 
         /// <summary>
-        /// A 120x80 map: the territory map, one summon shrine nobody owns, one skull, and a
-        /// general, an infantry and an archer for each army in its own corner. In the campaign
-        /// level a cavalry stands in for the archer, and the first general and the enemy cavalry
-        /// carry the names the level script gives the hero and the first enemy ("Hero",
-        /// "CavGuard"). A campaign level's territory map names its script (ScreenWorldMap's map
-        /// list), as ScreenPlayLevel looks the script up by it.
+        /// The territory map of a level with the four team colors. A campaign level's territory
+        /// map names its script (ScreenWorldMap's map list), as ScreenPlayLevel looks the script
+        /// up by it.
         /// </summary>
-        private static Obj Level(int numArmies, string scriptFileName)
+        private static Obj TerritoryMap(string scriptFileName, Vector2 size)
         {
-            bool bCampaign = scriptFileName != null;
             Items teamColors = new Items { TypeName = "TBS.UnitArchetype+TeamColor[], TBS", IsArray = true };
             for (int i = 0; i < 4; ++i)
                 teamColors.List.Add(new EnumValue { TypeName = TEAM_COLOR, Value = i });
-
-            List<object> actors = new List<object>();
             Obj map = Placed("TBS.TerritoryMap, TBS", "Map", "Background", Vector2.Zero)
-                .Set("Size", new Vector2(120, 80))
+                .Set("Size", size)
                 .Set("Sprite", "Blank")
                 .Set("TeamColors", teamColors);
-            if (bCampaign)
-                map.Set("ScriptFileName", scriptFileName);
-            actors.Add(map);
-            if (bCampaign)
-            {
-                foreach (string camera in s_campaignCameras)
-                    actors.Add(Placed(typeof(ScenarioCameraData).AssemblyQualifiedName, camera, "ScriptActors", Vector2.Zero).Set("Size", new Vector2(120, 80)));
-            }
+            return scriptFileName == null ? map : map.Set("ScriptFileName", scriptFileName);
+        }
+
+        /// <summary>
+        /// A versus map: the territory map, one summon shrine nobody owns, one skull, and a
+        /// general, an infantry and an archer for each army in its own corner.
+        /// </summary>
+        private static Obj Level(int numArmies)
+        {
+            List<object> actors = new List<object>();
+            actors.Add(TerritoryMap(null, new Vector2(120, 80)));
             actors.Add(Placed("TBS.SummonShrine, TBS", "Shrine1", "Buildings", new Vector2(0, 15))
                 .Set("OwningTeam", new EnumValue { TypeName = TEAM_COLOR, Value = TEAM_MAX }));
             actors.Add(Placed("TBS.Skull, TBS", "Skull1", "Skulls", new Vector2(0, -15)));
 
             Vector2[] corners = { new Vector2(-40, -20), new Vector2(40, 20), new Vector2(40, -20), new Vector2(-40, 20) };
-            string[] archetypes = { "General", "Infantry", bCampaign ? "Cavalry" : "Archer" };
+            string[] archetypes = { "General", "Infantry", "Archer" };
             for (int army = 0; army < numArmies; ++army)
             {
                 for (int u = 0; u < archetypes.Length; ++u)
                 {
                     string archetype = "P" + (army + 1) + archetypes[u];
                     Vector2 offset = new Vector2(0, (u - 1) * 10 * Math.Sign(-corners[army].Y));
-                    string name = !bCampaign ? archetype : archetype == "P1General" ? "Hero" : archetype == "P2Cavalry" ? "CavGuard" : archetype;
-                    actors.Add(new Obj("TBS.Unit, TBS").Set("Name", name).Set("LayerName", "Units")
+                    actors.Add(new Obj("TBS.Unit, TBS").Set("Name", archetype).Set("LayerName", "Units")
                         .Set("ArchetypeName", archetype).Set("Position", corners[army] + offset));
                 }
             }
             return File(s_levelLayers, actors);
+        }
+
+        /// <summary>
+        /// A campaign level from its content.txt lines ("level", map, kind, comma-separated
+        /// items): the territory map and the actors and marks its script looks up by name. Kinds:
+        /// "army0"/"army1" units (Name=Archetype without the P1/P2); "spawn msg" spawn points
+        /// answering SpawnMsg msg (Name=SpawnPoint.ArchetypeType, an empty name spawning an
+        /// unnamed unit); "marks" position marks; "cameras" scenario cameras framing the map;
+        /// "trigger msg" a unit trigger area sending msg when a player unit enters it: a strip
+        /// across the map the army crosses when it advances on the enemy, or with Name=off the
+        /// whole map, enabled later by the script ("trigger" alone: a small area the script only
+        /// tests); "weather" the map's weather; or a class name (Name=value: a building's owning
+        /// army, a decorative unit's type). Each kind stands on a grid in its band of the map,
+        /// none at the origin (MoveTo takes that for "not found").
+        /// </summary>
+        private static Obj CampaignLevel(string name, List<string[]> entries)
+        {
+            Obj map = TerritoryMap(name, s_mapSize);
+            List<object> actors = new List<object> { map };
+            int[] used = new int[s_bands.Length];
+            HashSet<string> names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (string[] e in entries)
+            {
+                if (e[0] != "level" || e[1] != name)
+                    continue;
+                string[] kind = e[2].Split(' ');
+                foreach (string item in e[3].Split(','))
+                {
+                    string[] nv = item.Split('=');
+                    string actorName = nv[0];
+                    string value = nv.Length > 1 ? nv[1] : null;
+                    if (kind[0] == "weather")
+                    {
+                        map.Set("Weather", new EnumValue { TypeName = "TBS.WeatherManager+WeatherType, TBS", Value = Array.IndexOf(s_weathers, actorName) });
+                        continue;
+                    }
+                    // A spawn point's name may come back: a later spawn takes the name of a unit that died.
+                    if (kind[0] != "spawn" && actorName.Length > 0 && !names.Add(actorName))
+                        throw new InvalidOperationException(name + ": two actors named " + actorName);
+                    Obj o;
+                    switch (kind[0])
+                    {
+                        case "army0":
+                        case "army1":
+                            o = Placed("TBS.Unit, TBS", actorName, "Units", GridPosition(name, kind[0] == "army0" ? 0 : 1, used))
+                                .Set("ArchetypeName", "P" + (kind[0][4] - '0' + 1) + value);
+                            break;
+                        case "spawn":
+                            o = Placed("TBS.SpawnPoint, TBS", kind[1] + "_" + used[2], "ScriptActors", GridPosition(name, 2, used))
+                                .Set("ArchetypeToSpawn", new EnumValue { TypeName = "TBS.SpawnPoint+ArchetypeType, TBS", Value = Array.IndexOf(s_spawnTypes, value) })
+                                .Set("SpawnMessage", kind[1]);
+                            if (actorName.Length > 0)
+                                o.Set("SpawnedActorName", actorName);
+                            break;
+                        case "marks":
+                            o = Placed("TBS.MoveToPoint, TBS", actorName, "ScriptActors", GridPosition(name, 3, used));
+                            break;
+                        case "cameras":
+                            o = Placed(typeof(ScenarioCameraData).AssemblyQualifiedName, actorName, "ScriptActors", Vector2.Zero).Set("Size", s_mapSize);
+                            break;
+                        case "trigger":
+                            if (kind.Length == 1)
+                            {
+                                o = Placed("TBS.UnitTriggerArea, TBS", actorName, "ScriptActors", GridPosition(name, 3, used));
+                                break;
+                            }
+                            bool bWholeMap = value == "off";
+                            o = Placed("TBS.UnitTriggerArea, TBS", actorName, "ScriptActors", bWholeMap ? Vector2.Zero : new Vector2(52, 0))
+                                .Set("Size", bWholeMap ? s_mapSize : new Vector2(4, s_mapSize.Y))
+                                .Set("EnterMessageToTrigger", kind[1]).Set("TriggerEnabled", !bWholeMap);
+                            break;
+                        default:
+                            o = Placed(kind[0] + ", TBS", actorName, kind[0] == "TBS.Skull" ? "Skulls" : "Buildings", GridPosition(name, 4, used));
+                            if (kind[0] == "TBS.UnitDecorative" && value != null)
+                                o.Set("UnitType", new EnumValue { TypeName = "TBS.SpawnPoint+ArchetypeType, TBS", Value = Array.IndexOf(s_spawnTypes, value) });
+                            else if (value != null)
+                                o.Set("OwningTeam", new EnumValue { TypeName = TEAM_COLOR, Value = int.Parse(value) });
+                            break;
+                    }
+                    actors.Add(o);
+                }
+            }
+            return File(s_levelLayers, actors);
+        }
+
+        /// <summary>
+        /// The next free place on the grid of the band.
+        /// </summary>
+        private static Vector2 GridPosition(string name, int band, int[] used)
+        {
+            Vector4 b = s_bands[band];
+            int columns = (int)(b.Z / GRID);
+            if (used[band] >= columns * (int)(b.W / GRID))
+                throw new InvalidOperationException(name + ": no room left in band " + band);
+            Vector2 pos = new Vector2(b.X + GRID * (used[band] % columns + 0.5f), b.Y + GRID * (used[band] / columns + 0.5f));
+            ++used[band];
+            return pos;
         }
 
         /// <summary>
@@ -318,7 +434,8 @@ namespace ContentGen
                     ++units;
                 }
             }
-            return maps == 1 && units >= 6 ? null : maps + " territory maps, " + units + " units";
+            // A versus map holds three units an army, a campaign level at least one an army.
+            return maps == 1 && units >= (name.StartsWith("MP") ? 6 : 2) ? null : maps + " territory maps, " + units + " units";
         }
 
         #endregion
@@ -400,6 +517,11 @@ namespace ContentGen
                 {
                     Head(1, name, typeof(string).AssemblyQualifiedName);
                     m_w.Write((string)value);
+                }
+                else if (value is bool)
+                {
+                    Head(1, name, typeof(bool).AssemblyQualifiedName);
+                    m_w.Write((bool)value);
                 }
                 else if (value is int)
                 {

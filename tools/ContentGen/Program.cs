@@ -106,6 +106,8 @@ namespace ContentGen
                     case "effect":
                         WriteEffect(FilePath(contentDir, e[1] + ".mgfxo"), e[2].Split(','));
                         break;
+                    case "level":
+                        break;
                     default:
                         string[] bank = s_banks[e[0]];
                         if (e[0] == "music")
@@ -128,7 +130,7 @@ namespace ContentGen
                     File.WriteAllText(FilePath(contentDir, bank[0] + "/" + bank[i]), list.Value.ToString());
             }
 
-            foreach (KeyValuePair<string, Maps.Obj> map in Maps.All())
+            foreach (KeyValuePair<string, Maps.Obj> map in Maps.All(entries))
             {
                 using (FileStream fs = File.Create(FilePath(contentDir, "Maps/" + map.Key + ".apt")))
                     Maps.Write(map.Value, fs);
@@ -530,7 +532,7 @@ namespace ContentGen
                     CheckSprite(e[1], int.Parse(e[2]) + (e.Length > 4 ? e[4].Split(',').Length : 0), e[3].Split(','));
                     ++sprites;
                 }
-                else
+                else if (e[0] != "level")
                 {
                     string[] bank = s_banks[e[0]];
                     string path = Path.Combine(contentDir, bank[0], e[1] + (e[0] == "music" ? ".ogg" : ".wav"));
@@ -560,7 +562,7 @@ namespace ContentGen
             {
                 Fail("game types for the maps: " + (ex.InnerException ?? ex).Message);
             }
-            foreach (KeyValuePair<string, Maps.Obj> map in Maps.All())
+            foreach (KeyValuePair<string, Maps.Obj> map in Maps.All(entries))
                 CheckMap(map.Key, map.Value);
 
             Console.WriteLine(s_failures == 0 ? "Content check passed" : s_failures + " content check failures");

@@ -29,7 +29,11 @@ namespace AngelXNA.Actors
             SAT_OneShot
         }
 
-        private static Dictionary<string, Actor> s_nameTable = new Dictionary<string, Actor>();
+        /// <summary>
+        /// Names match whatever their case: scripts name actors as the level spells them, and
+        /// speech scenes by the upper-case names in their string keys ("BEACH_1_1SCNA_INF_1").
+        /// </summary>
+        private static Dictionary<string, Actor> s_nameTable = new Dictionary<string, Actor>(StringComparer.OrdinalIgnoreCase);
         private static Texture2D s_defaultTexture;
 
         /// <summary>
