@@ -450,8 +450,8 @@ namespace AngelXNA.Infrastructure
         #region Update and render
 
         /// <summary>
-        /// One frame: input and messages, then every enabled renderable layer by layer, the game
-        /// manager, the camera and the sound.
+        /// One frame: input and messages, then every enabled renderable (and every screen) layer
+        /// by layer, the game manager, the camera and the sound.
         /// </summary>
         public void Update(GameTime aTime)
         {
@@ -475,8 +475,9 @@ namespace AngelXNA.Infrastructure
                 for (int i = 0; i < m_iterBuffer.Count; ++i)
                 {
                     Renderable r = m_iterBuffer[i];
-                    // Renderables removed or moved by an earlier update this frame are skipped.
-                    if (r.Layer == layer && r.Enabled)
+                    // Renderables removed or moved by an earlier update this frame are skipped. A
+                    // screen disabled under a dialog or tip still updates (it checks Enabled itself).
+                    if (r.Layer == layer && (r.Enabled || r is AngelXNA.UI.Screen))
                         r.Update(aTime);
                 }
             }
@@ -505,6 +506,9 @@ namespace AngelXNA.Infrastructure
 
             for (int i = 0; i < m_renderTargetDelegates.Count; ++i)
                 m_renderTargetDelegates[i](cam, device, m_renderStateManager != null ? m_renderStateManager.SpriteBatch : null);
+            // The delegates draw into their own targets; the layers go to the back buffer.
+            if (m_renderTargetDelegates.Count > 0)
+                device.SetRenderTarget(null);
 
             RenderLayer[] layers = m_layers.ToArray();
             for (int l = 0; l < layers.Length; ++l)
