@@ -450,8 +450,8 @@ namespace AngelXNA.Infrastructure
         #region Update and render
 
         /// <summary>
-        /// One frame: input and messages, then every enabled renderable (and every screen) layer
-        /// by layer, the game manager, the camera and the sound.
+        /// One frame: input and messages, then every enabled renderable (and a screen a tip disabled)
+        /// layer by layer, the game manager, the camera and the sound.
         /// </summary>
         public void Update(GameTime aTime)
         {
@@ -476,8 +476,8 @@ namespace AngelXNA.Infrastructure
                 {
                     Renderable r = m_iterBuffer[i];
                     // Renderables removed or moved by an earlier update this frame are skipped. A
-                    // screen disabled under a dialog or tip still updates (it checks Enabled itself).
-                    if (r.Layer == layer && (r.Enabled || r is AngelXNA.UI.Screen))
+                    // screen disabled under a tip (no dialog up) still updates, so its tips go on.
+                    if (r.Layer == layer && (r.Enabled || (r is AngelXNA.UI.Screen && m_gameManager != null && m_gameManager.GetCurrentDialog() == null)))
                         r.Update(aTime);
                 }
             }
