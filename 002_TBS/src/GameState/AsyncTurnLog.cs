@@ -390,10 +390,7 @@ namespace TBS
                 return false;
             // The turn's end is logged as an empty packet; played back, it ends that turn.
             RecordMoves(true);
-            RecordedPacket end = new RecordedPacket();
-            end.m_time = World.Instance.GetElapsedSeconds() - m_recordStart;
-            end.m_data = new byte[0];
-            m_recorded.Add(end);
+            Record(new byte[0]);
             if (nextOwner == GetLocalUnitOwner() || nextOwner is UnitOwner_AI)
                 return false;
 
@@ -439,11 +436,19 @@ namespace TBS
                 return;
             TBSNetPacket.DataType oldData = pkt.Data;
             pkt.Data = TBSNetPacket.DataType.Async;
+            Record(WritePacket(pkt));
+            pkt.Data = oldData;
+        }
+
+        /// <summary>
+        /// Packet data recorded at the time since the turn started.
+        /// </summary>
+        private void Record(byte[] data)
+        {
             RecordedPacket r = new RecordedPacket();
             r.m_time = World.Instance.GetElapsedSeconds() - m_recordStart;
-            r.m_data = WritePacket(pkt);
+            r.m_data = data;
             m_recorded.Add(r);
-            pkt.Data = oldData;
         }
 
         private static byte[] WritePacket(TBSNetPacket pkt)
