@@ -128,7 +128,14 @@ namespace TBS.Tests
                     ((UIOptionSelectorBox)Field(list, "m_difficulty")).SelectedOption = 0;
                     ((UIOptionSelectorBox)Field(list, "m_aiSpeed")).SelectedOption = 1;
                     UIOptionSlider sfx = (UIOptionSlider)Field(list, "m_soundFXVol");
-                    typeof(UIOptionSlider).GetMethod("Scroll", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sfx, new object[] { 4 });
+                    // Six taps of Left, each held five frames (a sixth of a second) and let go for five.
+                    sfx.HasFocus = true;
+                    for (int frame = 0; frame < 60; ++frame)
+                    {
+                        GameTime t = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 30.0));
+                        InputManager.Instance.Update(t, frame % 10 < 5 ? new KeyboardState(Keys.Left) : new KeyboardState(), new MouseState(), new GamePadState[4], new TouchCollection());
+                        sfx.Update(t);
+                    }
                     Assert.Equal(0.4f, World.Instance.SoundManager.GetVolume("Default"), 3);
 
                     // Leaving the screen saves the options.

@@ -15,7 +15,7 @@ namespace AngelXNA.UI
     /// </summary>
     public class UIOptionSlider : UIWidget, IMouseListener, ITouchListener
     {
-        const float SLIDER_DELAY = 0.1f;
+        const float SLIDER_DELAY = 0.3f;
         /// <summary>
         /// Size of the bar, and the space between the label and the bar, in base-resolution pixels.
         /// </summary>
