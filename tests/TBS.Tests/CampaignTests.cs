@@ -171,6 +171,9 @@ namespace TBS.Tests
                         bool bLoaded = CutsceneTutorialTests.RunUntil(game, () => gm.GetCurrentDialog() is DialogLoadGameError ||
                             (gm.GetCurrentScreen() is ScreenPlayLevel && !LoadingDisplay.Instance.IsLoading && ScreenPlayLevel.MapScript != null), 600);
                         Assert.True(bLoaded && !(gm.GetCurrentDialog() is DialogLoadGameError), "no level file " + ScreenPlayLevel.MapFileName);
+                        // Campaign rice starts at nothing: a summon shrine's soldiers are paid from rice paddies.
+                        IList<Building> buildings = ((TerritoryMap)AngelXNA.Level.Map.Instance.CurrentPage).AllBuildings;
+                        Assert.True(!buildings.Any(b => b is SummonShrine) || buildings.Any(b => b is RicePaddy), ScreenPlayLevel.MapFileName + ": a summon shrine and no rice paddy");
 
                         // N goes from bookmark to bookmark; Enter starts the level and moves on
                         // the speech bubbles after the last bookmark.
