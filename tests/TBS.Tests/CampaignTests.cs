@@ -128,10 +128,10 @@ namespace TBS.Tests
         /// <summary>
         /// The campaign played through the world map's own map list: campaign select opens the
         /// world map, Enter starts the selected map (a missing level file ends in the load error
-        /// dialog), the story-forward key (N) takes the map's script to its end, where MoveTo and
-        /// UseCamera log each actor, mark or camera they look up and miss, and the won map
-        /// unlocks the next marker, which Right selects. After the last map the ending cutscene
-        /// plays.
+        /// dialog) and plays its speech scenes, the story-forward key (N) takes the map's script
+        /// past each place it stands to its end, where MoveTo and UseCamera log each actor, mark
+        /// or camera they look up and miss, and the won map unlocks the next marker, which Right
+        /// selects. After the last map the ending cutscene plays.
         /// </summary>
         [Fact]
         public void EveryCampaignMapLoadsFromTheWorldMapAndItsScriptRunsToItsEndFindingEveryName()
@@ -172,11 +172,18 @@ namespace TBS.Tests
                             (gm.GetCurrentScreen() is ScreenPlayLevel && !LoadingDisplay.Instance.IsLoading && ScreenPlayLevel.MapScript != null), 600);
                         Assert.True(bLoaded && !(gm.GetCurrentDialog() is DialogLoadGameError), "no level file " + ScreenPlayLevel.MapFileName);
 
-                        // N goes from bookmark to bookmark; Enter starts the level and moves on
-                        // the speech bubbles after the last bookmark.
-                        for (int k = 0; k < 300 && !(gm.GetCurrentDialog() is DialogSPGameOver); ++k)
+                        // Enter starts the level and moves the speech bubbles on, so each scene's
+                        // talkers start and stop talking; where the script stands in a battle, N
+                        // goes to the next bookmark.
+                        int index = -1, still = 0;
+                        for (int k = 0; k < 3000 && !(gm.GetCurrentDialog() is DialogSPGameOver); ++k)
                         {
-                            CutsceneTutorialTests.Key(game, k % 2 == 0 ? Keys.Enter : Keys.N);
+                            int now = ScreenPlayLevel.MapScript == null ? -1 : ScreenPlayLevel.MapScript.CommandIndex;
+                            still = now == index ? still + 1 : 0;
+                            index = now;
+                            ScreenPlayLevel play = gm.GetCurrentScreen() as ScreenPlayLevel;
+                            bool bBattle = play != null && play.GetMode() != ScreenPlayLevel.Mode.ROUND_SCRIPT_ONLY;
+                            CutsceneTutorialTests.Key(game, bBattle && still >= 10 ? Keys.N : Keys.Enter);
                             CutsceneTutorialTests.Step(game);
                         }
                         Assert.True(gm.GetCurrentDialog() is DialogSPGameOver, ScreenPlayLevel.MapFileName + ": " + gm.GetCurrentScreen().Name + " " + gm.GetCurrentDialog());

@@ -96,6 +96,11 @@ namespace ContentGen
         private static readonly string[] s_spawnTypes =
             { "INFANTRY", "CAVALRY", "ARCHER", "GENERAL", "FOXMONK", "CROWMONK", "SALMONK", "GUARD", "ONI", "SHOGUN", "RIFLEMAN", "TANUKIMONK" };
 
+        /// <summary>
+        /// The sprite UnitDecorative.Load loads for each of the first ArchetypeTypes.
+        /// </summary>
+        private static readonly string[] s_decorativeSprites = { "Infantry", "Cavalry", "Archer", "General", "Fox", "Crow", "Salamander" };
+
         private const string WORLD_MAP = "Overworld Map\\Overworld_Map";
 
         /// <summary>
@@ -280,8 +285,16 @@ namespace ContentGen
                             break;
                         default:
                             o = Placed(kind[0] + ", TBS", actorName, kind[0] == "TBS.Skull" ? "Skulls" : "Buildings", GridPosition(name, 4, used));
-                            if (kind[0] == "TBS.UnitDecorative" && value != null)
-                                o.Set("UnitType", new EnumValue { TypeName = "TBS.SpawnPoint+ArchetypeType, TBS", Value = Array.IndexOf(s_spawnTypes, value) });
+                            if (kind[0] == "TBS.UnitDecorative")
+                            {
+                                int type = value == null ? 0 : Array.IndexOf(s_spawnTypes, value);
+                                if (value != null)
+                                    o.Set("UnitType", new EnumValue { TypeName = "TBS.SpawnPoint+ArchetypeType, TBS", Value = type });
+                                // The prop stands in its neutral idle, the animation StartTalk reads at
+                                // this index and StopTalk plays again.
+                                string[] sprite = entries.Find(s => s[0] == "sprite" && s[1] == "Anims/Units/" + s_decorativeSprites[type] + ".ase");
+                                o.Set("AnimIndex", Array.IndexOf(sprite[3].Split(','), "neutral_non_playable"));
+                            }
                             else if (value != null)
                                 o.Set("OwningTeam", new EnumValue { TypeName = TEAM_COLOR, Value = int.Parse(value) });
                             break;
