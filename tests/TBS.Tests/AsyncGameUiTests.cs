@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
+using System.IO;
 using System.Net.Http;
 using AngelXNA.Infrastructure;
 using AngelXNA.Input;
@@ -67,14 +69,64 @@ namespace TBS.Tests
             Assert.True(done(), what);
         }
 
+        /// <summary>
+        /// Each turn is taken as the players take them, in a program process of its own and with
+        /// the player's own save folder: the test runs itself once per turn, the turn named in
+        /// TURN_VAR; the turns hand on the session and the board through the folder in DIR_VAR,
+        /// whose name is the tag of the users' names.
+        /// </summary>
+        private const string TURN_VAR = "TBS_ASYNC_UI_TURN";
+        private const string DIR_VAR = "TBS_ASYNC_UI_DIR";
+
         [ParseServerFact]
         public void ANewUserMadeFromTheSignInDialogPlaysAGameAtOnceAndHerTurnReachesTheInvitedPlayerAndHisComesBack()
         {
+            if (Environment.GetEnvironmentVariable(TURN_VAR) != null)
+            {
+                TakeTurn(int.Parse(Environment.GetEnvironmentVariable(TURN_VAR)), Environment.GetEnvironmentVariable(DIR_VAR));
+                return;
+            }
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N").Substring(0, 10));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                // Her turn, his, hers, his.
+                for (int turn = 1; turn <= 4; ++turn)
+                {
+                    ProcessStartInfo run = new ProcessStartInfo("dotnet", "test \"" + typeof(AsyncGameUiTests).Assembly.Location + "\" --filter \"FullyQualifiedName="
+                        + typeof(AsyncGameUiTests).FullName + "." + nameof(ANewUserMadeFromTheSignInDialogPlaysAGameAtOnceAndHerTurnReachesTheInvitedPlayerAndHisComesBack) + "\"");
+                    run.Environment[TURN_VAR] = turn.ToString();
+                    run.Environment[DIR_VAR] = dir;
+                    run.Environment["TBS_SAVE_DIR"] = Path.Combine(dir, turn % 2 == 1 ? "her" : "his");
+                    run.RedirectStandardOutput = true;
+                    using (Process p = Process.Start(run))
+                    {
+                        string output = p.StandardOutput.ReadToEnd();
+                        p.WaitForExit();
+                        Assert.True(p.ExitCode == 0, "turn " + turn + ": " + output);
+                    }
+                }
+            }
+            finally
+            {
+                // An open game left behind would be found by the next match search.
+                if (File.Exists(Path.Combine(dir, "session")))
+                    DeleteSession(File.ReadAllText(Path.Combine(dir, "session")));
+                Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>
+        /// One turn in a fresh program: she (odd turns) or Bob signs in and opens the game; the
+        /// board is as the other left it; one unit moves and attacks, and the turn goes out.
+        /// </summary>
+        private static void TakeTurn(int turn, string dir)
+        {
             string oldUrl = NetAsyncGameManager.ParseServerUrl;
-            string tag = Guid.NewGuid().ToString("N").Substring(0, 10);
+            string tag = Path.GetFileName(dir);
             string user = "ui" + tag;
             string bob = "bob" + tag;
-            string sessionId = null;
+            string sessionId = turn > 1 ? File.ReadAllText(Path.Combine(dir, "session")) : null;
             World.Finalize();
             try
             {
@@ -87,107 +139,119 @@ namespace TBS.Tests
                     TBSGameManager gm = World.Instance.GameManager as TBSGameManager;
                     Assert.NotNull(gm);
                     RunUntil(game, () => gm.GetCurrentScreen().Name == "StartMenu", "start screen");
-                    SignIn(game, bob, true);
-                    NetAsyncGameManager.ParseSignOut();
+                    if (turn > 1)
+                    {
+                        SignIn(game, turn % 2 == 1 ? user : bob, false);
+                        Assert.Equal(AsyncGameList.SessionStatus.PlayTurn, AsyncGameList.Instance.GetSessionStatus(AsyncGameList.Instance.GetSessionById(sessionId)));
+                    }
+                    else
+                    {
+                        SignIn(game, bob, true);
+                        NetAsyncGameManager.ParseSignOut();
 
-                    // Enter on the sign-in dialog's "new user" line (after name, password and
-                    // the remember box) opens the create-user dialog.
-                    gm.AddDialog(DialogParseLogin.Create(PlayerIndex.One));
-                    Frames(game, 10);
-                    Press(game, Keys.Tab);
-                    Press(game, Keys.Tab);
-                    Press(game, Keys.Tab);
-                    Press(game, Keys.Enter);
-                    RunUntil(game, () => gm.GetCurrentDialog() is DialogParseCreateUser, "create-user dialog");
-                    Frames(game, 10);
+                        // Enter on the sign-in dialog's "new user" line (after name, password and
+                        // the remember box) opens the create-user dialog.
+                        gm.AddDialog(DialogParseLogin.Create(PlayerIndex.One));
+                        Frames(game, 10);
+                        Press(game, Keys.Tab);
+                        Press(game, Keys.Tab);
+                        Press(game, Keys.Tab);
+                        Press(game, Keys.Enter);
+                        RunUntil(game, () => gm.GetCurrentDialog() is DialogParseCreateUser, "create-user dialog");
+                        Frames(game, 10);
 
-                    // It starts on the user name; Tab steps through name, e-mail, password,
-                    // password again, the two check boxes and the create button.
-                    Type(game, user);
-                    Press(game, Keys.Tab);
-                    Type(game, user + "@example.com");
-                    Press(game, Keys.Tab);
-                    Type(game, PASSWORD);
-                    Press(game, Keys.Tab);
-                    Type(game, PASSWORD);
-                    Press(game, Keys.Tab);
-                    Press(game, Keys.Tab);
-                    Press(game, Keys.Tab);
-                    Press(game, Keys.Enter);
+                        // It starts on the user name; Tab steps through name, e-mail, password,
+                        // password again, the two check boxes and the create button.
+                        Type(game, user);
+                        Press(game, Keys.Tab);
+                        Type(game, user + "@example.com");
+                        Press(game, Keys.Tab);
+                        Type(game, PASSWORD);
+                        Press(game, Keys.Tab);
+                        Type(game, PASSWORD);
+                        Press(game, Keys.Tab);
+                        Press(game, Keys.Tab);
+                        Press(game, Keys.Tab);
+                        Press(game, Keys.Enter);
 
-                    RunUntil(game, () => NetAsyncGameManager.IsParseSignedIn(), "sign-up of " + user);
-                    Assert.Equal(user, NetAsyncGameManager.ParseUserName);
+                        RunUntil(game, () => NetAsyncGameManager.IsParseSignedIn(), "sign-up of " + user);
+                        Assert.Equal(user, NetAsyncGameManager.ParseUserName);
 
-                    // She makes a game for two against Bob; she has no army yet, so its first
-                    // turn is hers, at once.
-                    ScreenPlayLevel.MapFileName = "MP2\\mp2beach_1";
-                    ScreenPlayLevel.NumArmies = 2;
-                    ScreenAsyncGameList.NumCreatePlayers = 2;
-                    AsyncGameList.Instance.CreateInvite(bob);
-                    AsyncGameList.Instance.CreateGame();
-                    RunUntil(game, () => AsyncGameList.Instance.Status == AsyncGameList.ListStatus.Idle, "create game");
-                    sessionId = AsyncGameList.Instance.LastCreatedSession.SessionId;
-                    Assert.Equal(AsyncGameList.SessionStatus.PlayTurn, AsyncGameList.Instance.GetSessionStatus(AsyncGameList.Instance.LastCreatedSession));
+                        // She makes a game for two against Bob; she has no army yet, so its first
+                        // turn is hers, at once.
+                        ScreenPlayLevel.MapFileName = "MP2\\mp2beach_1";
+                        ScreenPlayLevel.NumArmies = 2;
+                        ScreenAsyncGameList.NumCreatePlayers = 2;
+                        AsyncGameList.Instance.CreateInvite(bob);
+                        AsyncGameList.Instance.CreateGame();
+                        RunUntil(game, () => AsyncGameList.Instance.Status == AsyncGameList.ListStatus.Idle, "create game");
+                        sessionId = AsyncGameList.Instance.LastCreatedSession.SessionId;
+                        File.WriteAllText(Path.Combine(dir, "session"), sessionId);
+                        Assert.Equal(AsyncGameList.SessionStatus.PlayTurn, AsyncGameList.Instance.GetSessionStatus(AsyncGameList.Instance.LastCreatedSession));
+                    }
 
-                    // Bob's seat, not yet taken, is a human seat: her turn goes out when it ends.
+                    // The other seat (Bob's, not yet taken in her first turn) is a human seat: the
+                    // turn goes out when it ends.
                     ScreenPlayLevel play = PlayTurn(game, gm, sessionId);
                     Assert.Equal(2, play.Players.Count);
                     Assert.IsType<UnitOwner_Player>(play.Players[1]);
-                    // The placeholder map sets the armies far apart: her infantry is put beside
-                    // Bob's, and its blow knocks his back.
-                    Unit inf = play.Players[0].AliveUnits[1];
-                    Unit bobsInf = play.Players[1].AliveUnits[1];
-                    inf.Position = bobsInf.Position - new Vector2(6, 0);
-                    inf.Body.Position = inf.Position + inf.CollisionOffset;
-                    int health = bobsInf.Health;
-                    Vector2 start = bobsInf.Position;
-                    UnitAction_Attack.RandomSeed(HIT_SEED);
-                    inf.ActionStart(UnitAction.Types.ATTACK, bobsInf);
-                    RunUntil(game, () => !UnitActionManager.Instance.HasActions(), "attack");
-                    Assert.True(bobsInf.Health < health && bobsInf.Position != start);
-                    health = bobsInf.Health;
-                    Vector2 infPos = inf.Position;
-                    Vector2 bobsInfPos = bobsInf.Position;
-                    EndTurn(game, gm);
-                    Assert.Contains("\"L\":0", ServerRequest(HttpMethod.Get, "classes/Session/" + sessionId));
-                    Assert.Contains("\"count\":1", ServerRequest(HttpMethod.Get, "classes/SessionMsg?count=1&where=" + Uri.EscapeDataString("{\"session\":\"" + sessionId + "\"}")));
+                    Assert.Equal((turn + 1) % 2, play.GetCurrentPlayer().MapPlacement);
 
-                    // Bob's turn: her move and attack are played back, then his turn goes out.
-                    SignIn(game, bob, false);
-                    Assert.Equal(AsyncGameList.SessionStatus.PlayTurn, AsyncGameList.Instance.GetSessionStatus(AsyncGameList.Instance.GetSessionById(sessionId)));
-                    play = PlayTurn(game, gm, sessionId);
-                    Assert.Equal(1, play.GetCurrentPlayer().MapPlacement);
-                    Assert.Equal(health, play.Players[1].AliveUnits[1].Health);
-                    Assert.True(Vector2.Distance(infPos, play.Players[0].AliveUnits[1].Position) < 0.01f);
-                    Assert.True(Vector2.Distance(bobsInfPos, play.Players[1].AliveUnits[1].Position) < 0.01f);
-                    Unit archer = play.Players[0].AliveUnits[2];
-                    health = archer.Health;
-                    UnitAction_Attack.RandomSeed(HIT_SEED);
-                    play.Players[1].AliveUnits[2].ActionStart(UnitAction.Types.ATTACK, archer);
-                    RunUntil(game, () => !UnitActionManager.Instance.HasActions(), "attack");
-                    Assert.True(archer.Health < health);
-                    health = archer.Health;
-                    EndTurn(game, gm);
-                    Assert.Contains("\"L\":1", ServerRequest(HttpMethod.Get, "classes/Session/" + sessionId));
+                    // The board is as the other player left it, the others' turns played back
+                    // over the player's own last turn; only his sleeping general has healed, as
+                    // his turn began.
+                    string board = Path.Combine(dir, "board");
+                    if (turn > 1)
+                    {
+                        string[] left = File.ReadAllLines(board);
+                        int line = 0;
+                        foreach (UnitOwner owner in play.Players)
+                        {
+                            foreach (Unit u in owner.AliveUnits)
+                            {
+                                string[] was = left[line++].Split(' ');
+                                Assert.True(Vector2.Distance(new Vector2(float.Parse(was[0], CultureInfo.InvariantCulture), float.Parse(was[1], CultureInfo.InvariantCulture)), u.Position) < 0.01f, u.Name + " at " + u.Position + ", left at " + was[0] + " " + was[1]);
+                                if (u != play.GetCurrentPlayer().General)
+                                    Assert.True(int.Parse(was[2]) == u.Health, u.Name + " health " + u.Health + ", left with " + was[2]);
+                            }
+                        }
+                    }
 
-                    // Her turn again: the game opens from her save, his attack is played back,
-                    // and her next turn goes out.
-                    SignIn(game, user, false);
-                    Assert.Equal(AsyncGameList.SessionStatus.PlayTurn, AsyncGameList.Instance.GetSessionStatus(AsyncGameList.Instance.GetSessionById(sessionId)));
-                    play = PlayTurn(game, gm, sessionId);
-                    Assert.Equal(health, play.Players[0].AliveUnits[2].Health);
+                    // A move, then an attack: the placeholder map sets the armies far apart, so
+                    // her infantry is first put near Bob's, rushes at him and knocks him back;
+                    // later turns move the infantry and attack the other's archer.
+                    UnitOwner me = play.GetCurrentPlayer();
+                    UnitOwner other = play.Players[turn % 2];
+                    Unit mover = me.AliveUnits[1];
+                    Unit target = other.AliveUnits[turn == 1 ? 1 : 2];
+                    mover.Position = turn == 1 ? target.Position - new Vector2(8, 0) : mover.Position + new Vector2(0, 2);
+                    mover.Body.Position = mover.Position + mover.CollisionOffset;
+                    int health = target.Health;
+                    Vector2 start = target.Position;
+                    UnitAction_Attack.RandomSeed(HIT_SEED);
+                    (turn == 1 ? mover : me.AliveUnits[2]).ActionStart(UnitAction.Types.ATTACK, target);
+                    RunUntil(game, () => !UnitActionManager.Instance.HasActions(), "attack");
+                    Assert.True(target.Health < health && (turn > 1 || target.Position != start));
+                    Frames(game, 30);
+                    using (StreamWriter w = new StreamWriter(board))
+                    {
+                        foreach (UnitOwner owner in play.Players)
+                        {
+                            foreach (Unit u in owner.AliveUnits)
+                                w.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", u.Position.X, u.Position.Y, u.Health));
+                        }
+                    }
+
+                    // The turn goes out, and the player is back at the game list.
                     EndTurn(game, gm);
-                    Assert.Contains("\"L\":0", ServerRequest(HttpMethod.Get, "classes/Session/" + sessionId));
-                    Assert.Contains("\"count\":3", ServerRequest(HttpMethod.Get, "classes/SessionMsg?count=1&where=" + Uri.EscapeDataString("{\"session\":\"" + sessionId + "\"}")));
+                    Assert.Contains("\"L\":" + me.MapPlacement, ServerRequest(HttpMethod.Get, "classes/Session/" + sessionId));
+                    Assert.Contains("\"count\":" + turn, ServerRequest(HttpMethod.Get, "classes/SessionMsg?count=1&where=" + Uri.EscapeDataString("{\"session\":\"" + sessionId + "\"}")));
                     NetAsyncGameManager.ParseSignOut();
                 }
             }
             finally
             {
                 NetAsyncGameManager.ParseServerUrl = oldUrl;
-                // An open game left behind would be found by the next match search.
-                if (sessionId != null)
-                    DeleteSession(sessionId);
                 World.Finalize();
             }
         }
@@ -235,7 +299,8 @@ namespace TBS.Tests
         }
 
         /// <summary>
-        /// Ends the turn through the end-turn dialog and waits for the sent turn's dialog.
+        /// Ends the turn through the end-turn dialog and waits for the sent turn's dialog, then for
+        /// the game list.
         /// </summary>
         private static void EndTurn(ClientGame game, TBSGameManager gm)
         {
@@ -244,6 +309,7 @@ namespace TBS.Tests
             Press(game, Keys.Enter);
             RunUntil(game, () => gm.GetCurrentDialog() is DialogAsyncTurnComplete, "turn complete dialog");
             RunUntil(game, () => AsyncTurnLog.Instance.SendingTurn == AsyncTurnLog.SendTurnState.Success, "turn sent");
+            RunUntil(game, () => gm.GetCurrentScreen() is ScreenAsyncGameList, "back at the game list");
         }
 
         private static string ServerRequest(HttpMethod method, string path)

@@ -131,7 +131,8 @@ namespace TBS
         }
 
         /// <summary>
-        /// A finished turn has not reached the server yet.
+        /// The local turn is over and goes out (or has gone out): the level goes back to the game
+        /// list.
         /// </summary>
         public bool NeedsTurnSend
         {
@@ -319,6 +320,8 @@ namespace TBS
             m_playbackTime = 0.0f;
             m_playbackEndTimer = PLAYBACK_END_DELAY;
             m_bPlaying = m_playback.Count > 0;
+            // Rounds count on from the loaded map's, which a player's round is checked against.
+            m_round = ((ScreenPlayLevel)World.Instance.GameManager.GetScreen("PlayMap")).RoundNum;
         }
 
         /// <summary>
@@ -588,6 +591,9 @@ namespace TBS
             TBSGameManager gm = World.Instance.GameManager as TBSGameManager;
             if (playLevel != null && gm != null && !bGameOver)
             {
+                // Saved as EndTurn leaves the map: the next turn has not started, so the turn
+                // start after loading runs in full (heals, moves, actions), as it did for its player.
+                ((TerritoryMap)AngelXNA.Level.Map.Instance.CurrentPage).TurnStatus = TerritoryMap.TurnStatusFlags.None;
                 if (!playLevel.SaveAPTFile(gm.GetAsyncSaveFileName(m_session.SessionId, me.Xuid), 0, false))
                     ErrorMapSaveNoSessionUpdate = true;
             }
@@ -667,7 +673,6 @@ namespace TBS
         private void OnTurnSent()
         {
             m_pendingMessage = null;
-            m_bNeedsTurnSend = false;
             m_sendState = SendTurnState.Success;
         }
 
@@ -736,6 +741,15 @@ namespace TBS
                 if (pkt == null)
                     return;
                 NoteEndStates(pkt as NetPkt_UnitAction);
+                // An action starts where the sender's unit stood: the move recorded with it is
+                // finished at once, as an online action does (Unit.BlockRemoteMovement).
+                Unit instigator = pkt is NetPkt_UnitAction ? TBSAsyncPacket.FindAsyncObjByDesignator(((NetPkt_UnitAction)pkt).m_unit) as Unit : null;
+                Vector2 pos;
+                if (instigator != null && instigator.GetNetMovePosition(out pos))
+                {
+                    instigator.Position = pos;
+                    instigator.Body.Position = pos + instigator.CollisionOffset;
+                }
                 pkt.Dispatch();
             }
         }
