@@ -14,6 +14,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using AngelXNA.Actors;
@@ -378,8 +379,8 @@ namespace ContentGen
         /// <summary>
         /// A silent Ogg Vorbis stream (MonoGame plays songs only from Ogg Vorbis): mono 22050 Hz,
         /// the three headers with the smallest valid setup (one two-entry codebook, one floor 1,
-        /// one empty residue 0, one mapping, one mode of 256-sample blocks), then four audio
-        /// packets whose channel is marked unused, which decode to silence.
+        /// one empty residue 0, one mapping, one mode of 256-sample blocks), then 255 audio
+        /// packets (about 1.5 s) whose channel is marked unused, which decode to silence.
         /// </summary>
         private static void WriteOgg(string path)
         {
@@ -424,7 +425,7 @@ namespace ContentGen
             {
                 WriteOggPage(fs, 2, 0, 0, id.ToArray());
                 WriteOggPage(fs, 0, 0, 1, comment, setup.ToArray());
-                WriteOggPage(fs, 4, 3 * 128, 2, audio, audio, audio, audio);
+                WriteOggPage(fs, 4, 254 * 128, 2, Enumerable.Repeat(audio, 255).ToArray());
             }
         }
 
