@@ -221,11 +221,12 @@ namespace ContentGen
         /// answering SpawnMsg msg (Name=SpawnPoint.ArchetypeType, an empty name spawning an
         /// unnamed unit); "marks" position marks; "cameras" scenario cameras framing the map;
         /// "trigger msg" a unit trigger area sending msg when a player unit enters it: a strip
-        /// across the map the army crosses when it advances on the enemy, or with Name=off the
-        /// whole map, enabled later by the script ("trigger" alone: a small area the script only
-        /// tests); "weather" the map's weather; or a class name (Name=value: a building's owning
-        /// army, a decorative unit's type). Each kind stands on a grid in its band of the map,
-        /// none at the origin (MoveTo takes that for "not found").
+        /// across the map the army crosses when it advances on the enemy, or, enabled later by
+        /// the script, with Name=off the whole map and with Name=ArrowName the square under that
+        /// go-arrow ("trigger" alone: a small area the script only tests); "weather" the map's
+        /// weather; or a class name (Name=value: a building's owning army, a decorative unit's
+        /// type). Each kind stands on a grid in its band of the map, none at the origin (MoveTo
+        /// takes that for "not found").
         /// </summary>
         private static Obj CampaignLevel(string name, List<string[]> entries)
         {
@@ -279,9 +280,10 @@ namespace ContentGen
                                 break;
                             }
                             bool bWholeMap = value == "off";
-                            o = Placed("TBS.UnitTriggerArea, TBS", actorName, "ScriptActors", bWholeMap ? Vector2.Zero : new Vector2(52, 0))
-                                .Set("Size", bWholeMap ? s_mapSize : new Vector2(4, s_mapSize.Y))
-                                .Set("EnterMessageToTrigger", kind[1]).Set("TriggerEnabled", !bWholeMap);
+                            Obj arrow = (Obj)actors.Find(a => ((Obj)a).Props.Contains(new KeyValuePair<string, object>("Name", value)));
+                            o = Placed("TBS.UnitTriggerArea, TBS", actorName, "ScriptActors", arrow != null ? (Vector2)arrow.Props[2].Value : bWholeMap ? Vector2.Zero : new Vector2(52, 0))
+                                .Set("Size", arrow != null ? new Vector2(2 * GRID) : bWholeMap ? s_mapSize : new Vector2(4, s_mapSize.Y))
+                                .Set("EnterMessageToTrigger", kind[1]).Set("TriggerEnabled", value == null);
                             break;
                         default:
                             o = Placed(kind[0] + ", TBS", actorName, kind[0] == "TBS.Skull" ? "Skulls" : "Buildings", GridPosition(name, 4, used));
