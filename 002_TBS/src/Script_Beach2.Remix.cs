@@ -129,6 +129,8 @@ namespace TBS
                     TBS.ScriptCommands.SpeechBubble.BubbleType.NONBLOCKING));
             cmdEatCarrots.Add(new TBS.ScriptCommands.WaitForMsg("goto_2"));
             cmdHit.Add(cmdEatCarrots);
+            // The children joined the script as they were built; only the block waits there.
+            MapScript.s_internalDefaultScript.internalRemoveLast(5);
             // Script-only mode is sent before the boundaries are destroyed, so the player cannot
             // walk units past the old limits while the next scene is being staged.
             new TBS.ScriptCommands.SendMsg(Messages.ModeScriptOnly);
@@ -259,6 +261,7 @@ namespace TBS
             cmdHeroHelp.Add(new WaitForUnitSelectedNotExecuting());
             cmdHeroHelp.Add(new TBS.ScriptCommands.SpeechBubble("Hero", TBS.Properties.AllResources.BEACH_2_2_HERO_ADVICE, TBS.ScriptCommands.SpeechBubble.BubbleType.NONBLOCKING));
             cmdFirstHelp.Add(cmdHeroHelp);
+            MapScript.s_internalDefaultScript.internalRemoveLast(4);
 
             // if the player waits the full turn, give them more advice
             CmdAny scene2Set2Tips = new CmdAny();
@@ -271,8 +274,9 @@ namespace TBS
             cmdKillTips.Add(new TBS.ScriptCommands.CallFunc(new TBS.ScriptCommands.CallFunc.NoArgsFunc(this.RegisterScene2Set2Tips)));
             cmdKillTips.Add(new WaitForPlayerTurn(1));
             scene2Set2Tips.Add(cmdKillTips);
-            // The two CmdAny blocks above are only constructed here, not queued one after another.
-            // The script itself moves on once the turn passes back to map position 0.
+            MapScript.s_internalDefaultScript.internalRemoveLast(5);
+            // Only the two CmdAny blocks stay queued, one after the other (their children are
+            // taken back off); the script moves on once the turn passes back to map position 0.
             new WaitForPlayerTurn(0);
  
             new TBS.ScriptCommands.CallFunc(new TBS.ScriptCommands.CallFunc.NoArgsFunc(this.RegisterArchersFirst));
