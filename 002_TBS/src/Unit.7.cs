@@ -142,7 +142,7 @@ namespace TBS
             }
         }
 
-        private bool UpdateRemoteMovement(float dt)
+        internal bool UpdateRemoteMovement(float dt)
         {
             // Don't move out of action mode while blocking movement
             if (!m_bNetMoving || m_bBlockRemoteMove)

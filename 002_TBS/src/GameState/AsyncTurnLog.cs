@@ -744,12 +744,8 @@ namespace TBS
                 // An action starts where the sender's unit stood: the move recorded with it is
                 // finished at once, as an online action does (Unit.BlockRemoteMovement).
                 Unit instigator = pkt is NetPkt_UnitAction ? TBSAsyncPacket.FindAsyncObjByDesignator(((NetPkt_UnitAction)pkt).m_unit) as Unit : null;
-                Vector2 pos;
-                if (instigator != null && instigator.GetNetMovePosition(out pos))
-                {
-                    instigator.Position = pos;
-                    instigator.Body.Position = pos + instigator.CollisionOffset;
-                }
+                if (instigator != null)
+                    instigator.UpdateRemoteMovement(100000.0f);
                 pkt.Dispatch();
             }
         }
