@@ -281,7 +281,7 @@ namespace ContentGen
                             }
                             bool bWholeMap = value == "off";
                             Obj arrow = (Obj)actors.Find(a => ((Obj)a).Props.Contains(new KeyValuePair<string, object>("Name", value)));
-                            o = Placed("TBS.UnitTriggerArea, TBS", actorName, "ScriptActors", arrow != null ? (Vector2)arrow.Props[2].Value : bWholeMap ? Vector2.Zero : new Vector2(52, 0))
+                            o = Placed("TBS.UnitTriggerArea, TBS", actorName, "ScriptActors", arrow != null ? (Vector2)arrow.Props.Find(p => p.Key == "Position").Value : bWholeMap ? Vector2.Zero : new Vector2(52, 0))
                                 .Set("Size", arrow != null ? new Vector2(2 * GRID) : bWholeMap ? s_mapSize : new Vector2(4, s_mapSize.Y))
                                 .Set("EnterMessageToTrigger", kind[1]).Set("TriggerEnabled", value == null);
                             break;
