@@ -244,6 +244,9 @@ namespace TBS.Tests
 
                     // The turn goes out, and the player is back at the game list.
                     EndTurn(game, gm);
+                    // The list shows the game as waiting for the other (for him to join, at first).
+                    RunUntil(game, () => ScreenAsyncGameList.GetSession() != null && ScreenAsyncGameList.GetSession().SessionId == sessionId, "game on the list after the send");
+                    Assert.Equal(turn == 1 ? AsyncGameList.SessionStatus.FindPlayers : AsyncGameList.SessionStatus.WaitTurn, AsyncGameList.Instance.GetSessionStatus(ScreenAsyncGameList.GetSession()));
                     Assert.Contains("\"L\":" + me.MapPlacement, ServerRequest(HttpMethod.Get, "classes/Session/" + sessionId));
                     Assert.Contains("\"count\":" + turn, ServerRequest(HttpMethod.Get, "classes/SessionMsg?count=1&where=" + Uri.EscapeDataString("{\"session\":\"" + sessionId + "\"}")));
                     NetAsyncGameManager.ParseSignOut();

@@ -292,6 +292,13 @@ namespace TBS
 
             if (newStatus == oldStatus)
                 return;
+            ScreenAsyncGameList screen = World.Instance.GameManager.GetScreen("AsyncGameList") as ScreenAsyncGameList;
+            screen.UpdateCurrentSession(s, newStatus);
+            if (newStatus == SessionStatus.GameOver)
+            {
+                SortSessions();
+                screen.SessionFinished(s);
+            }
             if (NotifyStatusUpdate != null)
                 NotifyStatusUpdate(s, new SessionStatusEventArgs(newStatus));
             if (newStatus == SessionStatus.PlayTurn && oldStatus != SessionStatus.GetData)
@@ -413,7 +420,7 @@ namespace TBS
         }
 
         /// <summary>
-        /// Games waiting for the local player first, then the latest changed.
+        /// Games waiting for the local player first, ended games last, then the latest changed.
         /// </summary>
         private void SortSessions()
         {
@@ -423,6 +430,10 @@ namespace TBS
                 bool bPlay = GetSessionStatus(b) == SessionStatus.PlayTurn;
                 if (aPlay != bPlay)
                     return aPlay ? -1 : 1;
+                bool aOver = GetSessionStatus(a) == SessionStatus.GameOver;
+                bool bOver = GetSessionStatus(b) == SessionStatus.GameOver;
+                if (aOver != bOver)
+                    return aOver ? 1 : -1;
                 return b.LastModified.CompareTo(a.LastModified);
             });
         }

@@ -665,6 +665,7 @@ namespace TBS
                         m_sendState = SendTurnState.Failure_Connectivity;
                         return;
                     }
+                    AsyncGameList.Instance.UpdateSessionState(updated);
                     OnTurnSent();
                 });
             });
