@@ -14,8 +14,8 @@ namespace TBS
     ///  - my / enemy: how strongly the player whose turn it is, or his opponents, reach the node,
     ///  - threat: enemy reach less my own,
     ///  - resource: the value of the skulls, items and unowned buildings around the node.
-    /// Terrain maps are built once per game; the unit maps are rebuilt at each turn start and after
-    /// Enable(), by the next Update().
+    /// Terrain maps are built once per game; the unit maps are rebuilt at once when a turn starts,
+    /// and after Enable() by the next Update().
     /// </summary>
     public class InfluenceMapManager
     {
@@ -83,6 +83,7 @@ namespace TBS
         {
             m_curPlayer = player;
             m_bDirty = true;
+            Update();
         }
 
         public void EndTurn()

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using AngelXNA.Actors;
 using AngelXNA.Infrastructure;
@@ -121,6 +122,10 @@ namespace TBS.Tests
                 // The AI plays its turn and the next round, which starts with an autosave, comes
                 // back to the player.
                 Assert.True(WaitFor(game, () => play.GetCurrentPlayer() is UnitOwner_AI, 900));
+                // Its targets are ranked from its own side of the map as its turn starts.
+                AIObjective_Enemy[] targets = ((UnitOwner_AI)play.GetCurrentPlayer()).AIObjectives.All.OfType<AIObjective_Enemy>().ToArray();
+                Assert.NotEmpty(targets);
+                Assert.All(targets, o => Assert.True(o.Rank > 0, o.Enemy.Name + " ranked " + o.Rank));
                 Assert.True(WaitFor(game, () => play.GetCurrentPlayer() == human && play.GetMode() == ScreenPlayLevel.Mode.ROUND_PLAY, 1500));
                 Assert.False(ScreenPlayLevel.IsSaving);
             }
