@@ -12,7 +12,7 @@ namespace TBS
     ///  - terrain damage: what a unit pushed onto the node suffers (ledges most, thorns and ice less),
     ///  - terrain defense: the miss chance the node's terrain gives its occupant (bamboo),
     ///  - my / enemy: how strongly the player whose turn it is, or his opponents, reach the node,
-    ///  - threat: enemy reach less my own,
+    ///  - threat: enemy reach less my own, never below zero,
     ///  - resource: the value of the skulls, items and unowned buildings around the node.
     /// Terrain maps are built once per game; the unit maps are rebuilt at once when a turn starts,
     /// and after Enable() by the next Update().
@@ -243,7 +243,7 @@ namespace TBS
             }
 
             m_threat.CopyFrom(m_enemy);
-            m_threat.SubtractValues(m_my);
+            m_threat.SubtractValues(m_my, 0, -1);
 
             for (int i = 0; i < Skull.Skulls.Count; ++i)
             {

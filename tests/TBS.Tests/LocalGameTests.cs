@@ -110,6 +110,17 @@ namespace TBS.Tests
                 UnitOwner human = play.GetCurrentPlayer();
                 Assert.IsType<UnitOwner_Player>(human);
 
+                // The AI's army crowds the human's archer, where it reaches more strongly than the
+                // archer's own army.
+                Unit archer = human.AliveUnits.First(u => u.GetArchetype() is UnitArchetype_Archer);
+                UnitOwner ai = play.Players.First(p => p != human);
+                for (int i = 0; i < ai.AliveUnits.Count; ++i)
+                {
+                    Unit u = ai.AliveUnits[i];
+                    u.Position = archer.Position + new Vector2(2, 2 * i - 2);
+                    u.Body.Position = u.Position + u.CollisionOffset;
+                }
+
                 // Pick a unit, then end the turn through the confirm dialog.
                 Key(game, Keys.D);
                 Frames(game, 10);
@@ -122,7 +133,8 @@ namespace TBS.Tests
                 // The AI plays its turn and the next round, which starts with an autosave, comes
                 // back to the player.
                 Assert.True(WaitFor(game, () => play.GetCurrentPlayer() is UnitOwner_AI, 900));
-                // Its targets are ranked from its own side of the map as its turn starts.
+                // Its targets are ranked from its own side of the map as its turn starts, above zero
+                // even where its own units crowd them.
                 AIObjective_Enemy[] targets = ((UnitOwner_AI)play.GetCurrentPlayer()).AIObjectives.All.OfType<AIObjective_Enemy>().ToArray();
                 Assert.NotEmpty(targets);
                 Assert.All(targets, o => Assert.True(o.Rank > 0, o.Enemy.Name + " ranked " + o.Rank));
