@@ -242,12 +242,23 @@ namespace TBS.Tests
                         }
                     }
 
+                    // His first turn is slow: the list's own timer runs past its refresh time
+                    // before he sends it.
+                    if (turn == 2)
+                    {
+                        AsyncGameList.Instance.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(AsyncGameList.REFRESH_TIME)));
+                        RunUntil(game, () => AsyncGameList.Instance.Status == AsyncGameList.ListStatus.Idle, "list refresh");
+                    }
+
                     // The turn goes out, and the player is back at the game list.
                     EndTurn(game, gm);
                     // The list shows the game as waiting for the other (for him to join, at first).
                     RunUntil(game, () => ScreenAsyncGameList.GetSession() != null && ScreenAsyncGameList.GetSession().SessionId == sessionId, "game on the list after the send");
                     Assert.Equal(turn == 1 ? AsyncGameList.SessionStatus.FindPlayers : AsyncGameList.SessionStatus.WaitTurn, AsyncGameList.Instance.GetSessionStatus(ScreenAsyncGameList.GetSession()));
-                    Assert.Contains("\"L\":" + me.MapPlacement, ServerRequest(HttpMethod.Get, "classes/Session/" + sessionId));
+                    // The army picked in the turn goes out with it.
+                    string row = ServerRequest(HttpMethod.Get, "classes/Session/" + sessionId);
+                    Assert.Contains("\"L\":" + me.MapPlacement, row);
+                    Assert.Contains("\"A" + (2 - turn % 2) + "\":" + me.TBSPlayer.Army, row);
                     Assert.Contains("\"count\":" + turn, ServerRequest(HttpMethod.Get, "classes/SessionMsg?count=1&where=" + Uri.EscapeDataString("{\"session\":\"" + sessionId + "\"}")));
                     NetAsyncGameManager.ParseSignOut();
                 }

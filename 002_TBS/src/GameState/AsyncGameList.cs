@@ -60,7 +60,8 @@ namespace TBS
         }
 
         /// <summary>
-        /// Seconds between refreshes of the list while connected.
+        /// Seconds between refreshes of the list while connected and not in an async game's
+        /// level (a fetch reads into the session the turn in play holds and writes to the server).
         /// </summary>
         public const float REFRESH_TIME = 60.0f;
         /// <summary>
@@ -718,7 +719,8 @@ namespace TBS
             {
                 m_status = ListStatus.ConnectionEstablished;
             }
-            else if (m_status == ListStatus.Idle && m_refreshTimer >= REFRESH_TIME && NetAsyncGameManager.IsParseSignedIn())
+            else if (m_status == ListStatus.Idle && m_refreshTimer >= REFRESH_TIME && NetAsyncGameManager.IsParseSignedIn()
+                && !(ScreenPlayLevel.IsAsyncGame && World.Instance.GameManager.GetCurrentScreen() is ScreenPlayLevel))
             {
                 UpdateList(World.Instance.GameManager.GetFirstSignedInGamer(), false);
             }
