@@ -377,10 +377,10 @@ namespace ContentGen
         }
 
         /// <summary>
-        /// A silent Ogg Vorbis stream (MonoGame plays songs only from Ogg Vorbis): mono 22050 Hz,
+        /// A silent Ogg Vorbis stream (MonoGame plays songs only from Ogg Vorbis): mono 8000 Hz,
         /// the three headers with the smallest valid setup (one two-entry codebook, one floor 1,
-        /// one empty residue 0, one mapping, one mode of 256-sample blocks), then 255 audio
-        /// packets (about 1.5 s) whose channel is marked unused, which decode to silence.
+        /// one empty residue 0, one mapping, one mode of 8192-sample blocks), then 255 audio
+        /// packets (about 130 s) whose channel is marked unused, which decode to silence.
         /// </summary>
         private static void WriteOgg(string path)
         {
@@ -391,11 +391,11 @@ namespace ContentGen
                 b.Write(Encoding.ASCII.GetBytes("vorbis"));
                 b.Write(0);           // version
                 b.Write((byte)1);     // channels
-                b.Write(22050);       // sample rate
+                b.Write(8000);        // sample rate
                 b.Write(0);           // bitrate maximum, nominal, minimum
                 b.Write(0);
                 b.Write(0);
-                b.Write((byte)0x88);  // both block sizes 2^8
+                b.Write((byte)0xDD);  // both block sizes 2^13
                 b.Write((byte)1);     // framing
             }
             byte[] comment = new byte[] { 3, (byte)'v', (byte)'o', (byte)'r', (byte)'b', (byte)'i', (byte)'s', 0, 0, 0, 0, 0, 0, 0, 0, 1 };
@@ -425,7 +425,7 @@ namespace ContentGen
             {
                 WriteOggPage(fs, 2, 0, 0, id.ToArray());
                 WriteOggPage(fs, 0, 0, 1, comment, setup.ToArray());
-                WriteOggPage(fs, 4, 254 * 128, 2, Enumerable.Repeat(audio, 255).ToArray());
+                WriteOggPage(fs, 4, 254 * 4096, 2, Enumerable.Repeat(audio, 255).ToArray());
             }
         }
 
