@@ -129,6 +129,7 @@ namespace TBS
 
 		public void SetValue(int nodeID, int value)
 		{
+			m_map[nodeID] = (short)value;
 		}
 
 		public void AddValue(int val)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,6 +8,7 @@ using AngelXNA.Infrastructure;
 using AngelXNA.Input;
 using AngelXNA.UI;
 using AngelXNA.Util;
+using FarseerPhysics.Common;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
@@ -121,6 +123,14 @@ namespace TBS.Tests
                     u.Body.Position = u.Position + u.CollisionOffset;
                 }
 
+                // A lethal patch in the map's middle, in its collision shapes as a level file gives
+                // them, before the terrain maps are built from the level as the game starts.
+                TerritoryMap map = (TerritoryMap)AngelXNA.Level.Map.Instance.CurrentPage;
+                map.CollisionShapes = new List<Vertices> { new Vertices(new[] { new Vector2(-2, -2), new Vector2(2, -2), new Vector2(2, 2), new Vector2(-2, 2) }) };
+                map.CollisionFlags = new List<int> { (int)AngelXNA.Physics.CollisionLayer.Lethal };
+                map.CreatePhysics();
+                InfluenceMapManager.Instance.StartGame(play.Players);
+
                 // Pick a unit, then end the turn through the confirm dialog.
                 Key(game, Keys.D);
                 Frames(game, 10);
@@ -133,6 +143,8 @@ namespace TBS.Tests
                 // The AI plays its turn and the next round, which starts with an autosave, comes
                 // back to the player.
                 Assert.True(WaitFor(game, () => play.GetCurrentPlayer() is UnitOwner_AI, 900));
+                // Its terrain damage map reads the lethal patch.
+                Assert.Equal(InfluenceMapManager.LETHAL_DAMAGE_VALUE, InfluenceMapManager.Instance.GetTerrainDamageValue(Vector2.Zero));
                 // Its targets are ranked from its own side of the map as its turn starts, above zero
                 // even where its own units crowd them.
                 AIObjective_Enemy[] targets = ((UnitOwner_AI)play.GetCurrentPlayer()).AIObjectives.All.OfType<AIObjective_Enemy>().ToArray();
