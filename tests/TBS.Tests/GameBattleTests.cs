@@ -287,10 +287,12 @@ namespace TBS.Tests
                 Click(game, infantry.Position, 1);
                 Assert.True(infantry.IsExecutingOrder);
 
-                Vector2 start = infantry.Position;
-                Click(game, start + new Vector2(6, 0), 2);
+                // It ends within the path's arrival distance of the nav node nearest the click.
+                Vector2 to = World.Instance.Camera.WorldToScreen(infantry.Position + new Vector2(6, 0));
+                Vector2 goal = ScreenPlayLevel.NavGraph.GetNodePosition(ScreenPlayLevel.NavGraph.FindNearestNode(World.Instance.Camera.ScreenToWorld(new Vector2((int)to.X, (int)to.Y))));
+                Click(game, infantry.Position + new Vector2(6, 0), 2);
                 LocalGameTests.Frames(game, 60);
-                Assert.True(infantry.Position.X > start.X + 1.0f);
+                Assert.InRange((infantry.Position - goal).Length(), 0.0f, Unit.COLLISION_ELLIPSE_SIZE.X * 0.33f);
 
                 // Ordering the general (its first order wakes it, once confirmed) takes back the
                 // infantry's order; a double click takes the infantry up again.

@@ -7,7 +7,8 @@ namespace AngelXNA.AI {
 	/// path marks it FOLLOW; a waypoint counts as passed within WaypointArrivalDistance; reaching
 	/// the last one within GoalArrivalDistance stops the path (CAN_SKIP) and the force drops to zero.
 	/// On the last leg the boid slows down inside the distance it covers in GoalArrivalSlowDown
-	/// seconds, in proportion to what is left.
+	/// seconds, in proportion to what is left, but not below GoalArrivalSlowDown of Speed, so it
+	/// still comes in and reaches GoalArrivalDistance.
 	/// </summary>
 	public class SteeringBehavior_FollowPath : SteeringBehavior {
 		private Path	m_path;
@@ -64,7 +65,7 @@ namespace AngelXNA.AI {
 			if( bLastLeg ) {
 				float slowDownDist = Speed * GoalArrivalSlowDown;
 				if( slowDownDist > 0 && distance < slowDownDist ) {
-					speed *= distance / slowDownDist;
+					speed *= MathHelper.Max( distance / slowDownDist, GoalArrivalSlowDown );
 				}
 			}
 			return toTarget / distance * speed;
