@@ -4,10 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using AngelXNA.Infrastructure;
+using AngelXNA.Input;
 using AngelXNA.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Storage;
 using Xunit;
 using Xunit.Abstractions;
@@ -48,6 +50,19 @@ namespace TBS.Tests
             game.RunOneFrame();
             keys.Remove(key);
             game.RunOneFrame();
+        }
+
+        /// <summary>
+        /// A left (or right) click at a world point through the input layer, then a few frames.
+        /// </summary>
+        private static void Click(ClientGame game, Vector2 world, bool bLeft)
+        {
+            Vector2 p = World.Instance.Camera.WorldToScreen(world);
+            ButtonState down = ButtonState.Pressed, up = ButtonState.Released;
+            GameTime t = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60.0));
+            for (int i = 0; i < 3; ++i)
+                InputManager.Instance.Update(t, new KeyboardState(), new MouseState((int)p.X, (int)p.Y, 0, bLeft && i == 1 ? down : up, up, !bLeft && i == 1 ? down : up, up, up), new GamePadState[4], new TouchCollection());
+            Frames(game, 3);
         }
 
         private static bool WaitFor(ClientGame game, Func<bool> done, int maxFrames)
@@ -232,7 +247,8 @@ namespace TBS.Tests
         /// Once the first level's opening script hands over, a unit is moved and the game is saved
         /// from the pause menu to slot 1 (no keyboard comes up for its name, so it takes the default
         /// one); the unit moves on, and Load of slot 1 from the pause menu brings back the saved
-        /// round, player and units.
+        /// round, player and units. Before that, the unit ordered and looked at again shows its
+        /// actions-left bubble, and once it has gone no speech bubble counts as active.
         /// </summary>
         [Fact]
         public void CampaignBattleSavedToASlotLoadsBackAsItWasSaved()
@@ -251,6 +267,18 @@ namespace TBS.Tests
                     Assert.True(WaitFor(game, playing, 900));
 
                     Unit hero = play.GetCurrentPlayer().AliveUnits.First(u => u.Name == "Hero");
+                    // The Hero is ordered (Q) and his order ended where he stands (right click); the
+                    // player looks at the enemy and back at him: his actions-left bubble shows for a
+                    // moment, and once it has gone no bubble counts.
+                    Key(game, Keys.Q);
+                    Assert.True(hero.IsExecutingOrder);
+                    Click(game, hero.Position, false);
+                    Assert.False(hero.IsExecutingOrder);
+                    Click(game, play.GetCurrentPlayer().Opponents[0].AliveUnits[0].Position, true);
+                    Click(game, hero.Position, true);
+                    Assert.Same(hero, play.GetSelected());
+                    Frames(game, 30);
+                    Assert.False(TBS.ScriptCommands.SpeechBubbleActor.AnyBubbleActive);
                     Move(hero, new Vector2(-20, -25));
                     Frames(game, 3);
                     string saved = State(play);

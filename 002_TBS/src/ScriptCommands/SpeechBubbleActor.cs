@@ -1067,8 +1067,9 @@ namespace TBS.ScriptCommands
             }
             m_remainingTime = -1;
 
-			// Self-removing bubbles update the flag in Update after leaving their queue.
-			if(m_bRemoveSelfOnCompletion == false)
+			// Self-removing bubbles of a speaker update the flag in Update after leaving their
+			// queue; every other bubble updates it here.
+			if(m_bRemoveSelfOnCompletion == false || m_actor == null)
 			{
 				s_bubbleActive = CheckAnyBubbleActive();
 			}
