@@ -4,12 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using AngelXNA.Infrastructure;
-using AngelXNA.Input;
 using AngelXNA.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Storage;
 using Xunit;
 using Xunit.Abstractions;
@@ -50,19 +48,6 @@ namespace TBS.Tests
             game.RunOneFrame();
             keys.Remove(key);
             game.RunOneFrame();
-        }
-
-        /// <summary>
-        /// A left (or right) click at a world point through the input layer, then a few frames.
-        /// </summary>
-        private static void Click(ClientGame game, Vector2 world, bool bLeft)
-        {
-            Vector2 p = World.Instance.Camera.WorldToScreen(world);
-            ButtonState down = ButtonState.Pressed, up = ButtonState.Released;
-            GameTime t = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60.0));
-            for (int i = 0; i < 3; ++i)
-                InputManager.Instance.Update(t, new KeyboardState(), new MouseState((int)p.X, (int)p.Y, 0, bLeft && i == 1 ? down : up, up, !bLeft && i == 1 ? down : up, up, up), new GamePadState[4], new TouchCollection());
-            Frames(game, 3);
         }
 
         private static bool WaitFor(ClientGame game, Func<bool> done, int maxFrames)
@@ -272,10 +257,10 @@ namespace TBS.Tests
                     // moment, and once it has gone no bubble counts.
                     Key(game, Keys.Q);
                     Assert.True(hero.IsExecutingOrder);
-                    Click(game, hero.Position, false);
+                    GameBattleTests.Click(game, hero.Position, 1, true);
                     Assert.False(hero.IsExecutingOrder);
-                    Click(game, play.GetCurrentPlayer().Opponents[0].AliveUnits[0].Position, true);
-                    Click(game, hero.Position, true);
+                    GameBattleTests.Click(game, play.GetCurrentPlayer().Opponents[0].AliveUnits[0].Position, 1);
+                    GameBattleTests.Click(game, hero.Position, 1);
                     Assert.Same(hero, play.GetSelected());
                     Frames(game, 30);
                     Assert.False(TBS.ScriptCommands.SpeechBubbleActor.AnyBubbleActive);

@@ -231,16 +231,16 @@ namespace TBS.Tests
         }
 
         /// <summary>
-        /// Left mouse button presses and releases at a world point, through the input layer.
+        /// Left (or right) mouse button presses and releases at a world point, through the input layer.
         /// </summary>
-        private static void Click(ClientGame game, Vector2 world, int clicks)
+        internal static void Click(ClientGame game, Vector2 world, int clicks, bool bRight = false)
         {
             Vector2 p = World.Instance.Camera.WorldToScreen(world);
             GameTime t = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60.0));
             for (int i = 0; i < clicks * 2 + 1; ++i)
             {
                 ButtonState b = i % 2 == 1 ? ButtonState.Pressed : ButtonState.Released;
-                InputManager.Instance.Update(t, new KeyboardState(), new MouseState((int)p.X, (int)p.Y, 0, b, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released), new GamePadState[4], new TouchCollection());
+                InputManager.Instance.Update(t, new KeyboardState(), new MouseState((int)p.X, (int)p.Y, 0, bRight ? ButtonState.Released : b, ButtonState.Released, bRight ? b : ButtonState.Released, ButtonState.Released, ButtonState.Released), new GamePadState[4], new TouchCollection());
             }
             LocalGameTests.Frames(game, 2);
         }
