@@ -16,12 +16,14 @@ for c in $game; do
 done
 passed=0; failed=0; status=0
 for filter in "${rest#&}" $(for t in $gametests; do echo "FullyQualifiedName=$t"; done); do
-    # A game test that hangs (seen now and then with NetGameTests under load) is stopped after 7 minutes and
-    # run once more; a test that fails is not run again.
-    out=$(timeout 420 dotnet test tests/TBS.Tests/TBS.Tests.csproj --no-build --filter "$filter" 2>&1); rc=$?
+    # A game test that hangs (seen now and then with NetGameTests under load) is stopped after 20 minutes (the
+    # longest takes ~7 under load) and run once more; a test that fails is not run again. One stopped twice
+    # counts as failed.
+    out=$(timeout 1200 dotnet test tests/TBS.Tests/TBS.Tests.csproj --no-build --filter "$filter" 2>&1); rc=$?
     if [ $rc -eq 124 ]; then
         echo "timed out, run again: $filter"
-        out=$(timeout 420 dotnet test tests/TBS.Tests/TBS.Tests.csproj --no-build --filter "$filter" 2>&1); rc=$?
+        out=$(timeout 1200 dotnet test tests/TBS.Tests/TBS.Tests.csproj --no-build --filter "$filter" 2>&1); rc=$?
+        [ $rc -eq 124 ] && echo "  Failed ${filter#FullyQualifiedName=} (timed out twice)" && failed=$((failed + 1))
     fi
     [ $rc -eq 0 ] || status=1
     echo "$out" | grep -E "^\s+Failed |Error Message|^\s+(at |Assert)|Passed!|Failed!|crashed" | head -40
