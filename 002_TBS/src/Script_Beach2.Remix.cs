@@ -63,6 +63,7 @@ namespace TBS
             cmdInitialSceneSetup.Add(new TBS.ScriptCommands.MoveTo("TomTom", "TomTom_Start_1"));
             cmdInitialSceneSetup.Add(new TBS.ScriptCommands.MoveTo("Infantry", "Infantry_Start_1"));
             cmdInitialSceneSetup.Add(new TBS.ScriptCommands.MoveTo("GenericArcher", "Archer_Start_1"));
+            MapScript.s_internalDefaultScript.internalRemoveLast(5);
             new TBS.ScriptCommands.Timer(0.33f);
 
             new TBS.ScriptCommands.SpeechBubble("Hero",
@@ -177,6 +178,7 @@ namespace TBS
                 cmdMoveToBattle.Add(informantAdvice);
                 // Walking, the camera pan and both bark queues run together, and the next step
                 // waits until all of them finish.
+                MapScript.s_internalDefaultScript.internalRemoveLast(13);
                 new CmdAll(cmdMoveToBattle);
             }
 
@@ -226,6 +228,7 @@ namespace TBS
                 cmdAttackRegals.Add(new TBS.ScriptCommands.MoveTo("Archer", "Archer_Start_2_fight"));
                 cmdAttackRegals.Add(new TBS.ScriptCommands.MoveTo("GenericArcher", "GenericArcher_Start_2_fight"));
                 cmdAttackRegals.Add(new TBS.ScriptCommands.MoveTo("InfJoin2", "InfJoin2_Start_2_fight"));
+                MapScript.s_internalDefaultScript.internalRemoveLast(8);
                 new CmdAll(cmdAttackRegals);
             }
 
@@ -332,6 +335,7 @@ namespace TBS
             cmdMoveScene3.Add(new TBS.ScriptCommands.MoveTo("GenericArcher", "GenericArcher_Start_3"));
             cmdMoveScene3.Add(new TBS.ScriptCommands.MoveTo("InfJoin2", "InfJoin2_Start_3"));
             cmdMoveScene3.Add(new TBS.ScriptCommands.UseCamera("scene3cam", 5.0f));
+            MapScript.s_internalDefaultScript.internalRemoveLast(7);
             new CmdAll(cmdMoveScene3);
 
             // The main ocean effect is hidden only after the move into scene three completes. The
@@ -454,6 +458,7 @@ namespace TBS
             cmdFadeThenSend.Add(new TBS.ScriptCommands.FadeToNight());
             cmdFadeThenSend.Add(new TBS.ScriptCommands.SendMsg(Messages.ModeLevelComplete));
             cmdMoveToSunrise.Add(cmdFadeThenSend);
+            MapScript.s_internalDefaultScript.internalRemoveLast(10);
             new CmdAll(cmdMoveToSunrise);
 
             AddBookmark();

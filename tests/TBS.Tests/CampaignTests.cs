@@ -15,9 +15,15 @@ using Xunit.Abstractions;
 namespace TBS.Tests
 {
     [Collection("World")]
-    public class CampaignTests
+    public class CampaignTests : AngelXNA.Messaging.IMessageListener
     {
         private readonly ITestOutputHelper m_out;
+        private int m_levelEnds;
+
+        public void ReceiveMessage(AngelXNA.Messaging.Message message)
+        {
+            ++m_levelEnds;
+        }
 
         public CampaignTests(ITestOutputHelper output)
         {
@@ -130,8 +136,9 @@ namespace TBS.Tests
         /// world map, Enter starts the selected map (a missing level file ends in the load error
         /// dialog) and plays its speech scenes, the story-forward key (N) takes the map's script
         /// past each place it stands to its end, where MoveTo and UseCamera log each actor, mark
-        /// or camera they look up and miss, and the won map unlocks the next marker, which Right
-        /// selects. After the last map the ending cutscene plays.
+        /// or camera they look up and miss, the map's end (level complete) comes at most once, and
+        /// the won map unlocks the next marker, which Right selects. After the last map the ending
+        /// cutscene plays.
         /// </summary>
         [Fact]
         public void EveryCampaignMapLoadsFromTheWorldMapAndItsScriptRunsToItsEndFindingEveryName()
@@ -151,6 +158,7 @@ namespace TBS.Tests
                     CutsceneTutorialTests.RunUntil(game, () => false, 30);
                     CutsceneTutorialTests.Key(game, Keys.Enter);
                     System.Console.SetOut(log);
+                    AngelXNA.Messaging.Switchboard.Instance.Subscribe("ModeLevelComplete", this);
 
                     int map = 0;
                     for (; map < 24 && !(gm.GetCurrentScreen() is ScreenCutsceneEnding); ++map)
@@ -175,6 +183,7 @@ namespace TBS.Tests
                         IList<Building> buildings = ((TerritoryMap)AngelXNA.Level.Map.Instance.CurrentPage).AllBuildings;
                         Assert.True(!buildings.Any(b => b is SummonShrine) || buildings.Any(b => b is RicePaddy), ScreenPlayLevel.MapFileName + ": a summon shrine and no rice paddy");
 
+                        m_levelEnds = 0;
                         // Enter starts the level and moves the speech bubbles on, so each scene's
                         // talkers start and stop talking; where the script stands in a battle, N
                         // goes to the next bookmark.
@@ -192,6 +201,7 @@ namespace TBS.Tests
                         Assert.True(gm.GetCurrentDialog() is DialogSPGameOver, ScreenPlayLevel.MapFileName + ": " + gm.GetCurrentScreen().Name + " " + gm.GetCurrentDialog());
                         string missing = System.Array.Find(log.ToString().Split('\n'), l => l.Contains("couldn't find") || l.Contains("could not find"));
                         Assert.True(missing == null, ScreenPlayLevel.MapFileName + ": " + missing);
+                        Assert.True(m_levelEnds <= 1, ScreenPlayLevel.MapFileName + ": level complete sent " + m_levelEnds + " times");
                         CutsceneTutorialTests.Key(game, Keys.Escape);
                         CutsceneTutorialTests.RunUntil(game, () => gm.GetCurrentScreen() is ScreenWorldMap || gm.GetCurrentScreen() is ScreenCutsceneEnding, 600);
                     }
