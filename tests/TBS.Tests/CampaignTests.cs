@@ -15,15 +15,9 @@ using Xunit.Abstractions;
 namespace TBS.Tests
 {
     [Collection("World")]
-    public class CampaignTests : AngelXNA.Messaging.IMessageListener
+    public class CampaignTests
     {
         private readonly ITestOutputHelper m_out;
-        private int m_levelEnds;
-
-        public void ReceiveMessage(AngelXNA.Messaging.Message message)
-        {
-            ++m_levelEnds;
-        }
 
         public CampaignTests(ITestOutputHelper output)
         {
@@ -158,7 +152,8 @@ namespace TBS.Tests
                     CutsceneTutorialTests.RunUntil(game, () => false, 30);
                     CutsceneTutorialTests.Key(game, Keys.Enter);
                     System.Console.SetOut(log);
-                    AngelXNA.Messaging.Switchboard.Instance.Subscribe("ModeLevelComplete", this);
+                    var levelEnds = new CoreUtilSingletonTests.Listener();
+                    AngelXNA.Messaging.Switchboard.Instance.Subscribe("ModeLevelComplete", levelEnds);
 
                     int map = 0;
                     for (; map < 24 && !(gm.GetCurrentScreen() is ScreenCutsceneEnding); ++map)
@@ -183,7 +178,7 @@ namespace TBS.Tests
                         IList<Building> buildings = ((TerritoryMap)AngelXNA.Level.Map.Instance.CurrentPage).AllBuildings;
                         Assert.True(!buildings.Any(b => b is SummonShrine) || buildings.Any(b => b is RicePaddy), ScreenPlayLevel.MapFileName + ": a summon shrine and no rice paddy");
 
-                        m_levelEnds = 0;
+                        levelEnds.Received.Clear();
                         // Enter starts the level and moves the speech bubbles on, so each scene's
                         // talkers start and stop talking; where the script stands in a battle, N
                         // goes to the next bookmark.
@@ -201,7 +196,7 @@ namespace TBS.Tests
                         Assert.True(gm.GetCurrentDialog() is DialogSPGameOver, ScreenPlayLevel.MapFileName + ": " + gm.GetCurrentScreen().Name + " " + gm.GetCurrentDialog());
                         string missing = System.Array.Find(log.ToString().Split('\n'), l => l.Contains("couldn't find") || l.Contains("could not find"));
                         Assert.True(missing == null, ScreenPlayLevel.MapFileName + ": " + missing);
-                        Assert.True(m_levelEnds <= 1, ScreenPlayLevel.MapFileName + ": level complete sent " + m_levelEnds + " times");
+                        Assert.True(levelEnds.Received.Count <= 1, ScreenPlayLevel.MapFileName + ": level complete sent " + levelEnds.Received.Count + " times");
                         CutsceneTutorialTests.Key(game, Keys.Escape);
                         CutsceneTutorialTests.RunUntil(game, () => gm.GetCurrentScreen() is ScreenWorldMap || gm.GetCurrentScreen() is ScreenCutsceneEnding, 600);
                     }

@@ -17,7 +17,7 @@ namespace TBS.Tests
     [Collection("World")]
     public class CoreUtilSingletonTests
     {
-        private class Listener : IMessageListener
+        internal class Listener : IMessageListener
         {
             public List<Message> Received = new List<Message>();
 
