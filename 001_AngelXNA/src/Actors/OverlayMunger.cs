@@ -209,9 +209,8 @@ namespace AngelXNA.Actors
                 m_texParam[6] = m_effect.Parameters["gImageTex7"];
                 m_texParam[7] = m_effect.Parameters["gImageTex8"];
             }
-            // Returns early when slot 0 is empty, so overlays in later slots are not drawn while
-            // slot 0 stays empty.
-            if (null == m_effect || null == m_overlays[0])
+            // Returns early until the first Add has created the vertices and buffers.
+            if (null == m_effect || null == m_verts)
                 return;
 
             // The index data is written once in Add, so it is uploaded again if the device lost
@@ -235,8 +234,7 @@ namespace AngelXNA.Actors
             m_verts[3].Position.Y = tlv.Y;
 
             m_matrixParam.SetValue(aCamera.View * aCamera.Projection);
-            // The pass is applied before the per-slot parameters are set below.
-            m_effect.CurrentTechnique.Passes[0].Apply();
+            // The pass is applied after the per-slot parameters are set below.
             for (int i = 0; i < MAX_OVERLAYS; ++i)
             {
                 bool used = false;
@@ -283,6 +281,7 @@ namespace AngelXNA.Actors
                     m_texParam[i].SetValue(m_clearTex);
                 }
             }
+            m_effect.CurrentTechnique.Passes[0].Apply();
             aDevice.RasterizerState = RasterizerState.CullNone;
             aDevice.DepthStencilState = DepthStencilState.None;
             aDevice.BlendState = BlendState.AlphaBlend;
