@@ -116,6 +116,9 @@ namespace AngelXNA.Infrastructure
 
             public bool m_bUsedSEI1Last;
 
+            // Last volume given to this effect, or below zero when none has been given yet.
+            private float m_seVolume = -1;
+
             /// <summary>
             /// For a song, a failed start counts as playing, so checks on IsPlaying don't keep
             /// retrying while the player's music owns the MediaPlayer.
@@ -136,6 +139,7 @@ namespace AngelXNA.Infrastructure
                         MediaPlayer.Volume = value;
                     else
                         {
+                        m_seVolume = value;
                         if (m_sei1 != null) m_sei1.Volume = value;
                         if (m_sei2 != null) m_sei2.Volume = value;
                         }
@@ -202,9 +206,9 @@ namespace AngelXNA.Infrastructure
                         {
                         m_sei1 = m_se.CreateInstance();
                         m_sei1.IsLooped = m_bLooping;
-                        // Volume reads m_sei1, which was just created, so this gets the instance's
-                        // own default rather than the category volume.
-                        m_sei1.Volume = Volume;
+                        // Takes the last volume set for this effect, or the category volume if
+                        // none has been set yet.
+                        m_sei1.Volume = m_seVolume >= 0 ? m_seVolume : World.Instance.SoundManager.GetVolume(m_categoryName);
                         }
 
                     bool bUseSEI1 = true;
