@@ -32,9 +32,12 @@ namespace AngelXNA.Infrastructure
             {
                 if (cueName != null)
                 {
-                    if (m_sounds.ContainsKey(cueName) && m_sounds[cueName] != null)
+                    lock (m_sounds)
                     {
-                        m_sounds[cueName].Play();
+                        if (m_sounds.ContainsKey(cueName) && m_sounds[cueName] != null)
+                        {
+                            m_sounds[cueName].Play();
+                        }
                     }
                 }
             }
@@ -50,11 +53,14 @@ namespace AngelXNA.Infrastructure
                     SoundEffect se = World.Instance.LoadContent<SoundEffect>(fileName);
                     if (se != null)
                     {
-                        if (!m_sounds.ContainsKey(cueName))
+                        lock (m_sounds)
                         {
-                            m_sounds.Add(cueName, null);
+                            if (!m_sounds.ContainsKey(cueName))
+                            {
+                                m_sounds.Add(cueName, null);
+                            }
+                            m_sounds[cueName] = new Sound(se, catName, bLooping);
                         }
-                        m_sounds[cueName] = new Sound(se, catName, bLooping);
 
                     }
                 }
@@ -72,11 +78,18 @@ namespace AngelXNA.Infrastructure
             {
                 try
                 {
-                    if (!m_sounds.ContainsKey(cueName))
+                    lock (m_sounds)
                     {
-                        m_sounds.Add(cueName, null);
+                        if (!m_sounds.ContainsKey(cueName))
+                        {
+                            m_sounds.Add(cueName, null);
+                        }
                     }
-                    m_sounds[cueName] = new Sound(fileName, catName, bLooping);
+                    Sound snd = new Sound(fileName, catName, bLooping);
+                    lock (m_sounds)
+                    {
+                        m_sounds[cueName] = snd;
+                    }
                 }
                 catch
                 {
@@ -382,11 +395,14 @@ namespace AngelXNA.Infrastructure
             {
                 if (m_soundBanks[i] != null)
                 {
-                    foreach (Sound s in m_soundBanks[i].m_sounds.Values)
+                    lock (m_soundBanks[i].m_sounds)
                     {
-                        if (s != null && s.IsCategory(categoryName))
+                        foreach (Sound s in m_soundBanks[i].m_sounds.Values)
                         {
-                            s.Volume = volumeAmount;
+                            if (s != null && s.IsCategory(categoryName))
+                            {
+                                s.Volume = volumeAmount;
+                            }
                         }
                     }
                 }
@@ -503,11 +519,14 @@ namespace AngelXNA.Infrastructure
             {
                 if (m_soundBanks[i] != null)
                 {
-                    foreach (Sound s in m_soundBanks[i].m_sounds.Values)
+                    lock (m_soundBanks[i].m_sounds)
                     {
-                        if (s != null && s.IsCategory(categoryName))
+                        foreach (Sound s in m_soundBanks[i].m_sounds.Values)
                         {
-                            s.Pause();
+                            if (s != null && s.IsCategory(categoryName))
+                            {
+                                s.Pause();
+                            }
                         }
                     }
                 }
@@ -523,11 +542,14 @@ namespace AngelXNA.Infrastructure
             {
                 if (m_soundBanks[i] != null)
                 {
-                    foreach (Sound s in m_soundBanks[i].m_sounds.Values)
+                    lock (m_soundBanks[i].m_sounds)
                     {
-                        if (s != null && s.IsCategory(categoryName))
+                        foreach (Sound s in m_soundBanks[i].m_sounds.Values)
                         {
-                            s.Resume();
+                            if (s != null && s.IsCategory(categoryName))
+                            {
+                                s.Resume();
+                            }
                         }
                     }
                 }
@@ -619,11 +641,14 @@ namespace AngelXNA.Infrastructure
             {
                 if (m_soundBanks[i] != null)
                 {
-                    foreach (Sound s in m_soundBanks[i].m_sounds.Values)
+                    lock (m_soundBanks[i].m_sounds)
                     {
-                        if (s != null)
+                        foreach (Sound s in m_soundBanks[i].m_sounds.Values)
                         {
-                            s.Stop(stopOptions == AudioStopOptions.Immediate);
+                            if (s != null)
+                            {
+                                s.Stop(stopOptions == AudioStopOptions.Immediate);
+                            }
                         }
                     }
                 }
@@ -658,9 +683,12 @@ namespace AngelXNA.Infrastructure
                 if (m_soundBanks[i] != null)
                 {
                     Sound s = null;
-                    if (m_soundBanks[i].m_sounds.TryGetValue(cueName, out s) && s != null)
+                    lock (m_soundBanks[i].m_sounds)
                     {
-                        return s;
+                        if (m_soundBanks[i].m_sounds.TryGetValue(cueName, out s) && s != null)
+                        {
+                            return s;
+                        }
                     }
                 }
             }
@@ -676,11 +704,14 @@ namespace AngelXNA.Infrastructure
             {
                 if (m_soundBanks[i] != null)
                 {
-                    foreach (Sound s in m_soundBanks[i].m_sounds.Values)
+                    lock (m_soundBanks[i].m_sounds)
                     {
-                        if (s != null && s.IsCategory(categoryName))
+                        foreach (Sound s in m_soundBanks[i].m_sounds.Values)
                         {
-                            s.Stop(stopOptions == AudioStopOptions.Immediate);
+                            if (s != null && s.IsCategory(categoryName))
+                            {
+                                s.Stop(stopOptions == AudioStopOptions.Immediate);
+                            }
                         }
                     }
                 }
