@@ -58,6 +58,9 @@ namespace AngelXNA.Infrastructure
             }
             m_waveBanks.Clear();
             m_soundBanks.Clear();
+            m_categories.Clear();
+            m_catVolumes.Clear();
+            m_fadeVols.Clear();
 
             if (m_engine != null)
             {
@@ -470,7 +473,7 @@ namespace AngelXNA.Infrastructure
                     // old entry rather than restarting it. XACT cues can't be played again after
                     // they stop.
                     c = FindCue(cueName, sbType);
-                    for (int i = 0; i < m_cues[cueName].Count; i++)
+                    for (int i = 0; c != null && i < m_cues[cueName].Count; i++)
                     {
                         if (owner == m_cues[cueName][i].m_owner)
                         {
