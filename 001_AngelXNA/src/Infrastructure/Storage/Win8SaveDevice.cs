@@ -118,6 +118,7 @@ namespace AngelXNA.Infrastructure.Storage
 
                     Stream s = outputStream.AsStreamForWrite();
                     saveAction(s, userState);
+                    s.Flush();
                     outputStream.Dispose();
                 }
 
@@ -399,8 +400,15 @@ namespace AngelXNA.Infrastructure.Storage
             using (Stream disk = OpenRead(path, out length))
             {
                 b = new byte[length];
-                // A single read is used to fill the whole buffer, sized from the file's length.
-                disk.Read(b,0,length);
+                // Reads repeat until the whole buffer, sized from the file's length, is filled.
+                int total = 0;
+                while(total < length)
+                {
+                    int cnt = disk.Read(b, total, length - total);
+                    if(cnt <= 0)
+                        break;
+                    total += cnt;
+                }
                 MemoryStream m_s = new MemoryStream(b);
                 loadAction(m_s, userState);
                 m_s.Dispose();
@@ -425,9 +433,9 @@ namespace AngelXNA.Infrastructure.Storage
 
                 if(!getFileTask.IsFaulted && getFileTask.Result != null)
                 { 
-                    // The task is not awaited here. The check below still runs and deletes the
+                    // The delete is waited on here. The check below still runs and deletes the
                     // file if it is still found.
-                    getFileTask.Result.DeleteAsync().AsTask();
+                    getFileTask.Result.DeleteAsync().AsTask().Wait();
                 }
             }
             catch
