@@ -131,14 +131,16 @@ namespace AngelXNA.Level
         }
 
         public void RemovePage( Page p ) {
-            // Only the current page is removed from the World here. A non-current page stays in
-            // the World and is only dropped from the list.
+            // The current page exits before it is removed from the World. A non-current page
+            // in the list is removed from the World directly.
             if ( m_curPage == p && m_curPage != null ) {
                 // Call exit first so that the Actors get removed from the World
                 m_curPage.Exit();
                 m_curPage.IsCurrent = false;
                 World.Instance.Remove( m_curPage );
                 m_curPage = null;
+            } else if ( p != null && m_pages.Contains( p ) ) {
+                World.Instance.Remove( p );
             }
 
             m_pages.Remove( p );
@@ -370,7 +372,7 @@ namespace AngelXNA.Level
         public virtual bool TestPathCollision( BoundingBox2D bb ) {
             Vector2 centroid = bb.Centroid();
             List<Color> colors = GetColorData( centroid, bb.Max.X - bb.Min.X, bb.Max.Y - bb.Min.Y );
-            if ( colors.Count > 0 ) {
+            if ( colors.Any( c => Map.Instance.IsCollisionColor( c ) ) ) {
                 return true;
             }
             return false;
