@@ -78,6 +78,11 @@ namespace AngelXNA.Net
         //Start a new standard game search
         public void StartThread(NetworkSessionType sessionType, int maxLocalPlayers, NetworkSessionProperties sessionProps, AvailNetSessionFilter filter)
         {
+            if (m_thread != null && m_thread.IsAlive && m_thread != Thread.CurrentThread)
+            {
+                m_bStop = true;
+                m_thread.Join();
+            }
             m_bStop = false;
             m_bStarted = true;
             m_availSessions = null;
@@ -99,6 +104,11 @@ namespace AngelXNA.Net
         //Start a search for joining a game
         public void StartThread(NetworkSessionType sessionType, IEnumerable<SignedInGamer> localGamers, NetworkSessionProperties sessionProps, AvailNetSessionFilter filter)
         {
+            if (m_thread != null && m_thread.IsAlive && m_thread != Thread.CurrentThread)
+            {
+                m_bStop = true;
+                m_thread.Join();
+            }
             m_bStop = false;
             m_bStarted = true;
             m_availSessions = null;
