@@ -89,6 +89,8 @@ namespace AngelXNA
             if (!m_bActive)
             {
                 doToggle();
+                if (!m_bActive)
+                    return;
                 m_debugView.Flags |= (DebugViewFlags)flags;
             }
             else
