@@ -677,7 +677,7 @@ namespace AngelXNA.UI
             {
                 // Just pan to the center
                 Vector2 worldCoordinates = World.Instance.Camera.ScreenSizeToWorldSize(screenCoordinates);
-                worldCoordinates.X = -worldCoordinates.X;
+                worldCoordinates.Y = -worldCoordinates.Y;
                 Vector2 translation = new Vector2(
                         worldCoordinates.X - World.Instance.Camera.Position.X,
                         worldCoordinates.Y - World.Instance.Camera.Position.Y);
