@@ -432,7 +432,8 @@ namespace AngelXNA.UI
                         if (string.Compare(text, i, s_delimiterEnds[cID], 0, s_delimiterEnds[cID].Length,
                                 StringComparison.OrdinalIgnoreCase) != 0)
                         {
-                            break;
+                            i++;
+                            continue;
                         }
 
                         var colorLP = new LabelPart
@@ -740,12 +741,12 @@ namespace AngelXNA.UI
                     // indexed by any line number seen.
                     if (m_parts[i].m_lineNum > curLine)
                     {
-                        m_lineSizes.Add(m_parts[i].m_screenSize);
-
-                        while (m_parts[i].m_lineNum >= m_lineSizes.Count)
+                        while (m_parts[i].m_lineNum > m_lineSizes.Count)
                         {
                             m_lineSizes.Add(Vector2.Zero);
                         }
+
+                        m_lineSizes.Add(m_parts[i].m_screenSize);
 
                         curLine = m_parts[i].m_lineNum;
                         newMaxSize.X = Math.Max(newMaxSize.X, m_lineSizes[curLine].X);
