@@ -113,8 +113,8 @@ namespace AngelXNA.UI
         public bool ScrollBarEnabled
         {
             get { return m_scrollBar != null; }
-            // Enabling only creates the bar; AddedToWorld puts it into the world. Disabling
-            // removes it from the world first so it does not keep drawing.
+            // Enabling creates the bar and adds it to the world if the list is already there.
+            // Disabling removes it from the world first so it does not keep drawing.
             set
             {
                 if ( value )
@@ -127,6 +127,13 @@ namespace AngelXNA.UI
                         // resolution-adjusted coordinates, so the bar must not adjust them again.
                         m_scrollBar.BaseResolutionAdjustPosition = BaseResolutionAdjust.None;
                         m_scrollBar.BaseResolutionAdjustSize = BaseResolutionAdjust.None;
+                        UpdateScrollShownCount();
+                        UpdateScrollBarLocation();
+                        m_scrollBar.Value = m_selIndex;
+                        if ( m_addedToWorld )
+                        {
+                            World.Instance.Add( m_scrollBar, LayerName );
+                        }
                     }
                 }
                 else
@@ -591,7 +598,7 @@ namespace AngelXNA.UI
             for ( int i = 0; i < m_items.Count; i++ )
             {
                 int newIndex = index - (i + 1);
-                if ( newIndex < 0 )
+                while ( newIndex < 0 )
                 {
                     newIndex += m_items.Count;
                 }
