@@ -260,10 +260,14 @@ namespace AngelXNA.UI
                     {
                         Select(m_selOptIndex - 1, false);
                     }
+                    else
+                    {
+                        m_options[1].Visible = this.Visible;
+                    }
                 }
                 else if (m_selOptIndex > index)
                 {
-                    Select(m_selOptIndex - 1, false);
+                    m_selOptIndex--;
                 }
                 m_label.RemoveChild(m_options[index]);
                 m_options.RemoveAt(index);
@@ -438,7 +442,10 @@ namespace AngelXNA.UI
                     if (CancelEventArgs.Cancel)
                     {
                         m_selOptIndex = oldIndex;
-                        m_options[m_selOptIndex].Visible = this.Visible;
+                        if (m_selOptIndex >= 0)
+                        {
+                            m_options[m_selOptIndex].Visible = this.Visible;
+                        }
                         return false;
                     }
                 }
