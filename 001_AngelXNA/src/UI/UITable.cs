@@ -412,7 +412,7 @@ namespace AngelXNA.UI
             }
             RowEntry rowEntry = m_rows[rowIndex];
 
-            for (int iCol = 0; iCol < columnStrings.Length && iCol < m_columns.Count; ++iCol)
+            for (int iCol = 0; iCol < columnStrings.Length && iCol < m_columns.Count && iCol < rowEntry.m_colData.Count; ++iCol)
             {
                 rowEntry.m_colData[iCol].Clear();
                 rowEntry.m_colData[iCol].AddText(columnStrings[iCol]);
@@ -739,9 +739,9 @@ namespace AngelXNA.UI
                 }
                 for (int iRow = 0; iRow < m_rows.Count; ++iRow)
                 {
-                    // Rows outside the shown window, or every row when rows are hidden, are made
-                    // invisible and keep their old positions.
-                    if (iRow < m_showRowIndexStart || iRow > m_showRowIndexEnd || !m_bRowsVisible)
+                    // Rows outside the shown window, or every row when rows or the table are hidden,
+                    // are made invisible and keep their old positions.
+                    if (iRow < m_showRowIndexStart || iRow > m_showRowIndexEnd || !m_bRowsVisible || !Visible)
                     {
                         m_rows[iRow].Visible = false;
                         continue;
