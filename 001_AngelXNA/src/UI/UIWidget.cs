@@ -160,6 +160,12 @@ namespace AngelXNA.UI
                     m_screenPosBaseRes.Y *= (float)BaseWindowHeight / (float)AngelXNA.Infrastructure.World.Instance.Camera.WindowHeight;
                 }
 
+                // Going through ScreenPosition rebuilds the client offset, marks the screen box
+                // dirty and moves the children. The raw window pixels are then restored.
+                Vector2 adjusted = m_screenPosAdjustRes;
+                ScreenPosition = m_screenPosBaseRes;
+                m_screenPosAdjustRes = adjusted;
+
                 _dirtyBB = true;
             }
 
