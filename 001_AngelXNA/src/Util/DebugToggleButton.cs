@@ -212,6 +212,10 @@ namespace AngelXNA.Util
 
             for (int i = 0; i < m_buttons.Count; i++)
             {
+                // Rows outside the visible window keep stale positions. The overlay draws its own
+                // rows, so all of its buttons are tested.
+                if (!Item0AlwaysVisible && (i < m_minIdx || i >= m_maxIdx))
+                    continue;
                 if (m_buttons[i].Contains(screenCoordinates))
                 {
                     m_buttons[i].m_active = !m_buttons[i].m_active;
