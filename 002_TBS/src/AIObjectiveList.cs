@@ -902,7 +902,7 @@ namespace TBS
 			// Check for stalemate case and calculate numUnits by weighting those close to average further from max
 			int maxOpponentUnits = -1;
 			int minOpponentUnits = -1;
-			for( int i = 0; i < maxOpponentUnits; ++i )
+			for( int i = 0; i < m_ai.Opponents.Count; ++i )
 			{
 				if( m_ai.Opponents[ i ].AliveUnits.Count > maxOpponentUnits )
 				{	
@@ -1114,7 +1114,7 @@ namespace TBS
 			{	
 				Unit u = m_ai.AliveUnits[ i ];
 				if( ( u == null ) || !u.AIAllowMovement )
-					return;
+					continue;
 
 				bool found = false;
 				for( int targetIndex = 0; targetIndex < u.AITargets.Count; ++targetIndex )
