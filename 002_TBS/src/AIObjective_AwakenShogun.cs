@@ -36,7 +36,7 @@ namespace TBS
                 return;
             }
 
-            m_rank = 0.0f;
+            m_rank = 1.0f;
             // Respond differently if we are in the opening or a big fight
             int aliveLimit = 5;
             if (m_ai.AIObjectives.Strategy == AIObjectiveList.StrategyPriority.Resources ||
@@ -51,8 +51,8 @@ namespace TBS
             }
             if (m_ai.AliveUnits.Count <= aliveLimit)
             {
-                // 0.01 keeps the goal ranked but lowest. Every other path through here leaves the
-                // rank at 0.
+                // 0.01 keeps the goal ranked but lowest. A path that reaches the end leaves the
+                // rank at 1.
                 m_rank = 0.01f;
                 return;
             }
