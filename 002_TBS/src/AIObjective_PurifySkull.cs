@@ -115,6 +115,8 @@ namespace TBS
 			for (int s = 0; s < Skull.Skulls.Count; s++)
 			{
 				Skull skull = Skull.Skulls[s];
+				if (skull.IsPickedUp)
+					continue;
 				// Distance is scaled by ownership: the unit owner's own corpses count as 70% as
 				// far, friendly corpses 90%, and skulls with no corpse 150%. For example, 10 units
 				// becomes 7, 9 or 15.
@@ -135,7 +137,7 @@ namespace TBS
                     distSqr *= 1.5f;
                 }
 
-                // The first skull is always taken, so any skull in the list gives a target. With
+                // The first free skull is always taken, so any free skull in the list gives a target. With
                 // an empty list the target stays null, and IsValid then zeroes the rank.
                 if (m_targetSkull == null || distSqr < closestTargetDistSqr)
 				{
