@@ -346,6 +346,8 @@ namespace TBS
                 return false;
 
             UnitOwner opp = Util.GetPlayerByMapPos(1);
+            if (opp == null)
+                return false;
             for (int i = 0; i < opp.AliveUnits.Count; i++)
             {
                 // An enemy counts as reachable when its distance is under remaining movement plus
