@@ -14,6 +14,7 @@ namespace TBS
     public class ActorColorManager
     {
         private Actor m_actorWaitingForColorRestoreFinish;
+        private int m_restoringCount;
 
         private List<Color> m_colors = new List<Color>();
         private List<Actor> m_actors = new List<Actor>();
@@ -45,6 +46,7 @@ namespace TBS
             // The first actor is used as the marker for the end of the fade, since all actors fade
             // over the same time.
             m_actorWaitingForColorRestoreFinish = m_actors[0];
+            m_restoringCount = m_actors.Count;
 
             for (int i = 0; i < m_actors.Count; ++i)
                 m_actors[i].ChangeColorTo(m_colors[i], 0.3f, true);
@@ -80,6 +82,8 @@ namespace TBS
                 // Remove it from the lists.
                 m_actors.RemoveAt(index);
                 m_colors.RemoveAt(index);
+                if (m_actorWaitingForColorRestoreFinish != null && index < m_restoringCount)
+                    --m_restoringCount;
 
                 return true;
             }
@@ -115,8 +119,8 @@ namespace TBS
         {
             if (m_actorWaitingForColorRestoreFinish != null && !m_actorWaitingForColorRestoreFinish.InChangeColorTo())
             {
-                m_actors.Clear();
-                m_colors.Clear();
+                m_actors.RemoveRange(0, m_restoringCount);
+                m_colors.RemoveRange(0, m_restoringCount);
 
                 m_actorWaitingForColorRestoreFinish = null;
             }
