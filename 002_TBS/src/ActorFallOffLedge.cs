@@ -91,6 +91,7 @@ namespace TBS
         public override void Reset()
         {
             m_hopper = null;
+            m_gravityYVel = 0.0f;
         }
     }
 }
