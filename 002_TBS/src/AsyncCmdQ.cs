@@ -463,9 +463,9 @@ namespace TBS
         {
             base.Enter();
 
-            // Starts true so an Update that bails out early (unknown archetype, no owner) still
-            // lets the command finish.
-            m_bDone = true;
+            // Starts false; an Update that bails out early (unknown archetype, no owner) sets it
+            // so the command still finishes.
+            m_bDone = false;
             m_bWaitForOniFX = false;
             m_bSpawned = false;
 
@@ -935,9 +935,22 @@ namespace TBS
         public override void ReadJSON(object o)
         {
             string s = o as string;
+            LastSeenSeqNum = 0;
+            if (s == null)
+            {
+                return;
+            }
             // The stored value is base64 text of a UTF-8 string whose first comma-separated field
             // is the number.
-            byte[] bytes = Convert.FromBase64String(s);
+            byte[] bytes;
+            try
+            {
+                bytes = Convert.FromBase64String(s);
+            }
+            catch (FormatException)
+            {
+                return;
+            }
             s = System.Text.Encoding.UTF8.GetString(bytes, 0, bytes.Length);
             
             // Old version did not use the string, so in cases where we don't
