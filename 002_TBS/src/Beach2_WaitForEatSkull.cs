@@ -50,7 +50,7 @@ namespace TBS
                 m_restoreGeneralCmd.Enter();
             }
 
-            if (m_restoreGeneralCmd != null)
+            if (!m_bRestoreGeneral && m_restoreGeneralCmd != null)
             {
                 m_restoreGeneralCmd.Update(dt);
             }
