@@ -277,7 +277,7 @@ namespace TBS
 
                 // A candidate must match the unit's terrain type and contain the unit's collision
                 // point. Among the candidates the nearest haunt position wins.
-                if (building == null || building.m_terType != u.GetTerrainType() || !building.IsInside(u))
+                if (building == null || building.m_terType != u.GetTerrainType() || !building.BoundingBox.Contains(unitPos + u.CollisionOffset))
                     continue;
 
                 bool bMine = building.m_owningTeam == u.GetOwner().TeamColor;
