@@ -364,7 +364,7 @@ namespace TBS
 
         /// <summary>
         /// Runs the wrapped command in full but ignores Restore, so loading a saved state never
-        /// replays it. Update is not forwarded.
+        /// replays it.
         /// </summary>
         public class CommandNoRestore : Command
         {
@@ -387,6 +387,14 @@ namespace TBS
                 if (m_command != null)
                 {
                     m_command.Enter();
+                }
+            }
+
+            public override void Update(float dt)
+            {
+                if (m_command != null)
+                {
+                    m_command.Update(dt);
                 }
             }
 
