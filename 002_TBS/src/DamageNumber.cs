@@ -411,12 +411,14 @@ namespace TBS
         }
 
         /// <summary>
-        /// Heal counterpart of Damage(int, Actor) with the same stacking rule. Unlike Damage, a
-        /// null owner is not rejected before the owner's Position is read.
+        /// Heal counterpart of Damage(int, Actor) with the same stacking rule. Like Damage, a
+        /// null owner is rejected before the owner's Position is read.
         /// </summary>
         public static void Heal(int amt, Actor owner, string renderLayerOverride="")
         {
             if (!DisplayEnabled)
+                return;
+            if (owner == null)
                 return;
 
             float y = 0;
@@ -610,9 +612,11 @@ namespace TBS
 
         private void SetMissPercent(int amt)
         {
-            // Positive amounts show entry 0 and all others show entry 2, whatever the actual value
-            // is.
-            if (amt > 0) m_str = s_missPctStrs[0];
+            // Listed amounts show their own entry, decreases from the second half. Any other
+            // positive amount shows entry 0 and any other amount shows entry 2.
+            int idx = Array.IndexOf(s_missPctStrs, GetMissPercentString(amt < 0 ? -amt : amt));
+            if (idx >= 0) m_str = s_missPctStrs[amt < 0 ? idx + 5 : idx];
+            else if (amt > 0) m_str = s_missPctStrs[0];
             else m_str = s_missPctStrs[2];
 
             m_type = NumberType.MissPct;
