@@ -83,6 +83,7 @@ namespace TBS
             }
             m_spawnedFrom = spawnedFrom;
             Position = spawnedFrom.Position;
+            Color = new Color(Color.R, Color.G, Color.B, (byte)255);
 
             Enabled = true;
             Visible = true;
