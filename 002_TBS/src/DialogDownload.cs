@@ -91,6 +91,7 @@ namespace TBS
 
             if (connected)
             {
+                completed = false;
                 MainActivity main = (MainActivity)Game.Activity;
                 main.StartGetExpansionFiles();
             }
