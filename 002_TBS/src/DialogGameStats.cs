@@ -966,19 +966,36 @@ namespace TBS
         /// </summary>
         private void CalculateEmblemsEarned()
         {
+            int row = 0;
             for (int i = 0; i < m_experienceStats.m_names.Count; ++i)
             {
                 // A win earns an emblem only when its per-win value exceeds the stamp threshold.
                 // First-win-today needs any positive count.
                 if(m_experienceStats.m_names[i] == AllResources.STAT_WON && m_experienceStats.m_counts[i] > 0 && m_experienceStats.m_values[i] > TBS.UI.Util.ExperienceUtility.MIN_WIN_BONUS_FOR_STAMP)
                 {
-                    ColorStatLineForEmblem(i, true);
+                    ColorStatLineForEmblem(row, true);
                 }
                 else if(m_experienceStats.m_names[i] == AllResources.STAT_FIRST_WIN_TODAY && m_experienceStats.m_counts[i] > 0)
                 {
-                    ColorStatLineForEmblem(i, true);
+                    ColorStatLineForEmblem(row, true);
+                }
+
+                if (IsStatLineShown(i))
+                {
+                    ++row;
                 }
             }
+        }
+
+        private bool IsStatLineShown(int statIndex)
+        {
+            string name = m_experienceStats.m_names[statIndex];
+            return (name != AllResources.STAT_FINISH_SEASON
+                && name != AllResources.STAT_KILL_YUKI
+                && name != AllResources.STAT_KILL_SHOGUN
+                && name != AllResources.STAT_FIRST_WIN_TODAY
+                && name != AllResources.STAT_GOLD_SKULLS)
+                || m_experienceStats.m_counts[statIndex] >= 1;
         }
 
         private void ColorStatLineForEmblem(int index, bool state)
@@ -1949,7 +1966,6 @@ namespace TBS
         public override void Stop()
         {
             TBSPlayerList.Instance.OnLiveDisconnect -= OnLiveDisconnect;
-            m_winningPlayer = null;
 
             InputManager.Instance.RemoveOnButtonDownDelegate(AngelXNA.Input.InputManager.GamePadButton.A, OnAcceptButtonDown, this);
             
@@ -1992,6 +2008,7 @@ namespace TBS
             {
                 World.Instance.GameManager.AddDialog(DialogSPGameOver.Create(m_winningPlayer, true));
             }
+            m_winningPlayer = null;
         }
 
         private void ClearRenderQueue()
