@@ -325,7 +325,7 @@ namespace TBS
                     // Motto and bio are wrapped at 30 characters to fit the card.
                     TBS.ScriptCommands.TextUtil.SetupTextLabel(m_menuItems[ROW_MOTTO], profile.Motto, 30);
                     m_menuItems[ROW_LOCATION].AddText(profile.Region.DisplayName);
-                    TBS.ScriptCommands.TextUtil.SetupTextLabel(m_menuItems[ROW_BIO], "Bio", 30);
+                    TBS.ScriptCommands.TextUtil.SetupTextLabel(m_menuItems[ROW_BIO], profile.Bio, 30);
                 }
             }
             catch { }

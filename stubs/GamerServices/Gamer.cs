@@ -281,12 +281,14 @@ namespace Microsoft.Xna.Framework.GamerServices
         internal GamerProfile()
         {
             Motto = "";
+            Bio = "";
             Region = RegionInfo.CurrentRegion;
         }
 
         public float Reputation { get; private set; }
         public int GamerScore { get; private set; }
         public string Motto { get; private set; }
+        public string Bio { get; private set; }
         public RegionInfo Region { get; private set; }
     }
 
