@@ -290,9 +290,8 @@ namespace TBS
 
             UpdateBackground();
 
-            // Friends load on a thread-pool thread. The list, label and loaded flag are written
-            // from that thread while the UI thread reads them.
-            System.Threading.ThreadPool.QueueUserWorkItem(LoadFriends);
+            // Friends load last, on the game thread that updates and draws the list.
+            LoadFriends(null);
         }
 
         public override void OnGraphicsDeviceReset()

@@ -214,9 +214,9 @@ namespace TBS
             World.Instance.Add(m_title, "UI");
             UpdateBackground();
 
-            // Queues the friends load last, after the widgets are added to the world and the
-            // loading text is showing.
-            ThreadPool.QueueUserWorkItem(LoadFriends, null);
+            // Loads the friends last, after the widgets are added to the world, on the game
+            // thread that updates and draws the list.
+            LoadFriends(null);
         }
 
         /// <summary>
@@ -271,8 +271,8 @@ namespace TBS
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread started by Start, so it touches m_friends and m_none off
-        /// the game thread. Any exception from Steam or the list is swallowed, and m_bLoaded is
+        /// Runs on the game thread, called from Start, so m_friends and m_none are only touched
+        /// there. Any exception from Steam or the list is swallowed, and m_bLoaded is
         /// still set at the end so the dialog becomes usable either way.
         /// </summary>
         void LoadFriends(object state)
