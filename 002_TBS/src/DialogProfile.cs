@@ -140,9 +140,8 @@ namespace TBS
             m_generalSpriteSM.Owner = m_generalSprite;
             m_generalSpriteSM.Sprite = m_generalSprite.SpriteObject;
             AnimState_Idle idleState = new AnimState_Idle("IDLE");
-            // The idle state is registered under "disabled" while Start asks for "idle", so the
-            // names don't match.
-            m_generalSpriteSM.AddState("disabled", idleState);
+            // The idle state is registered under "idle", the name Start asks for.
+            m_generalSpriteSM.AddState("idle", idleState);
 
             ///////////////////////////////
             // PROFILE NAME
@@ -341,6 +340,7 @@ namespace TBS
             World.Instance.Remove(m_profileRank);
             World.Instance.Remove(m_selectLabel);
             World.Instance.Remove(m_backLabel);
+            World.Instance.Remove(m_generalSprite);
             PlayerScroll.Instance.Location = m_oldPlayerScrollLoc;
             ButtonHints.Instance.Location = m_oldBtnHintsLoc;
             OrdersHUD.Instance.Location = m_oldOrdersLoc;
