@@ -161,7 +161,7 @@ namespace TBS
       m_statsLabel = new TBSFEMenuButton(InputManager.GamePadButton.X);
       m_statsLabel.HorizontalAlignment = TextActor.Alignment.Right;
       m_statsLabel.FontName = "ShowcardGothicUIBig";
-      m_lboardsLabel = new TBSFEMenuButton(InputManager.GamePadButton.Back, true);
+      m_lboardsLabel = new TBSFEMenuButton(InputManager.GamePadButton.Y, true);
       m_lboardsLabel.HorizontalAlignment = TextActor.Alignment.Right;
       m_lboardsLabel.FontName = "ShowcardGothicUIBig";
       m_victoryLabel = new UILabel();
