@@ -356,7 +356,10 @@ namespace TBS
             string result = Platform.Instance.EndShowKeyboardInput(ar);
 
             if (result == null)
+            {
+                Enabled = true;
                 return;
+            }
 
             SaveDescription = result;
 
