@@ -331,6 +331,7 @@ namespace TBS
             // the new number.
             m_emblemIcon.AddImage(EMBLEM_ICON_PATH + m_emblemNum.ToString("D2"), m_screenSize);
             SetupRarity();
+            SetupText();
         }
 
         public void MoveTo(Vector2 destination, float duration, bool smooth)
