@@ -109,12 +109,14 @@ namespace TBS
         /// </summary>
         public FlameActorParticles(UnitArchetype.TeamColor team)
         {
-            // Max leaves the index at -1; the index is used unchecked right after, so StartGame
+            // Max leaves the index at -1 and marks no team; for other teams StartGame
             // must already have run.
             if (team != UnitArchetype.TeamColor.Max)
+            {
                 m_teamIdx = (int)team;
-            ParticleActor part = s_teamHauntParticleFX[m_teamIdx];
-            s_activeTeams[m_teamIdx] = true;
+                ParticleActor part = s_teamHauntParticleFX[m_teamIdx];
+                s_activeTeams[m_teamIdx] = true;
+            }
         }
         private static ParticleActor GetTeamFlameParticles(int teamIdx)
         {
@@ -206,6 +208,8 @@ namespace TBS
         }
         public override void Render(AngelXNA.Infrastructure.Camera aCamera, GraphicsDevice aDevice)
         {
+            if (m_teamIdx < 0)
+                return;
             // The size is converted to world units and used both as matrix scale and as the draw
             // scale.
             Vector2 wtf = aCamera.ScreenSizeToWorldSize(this.Size);
