@@ -142,7 +142,8 @@ namespace TBS
                     }
                     else
                     {
-                        // don't clear text, it may be blank string used to clear
+                        // drop stored text so Update keeps the label hidden
+                        m_label.Text = null;
                         m_label.Enabled = false;
                         m_label.Visible = false;
                     }
