@@ -42,14 +42,14 @@ namespace TBS
 			if (ratio > letterBoxRatio)
 			{
 				// Taller than 16:9: for example, a 1080x1920 portrait window gives ratio 1.778, so
-				// the offset is (1.778 - 0.5625) / 2 * 1920, about 1167 pixels.
-				barOffset = (ratio - letterBoxRatio) / 2.0f * World.Instance.Camera.WindowHeight;
+				// the offset is (1.778 - 0.5625) / 2 * 1080, about 656 pixels.
+				barOffset = (ratio - letterBoxRatio) / 2.0f * World.Instance.Camera.WindowWidth;
 			}
 			else if (ratio < letterBoxRatio)
 			{
 				// Wider than 16:9: a 2400x1080 window gives ratio 0.45, so the offset is (0.5625 -
-				// 0.45) / 2 * 2400, 135 pixels.
-				pillarOffset = (letterBoxRatio - ratio) / 2.0f * World.Instance.Camera.WindowWidth;
+				// 0.45) / 2 * 2400 / 0.5625, 240 pixels.
+				pillarOffset = (letterBoxRatio - ratio) / 2.0f * World.Instance.Camera.WindowWidth / letterBoxRatio;
 			}
 
 			// since the ScreenPosition is universal, we need to convert our base resolution position
