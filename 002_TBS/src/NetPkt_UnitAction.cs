@@ -109,9 +109,13 @@ namespace TBS
             this.m_instigatorStartPos = new Vector2(reader.ReadSingle(), reader.ReadSingle());
             this.m_instigatorCancelMovePos = new Vector2(reader.ReadSingle(), reader.ReadSingle());
 
-            // Reset first so that a packet that skips the end-state block never keeps the health
-            // from a previously read packet.
+            // Reset first so that a packet that skips the end-state block or reads no targets never
+            // keeps the health or the AOE targets from a previously read packet.
             this.m_targetEndHealth = NetPkt_UnitAction.TARGET_INVALID;            
+            if (this.m_aoeTargets != null)
+            {
+                this.m_aoeTargets.Clear();
+            }
             if (this.Data == TBSNetPacket.DataType.Async)
             {
                 if (UseEndState())
@@ -123,8 +127,6 @@ namespace TBS
                         m_action == (byte)UnitAction.Types.CLEANSINGSHRINE_DAMAGE)
                     {
                         int count = reader.ReadInt32();
-                        // On a count of 0 the old list is not cleared, so stale AOE targets from
-                        // an earlier read can remain in this instance.
                         if (count > 0)
                         {
                             if (this.m_aoeTargets == null)

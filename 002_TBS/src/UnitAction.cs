@@ -422,6 +422,11 @@ namespace TBS
             // is not an INetGameObject leaves m_target as it was set by the previous use.
             NetPkt_UnitAction p = NetPkt_UnitAction.Instance;
             p.m_action = (byte)ActionType;
+            // AOE targets from the previous use are dropped; actions that send any add them.
+            if (p.m_aoeTargets != null)
+            {
+                p.m_aoeTargets.Clear();
+            }
 
             if (Instigator != null)
             {
