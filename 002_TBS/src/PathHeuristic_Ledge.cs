@@ -96,7 +96,7 @@ namespace TBS
             Vector2 nodePos = m_space.GetNodePosition(nodeID);
             if (CanFormWall(ref nodePos))
             {
-                // Nodes within 6.4 units of any enemy are penalised 5x and skip the range checks
+                // Nodes within 6.4 units of any enemy but the target are penalised 5x and skip the range checks
                 // below.
                 return weight *= 5f;
             }
@@ -148,13 +148,17 @@ namespace TBS
         /////////////////////////////////////////////////////////////////////////////
         private bool CanFormWall(ref Vector2 pos)
         {
-            // Checks every living unit of every opponent; true if any is within 6.4 units.
+            // Checks every living unit of every opponent except the target; true if any is within 6.4 units.
             for (int i = 0; i < m_unit.GetOwner().Opponents.Count; ++i)
             {
                 UnitOwner opponent = m_unit.GetOwner().Opponents[i];
                 for (int j = 0; j < opponent.AliveUnits.Count; ++j )
                 {
                     Unit unit = opponent.AliveUnits[j];
+                    if (unit == m_target)
+                    {
+                        continue;
+                    }
 
                     float distSqr = (unit.CollisionPosition - pos).LengthSquared();
                     if (distSqr <= WALL_DIST_SQR)
