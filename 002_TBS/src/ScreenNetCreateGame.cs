@@ -456,6 +456,8 @@ namespace TBS
             switch( m_msgState )
             {
                 case MessageState.None:
+                    m_options.HasFocus = true;
+                    break;
                 case MessageState.Creating:
                     m_options.HasFocus = false;
                     break;
@@ -541,7 +543,7 @@ namespace TBS
 
             if (m_maxArmies.SelectedOption > 0)
             {
-                props[1] = m_maxArmies.SelectedOption + 1;
+                props[1] = m_maxArmies.SelectedOption + 2;
             }
 
             if (m_timeLimit.GetTimeLimit() != ScreenPlayLevel.RoundTime.Any)
