@@ -240,8 +240,6 @@ namespace TBS
                 m_options.Disable(3);
             }
 
-            m_mapList.SelectedOption = 0;
-
             m_options.HasFocus = true;
 		}
 
@@ -343,6 +341,7 @@ namespace TBS
 
                 NetGameSearch.Instance.StopThread();
                 SetMsgState(MessageState.None);
+                m_options.HasFocus = true;
                 return;
             }
 
