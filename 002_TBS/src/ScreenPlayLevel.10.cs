@@ -210,7 +210,7 @@ namespace TBS
           selected.Deselect();
           Unit.RestoreAllBrightness();
         }
-        else if( m_roundMode == Mode.ROUND_SCRIPT_ONLY )
+        else if( scriptingTransition )
         {
           selected.Select();
         }
