@@ -786,11 +786,10 @@ namespace TBS
                 // executors in the order list add nothing.
                 if (unit != null && unit.ActionsPerRound > 1)
                 {
-                    // Counts every action above the first, but only once the unit has used one
-                    // action. Example: ActionsPerRound 3, ActionCount 0 gives 3 - 0 = 3; with
-                    // ActionCount 2 it gives 3 - 1 = 2, the same as with ActionCount 1, because
-                    // Math.Min caps the subtraction at one.
-                    bonusApLeft += Math.Max(0, unit.ActionsPerRound - Math.Min(1, unit.ActionCount));
+                    // Counts every unused action above the first free one. Example: ActionsPerRound
+                    // 3, ActionCount 0 or 1 gives 3 - 1 = 2; with ActionCount 2 it gives 3 - 2 = 1,
+                    // because Math.Max always counts the free action as taken.
+                    bonusApLeft += Math.Max(0, unit.ActionsPerRound - Math.Max(1, unit.ActionCount));
                 }
             }
 
