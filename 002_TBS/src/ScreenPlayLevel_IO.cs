@@ -191,6 +191,9 @@ namespace TBS
                 if (bSavingSucceeded == false)
                 {
                     PostSaveRestoreState();
+                    IsSaving = false;
+                    IsAutoSave = false;
+                    return false;
                 }
             }
             return true;
