@@ -213,10 +213,12 @@ namespace TBS
 		}
 
 		/// <summary>
-		/// Unlike the button handler, this does not check Enabled.
+		/// Like the button handler, this does nothing while the screen is disabled.
 		/// </summary>
 		void OnBackKeyDown(Object o, Keys k)
 		{
+			if (! this.Enabled) return;
+
 			Back();
 		}
 
