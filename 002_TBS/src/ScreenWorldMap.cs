@@ -2053,10 +2053,10 @@ namespace TBS
                             UInt64 customVal = (UInt64)(map.NumSkullsEaten[0] & 0xFF);
                             customVal |= (UInt64)((playerStats.GetStat("Demons") & 0xFF) << 8);
                             customVal |= (UInt64)((map.NumKills[0] & 0xFF) << 16);
-                            customVal |= (UInt64)((map.NumDeaths[0] & 0xFF) << 24);
-                            customVal |= (UInt64)((playerStats.Owner.AliveUnits.Count) & 0xFF);
-                            customVal |= (UInt64)(((playerStats.Owner.Rice / 25) & 0xFF) << 8);
-                            customVal |= (UInt64)((map.RoundNumber & 0xFF) << 16);
+                            customVal |= ((UInt64)(map.NumDeaths[0] & 0xFF)) << 24;
+                            customVal |= ((UInt64)((playerStats.Owner.AliveUnits.Count) & 0xFF)) << 32;
+                            customVal |= ((UInt64)((playerStats.Owner.Rice / 25) & 0xFF)) << 40;
+                            customVal |= ((UInt64)(map.RoundNumber & 0xFF)) << 48;
                             // The score is the play time in whole milliseconds, so 83.5 s is
                             // posted as 83500. The packed stats go along as the score's tag
                             // string.
