@@ -387,10 +387,10 @@ namespace TBS.ScriptCommands
 
         public override void Enter()
         {
-            // A name lookup runs first; m_func is called only when that fails, so with the name
-            // constructor a failed lookup calls a null delegate.
+            // A name lookup runs first; m_func is called only when that fails and a finder was
+            // given.
             Actor actor = Actor.GetNamed(m_actorName);
-            if (actor == null)
+            if (actor == null && m_func != null)
             {
                 actor = m_func();
             }
