@@ -24,12 +24,14 @@ namespace TBS
 
         private void TTGroup_Enter()
         {
-            TT_Demon tip1 = new TT_Demon();
-            tip1.Category = 1;
-            TutorialTipManager.Instance.RegisterTip(tip1);
+            if (!TutorialTipManager.Instance.Contains(typeof(TT_Demon)))
+            {
+                TT_Demon tip1 = new TT_Demon();
+                tip1.Category = 1;
+                TutorialTipManager.Instance.RegisterTip(tip1);
+            }
 
-            // Checked by type so a second entry does not register a duplicate tip; TT_Demon is
-            // registered every time.
+            // Checked by type so a second entry does not register a duplicate tip.
             if (!TutorialTipManager.Instance.Contains(typeof(TT_WallPreventsKnockback)))
             {
                 TT_WallPreventsKnockback tip2 = new TT_WallPreventsKnockback();
