@@ -147,9 +147,9 @@ namespace TBS
 			);
 			TutorialTipManager.Instance.RegisterTip(tip1);
 
-			// Both tips share the same name string as tip1; the second tip is only ordered after
-			// the first through AddPreRequisite below.
-			string avalancheTutorialName2 = "Winter2_Av1";
+			// The second tip has its own name; it is only ordered after the first through
+			// AddPreRequisite below.
+			string avalancheTutorialName2 = "Winter2_Av2";
 			Command conditionCommand2 = new CmdQ(
 				new WaitForRoundSpacing(3),
 				new WaitForPlayerTurnIceDamage()
