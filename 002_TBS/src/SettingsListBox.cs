@@ -451,7 +451,7 @@ namespace TBS
 			else if(m_language.SelectedOption == 9) // simplified chinese
 				newLanguage = "zh-CN";
 
-			if (newLanguage != null)
+			if (newLanguage != null && IsLanguageChanged())
 			{
 				// Choosing the device's own culture clears the override rather than storing it.
 				// bChanged records whether the stored value actually differs.
