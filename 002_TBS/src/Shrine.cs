@@ -468,6 +468,7 @@ namespace TBS
 			
 			if( m_fireflyActor != null )
 			{
+				m_fireflyActor.m_owner = this;
 				World.Instance.Add( m_fireflyActor, DrawOrder );
 				
 				m_fireflyActor.Position =
@@ -733,11 +734,11 @@ namespace TBS
 						{
 							// A unit standing exactly on the haunt point is taken without a
 							// line-of-attack test. Otherwise, the owner's first alive unit stands
-							// in as the attacker, which assumes the owner has at least one alive
-							// unit.
+							// in as the attacker; with no alive unit, there is no attacker and only
+							// the level line is tested.
 							if (GetHauntPosition() == enemy.Position + enemy.CollisionOffset ||
 								Unit.TestAttackCollision(
-									Position, owner.AliveUnits[0], enemy, true, this,
+									Position, owner.AliveUnits.Count > 0 ? owner.AliveUnits[0] : null, enemy, true, this,
 									out Vector2 unused))
 							{
 								m_enemies.Add(enemy);
