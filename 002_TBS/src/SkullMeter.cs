@@ -53,7 +53,7 @@ namespace TBS
 					m_icons[i].Color = Color.White;
 			}
 
-			for (int i = numActive; i < m_icons.Length; ++i)
+			for (int i = System.Math.Max(numActive, 0); i < m_icons.Length; ++i)
 			{
 				m_icons[i].Visible = true;
 				if (FadeIn)
