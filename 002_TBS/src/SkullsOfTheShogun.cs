@@ -358,12 +358,12 @@ namespace TBS
                     ISaveDevice saveDevice = TBSGameManager.GetSaveDevice();
                     Windows.Storage.StorageFolder sharingFolder = Windows.Storage.ApplicationData.Current.LocalFolder;
 
-                    // With no ready save device or less than 50000 bytes free, sharing ends
-                    // without data, although the screenshot step has already counted as complete.
+                    // With no ready save device or less than 50000 bytes free, no data is given;
+                    // the screenshot step has already counted as complete, so the timer restores
+                    // visibility and ends sharing.
                     if(saveDevice == null || !saveDevice.IsReady || saveDevice.FreeSpace < 50000)
                     {
                         deferral.Complete();
-                        m_bSharing = false;
                         return;
                     }
 
@@ -423,9 +423,9 @@ namespace TBS
             }
             catch { }
 
-            // Reached after success and after any exception swallowed above, so sharing always
-            // ends here.
-            m_bSharing = false;
+            // Reached after success and after any exception swallowed above; marking the
+            // screenshot step complete lets the timer restore visibility and end sharing.
+            m_bScreenshotComplete = true;
             deferral.Complete();
         }
 
@@ -464,18 +464,24 @@ namespace TBS
                             graphicsDevice.D3DContext.CopyResource(texture2D, sourceTexture);
 
                             SharpDX.DataStream stream;
-                            graphicsDevice.D3DContext.MapSubresource(sourceTexture, 0, 0, MapMode.Read, MapFlags.None, out stream);
-
-                            bytes = new byte[stream.Length];
-
-                            // The copy loop stops at whichever ends first, the mapped stream or
-                            // the array sized from it, so it never reads past either; the bytes
-                            // are the mapped row data as it stands, including any row padding.
-                            for (int i = 0; stream.RemainingLength > 0 && i < stream.Length; i++)
-                                bytes[i] = (byte)stream.ReadByte();
+                            SharpDX.DataBox box = graphicsDevice.D3DContext.MapSubresource(sourceTexture, 0, 0, MapMode.Read, MapFlags.None, out stream);
 
                             width = sourceTexture.Description.Width;
                             height = sourceTexture.Description.Height;
+                            int rowBytes = width * 4;
+                            bytes = new byte[rowBytes * height];
+
+                            // Each row is read from its pitch offset in the mapped data, so any
+                            // row padding is skipped and the bytes are tightly packed.
+                            for (int y = 0; y < height; y++)
+                            {
+                                stream.Position = (long)y * box.RowPitch;
+                                stream.Read(bytes, y * rowBytes, rowBytes);
+                            }
+
+                            graphicsDevice.D3DContext.UnmapSubresource(sourceTexture, 0);
+                            sourceTexture.Dispose();
+                            texture2D.Dispose();
                             return true;
                         }
                     }
