@@ -502,9 +502,12 @@ namespace TBS
                         u.EnableMovement();
                         u.AIStop();
                         u.AIMoveTo(moveToActor.Position);
-                        s_waitCount++;
+                        if (m_waitingForUnit == null)
+                        {
+                            s_waitCount++;
+                        }
                         // Only one walker is tracked per point. A second spawn before the first
-                        // arrives overwrites this reference, but the count still rises twice.
+                        // arrives overwrites this reference, and the count rises only once.
                         m_waitingForUnit = u;
                     }
                 }
