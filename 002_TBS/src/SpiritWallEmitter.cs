@@ -423,11 +423,11 @@ namespace TBS
             lock (m_emitPointCache)
             {
                 // Rebuilds when the point count changed or a rebuild is forced; it reads
-                // m_unit.Body, so the unit and body must be set.
+                // m_unit.Body when a unit is set, and the emitter position otherwise.
                 if (m_emitPointCache.Count != NumEmitPoints || bForce)
                 {
                     _dirtyBB = true;
-                    Vector2 pos = m_unit.Body.Position;
+                    Vector2 pos = m_unit != null ? m_unit.Body.Position : Position;
                     Position = pos;
                     m_emitPointCache.Clear();
                     for (int i = 0; i < NumEmitPoints; ++i)
