@@ -666,7 +666,13 @@ namespace TBS
 				AABB aabb = new AABB(0.001f, 0.001f, start);
 				s_bTestPointCollision = false;
 				s_testPointIgnoreObj = ignoreObj;
-				Physics.World.QueryAABB(TestPointCallback, ref aabb);
+				try
+				{
+					Physics.World.QueryAABB(TestPointCallback, ref aabb);
+				}
+				catch
+				{
+				}
 				s_testPointIgnoreObj = null;
 				return s_bTestPointCollision;
 			}
@@ -676,7 +682,7 @@ namespace TBS
 		{
 			if (fixture == null || (s_testPointIgnoreObj != null && fixture.UserData == s_testPointIgnoreObj))
 			{
-				return false;
+				return true;
 			}
 			// A fixture only counts if it belongs to a walled unit of another owner that uses a
 			// different manager, so allies sharing a manager never block each other.
@@ -688,10 +694,10 @@ namespace TBS
 				if (obj.IsInWall && owner != s_currentPlayer && s_currentPlayer.SpiritWallMgr != owner.SpiritWallMgr)
 				{
 					s_bTestPointCollision = true;
-					return true;
+					return false;
 				}
 			}
-			return false;
+			return true;
 		}
 
 		private static float RayCastCallbackClosest(Fixture fixture, Vector2 point, Vector2 normal, float fraction)
