@@ -242,7 +242,7 @@ namespace TBS
 
             names.Add(Properties.AllResources.STAT_FIRST_WIN_TODAY);
 
-            if (EligibleForFirstWinOfDay() && m_earnExperience && m_won)
+            if (m_earnExperience && m_won && EligibleForFirstWinOfDay())
             {
                 multipliers.Add(10);
                 values.Add(1);
