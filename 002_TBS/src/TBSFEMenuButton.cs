@@ -210,7 +210,7 @@ namespace TBS
                 return;
 
             // Height over width, so taller screens give larger values. At 1280x800, 800/1280 =
-            // 0.625, which exceeds 16:9's 0.5625, so yOff = 0.0625 * 0.5 * 800 = 25 px: half the
+            // 0.625, which exceeds 16:9's 0.5625, so yOff = 0.0625 * 0.5 * 1280 = 40 px: half the
             // extra height goes above the layout. Screens as wide as or wider than 16:9 get no
             // offset.
             float aspectRatio = (float)World.Instance.Camera.WindowHeight / (float)World.Instance.Camera.WindowWidth;
@@ -219,7 +219,7 @@ namespace TBS
 
             if (aspectRatio > goodAspectRatio)
             {
-                yOff = (aspectRatio - goodAspectRatio) * 0.5f * (float)World.Instance.Camera.WindowHeight;
+                yOff = (aspectRatio - goodAspectRatio) * 0.5f * (float)World.Instance.Camera.WindowWidth;
             }
 
             // Both axes scale by width alone, so the layout keeps its proportions. For example,
