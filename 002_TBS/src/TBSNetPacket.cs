@@ -330,7 +330,7 @@ namespace TBS
 			}
 
 			// this is a new assignment
-			if (controllerIndex == masterPlayer.ControllerIndex || m_bHotseat)	// either from master controller, or guest but is a hotseat player.
+			else if (controllerIndex == masterPlayer.ControllerIndex || m_bHotseat)	// either from master controller, or guest but is a hotseat player.
 				player = masterPlayer.CreateHotseatPlayer();
 			else
 				player = masterPlayer.CreateGuestPlayer(controllerIndex, false);
