@@ -841,8 +841,8 @@ namespace TBS
           bool firstTeam = true;
           for (int i = 0; i < numPlayers; ++i)
           {
-            // firstTeam is cleared after the first pick, so from then on each iteration places one
-            // team-1 player, then one team-2 player if any remain.
+            // firstTeam alternates after each pick, so team-1 and team-2 players are placed in turn
+            // while both teams still have players.
             if (team1.Count > 0)
             {
               if (firstTeam || (team2.Count <= 0))
@@ -858,6 +858,7 @@ namespace TBS
             {
               m_players.Add(team2[0]);
               team2.RemoveAt(0);
+              firstTeam = true;
             }
           }
         }
@@ -1080,7 +1081,6 @@ namespace TBS
 
             // Clearing playerRef here would make the code below add a new player, so it breaks out
             // of the loop with the existing binding unchanged.
-            playerRef = null;
             break;
           }
         }
