@@ -325,8 +325,8 @@ namespace TBS
 		public override bool TouchUpEvent(int id, Vector2 screenCoordinates)
 		{
 			//check continue button
-			if (s_continueButton != null && s_continueButton.ResolutionAdjustedScreenBoundingBox.Contains(screenCoordinates) ||
-				s_button != null && s_button.ResolutionAdjustedScreenBoundingBox.Contains(screenCoordinates))
+			if (RequireButtonPress && (s_continueButton != null && s_continueButton.ResolutionAdjustedScreenBoundingBox.Contains(screenCoordinates) ||
+				s_button != null && s_button.ResolutionAdjustedScreenBoundingBox.Contains(screenCoordinates)))
 			{
 				// Pushing DisplayTime past DisplayDuration ends the tip on the next check. With
 				// the default 5.5s, DisplayTime becomes 6.5.
