@@ -97,12 +97,13 @@ namespace TBS
 
       float dt = (float)aTime.ElapsedGameTime.TotalSeconds;
       Position = m_pos.Step(dt);
-      // The callback fires once when the interval stops. It is then cleared, so it does not fire
-      // again on later frames.
+      // The callback fires once when the interval stops. It is cleared before the call, so it does
+      // not fire again on later frames.
       if (m_finishedFunc != null && m_pos.ShouldStep == false)
       {
-        m_finishedFunc(this);
+        TransitionFinished finished = m_finishedFunc;
         m_finishedFunc = null;
+        finished(this);
       }
       base.Update(aTime);
     }
