@@ -60,7 +60,6 @@ namespace TBS
             base.Start();
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.A, OnNothingBtn, this, true);
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.B, OnNothingBtn, this, true);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.X, OnNothingBtn, this, true);
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Start, OnNothingBtn, this, true);
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Y, OnNothingBtn, this, true);
             InputManager.Instance.AssignOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Tab, OnNothingKey, this, true);
@@ -81,7 +80,6 @@ namespace TBS
             base.Stop();
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.A, OnNothingBtn, this);
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.B, OnNothingBtn, this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.X, OnNothingBtn, this);
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Start, OnNothingBtn, this);
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Y, OnNothingBtn, this);
             InputManager.Instance.RemoveOnKeyDownDelegate(Microsoft.Xna.Framework.Input.Keys.Tab, OnNothingKey, this);
