@@ -67,8 +67,8 @@ namespace TBS.UI.Util
         }
 
         /// <summary>
-        /// The entry at index r is the number of copies of the rank below needed to forge rank r.
-        /// Index 0 is never read by GetForgeRequirement.
+        /// The entry at index r-1 is the number of copies of the rank below needed to forge rank r.
+        /// Normal has no entry because it cannot be forged.
         /// </summary>
         public static readonly int[] RANK_FORGE_REQUIREMENTS = { 2, 2, 2 };
         public static readonly float NORMAL_FUSE_BONUS = 1f / 3f;
@@ -367,7 +367,7 @@ namespace TBS.UI.Util
         {
             if (rankToBeForged > RankType.Normal)
             {
-                return RANK_FORGE_REQUIREMENTS[(int)rankToBeForged];
+                return RANK_FORGE_REQUIREMENTS[(int)rankToBeForged - 1];
             }
             else
             {
