@@ -633,8 +633,8 @@ namespace TBS
             if (target == null || (bTestDisableFlag && ScreenPlayLevel.DisableMissing))
                 return 0;
 
-            // The distance part always uses the current position, whatever bUseActionStartPos is.
-            int miss = GetDistMissPercent(target);
+            // The distance part uses the action start position when bUseActionStartPos is set.
+            int miss = GetDistMissPercent(target, bUseActionStartPos);
 
             miss += Terrain.GetAttackMissPercentBonus(m_terType);
             miss += Terrain.GetDefenseMissPercentBonus(target.m_terType);

@@ -1350,7 +1350,9 @@ namespace TBS
             bool bIsRanged = !(hitter.GetArchetype().m_bRangedAttack) && hitee.GetArchetype().m_bRangedAttack;
             if (!bCounter || bWasRanged || bIsRanged)
             {
-                return hitter.GetMissPercent(hitee, true, true);
+                // The attacker's distance counts from where its action started; a countering
+                // target's start position is left from its own last action, so its current one is used.
+                return hitter.GetMissPercent(hitee, true, !bCounter);
             }
             return 0;
         }
