@@ -205,7 +205,7 @@ namespace TBS
 							{
 								// Units already burned or burning in this wave are skipped so each
 								// one is damaged only once.
-								if (!m_damaged.Contains(walledUnits[j]) && !m_current.Contains(walledUnits[j]))
+								if (!m_damaged.Contains(walledUnits[j]) && !m_current.Contains(walledUnits[j]) && !m_next.Contains(walledUnits[j]))
 								{
 									m_next.Add(walledUnits[j]);
 								}
