@@ -61,7 +61,7 @@ namespace TBS
             }
             // Each step is capped at the move distance. On the arrival frame the whole remaining
             // offset is applied, so the unit lands exactly on the haunt point.
-            if (moveDist < curDist && curDist > 0)
+            if (!instaHaunt && moveDist < curDist && curDist > 0)
                 diff *= moveDist / curDist;
 
             ((Actor)Instigator).Position += diff;
