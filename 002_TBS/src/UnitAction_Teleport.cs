@@ -42,14 +42,14 @@ namespace TBS
         {
             m_bTeleported = false;
             // Null instigator or target marks the action failed, but the calls below still
-            // dereference both.
+            // dereference the instigator.
             m_bFailed = (Instigator == null || TargetUnit == null);
             Instigator.BlockRemoteMovement(true);
             Instigator.PlayAnim("TeleportBackflip_intro", false);
             Instigator.RemoveMoveRadiusJoints();
 
             // The poof actor is shared by all instances and created once, outside the editor only.
-            if (s_fxActor != null)
+            if (s_fxActor != null && TargetUnit != null)
             {
                 s_fxActor.Enabled = true;
                 s_fxActor.Position = TargetUnit.Position;
