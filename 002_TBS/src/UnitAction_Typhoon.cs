@@ -103,6 +103,7 @@ namespace TBS
         protected override void Enter()
         {
             m_numFalls = 0;
+            m_forceTime = 0;
 
             Switchboard.Instance.Subscribe(Messages.DeathByFalling.Name, this);
             if (ScreenPlayLevel.InCampaignMode)
