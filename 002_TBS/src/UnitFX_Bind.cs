@@ -40,6 +40,7 @@ namespace TBS
                     state.Override();
                 }
                 unit.AnimSM.GoToState("frozen");
+                unit.IsFrozen = true;
             }
         }
 
