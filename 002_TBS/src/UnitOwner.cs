@@ -468,7 +468,7 @@ namespace TBS {
 
 				added.SwapUnitsFromMySpiritWall ( this );
 			}
-			else if (mgr != m_spiritWallMgr)
+			else if (mgr != m_spiritWallMgr && added.m_spiritWallMgrAllyProxy != null)
 			{ 
 				SwapUnitsFromMySpiritWall ( added );
 			}
