@@ -49,7 +49,7 @@ namespace TBS
         {
             // We don't have control of the screens in the timeline tool.
             var screen = World.Instance.GameManager.GetCurrentScreen() as ScreenPlayLevel;
-            Unit u = screen.GetSelectedUnit();
+            Unit u = screen != null ? screen.GetSelectedUnit() : null;
             // Only updated while something is selected, so the last choice survives deselection.
             if (u != null) m_lastSelUnitIndex = m_aliveUnits.IndexOf(u);
 
