@@ -486,7 +486,7 @@ namespace TBS
 			return newState != null &&
 				(newState.Name == "death" || newState.Name == "attack_hit" ||
 				newState.Name == "attack_rush" || newState.Name == "death_keep_head" ||
-				newState.Name == "death_ledge" ||
+				newState.Name == "death_ledge" || newState.Name == "death_ledge_keep_head" ||
 				newState.Name == "skull_idle" || newState.Name == "helmet_idle");
 		}
 	}
