@@ -176,6 +176,7 @@ namespace TBS
 
             if (!bWasRenderBatchActive)
             {
+                World.Instance.RenderStateManager.FlushState();
                 World.Instance.IsRenderBatchActive = false;
             }
         }
