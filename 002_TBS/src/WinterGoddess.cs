@@ -87,10 +87,10 @@ namespace TBS
             {
                 s.PlayAnim("CUTSCENE_talking_unit", true);
             }
-            if (normalizedAnimTime >= 0.0f)
+            anim = s.SpriteObject.GetCurrentAnim();
+            if (normalizedAnimTime >= 0.0f && anim != null)
             {
-                // anim is the animation read before PlayAnim. For non-units a saved phase may be
-                // applied even when anim is null.
+                // anim is the talk animation just started by PlayAnim.
                 anim.SetTime(normalizedAnimTime * anim.GetDuration());
             }
         }
@@ -130,7 +130,8 @@ namespace TBS
             {
                 s.PlayAnim("Idle", true);
             }
-            if (normalizedAnimTime >= 0.0f)
+            anim = s.SpriteObject.GetCurrentAnim();
+            if (normalizedAnimTime >= 0.0f && anim != null)
             {
                 anim.SetTime(normalizedAnimTime * anim.GetDuration());
             }
