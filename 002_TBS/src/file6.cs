@@ -185,7 +185,7 @@ namespace TBS
 
                 // Only guest slots 0 to 3 are sent; anything else becomes 255, the no-guest marker
                 // used by the lookup.
-                if ((tp.GuestIndex >= 0) && (tp.GuestIndex < 4))
+                if ((unitOwner.TBSPlayer.GuestIndex >= 0) && (unitOwner.TBSPlayer.GuestIndex < 4))
                 {
                     s_instance.m_guestID = (byte)unitOwner.TBSPlayer.GuestIndex;
                 }
@@ -1019,8 +1019,9 @@ namespace TBS
             m_saveData = null;
             try
             {
-                // Save data is only read in a net game and only for 1 to 200000 bytes; otherwise
-                // the bytes stay unread in the stream while m_saveDataSize keeps the sent value.
+                // Save data is only read in a net game and only for 1 to 200000 bytes; larger data
+                // in a net game is skipped and the size reset to -1, and outside a net game the
+                // bytes stay unread in the stream while m_saveDataSize keeps the sent value.
                 if (World.Instance.IsNetGame &&
                     (m_saveDataSize > 0) && 
                     (m_saveDataSize <= 200000))
@@ -1028,6 +1029,21 @@ namespace TBS
                     m_saveData = new byte[m_saveDataSize];
                     // A short read here is not detected; only exceptions reset the size to -1.
                     reader.Read(m_saveData, 0, m_saveDataSize);
+                }
+                else if (World.Instance.IsNetGame && (m_saveDataSize > 0))
+                {
+                    byte[] skip = new byte[4096];
+                    int remaining = m_saveDataSize;
+                    while (remaining > 0)
+                    {
+                        int n = reader.Read(skip, 0, Math.Min(remaining, skip.Length));
+                        if (n <= 0)
+                        {
+                            break;
+                        }
+                        remaining -= n;
+                    }
+                    m_saveDataSize = -1;
                 }
             }
             catch
@@ -1084,8 +1100,8 @@ namespace TBS
             // Runs after NumArmies is set, since army fix-up depends on the new values.
             ScreenArmySelect.FixUpArmies();
 
-            // A positive size loads a saved game; the flag is also positive when the bytes were
-            // skipped in Read.
+            // A positive size loads a saved game; outside a net game the flag is also positive
+            // when the bytes were not read in Read.
             if (m_saveDataSize > 0)
             {
                 TBSGameManager.LoadGame(m_levelName, false);
