@@ -228,5 +228,56 @@ namespace TBS.Tests
                 GestureManager.Instance.Reset();
             }
         }
+
+        [Fact]
+        public void ListBoxWithNoEnabledItemTakesAnUpPress()
+        {
+            ResetWorld();
+            World.Instance.GameManager = new GameManager();
+            UIListBox list = new UIListBox();
+            UIWidget item = new UIWidget();
+            item.Enabled = false;
+            list.AddItem(item);
+            try
+            {
+                list.HasFocus = true;
+                Keyboard(Keys.Up);
+                list.Update(Frame(0.25f));
+                // Nothing can be chosen, so the list stays without a selection.
+                Assert.Equal(-1, list.SelectedIndex);
+            }
+            finally
+            {
+                list.HasFocus = false;
+                Keyboard();
+                World.Instance.GameManager = null;
+            }
+        }
+
+        [Fact]
+        public void OptionSelectorKeepsShowingItsChoiceWhenAnEarlierOptionGoes()
+        {
+            ResetWorld();
+            World.Instance.GameManager = new GameManager();
+            try
+            {
+                UIOptionSelectorBox box = new UIOptionSelectorBox();
+                UIWidget a = new UIWidget(), b = new UIWidget(), c = new UIWidget();
+                box.AddOptionWidget(a);
+                box.AddOptionWidget(b);
+                box.AddOptionWidget(c);
+                box.SelectedOption = 2;
+
+                box.RemoveOption(0);
+
+                Assert.Equal(1, box.SelectedOption);
+                Assert.True(c.Visible);
+                Assert.False(b.Visible);
+            }
+            finally
+            {
+                World.Instance.GameManager = null;
+            }
+        }
     }
 }
