@@ -154,6 +154,32 @@ namespace TBS.Tests
         }
 
         [Fact]
+        public void ActorDimmedWhileOthersFadeBackIsRestoredByTheNextRestoreAll()
+        {
+            GameTime second = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0));
+            ActorColorManager dimmer = new ActorColorManager(0.5f, 0.5f, 0.5f, 1.0f);
+            Actor first = new Actor();
+            first.Color = Color.White;
+            dimmer.Add(first);
+            first.Update(second);
+            dimmer.RestoreAll();
+
+            // Dimmed while the first one still fades back.
+            Actor late = new Actor();
+            late.Color = Color.White;
+            dimmer.Add(late);
+            first.Update(second);
+            late.Update(second);
+            dimmer.Update();
+
+            dimmer.RestoreAll();
+            late.Update(second);
+            dimmer.Update();
+            Assert.Equal(Color.White, late.Color);
+            Assert.Equal(Color.White, first.Color);
+        }
+
+        [Fact]
         public void GetNamedFindsTheActorUnderItsCurrentName()
         {
             Actor.ClearNames();

@@ -174,6 +174,33 @@ namespace TBS.Tests
             Assert.Equal(0, level.GetNextTurnMapPos(2));
         }
 
+        [Fact]
+        public void AI_FacingAnArmyFiveLarger_IsOutNumbered()
+        {
+            List<Unit> enemies = new List<Unit>();
+            for (int i = 0; i < 8; i++)
+                enemies.Add(Blank<Unit>());
+            UnitOwner opponent = Blank<UnitOwner>();
+            SetField(opponent, "m_aliveUnits", enemies);
+            UnitOwner_AI ai = Blank<UnitOwner_AI>();
+            SetField(ai, "m_aliveUnits", new List<Unit>() { Blank<Unit>(), Blank<Unit>(), Blank<Unit>() });
+            SetField(ai, "m_opponents", new List<UnitOwner>() { opponent });
+            AIObjectiveList objectives = Blank<AIObjectiveList>();
+            SetField(objectives, "m_ai", ai);
+
+            TBSOptionsCampaign.DifficultyType oldDifficulty = TBSOptionsCampaign.Instance.Difficulty;
+            try
+            {
+                // 8 against 3 on Normal: more than 4 units behind.
+                TBSOptionsCampaign.Instance.Difficulty = TBSOptionsCampaign.DifficultyType.Normal;
+                Assert.True(objectives.IsOutNumbered());
+            }
+            finally
+            {
+                TBSOptionsCampaign.Instance.Difficulty = oldDifficulty;
+            }
+        }
+
         /// <summary>
         /// An action that logs its steps and is complete after two updates.
         /// </summary>
