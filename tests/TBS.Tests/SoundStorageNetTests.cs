@@ -329,5 +329,32 @@ namespace TBS.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// Async action packets are read into one shared packet: a typhoon that hit no one,
+        /// read after one that hit a unit, carries no targets.
+        /// </summary>
+        [Fact]
+        public void ActionPacketReadAfterOneWithTargetsHasOnlyItsOwnTargets()
+        {
+            World.Finalize();
+            NetPkt_UnitAction pkt = NetPkt_UnitAction.Instance;
+            pkt.Data = TBSNetPacket.DataType.Async;
+            pkt.m_action = (byte)UnitAction.Types.TYPHOON;
+            NetPkt_UnitAction.AncillaryTargetState hit = new NetPkt_UnitAction.AncillaryTargetState();
+            hit.Health = 2;
+            pkt.m_aoeTargets = new List<NetPkt_UnitAction.AncillaryTargetState> { hit };
+            MemoryStream withTarget = new MemoryStream();
+            pkt.Write(new BinaryWriter(withTarget));
+            pkt.m_aoeTargets = null;
+            MemoryStream noTarget = new MemoryStream();
+            pkt.Write(new BinaryWriter(noTarget));
+
+            withTarget.Position = 0;
+            Assert.Equal(2, Assert.Single(((NetPkt_UnitAction)TBSNetPacket.ReadAsync(new BinaryReader(withTarget))).m_aoeTargets).Health);
+            noTarget.Position = 0;
+            Assert.Empty(((NetPkt_UnitAction)TBSNetPacket.ReadAsync(new BinaryReader(noTarget))).m_aoeTargets);
+            World.Finalize();
+        }
     }
 }
