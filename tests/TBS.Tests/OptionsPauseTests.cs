@@ -165,5 +165,43 @@ namespace TBS.Tests
                     Directory.Delete(root, true);
             }
         }
+
+        /// <summary>
+        /// On a device whose culture the language list lacks (French of Canada), opening the
+        /// settings and leaving them unchanged stores no language: the game stays in the device's.
+        /// </summary>
+        [Fact]
+        public void SettingsLeftUnchangedOnAnUnlistedCultureStoreNoLanguage()
+        {
+            System.Globalization.CultureInfo oldCulture = System.Globalization.CultureInfo.CurrentCulture;
+            TBSOptionsCampaign.Instance = null;
+            TBSOptionsLocalDevice.Instance = null;
+            try
+            {
+                using (ClientGame game = StartGame())
+                {
+                    TBSGameManager gm = (TBSGameManager)World.Instance.GameManager;
+                    Assert.True(WaitFor(game, () => Current<ScreenStart>() != null, 1200));
+                    Assert.Null(TBSOptionsLocalDevice.Instance.LanguageCodeOverride);
+                    System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-CA");
+                    gm.MoveTo("HelpAndOptions");
+                    Frames(game, 30);
+                    Current<ScreenHelpAndOptions>().OnSelect(2);
+                    ScreenSettings settings = Current<ScreenSettings>();
+                    Assert.True(WaitFor(game, () => (bool)Field(settings, "m_bTransitionFinished"), 300));
+
+                    Key(game, Keys.Escape);
+                    Assert.NotNull(Current<ScreenHelpAndOptions>());
+                    Assert.Null(TBSOptionsLocalDevice.Instance.LanguageCodeOverride);
+                }
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = oldCulture;
+                World.Finalize();
+                TBSOptionsCampaign.Instance = null;
+                TBSOptionsLocalDevice.Instance = null;
+            }
+        }
     }
 }
