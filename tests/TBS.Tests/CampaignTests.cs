@@ -301,5 +301,38 @@ namespace TBS.Tests
                 EndGame(root);
             }
         }
+
+        /// <summary>
+        /// A campaign save to a slot while the save folder can't be had (no room, no cloud): the
+        /// save is refused, and the game is not left saving.
+        /// </summary>
+        [Fact]
+        public void CampaignSaveWithNoRoomAndNoCloudFailsAndEndsSaving()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "tbs-campaign-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                using (ClientGame game = StartOnFreshProfile(root))
+                {
+                    TBSGameManager gm = (TBSGameManager)World.Instance.GameManager;
+                    ScreenPlayLevel play = NewCampaignFirstLevel(game);
+                    TBSOptionsCampaign.Instance.AdvanceText = TBSOptionsCampaign.AutoAdvanceText.Fast;
+                    Assert.True(WaitFor(game, () => play.GetMode() == ScreenPlayLevel.Mode.ROUND_PLAY && !ScreenPlayLevel.IsRunningScript
+                        && gm.GetCurrentDialog() == null && play.GetCurrentPlayer() is UnitOwner_Player, 900));
+
+                    // The save folder's place is taken by a file, so the device shows no free space.
+                    Directory.Delete(root, true);
+                    File.WriteAllText(root, "");
+                    Assert.False(gm.SaveGame(true, 2, 1, "slot 1", false));
+                    Assert.False(ScreenPlayLevel.IsSaving);
+                }
+            }
+            finally
+            {
+                if (File.Exists(root))
+                    File.Delete(root);
+                EndGame(root);
+            }
+        }
     }
 }
