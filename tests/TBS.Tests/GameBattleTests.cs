@@ -201,6 +201,47 @@ namespace TBS.Tests
             }
         }
 
+        private static Unit MakeUnitAt(UnitOwner owner, Vector2 pos, bool bInWall)
+        {
+            Unit u = MakeUnit(MakeArchetype(2, 2), Terrain.Types.NORMAL);
+            SetField(u, "m_owner", owner);
+            SetField(u, "m_position", pos);
+            u.IsInWall = bInWall;
+            FarseerPhysics.Dynamics.Body body = FarseerPhysics.Factories.BodyFactory.CreateBody(AngelXNA.Physics.World, pos);
+            FarseerPhysics.Dynamics.Fixture f = body.CreateFixture(new FarseerPhysics.Collision.Shapes.PolygonShape(
+                FarseerPhysics.Common.PolygonTools.CreateRectangle(0.5f, 0.5f, Vector2.Zero, 0), 1.0f));
+            f.CollisionFilter.CollisionCategories = FarseerPhysics.Dynamics.Category.All;
+            f.UserData = u;
+            return u;
+        }
+
+        [Fact]
+        public void SpiritWall_ShotFromInsideAnEnemyWall_IsBlockedEvenWhenTheShooterIsFoundFirst()
+        {
+            AngelXNA.Physics.Init();
+            try
+            {
+                UnitOwner me = MakePlayer(false);
+                UnitOwner enemy = MakePlayer(false);
+                SpiritWallManager enemyWalls = Blank<SpiritWallManager>();
+                enemyWalls.WallsEnabled = true;
+                SetField(me, "m_spiritWallMgr", Blank<SpiritWallManager>());
+                SetField(enemy, "m_spiritWallMgr", enemyWalls);
+
+                // The shooter stands inside an enemy's spirit wall; its own fixture is met first.
+                Unit shooter = MakeUnitAt(me, Vector2.Zero, false);
+                MakeUnitAt(enemy, new Vector2(0.2f, 0), true);
+                Unit target = MakeUnitAt(enemy, new Vector2(6, 0), false);
+
+                Vector2 pt;
+                Assert.True(enemyWalls.TestCollision(shooter.Position, shooter, target, out pt));
+            }
+            finally
+            {
+                AngelXNA.Physics.Clear();
+            }
+        }
+
         /// <summary>
         /// An action that logs its steps and is complete after two updates.
         /// </summary>
