@@ -243,6 +243,37 @@ namespace TBS.Tests
         }
 
         /// <summary>
+        /// An army with no units and its own, empty spirit wall manager.
+        /// </summary>
+        private static UnitOwner MakeArmy()
+        {
+            UnitOwner army = Blank<UnitOwner>();
+            SetField(army, "m_aliveUnits", new List<Unit>());
+            SetField(army, "m_teammates", new List<UnitOwner>());
+            SetField(army, "m_dynAllies", new List<UnitOwner>());
+            SpiritWallManager mgr = Blank<SpiritWallManager>();
+            SetField(mgr, "m_player", army);
+            SetField(mgr, "m_allies", new List<Unit>());
+            SetField(army, "m_spiritWallMgr", mgr);
+            return army;
+        }
+
+        [Fact]
+        public void Alliance_AJoinedArmyTakingANewTeammate_BringsItIntoTheSharedWalls()
+        {
+            UnitOwner host = MakeArmy();
+            UnitOwner joined = MakeArmy();
+            UnitOwner newcomer = MakeArmy();
+            host.AddTeammate(joined);
+
+            // The joined army, not the host, takes a teammate that is in no alliance yet.
+            joined.AddTeammate(newcomer);
+
+            Assert.Same(host.SpiritWallMgr, joined.SpiritWallMgr);
+            Assert.Same(host.SpiritWallMgr, newcomer.SpiritWallMgr);
+        }
+
+        /// <summary>
         /// An action that logs its steps and is complete after two updates.
         /// </summary>
         private class LoggedAction : UnitAction
