@@ -174,6 +174,105 @@ namespace TBS.Tests
             Assert.Equal(0, level.GetNextTurnMapPos(2));
         }
 
+        [Fact]
+        public void AI_FacingAnArmyFiveLarger_IsOutNumbered()
+        {
+            List<Unit> enemies = new List<Unit>();
+            for (int i = 0; i < 8; i++)
+                enemies.Add(Blank<Unit>());
+            UnitOwner opponent = Blank<UnitOwner>();
+            SetField(opponent, "m_aliveUnits", enemies);
+            UnitOwner_AI ai = Blank<UnitOwner_AI>();
+            SetField(ai, "m_aliveUnits", new List<Unit>() { Blank<Unit>(), Blank<Unit>(), Blank<Unit>() });
+            SetField(ai, "m_opponents", new List<UnitOwner>() { opponent });
+            AIObjectiveList objectives = Blank<AIObjectiveList>();
+            SetField(objectives, "m_ai", ai);
+
+            TBSOptionsCampaign.DifficultyType oldDifficulty = TBSOptionsCampaign.Instance.Difficulty;
+            try
+            {
+                // 8 against 3 on Normal: more than 4 units behind.
+                TBSOptionsCampaign.Instance.Difficulty = TBSOptionsCampaign.DifficultyType.Normal;
+                Assert.True(objectives.IsOutNumbered());
+            }
+            finally
+            {
+                TBSOptionsCampaign.Instance.Difficulty = oldDifficulty;
+            }
+        }
+
+        private static Unit MakeUnitAt(UnitOwner owner, Vector2 pos, bool bInWall)
+        {
+            Unit u = MakeUnit(MakeArchetype(2, 2), Terrain.Types.NORMAL);
+            SetField(u, "m_owner", owner);
+            SetField(u, "m_position", pos);
+            u.IsInWall = bInWall;
+            FarseerPhysics.Dynamics.Body body = FarseerPhysics.Factories.BodyFactory.CreateBody(AngelXNA.Physics.World, pos);
+            FarseerPhysics.Dynamics.Fixture f = body.CreateFixture(new FarseerPhysics.Collision.Shapes.PolygonShape(
+                FarseerPhysics.Common.PolygonTools.CreateRectangle(0.5f, 0.5f, Vector2.Zero, 0), 1.0f));
+            f.CollisionFilter.CollisionCategories = FarseerPhysics.Dynamics.Category.All;
+            f.UserData = u;
+            return u;
+        }
+
+        [Fact]
+        public void SpiritWall_ShotFromInsideAnEnemyWall_IsBlockedEvenWhenTheShooterIsFoundFirst()
+        {
+            AngelXNA.Physics.Init();
+            try
+            {
+                UnitOwner me = MakePlayer(false);
+                UnitOwner enemy = MakePlayer(false);
+                SpiritWallManager enemyWalls = Blank<SpiritWallManager>();
+                enemyWalls.WallsEnabled = true;
+                SetField(me, "m_spiritWallMgr", Blank<SpiritWallManager>());
+                SetField(enemy, "m_spiritWallMgr", enemyWalls);
+
+                // The shooter stands inside an enemy's spirit wall; its own fixture is met first.
+                Unit shooter = MakeUnitAt(me, Vector2.Zero, false);
+                MakeUnitAt(enemy, new Vector2(0.2f, 0), true);
+                Unit target = MakeUnitAt(enemy, new Vector2(6, 0), false);
+
+                Vector2 pt;
+                Assert.True(enemyWalls.TestCollision(shooter.Position, shooter, target, out pt));
+            }
+            finally
+            {
+                AngelXNA.Physics.Clear();
+            }
+        }
+
+        /// <summary>
+        /// An army with no units and its own, empty spirit wall manager.
+        /// </summary>
+        private static UnitOwner MakeArmy()
+        {
+            UnitOwner army = Blank<UnitOwner>();
+            SetField(army, "m_aliveUnits", new List<Unit>());
+            SetField(army, "m_teammates", new List<UnitOwner>());
+            SetField(army, "m_dynAllies", new List<UnitOwner>());
+            SpiritWallManager mgr = Blank<SpiritWallManager>();
+            SetField(mgr, "m_player", army);
+            SetField(mgr, "m_allies", new List<Unit>());
+            SetField(army, "m_spiritWallMgr", mgr);
+            return army;
+        }
+
+        [Fact]
+        public void Alliance_AJoinedArmyTakingANewTeammate_BringsItIntoTheSharedWalls()
+        {
+            UnitOwner host = MakeArmy();
+            UnitOwner joined = MakeArmy();
+            UnitOwner newcomer = MakeArmy();
+            host.AddTeammate(joined);
+
+            // The joined army, not the host, takes a teammate that is in no alliance yet.
+            joined.AddTeammate(newcomer);
+
+            Assert.Same(host.SpiritWallMgr, joined.SpiritWallMgr);
+            Assert.Same(host.SpiritWallMgr, newcomer.SpiritWallMgr);
+        }
+
         /// <summary>
         /// An action that logs its steps and is complete after two updates.
         /// </summary>
