@@ -56,7 +56,7 @@ namespace skullsoftheshogun.droid
             WindowHeight = height;
             HighRes = height > UIWidget.BaseWindowHeight;
             PhoneRes = height < UIWidget.BaseWindowHeight;
-            ScreenScale = HighRes ? (float)height / (float)UIWidget.BaseWindowHeight : 1.0f;
+            ScreenScale = HighRes ? (float)height / UIWidget.BaseWindowHeight : 1.0f;
         }
 
         /// <summary>

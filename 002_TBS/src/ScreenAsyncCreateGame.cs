@@ -170,10 +170,10 @@ namespace TBS
 
             // Every binding here uses this screen as owner and must be removed with the same key,
             // owner and handler in Stop, or stale handlers keep firing.
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.A, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), (object)this);
-            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Start, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), (object)this);
-            InputManager.Instance.AssignOnKeyDownDelegate(Keys.Space, new InputManager.DelegateOnKeyEvent(OnStartGameKeyDown), (object)this);
-            InputManager.Instance.AssignOnKeyDownDelegate(Keys.Enter, new InputManager.DelegateOnKeyEvent(OnStartGameKeyDown), (object)this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.A, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), this);
+            InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.Start, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), this);
+            InputManager.Instance.AssignOnKeyDownDelegate(Keys.Space, new InputManager.DelegateOnKeyEvent(OnStartGameKeyDown), this);
+            InputManager.Instance.AssignOnKeyDownDelegate(Keys.Enter, new InputManager.DelegateOnKeyEvent(OnStartGameKeyDown), this);
 
             // Cancel returns to the game list
             InputManager.Instance.AssignOnButtonDownDelegate(InputManager.GamePadButton.B, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);
@@ -220,10 +220,10 @@ namespace TBS
             World.Instance.Remove(m_signInLabel);
             World.Instance.Remove(m_cancelLabel);
 
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.A, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), (object)this);
-            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Start, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), (object)this);
-            InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Space, new InputManager.DelegateOnKeyEvent(OnStartGameKeyDown), (object)this);
-            InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Enter, new InputManager.DelegateOnKeyEvent(OnStartGameKeyDown), (object)this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.A, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), this);
+            InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Start, new InputManager.DelegateOnButtonEvent(OnStartGameButtonDown), this);
+            InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Space, new InputManager.DelegateOnKeyEvent(OnStartGameKeyDown), this);
+            InputManager.Instance.RemoveOnKeyDownDelegate(Keys.Enter, new InputManager.DelegateOnKeyEvent(OnStartGameKeyDown), this);
 
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.B, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);
             InputManager.Instance.RemoveOnButtonDownDelegate(InputManager.GamePadButton.Back, new InputManager.DelegateOnButtonEvent(OnCancelButtonDown), this);

@@ -67,7 +67,7 @@ namespace AngelXNA.Actors
         private static Vector3 CalcFramePosition(ScenarioCameraData data, Camera oldCamera)
         {
             Vector2 half = data.Size * 0.5f;
-            float aspect = oldCamera.WindowHeight > 0 ? (float)oldCamera.WindowWidth / (float)oldCamera.WindowHeight : 1.0f;
+            float aspect = oldCamera.WindowHeight > 0 ? (float)oldCamera.WindowWidth / oldCamera.WindowHeight : 1.0f;
             float halfHeight = Math.Max(Math.Abs(half.Y), Math.Abs(half.X) / aspect);
             float dist = halfHeight / (float)Math.Tan(oldCamera.Aperture / 2.0);
             return new Vector3(data.Position, dist);

@@ -172,7 +172,7 @@ namespace AngelXNA.Actors
         {
             if (FPS <= 0)
                 return 0.0f;
-            return (float)NumFrames / (float)FPS;
+            return (float)NumFrames / FPS;
         }
 
         public void InitTrackArray(int numTracks)

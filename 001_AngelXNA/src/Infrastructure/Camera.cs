@@ -234,7 +234,7 @@ namespace AngelXNA.Infrastructure
 
         private float Aspect
         {
-            get { return _windowHeight > 0 ? (float)_windowWidth / (float)_windowHeight : 1.0f; }
+            get { return _windowHeight > 0 ? (float)_windowWidth / _windowHeight : 1.0f; }
         }
 
         public Vector2 WorldToScreen(Vector2 worldCoordinates)

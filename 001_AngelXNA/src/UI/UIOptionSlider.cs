@@ -66,7 +66,7 @@ namespace AngelXNA.UI
             {
                 if (m_maxValue == m_minValue)
                     return 0.0f;
-                return (float)(m_value - m_minValue) / (float)(m_maxValue - m_minValue);
+                return (float)(m_value - m_minValue) / (m_maxValue - m_minValue);
             }
             set
             {

@@ -204,7 +204,7 @@ namespace AngelXNA.UI
             }
 
             if (k >= Keys.NumPad0 && k <= Keys.NumPad9)
-                return ((int)(k - Keys.NumPad0)).ToString();
+                return (k - Keys.NumPad0).ToString();
 
             switch (k)
             {
