@@ -1,6 +1,5 @@
 // Stands in for XNA 4's Microsoft.Xna.Framework.GamerServices.GameUpdateRequiredException, which the
-// engine catches around gamer-services start-up and update. Written by helper E (sound-storage-net),
-// to whom the type was given; the rest of stubs/GamerServices is helper F's.
+// engine catches around gamer-services start-up and update.
 using System;
 
 namespace Microsoft.Xna.Framework.GamerServices
