@@ -11,7 +11,7 @@ namespace TBS.Tests
     /// animation phase kept across clips and the sprite actor's size rule. Sprites are built in
     /// code, so no content is needed.
     /// </summary>
-    public class EngineMemberGapsTests
+    public class EngineMemberTests
     {
         private class HalfPhaseActor : SpriteActor
         {
@@ -75,11 +75,11 @@ namespace TBS.Tests
             Actor second = new Actor();
             try
             {
-                first.Name = "GapsOni1";
-                second.Name = "GapsOni2";
+                first.Name = "MemberOni1";
+                second.Name = "MemberOni2";
 
-                Assert.Equal("GapsOni3", Actor.GetUniqueName("GapsOni1"));
-                Assert.Equal("GapsMonk1", Actor.GetUniqueName("GapsMonk1"));
+                Assert.Equal("MemberOni3", Actor.GetUniqueName("MemberOni1"));
+                Assert.Equal("MemberMonk1", Actor.GetUniqueName("MemberMonk1"));
             }
             finally
             {
@@ -96,12 +96,12 @@ namespace TBS.Tests
             Actor.ForceUniqueNames = true;
             try
             {
-                first.Name = "GapsShrine";
-                second.Name = "GapsShrine";
+                first.Name = "MemberShrine";
+                second.Name = "MemberShrine";
 
-                Assert.Equal("GapsShrine2", second.Name);
-                Assert.Same(first, Actor.GetNamed("GapsShrine"));
-                Assert.Same(second, Actor.GetNamed("GapsShrine2"));
+                Assert.Equal("MemberShrine2", second.Name);
+                Assert.Same(first, Actor.GetNamed("MemberShrine"));
+                Assert.Same(second, Actor.GetNamed("MemberShrine2"));
             }
             finally
             {
