@@ -32,7 +32,7 @@ namespace TBS
             World.Instance.Camera.ZoomEnabled = true;
             World.Instance.Camera.Position = new Vector3(5f, 5f, 5f);
             // Z is half the map height, so a 200-unit-tall map starts the camera 100 units up.
-            // Line 39 then makes this starting height the furthest zoom-out allowed.
+            // The ZoomMaxDist line below then makes this height the furthest zoom-out allowed.
             World.Instance.Camera.Position = new Vector3(m_map.Position.X, m_map.Position.Y, m_map.Size.Y * 0.5f);
             World.Instance.Camera.ZoomMinDist = DEFAULT_ZOOM_MIN_DIST;
             

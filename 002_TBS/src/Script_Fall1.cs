@@ -130,7 +130,7 @@ namespace TBS
                 new WaitForArmyDefeat()
             );
 
-            // Pause input while reinforcements spawn and talk. ContinueBattle on line 154 resumes
+            // Pause input while reinforcements spawn and talk. The ContinueBattle below resumes
             // play.
             new SuspendBattle();
             new CmdAll(
