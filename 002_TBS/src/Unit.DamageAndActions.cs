@@ -191,8 +191,8 @@ namespace TBS
                 }
             }
 
-            // Sukeero cannot kill another General directly - he retains health at 1 after
-            // receiving damage from a General.
+            // Only a General can kill Sukeero directly - he retains health at 1 after
+            // receiving lethal damage from anything else.
             if (this.m_archetype is UnitArchetype_ShogunOfTheDead && Health - amount <= 0
                 &&
                 (!(instigator is Unit) || !(((Unit)instigator).m_archetype is UnitArchetype_Shogun)))
