@@ -116,6 +116,16 @@ namespace TBS.Tests
             return Current<ScreenPlayLevel>();
         }
 
+        /// <summary>
+        /// True once the level's script has handed the battle to the player: round play, no dialog
+        /// open, the current player a person.
+        /// </summary>
+        private static Func<bool> PlayersTurn(TBSGameManager gm, ScreenPlayLevel play)
+        {
+            return () => play.GetMode() == ScreenPlayLevel.Mode.ROUND_PLAY && !ScreenPlayLevel.IsRunningScript
+                && gm.GetCurrentDialog() == null && play.GetCurrentPlayer() is UnitOwner_Player;
+        }
+
         private static void EndGame(string root)
         {
             World.Finalize();
@@ -252,8 +262,7 @@ namespace TBS.Tests
                     ScreenPlayLevel play = NewCampaignFirstLevel(game);
                     // The opening script's text goes on by itself until the battle is the player's.
                     TBSOptionsCampaign.Instance.AdvanceText = TBSOptionsCampaign.AutoAdvanceText.Fast;
-                    Func<bool> playing = () => play.GetMode() == ScreenPlayLevel.Mode.ROUND_PLAY && !ScreenPlayLevel.IsRunningScript
-                        && gm.GetCurrentDialog() == null && play.GetCurrentPlayer() is UnitOwner_Player;
+                    Func<bool> playing = PlayersTurn(gm, play);
                     Assert.True(WaitFor(game, playing, 900));
 
                     Unit hero = play.GetCurrentPlayer().AliveUnits.First(u => u.Name == "Hero");
@@ -317,8 +326,7 @@ namespace TBS.Tests
                     TBSGameManager gm = (TBSGameManager)World.Instance.GameManager;
                     ScreenPlayLevel play = NewCampaignFirstLevel(game);
                     TBSOptionsCampaign.Instance.AdvanceText = TBSOptionsCampaign.AutoAdvanceText.Fast;
-                    Assert.True(WaitFor(game, () => play.GetMode() == ScreenPlayLevel.Mode.ROUND_PLAY && !ScreenPlayLevel.IsRunningScript
-                        && gm.GetCurrentDialog() == null && play.GetCurrentPlayer() is UnitOwner_Player, 900));
+                    Assert.True(WaitFor(game, PlayersTurn(gm, play), 900));
 
                     // The save folder's place is taken by a file, so the device shows no free space.
                     Directory.Delete(root, true);

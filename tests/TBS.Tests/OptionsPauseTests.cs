@@ -86,6 +86,20 @@ namespace TBS.Tests
             Key(game, Keys.Enter);
         }
 
+        /// <summary>
+        /// Help and options, then Settings, once its opening transition has finished.
+        /// </summary>
+        private static ScreenSettings OpenSettings(ClientGame game)
+        {
+            World.Instance.GameManager.MoveTo("HelpAndOptions");
+            Frames(game, 30);
+            Current<ScreenHelpAndOptions>().OnSelect(2);
+            ScreenSettings settings = Current<ScreenSettings>();
+            Assert.NotNull(settings);
+            Assert.True(WaitFor(game, () => (bool)Field(settings, "m_bTransitionFinished"), 300));
+            return settings;
+        }
+
         private static ClientGame StartGame()
         {
             World.Finalize();
@@ -114,14 +128,8 @@ namespace TBS.Tests
             {
                 using (ClientGame game = StartGame())
                 {
-                    TBSGameManager gm = (TBSGameManager)World.Instance.GameManager;
                     Assert.True(WaitFor(game, () => Current<ScreenStart>() != null, 1200));
-                    gm.MoveTo("HelpAndOptions");
-                    Frames(game, 30);
-                    Current<ScreenHelpAndOptions>().OnSelect(2);
-                    ScreenSettings settings = Current<ScreenSettings>();
-                    Assert.NotNull(settings);
-                    Assert.True(WaitFor(game, () => (bool)Field(settings, "m_bTransitionFinished"), 300));
+                    ScreenSettings settings = OpenSettings(game);
 
                     // The player picks casual and fast AI and turns the effects down to 4 of 10.
                     SettingsListBox list = (SettingsListBox)Field(settings, "m_options");
@@ -180,15 +188,10 @@ namespace TBS.Tests
             {
                 using (ClientGame game = StartGame())
                 {
-                    TBSGameManager gm = (TBSGameManager)World.Instance.GameManager;
                     Assert.True(WaitFor(game, () => Current<ScreenStart>() != null, 1200));
                     Assert.Null(TBSOptionsLocalDevice.Instance.LanguageCodeOverride);
                     System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-CA");
-                    gm.MoveTo("HelpAndOptions");
-                    Frames(game, 30);
-                    Current<ScreenHelpAndOptions>().OnSelect(2);
-                    ScreenSettings settings = Current<ScreenSettings>();
-                    Assert.True(WaitFor(game, () => (bool)Field(settings, "m_bTransitionFinished"), 300));
+                    OpenSettings(game);
 
                     Key(game, Keys.Escape);
                     Assert.NotNull(Current<ScreenHelpAndOptions>());
