@@ -1343,7 +1343,7 @@ namespace AngelXNA.Net
                 if (m_mailClient == null)
                 {
                     m_mailClient = new SmtpClient();
-                    m_mailClient.EnableSsl = false;
+                    m_mailClient.EnableSsl = true;
                     m_mailClient.Port = 26;
 
                     m_mailClient.Host = "mail.game-mail.example";
