@@ -191,7 +191,7 @@ namespace CustomMethod
 
         [DllImport("CustomInterop", EntryPoint = "XAuthGetToken_interop")]
         public static extern UInt32 XAuthGetToken(UInt32 in_userIndex,
-            UInt32 in_urlLength, [In] string in_url, UInt32 in_size, string out_buffer);
+            UInt32 in_urlLength, [In] string in_url, UInt32 in_size, [Out] System.Text.StringBuilder out_buffer);
 
         [DllImport("CustomInterop", EntryPoint = "GetLastError_interop")]
         public static extern UInt32 GetLastError();
