@@ -275,7 +275,7 @@ namespace CustomMethod
         public static extern UInt32 XGetServiceEndpoint(
             [In] string in_ServiceName,
             UInt32 in_ServiceNameLength,
-            string out_ServiceEndpoint,
+            [Out] System.Text.StringBuilder out_ServiceEndpoint,
             UInt32 in_ServiceEndpointLength);
 
         [DllImport("CustomInterop", EntryPoint = "IsSimplifiedChinese_interop")]
