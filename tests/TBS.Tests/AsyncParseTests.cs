@@ -218,6 +218,38 @@ namespace TBS.Tests
             }
         }
 
+        [ParseServerFact]
+        public void AnEndedGameWithoutGameDataIsUpdatedOnTheServer()
+        {
+            string oldUrl = NetAsyncGameManager.ParseServerUrl;
+            string user = "carol" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string sessionId = null;
+            World.Finalize();
+            try
+            {
+                NetAsyncGameManager.ParseServerUrl = Environment.GetEnvironmentVariable("TBS_PARSE_URL");
+                Guide.ShowSignIn(1, false);
+                NetAsyncGameManager mgr = new NetAsyncGameManager();
+                SignIn(mgr, user, true);
+                AsyncGameSession game = Call<AsyncGameSession>(mgr,
+                    cb => mgr.CreateSession(mgr.GetFirstSignedInGamer(), 2, user, null, cb), "create game");
+                Assert.NotNull(game);
+                sessionId = game.SessionId;
+                Assert.Null(game.CustomData);
+                game.HasEnded = true;
+                Assert.Same(game, Call<AsyncGameSession>(mgr, cb => mgr.UpdateSession(game, cb), "update game"));
+            }
+            finally
+            {
+                if (NetAsyncGameManager.IsParseSignedIn())
+                    NetAsyncGameManager.ParseSignOut();
+                NetAsyncGameManager.ParseServerUrl = oldUrl;
+                if (sessionId != null)
+                    DeleteSession(sessionId);
+                World.Finalize();
+            }
+        }
+
         private static void DeleteSession(string sessionId)
         {
             try

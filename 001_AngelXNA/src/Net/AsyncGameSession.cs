@@ -226,12 +226,10 @@ namespace AngelXNA.Net
             }
 
             WebUtil.JSON.WritePair("hasEnded", (object)HasEnded, strBldr);
-            // This comma is always written; output is well-formed only when CustomData writes at
-            // least one pair after it.
-            strBldr.Append(",");
 
             if (CustomData != null)
             {
+                strBldr.Append(",");
                 CustomData.WriteJSON(strBldr);
             }
 
