@@ -250,6 +250,31 @@ namespace TBS.Tests
             }
         }
 
+        [ParseServerFact]
+        public void TheFirstChatMessageOfAGameHandsItsChatObjectToTheSenderAndTheNextGoesToIt()
+        {
+            string oldUrl = NetAsyncGameManager.ParseServerUrl;
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 10);
+            World.Finalize();
+            try
+            {
+                NetAsyncGameManager.ParseServerUrl = Environment.GetEnvironmentVariable("TBS_PARSE_URL");
+                Guide.ShowSignIn(1, false);
+                NetAsyncGameManager mgr = new NetAsyncGameManager();
+                SignIn(mgr, "dave" + tag, true);
+                string chatId = Call<string>(mgr, cb => mgr.SendChatMessage(null, "game" + tag, 0, "hello", cb), "chat message");
+                Assert.False(string.IsNullOrEmpty(chatId));
+                Assert.Equal(chatId, Call<string>(mgr, cb => mgr.SendChatMessage(chatId, "game" + tag, 0, "again", cb), "second chat message"));
+            }
+            finally
+            {
+                if (NetAsyncGameManager.IsParseSignedIn())
+                    NetAsyncGameManager.ParseSignOut();
+                NetAsyncGameManager.ParseServerUrl = oldUrl;
+                World.Finalize();
+            }
+        }
+
         private static void DeleteSession(string sessionId)
         {
             try

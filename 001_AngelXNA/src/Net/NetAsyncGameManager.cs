@@ -1512,13 +1512,13 @@ namespace AngelXNA.Net
                 {
                     WebRequester.Instance.ServiceRequest<string>(null,
                         Uri.EscapeUriString(m_httpChatMsg) + "/" + msgObjId, "PUT", data,
-                        SendChatMessagesResponseCallback, null, msgObjId, WebRequester.RequestFlags.None);
+                        SendChatMessagesResponseCallback, callback, msgObjId, WebRequester.RequestFlags.None);
                 }
                 else
                 {
                     WebRequester.Instance.ServiceRequest<string>(null,
                         Uri.EscapeUriString(m_httpChatMsg), "POST", data,
-                        SendChatMessagesResponseCallback, null);
+                        SendChatMessagesResponseCallback, callback);
                 }
             }
             catch { if (callback != null) callback(null); }
