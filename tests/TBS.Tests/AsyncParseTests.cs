@@ -218,12 +218,12 @@ namespace TBS.Tests
             }
         }
 
-        [ParseServerFact]
-        public void AnEndedGameWithoutGameDataIsUpdatedOnTheServer()
+        /// <summary>
+        /// Runs body with a plain manager (no game data of its own) signed in as a new user.
+        /// </summary>
+        private static void AsNewUser(string user, Action<NetAsyncGameManager> body)
         {
             string oldUrl = NetAsyncGameManager.ParseServerUrl;
-            string user = "carol" + Guid.NewGuid().ToString("N").Substring(0, 10);
-            string sessionId = null;
             World.Finalize();
             try
             {
@@ -231,48 +231,52 @@ namespace TBS.Tests
                 Guide.ShowSignIn(1, false);
                 NetAsyncGameManager mgr = new NetAsyncGameManager();
                 SignIn(mgr, user, true);
-                AsyncGameSession game = Call<AsyncGameSession>(mgr,
-                    cb => mgr.CreateSession(mgr.GetFirstSignedInGamer(), 2, user, null, cb), "create game");
-                Assert.NotNull(game);
-                sessionId = game.SessionId;
-                Assert.Null(game.CustomData);
-                game.HasEnded = true;
-                Assert.Same(game, Call<AsyncGameSession>(mgr, cb => mgr.UpdateSession(game, cb), "update game"));
+                body(mgr);
             }
             finally
             {
                 if (NetAsyncGameManager.IsParseSignedIn())
                     NetAsyncGameManager.ParseSignOut();
                 NetAsyncGameManager.ParseServerUrl = oldUrl;
+                World.Finalize();
+            }
+        }
+
+        [ParseServerFact]
+        public void AnEndedGameWithoutGameDataIsUpdatedOnTheServer()
+        {
+            string user = "carol" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            string sessionId = null;
+            try
+            {
+                AsNewUser(user, mgr =>
+                {
+                    AsyncGameSession game = Call<AsyncGameSession>(mgr,
+                        cb => mgr.CreateSession(mgr.GetFirstSignedInGamer(), 2, user, null, cb), "create game");
+                    Assert.NotNull(game);
+                    sessionId = game.SessionId;
+                    Assert.Null(game.CustomData);
+                    game.HasEnded = true;
+                    Assert.Same(game, Call<AsyncGameSession>(mgr, cb => mgr.UpdateSession(game, cb), "update game"));
+                });
+            }
+            finally
+            {
                 if (sessionId != null)
                     DeleteSession(sessionId);
-                World.Finalize();
             }
         }
 
         [ParseServerFact]
         public void TheFirstChatMessageOfAGameHandsItsChatObjectToTheSenderAndTheNextGoesToIt()
         {
-            string oldUrl = NetAsyncGameManager.ParseServerUrl;
             string tag = Guid.NewGuid().ToString("N").Substring(0, 10);
-            World.Finalize();
-            try
+            AsNewUser("dave" + tag, mgr =>
             {
-                NetAsyncGameManager.ParseServerUrl = Environment.GetEnvironmentVariable("TBS_PARSE_URL");
-                Guide.ShowSignIn(1, false);
-                NetAsyncGameManager mgr = new NetAsyncGameManager();
-                SignIn(mgr, "dave" + tag, true);
                 string chatId = Call<string>(mgr, cb => mgr.SendChatMessage(null, "game" + tag, 0, "hello", cb), "chat message");
                 Assert.False(string.IsNullOrEmpty(chatId));
                 Assert.Equal(chatId, Call<string>(mgr, cb => mgr.SendChatMessage(chatId, "game" + tag, 0, "again", cb), "second chat message"));
-            }
-            finally
-            {
-                if (NetAsyncGameManager.IsParseSignedIn())
-                    NetAsyncGameManager.ParseSignOut();
-                NetAsyncGameManager.ParseServerUrl = oldUrl;
-                World.Finalize();
-            }
+            });
         }
 
         private static void DeleteSession(string sessionId)
