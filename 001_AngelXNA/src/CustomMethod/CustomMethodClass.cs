@@ -191,7 +191,7 @@ namespace CustomMethod
 
         [DllImport("CustomInterop", EntryPoint = "XAuthGetToken_interop")]
         public static extern UInt32 XAuthGetToken(UInt32 in_userIndex,
-            UInt32 in_urlLength, [In] string in_url, UInt32 in_size, string out_buffer);
+            UInt32 in_urlLength, [In] string in_url, UInt32 in_size, [Out] System.Text.StringBuilder out_buffer);
 
         [DllImport("CustomInterop", EntryPoint = "GetLastError_interop")]
         public static extern UInt32 GetLastError();
@@ -275,7 +275,7 @@ namespace CustomMethod
         public static extern UInt32 XGetServiceEndpoint(
             [In] string in_ServiceName,
             UInt32 in_ServiceNameLength,
-            string out_ServiceEndpoint,
+            [Out] System.Text.StringBuilder out_ServiceEndpoint,
             UInt32 in_ServiceEndpointLength);
 
         [DllImport("CustomInterop", EntryPoint = "IsSimplifiedChinese_interop")]
