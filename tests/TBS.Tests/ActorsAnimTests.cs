@@ -178,6 +178,27 @@ namespace TBS.Tests
         }
 
         [Fact]
+        public void PartMovedToAParentOfAnotherScaleKeepsItsPlace()
+        {
+            Sprite sprite = new Sprite();
+            sprite.Size = new Vector2(10, 10);
+            SpritePart small = new SpritePart(), big = new SpritePart(), part = new SpritePart();
+            foreach (SpritePart p in new[] { small, big, part })
+            {
+                p.Sprite = sprite;
+                p.ScaleOffset = Vector2.One;
+            }
+            big.ScaleOffset = new Vector2(2, 2);
+            part.PositionOffset = new Vector2(1, 0);
+
+            part.Parent = small;
+            Assert.Equal(10.0, (double)part.Position.X, 3);
+            part.Parent = big;
+            Assert.Equal(10.0, (double)part.Position.X, 3);
+            Assert.Equal(0.0, (double)part.Position.Y, 3);
+        }
+
+        [Fact]
         public void RemovingAPartDropsItsTrackAndShiftsLaterTracks()
         {
             Sprite sprite = BuildSprite(1.0f, ("Idle", 4));

@@ -190,12 +190,12 @@ namespace AngelXNA.Actors
                 }
                 else
                 {
-                    // Records the parent's scale now, so the ratio of current to base parent scale
-                    // starts at 1 and only later parent scaling stretches this part.
-                    m_partData.ParentBaseScale = value.Scale;
-
                     // Taken before m_parent changes, so this is the position under the old parent.
                     Vector2 xpos = GetPositionNoRotation();
+                    // Records the parent's scale now, after xpos has used the old parent's base,
+                    // so the ratio of current to base parent scale starts at 1 and only later
+                    // parent scaling stretches this part.
+                    m_partData.ParentBaseScale = value.Scale;
                     RotationOffset = Rotation - value.Rotation;
                     // A zero parent scale would divide by zero, so the part's scale offset becomes
                     // 0 instead.
