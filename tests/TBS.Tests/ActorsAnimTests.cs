@@ -199,6 +199,24 @@ namespace TBS.Tests
         }
 
         [Fact]
+        public void PartGivenAParentAwayFromTheOriginKeepsItsPlace()
+        {
+            Sprite sprite = new Sprite();
+            sprite.Size = new Vector2(10, 10);
+            SpritePart parent = new SpritePart(), part = new SpritePart();
+            foreach (SpritePart p in new[] { parent, part })
+            {
+                p.Sprite = sprite;
+                p.ScaleOffset = Vector2.One;
+            }
+            parent.PositionOffset = new Vector2(0.5f, 0);
+            part.PositionOffset = new Vector2(1, 0);
+
+            part.Parent = parent;
+            Assert.Equal(10.0, (double)part.Position.X, 3);
+        }
+
+        [Fact]
         public void RemovingAPartDropsItsTrackAndShiftsLaterTracks()
         {
             Sprite sprite = BuildSprite(1.0f, ("Idle", 4));

@@ -218,8 +218,10 @@ namespace AngelXNA.Actors
                     }
 
                     // InverseTransform reads Parent, so the new parent must be set before it is
-                    // called.
+                    // called. It undoes rotation and scale only, so the parent's position is taken
+                    // off first.
                     m_parent = value;
+                    xpos -= value.Position;
                     InverseTransform(ref xpos);
                     PositionOffset = xpos;
                 }
