@@ -57,9 +57,10 @@ namespace TBS
 			float scaleX = (float)World.Instance.Camera.WindowWidth / UIWidget.BaseWindowWidth;
 			float scaleY = (float)World.Instance.Camera.WindowHeight / UIWidget.BaseWindowHeight;
 
-			// OK in either case, pillarbox has black bars on the sides dudes
-			ScreenPosition = new Vector2(m_letterBoxBasePos.X * scaleX + pillarOffset,
-										 m_letterBoxBasePos.Y * scaleX + barOffset);
+			// OK in either case, pillarbox has black bars on the sides dudes. The 16:9 area is
+			// scaled by the smaller ratio: by width when taller, by height when wider.
+			ScreenPosition = new Vector2(m_letterBoxBasePos.X * MathHelper.Min(scaleX, scaleY) + pillarOffset,
+										 m_letterBoxBasePos.Y * MathHelper.Min(scaleX, scaleY) + barOffset);
 		}
 
 		public override void AddedToWorld()

@@ -255,6 +255,28 @@ namespace TBS.Tests
         }
 
         [Fact]
+        public void LetterBoxedListOnAWindowWiderThan16To9ScalesByHeightBetweenThePillars()
+        {
+            ResetWorld();
+            World.Instance.Camera = new Camera(2400, 1080, new Vector3(0.0f, 0.0f, 10.0f), Vector3.Zero);
+            World.Instance.GameManager = new GameManager();
+            try
+            {
+                LetterBoxedListBox list = new LetterBoxedListBox();
+                list.LetterBox(100, 100);
+                list.OnGraphicsDeviceReset();
+
+                // The 16:9 area is 1920x1080, 240 in from the left: base (100, 100) at 1.5.
+                Assert.Equal(390.0, (double)list.ScreenPosition.X, 3);
+                Assert.Equal(150.0, (double)list.ScreenPosition.Y, 3);
+            }
+            finally
+            {
+                World.Instance.GameManager = null;
+            }
+        }
+
+        [Fact]
         public void OptionSelectorKeepsShowingItsChoiceWhenAnEarlierOptionGoes()
         {
             ResetWorld();
