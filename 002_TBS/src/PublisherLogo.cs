@@ -49,6 +49,8 @@ namespace TBS
 			{
 				base.Start();
 
+				// The splash shows for two seconds before Update moves on to the game's logo.
+				m_displayTime = 2.0f;
 				World.Instance.Add(GetLogo(), "UI");
 			}
 
@@ -80,8 +82,7 @@ namespace TBS
 				base.Update(aTime);
 
 				this.m_displayTime -= (float)(aTime.ElapsedGameTime.TotalSeconds);
-				// m_displayTime is never set here, so it starts at 0 and this fires on the first
-				// update.
+				// Start sets m_displayTime, so this fires once the splash has had its time.
 				if (this.m_displayTime <= 0.0f)
 				{
 					World.Instance.GameManager.MoveTo("ScreenLogo");

@@ -104,6 +104,23 @@ namespace TBS.Tests
         }
 
         [Fact]
+        public void PublisherLogoShowsForItsTimeBeforeTheLogosPassToTheStartScreen()
+        {
+            World.Finalize();
+            skullsoftheshogun.droid.MainActivity.SetScreenSize(1280, 720);
+            using (ClientGame game = new ClientGame(new string[0]))
+            {
+                for (int i = 0; i < 5 && !(World.Instance.GameManager is TBSGameManager); ++i)
+                    game.RunOneFrame();
+                game.RunOneFrame();
+                game.RunOneFrame();
+                Assert.Equal("PublisherLogo", World.Instance.GameManager.GetCurrentScreen().Name);
+                RunToStartMenu(game);
+            }
+            World.Finalize();
+        }
+
+        [Fact]
         public void EscapeAndThePadsBackOnTheStartScreenAskBeforeQuitting()
         {
             World.Finalize();
