@@ -324,10 +324,6 @@ namespace TBS.UI.FrontEnd
             m_curState = EmblemAwardStates.EmblemPopupSpinning;
             m_spinnerCountdown = EMBLEM_SPINNER_DURATION;
 
-            // The spinner sound starts before the empty check, so it is requested even when there
-            // is nothing to award. It is stopped by name and owner in UpdateAwardingEmblem.
-            World.Instance.SoundManager.PlayInGameSound(EMBLEM_SPINNER_SOUND, this);
-
             // With no rewards the popup goes straight to Finished and no widget is ever shown.
             // IsFinishedAwarding then reports true at once.
             if (m_emblemRewards.Count < 1)
@@ -335,6 +331,10 @@ namespace TBS.UI.FrontEnd
                 FinishPopup();
                 return;
             }
+
+            // The spinner sound starts after the empty check, so it only plays when there is an
+            // emblem to reveal. It is stopped by name and owner in UpdateAwardingEmblem.
+            World.Instance.SoundManager.PlayInGameSound(EMBLEM_SPINNER_SOUND, this);
 
             m_popupBackground.Enabled = true;
             m_popupBackground.Visible = true;
