@@ -217,6 +217,32 @@ namespace TBS.Tests
         }
 
         [Fact]
+        public void AnimatedPartMovedToAParentOfAnotherScaleKeepsItsSizeWhenTheAnimPlays()
+        {
+            Sprite sprite = new Sprite();
+            sprite.Size = new Vector2(10, 10);
+            SpriteAnimData anim = new SpriteAnimData();
+            anim.InitTrackArray(0);
+            sprite.Anims.Add(anim);
+            SpritePart small = new SpritePart(), big = new SpritePart(), part = new SpritePart();
+            foreach (SpritePart p in new[] { small, big, part })
+            {
+                p.Sprite = sprite;
+                p.Data.FileName = "";
+                p.ScaleOffset = p == big ? new Vector2(2, 2) : Vector2.One;
+                sprite.Parts.Add(p);
+                anim.AddPart(p);
+            }
+            sprite.GetCurrentAnim().Init();
+
+            part.Parent = small;
+            part.Parent = big;
+            sprite.GetCurrentAnim().SetAnim(anim, false, false);
+            part.DirtyTransforms();
+            Assert.Equal(10.0, (double)part.Scale.X, 3);
+        }
+
+        [Fact]
         public void RemovingAPartDropsItsTrackAndShiftsLaterTracks()
         {
             Sprite sprite = BuildSprite(1.0f, ("Idle", 4));

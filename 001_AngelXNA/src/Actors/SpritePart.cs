@@ -760,11 +760,11 @@ namespace AngelXNA.Actors
                 {
                     float frame = track.m_scaleXCurve.Keys[i].Position / animData.FPS;
                     anim.SetTime(frame);
-                    // ParentBaseScale still holds the old base here, because the Parent setter
-                    // only updates it after the tracks are rewritten. A zero parent scale stores
-                    // 1.
+                    // Divided by the new parent's scale alone, as the Parent setter does, since
+                    // Scale multiplies the offset by the parent's scale with no base ratio. A zero
+                    // parent scale stores 1.
                     if (newParent.Scale.X != 0)
-                        track.m_scaleXCurve.Keys[i].Value = Scale.X / (newParent.Scale.X / m_partData.ParentBaseScale.X);
+                        track.m_scaleXCurve.Keys[i].Value = Scale.X / newParent.Scale.X;
                     else
                         track.m_scaleXCurve.Keys[i].Value = 1;
                 }
@@ -772,7 +772,7 @@ namespace AngelXNA.Actors
             else 
             {
                 if (newParent.Scale.X != 0)
-                    track.m_scaleXConstant = Scale.X / (newParent.Scale.X / m_partData.ParentBaseScale.X);
+                    track.m_scaleXConstant = Scale.X / newParent.Scale.X;
                 else
                     track.m_scaleXConstant = 1;
             }
@@ -784,7 +784,7 @@ namespace AngelXNA.Actors
                     float frame = track.m_scaleYCurve.Keys[i].Position / animData.FPS;
                     anim.SetTime(frame);
                     if (newParent.Scale.Y != 0)
-                        track.m_scaleYCurve.Keys[i].Value = Scale.Y / (newParent.Scale.Y / m_partData.ParentBaseScale.Y);
+                        track.m_scaleYCurve.Keys[i].Value = Scale.Y / newParent.Scale.Y;
                     else
                         track.m_scaleYCurve.Keys[i].Value = 1;
                 }
@@ -792,7 +792,7 @@ namespace AngelXNA.Actors
             else
             {
                 if (newParent.Scale.Y != 0)
-                    track.m_scaleYConstant = Scale.Y / (newParent.Scale.Y / m_partData.ParentBaseScale.Y);
+                    track.m_scaleYConstant = Scale.Y / newParent.Scale.Y;
                 else
                     track.m_scaleYConstant = 1;
             }
