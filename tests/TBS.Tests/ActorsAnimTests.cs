@@ -60,6 +60,17 @@ namespace TBS.Tests
             return sprite;
         }
 
+        /// <summary>
+        /// A part of the sprite at an even scale offset, not yet in the sprite's part list.
+        /// </summary>
+        private static SpritePart NewPart(Sprite sprite, float scale)
+        {
+            SpritePart part = new SpritePart();
+            part.Sprite = sprite;
+            part.ScaleOffset = new Vector2(scale, scale);
+            return part;
+        }
+
         private static void Step(SpriteActor actor, float seconds)
         {
             actor.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds)));
@@ -182,13 +193,7 @@ namespace TBS.Tests
         {
             Sprite sprite = new Sprite();
             sprite.Size = new Vector2(10, 10);
-            SpritePart small = new SpritePart(), big = new SpritePart(), part = new SpritePart();
-            foreach (SpritePart p in new[] { small, big, part })
-            {
-                p.Sprite = sprite;
-                p.ScaleOffset = Vector2.One;
-            }
-            big.ScaleOffset = new Vector2(2, 2);
+            SpritePart small = NewPart(sprite, 1), big = NewPart(sprite, 2), part = NewPart(sprite, 1);
             part.PositionOffset = new Vector2(1, 0);
 
             part.Parent = small;
@@ -203,12 +208,7 @@ namespace TBS.Tests
         {
             Sprite sprite = new Sprite();
             sprite.Size = new Vector2(10, 10);
-            SpritePart parent = new SpritePart(), part = new SpritePart();
-            foreach (SpritePart p in new[] { parent, part })
-            {
-                p.Sprite = sprite;
-                p.ScaleOffset = Vector2.One;
-            }
+            SpritePart parent = NewPart(sprite, 1), part = NewPart(sprite, 1);
             parent.PositionOffset = new Vector2(0.5f, 0);
             part.PositionOffset = new Vector2(1, 0);
 
@@ -224,12 +224,9 @@ namespace TBS.Tests
             SpriteAnimData anim = new SpriteAnimData();
             anim.InitTrackArray(0);
             sprite.Anims.Add(anim);
-            SpritePart small = new SpritePart(), big = new SpritePart(), part = new SpritePart();
+            SpritePart small = NewPart(sprite, 1), big = NewPart(sprite, 2), part = NewPart(sprite, 1);
             foreach (SpritePart p in new[] { small, big, part })
             {
-                p.Sprite = sprite;
-                p.Data.FileName = "";
-                p.ScaleOffset = p == big ? new Vector2(2, 2) : Vector2.One;
                 sprite.Parts.Add(p);
                 anim.AddPart(p);
             }
