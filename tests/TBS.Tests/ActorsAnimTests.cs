@@ -60,6 +60,17 @@ namespace TBS.Tests
             return sprite;
         }
 
+        /// <summary>
+        /// A part of the sprite at an even scale offset, not yet in the sprite's part list.
+        /// </summary>
+        private static SpritePart NewPart(Sprite sprite, float scale)
+        {
+            SpritePart part = new SpritePart();
+            part.Sprite = sprite;
+            part.ScaleOffset = new Vector2(scale, scale);
+            return part;
+        }
+
         private static void Step(SpriteActor actor, float seconds)
         {
             actor.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds)));
@@ -175,6 +186,57 @@ namespace TBS.Tests
             Step(actor, 0.0f);
             Step(actor, 0.0f);
             Assert.True(actor.AnimSM.IsInState("idle"));
+        }
+
+        [Fact]
+        public void PartMovedToAParentOfAnotherScaleKeepsItsPlace()
+        {
+            Sprite sprite = new Sprite();
+            sprite.Size = new Vector2(10, 10);
+            SpritePart small = NewPart(sprite, 1), big = NewPart(sprite, 2), part = NewPart(sprite, 1);
+            part.PositionOffset = new Vector2(1, 0);
+
+            part.Parent = small;
+            Assert.Equal(10.0, (double)part.Position.X, 3);
+            part.Parent = big;
+            Assert.Equal(10.0, (double)part.Position.X, 3);
+            Assert.Equal(0.0, (double)part.Position.Y, 3);
+        }
+
+        [Fact]
+        public void PartGivenAParentAwayFromTheOriginKeepsItsPlace()
+        {
+            Sprite sprite = new Sprite();
+            sprite.Size = new Vector2(10, 10);
+            SpritePart parent = NewPart(sprite, 1), part = NewPart(sprite, 1);
+            parent.PositionOffset = new Vector2(0.5f, 0);
+            part.PositionOffset = new Vector2(1, 0);
+
+            part.Parent = parent;
+            Assert.Equal(10.0, (double)part.Position.X, 3);
+        }
+
+        [Fact]
+        public void AnimatedPartMovedToAParentOfAnotherScaleKeepsItsSizeWhenTheAnimPlays()
+        {
+            Sprite sprite = new Sprite();
+            sprite.Size = new Vector2(10, 10);
+            SpriteAnimData anim = new SpriteAnimData();
+            anim.InitTrackArray(0);
+            sprite.Anims.Add(anim);
+            SpritePart small = NewPart(sprite, 1), big = NewPart(sprite, 2), part = NewPart(sprite, 1);
+            foreach (SpritePart p in new[] { small, big, part })
+            {
+                sprite.Parts.Add(p);
+                anim.AddPart(p);
+            }
+            sprite.GetCurrentAnim().Init();
+
+            part.Parent = small;
+            part.Parent = big;
+            sprite.GetCurrentAnim().SetAnim(anim, false, false);
+            part.DirtyTransforms();
+            Assert.Equal(10.0, (double)part.Scale.X, 3);
         }
 
         [Fact]

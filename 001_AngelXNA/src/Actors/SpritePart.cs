@@ -190,12 +190,12 @@ namespace AngelXNA.Actors
                 }
                 else
                 {
-                    // Records the parent's scale now, so the ratio of current to base parent scale
-                    // starts at 1 and only later parent scaling stretches this part.
-                    m_partData.ParentBaseScale = value.Scale;
-
                     // Taken before m_parent changes, so this is the position under the old parent.
                     Vector2 xpos = GetPositionNoRotation();
+                    // Records the parent's scale now, after xpos has used the old parent's base,
+                    // so the ratio of current to base parent scale starts at 1 and only later
+                    // parent scaling stretches this part.
+                    m_partData.ParentBaseScale = value.Scale;
                     RotationOffset = Rotation - value.Rotation;
                     // A zero parent scale would divide by zero, so the part's scale offset becomes
                     // 0 instead.
@@ -218,8 +218,10 @@ namespace AngelXNA.Actors
                     }
 
                     // InverseTransform reads Parent, so the new parent must be set before it is
-                    // called.
+                    // called. It undoes rotation and scale only, so the parent's position is taken
+                    // off first.
                     m_parent = value;
+                    xpos -= value.Position;
                     InverseTransform(ref xpos);
                     PositionOffset = xpos;
                 }
@@ -758,11 +760,11 @@ namespace AngelXNA.Actors
                 {
                     float frame = track.m_scaleXCurve.Keys[i].Position / animData.FPS;
                     anim.SetTime(frame);
-                    // ParentBaseScale still holds the old base here, because the Parent setter
-                    // only updates it after the tracks are rewritten. A zero parent scale stores
-                    // 1.
+                    // Divided by the new parent's scale alone, as the Parent setter does, since
+                    // Scale multiplies the offset by the parent's scale with no base ratio. A zero
+                    // parent scale stores 1.
                     if (newParent.Scale.X != 0)
-                        track.m_scaleXCurve.Keys[i].Value = Scale.X / (newParent.Scale.X / m_partData.ParentBaseScale.X);
+                        track.m_scaleXCurve.Keys[i].Value = Scale.X / newParent.Scale.X;
                     else
                         track.m_scaleXCurve.Keys[i].Value = 1;
                 }
@@ -770,7 +772,7 @@ namespace AngelXNA.Actors
             else 
             {
                 if (newParent.Scale.X != 0)
-                    track.m_scaleXConstant = Scale.X / (newParent.Scale.X / m_partData.ParentBaseScale.X);
+                    track.m_scaleXConstant = Scale.X / newParent.Scale.X;
                 else
                     track.m_scaleXConstant = 1;
             }
@@ -782,7 +784,7 @@ namespace AngelXNA.Actors
                     float frame = track.m_scaleYCurve.Keys[i].Position / animData.FPS;
                     anim.SetTime(frame);
                     if (newParent.Scale.Y != 0)
-                        track.m_scaleYCurve.Keys[i].Value = Scale.Y / (newParent.Scale.Y / m_partData.ParentBaseScale.Y);
+                        track.m_scaleYCurve.Keys[i].Value = Scale.Y / newParent.Scale.Y;
                     else
                         track.m_scaleYCurve.Keys[i].Value = 1;
                 }
@@ -790,7 +792,7 @@ namespace AngelXNA.Actors
             else
             {
                 if (newParent.Scale.Y != 0)
-                    track.m_scaleYConstant = Scale.Y / (newParent.Scale.Y / m_partData.ParentBaseScale.Y);
+                    track.m_scaleYConstant = Scale.Y / newParent.Scale.Y;
                 else
                     track.m_scaleYConstant = 1;
             }
